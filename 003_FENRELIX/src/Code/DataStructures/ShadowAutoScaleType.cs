@@ -1,0 +1,12 @@
+namespace FENRELIX.Code.DataStructures
+{
+    /// <summary>
+    /// NONE is last, so default(ShadowAutoScaleType) is EXTENT and not NONE.
+    /// </summary>
+    public enum ShadowAutoScaleType
+    {
+        EXTENT,
+        SPRITE,
+        NONE
+    }
+}
