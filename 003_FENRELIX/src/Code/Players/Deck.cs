@@ -665,7 +665,7 @@ namespace FENRELIX.Code.Players
             NextDiscardSlot = SelectNextDiscardSlot();
             ScriptManager.onCardPlayed(card.Name, baseCardName);
 
-            if (Owner.Index == PlayerIndex.One)
+            if (Owner.Index == (int)PlayerIndex.One)
             {
                 // Counts the whole stack cost in the slot just played, base card plus upgrades.
                 if (this.CalcSupplyUsed(slot) >= 12)
@@ -745,7 +745,7 @@ namespace FENRELIX.Code.Players
                             partner.pickupWeapon(card.Name, (Weapon.SlotType)slot);
                         }
 
-                        if (notifyUI && Owner.Index == PlayerIndex.One)
+                        if (notifyUI && Owner.Index == (int)PlayerIndex.One)
                         {
                             InGameUI.m_weaponUI.InsertInSlot(slot);
                         }
@@ -1002,7 +1002,7 @@ namespace FENRELIX.Code.Players
             List<Card> cardStack = this.Active[slot];
             // The blow-out animation shows only for player one, with a running world and a
             // positive penalty.
-            if (cardStack.Count > 0 && unplayableTurns > 0 && Owner.Index == PlayerIndex.One && World.isRunning())
+            if (cardStack.Count > 0 && unplayableTurns > 0 && Owner.Index == (int)PlayerIndex.One && World.isRunning())
             {
                 InGameUI.m_weaponUI.BlowOutSlot(slot);
             }
