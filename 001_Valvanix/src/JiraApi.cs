@@ -133,7 +133,7 @@ namespace Valvanix
 		private const string BOTS_USERNAME =						"bots@tracker.example";
 		private const string BOTS_API_TOKEN =						"YOUR_API_TOKEN"; //this works only for the bots account, which is needed to see bug reports made by others
 		private const string BOTS_JIRA_ID =							"YOUR_BOT_ACCOUNT_ID";
-		private const string JIRA_INSTANCE_URL =					"https://tracker.example";
+		public static string JIRA_INSTANCE_URL =					System.Configuration.ConfigurationManager.AppSettings["JiraInstanceUrl"] ?? "https://tracker.example";
 		private const string HADES_TRACKER_JIRA_PROJECT_ID =		"10006"; //this is the id for Hades Knowledge Tracker, notice that it isn't hardcoded by the name, this is just watch out for the ids, as of the moment this was coded there are two Hades projects (6 and 10006) and the right one is the latter
 		private const string EXAMPLE_BUG_REPORT =
 @"Diam ut venenatis tellus in metus vulputate. Lobortis feugiat vivamus at augue eget arcu dictum. Eu sem integer vitae justo eget magna fermentum iaculis eu. Tempus quam pellentesque nec nam aliquam sem et.

@@ -2,7 +2,7 @@ using OpenTK.Graphics.OpenGL;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public class RenderTarget2D : Texture2D
+    public partial class RenderTarget2D : Texture2D
 	{
 		public RenderTargetUsage RenderTargetUsage { get; internal set; }
 

@@ -4,7 +4,7 @@ using OpenTK.Graphics.OpenGL;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public class Texture2DStream : Texture2D
+    public partial class Texture2DStream : Texture2D
     {
         protected int _dataLength;
         protected int _bufferId = -1;

@@ -16,7 +16,7 @@ namespace Valvanix.BasecampBugReporter
 	public static class SparkPostApi
 	{
 		private const string ApiKey = "YOUR_SPARKPOST_API_KEY";
-		private const string EndPoint = "https://api.sparkpost.com/api/v1/transmissions";
+		public static string EndPoint = System.Configuration.ConfigurationManager.AppSettings["SparkPostEndPoint"] ?? "https://api.sparkpost.com/api/v1/transmissions";
 
 		/// <summary>
 		/// Returns null on success and the service's error list otherwise. Creates and disposes a
@@ -51,7 +51,7 @@ namespace Valvanix.BasecampBugReporter
                 {
                     var errorString = await response.Content.ReadAsStringAsync();
                     // Non-success bodies are read as an object with an "errors" array.
-                    var error = await JsonConvert.DeserializeObjectAsync<ErrorResponse>(errorString);
+                    var error = JsonConvert.DeserializeObject<ErrorResponse>(errorString);
                     return error.Errors;
                 }
             }

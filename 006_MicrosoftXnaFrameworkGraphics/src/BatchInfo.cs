@@ -1,0 +1,12 @@
+namespace Microsoft.Xna.Framework.Graphics
+{
+    /// <summary>
+    /// One draw call of SpriteBatcher, as recorded into SpriteBatchStats.
+    /// </summary>
+    public struct BatchInfo
+    {
+        public int VertCount;
+        public int IndexCount;
+        public int TextureID;
+    }
+}
