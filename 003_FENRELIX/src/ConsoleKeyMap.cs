@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using FENRELIX;
+using KeyModifier = FENRELIX.Debug.KeyModifier;
 
 namespace FENRELIX
 {

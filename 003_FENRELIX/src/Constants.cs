@@ -20,6 +20,11 @@ namespace FENRELIX
 		public static readonly double SIN_ISO_D = Math.Sin (ISOMETRIC_ANGLE);
 		public static readonly double COS_ISO_D = Math.Cos (ISOMETRIC_ANGLE);
 
+		/// <summary>
+		/// Starting capacity of the text buffers of recorded string draws.
+		/// </summary>
+		public const int MaxStringSize = 1024;
+
 		public const float PI_F = (float)Math.PI;
 		public const float TWO_PI_F = 2.0f * Constants.PI_F;
 

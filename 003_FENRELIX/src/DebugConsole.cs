@@ -1,7 +1,5 @@
-using FENRELIX.Code.Functions;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Helpers.Text;
-using FENRELIX.Code.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,7 +17,7 @@ namespace FENRELIX
     /// Single-line text console with a caret, a 32-entry history and Tab completion over
     /// ConfigOptions properties and DebugFunctions methods.
     /// </summary>
-    public sealed class DebugConsole
+    public sealed partial class DebugConsole
     {
         /// <summary>
         /// This is a mutable struct held in a field. Its methods must be called on _input directly,
@@ -132,6 +130,7 @@ namespace FENRELIX
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static void OutputText(string text)
         {
+            DebugOverlay.AddText(text, DebugOverlay.Category.Console);
         }
 
         private void HandleKey(in Keys key, bool shift)

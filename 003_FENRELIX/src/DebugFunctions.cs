@@ -4,7 +4,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;

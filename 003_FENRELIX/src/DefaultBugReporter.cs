@@ -5,7 +5,7 @@ using FENRELIX;
 
 namespace FENRELIX
 {
-    public class DefaultBugReporter : IBugReporter
+    public partial class DefaultBugReporter : IBugReporter
     {
         public string LogPath;
         public string ReportRoot;

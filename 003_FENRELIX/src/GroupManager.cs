@@ -7,7 +7,7 @@ using FENRELIX.Code.Helpers;
 
 namespace FENRELIX
 {
-    public class GroupManager
+    public partial class GroupManager
     {
         public void Init([NotNull] List<MapThingGroup> groups,[NotNull] List<Imposter> imposters)
         {
@@ -285,7 +285,7 @@ namespace FENRELIX
             return null;
         }
 
-        void ComputeLookup()
+        public void ComputeLookup()
         {
             _lookup.Clear();
             for (int i = 0; i < Groups.Count; ++i)

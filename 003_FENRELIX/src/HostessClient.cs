@@ -116,7 +116,7 @@ namespace FENRELIX
 				{
 					HostessProtocol.MessageType messageType = 0;
 					int size = 0;
-					HostessProtocol.HP.DecodeHeader(ref messageType, ref size, message);
+					HostessProtocol.HP.DecodeHeader(out messageType, out size, message);
 					switch (messageType)
 					{
 						case HostessProtocol.MessageType.SERVER_ANNOUNCE:
@@ -560,7 +560,7 @@ namespace FENRELIX
 						}
 						HostessProtocol.MessageType messageType = 0;
 						int size = 0;
-						HostessProtocol.HP.DecodeHeader(ref messageType, ref size, rcvBuffer);
+						HostessProtocol.HP.DecodeHeader(out messageType, out size, rcvBuffer);
 						while (numbytes < size)
 						{
 							int thisRead = clientStream.Read(rcvBuffer, numbytes, size - numbytes);

@@ -8,7 +8,7 @@ using FENRELIX.Code;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;

@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Platform;
-using FENRELIX.Code.Physics;
-using FENRELIX.Code.Graphics;
 using GrapeFruit.Tools.Tools;
 
 namespace FENRELIX

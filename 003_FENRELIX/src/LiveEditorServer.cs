@@ -7,7 +7,6 @@ using System.IO;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Text;
-using FENRELIX.Code.Rendering;
 using System.Linq;
 using System.Collections.Generic;
 using FENRELIX.Code.DataStructures;

@@ -1,4 +1,3 @@
-using FENRELIX.Code.Components;
 using FENRELIX.Code.Helpers;
 using Microsoft.Xna.Framework;
 

@@ -1,4 +1,3 @@
-using FENRELIX.Code.Components;
 using FENRELIX.Code.Helpers;
 
 namespace FENRELIX

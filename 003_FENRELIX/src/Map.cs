@@ -7,16 +7,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using FENRELIX.Code.Helpers;
-using FENRELIX.Data.GameData.Graphics;
 
-using Data;
-using FENRELIX.Code.Model.Event;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Data.GameData.Animation;
-using FENRELIX.Code.Things.VisualFXData;
-using FENRELIX.Code.Managers;
-using FENRELIX.Code.Procedures.Data;
 
 
 namespace FENRELIX
@@ -25,7 +18,7 @@ namespace FENRELIX
     /// The current map: size, origin, background and ambient light, plus load and start steps that
     /// set up the managers that depend on map size.
     /// </summary>
-    public class Map
+    public partial class Map
     {
         /// <summary>
         /// The intro and hub constants hold the same name, so isIntro and isHub agree for every map

@@ -3,11 +3,9 @@ using System.Runtime;
 
 using Microsoft.Xna.Framework;
 
-using FENRELIX.Cinematics;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Things;
-using FENRELIX.ContentLoad;
 
 namespace FENRELIX
 {

@@ -9,7 +9,7 @@ namespace FENRELIX
     /// Pooled event that calls an update action every tick until its condition returns true or,
     /// when no condition is set, until its end time passes.
     /// </summary>
-    public class PersistentGameEvent : GameEvent
+    public partial class PersistentGameEvent : GameEvent
     {
         private static Pool<PersistentGameEvent> s_pool;
 

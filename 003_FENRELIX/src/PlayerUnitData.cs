@@ -1,4 +1,3 @@
-using FENRELIX.MonoGameExtenstions;
 
 namespace FENRELIX
 {

@@ -25,7 +25,7 @@ namespace FENRELIX
     /// ProgressManager holds the flags and counters that describe a game's
     /// progress, and saves and loads that state.
     /// </summary>
-    public static class ProgressManager
+    public static partial class ProgressManager
     {
         // must be kept in sync with other code
         public static readonly string NEW_GAME_PLUS = "NEW_GAME_PLUS";
@@ -93,7 +93,11 @@ namespace FENRELIX
 
             ITEMS_VIEWED,
 
-            SCREENS_VIEWED
+            SCREENS_VIEWED,
+
+            // cards and limiters (deck, hand, store and limiter screens)
+            ACTIVES_USED, UPGRADES_USED, PASSIVES_USED, COMBOS_USED, CARDS_VIEWED, UPGRADES_VIEWED, STORE_ITEMS_VIEWED,
+            LIMITERS_UNLOCKED, LIMITERS_USED, LIMITERS_VIEWED, UPGRADES_PURCHASABLE, META_UPGRADES_PURCHASABLE, META_UPGRADES_UNLOCKED
         }
 
         /// <summary>
@@ -158,7 +162,10 @@ namespace FENRELIX
             UPGRADE_RANKS,
             MAP_LOADS,
             MAP_STARTS,
-            UNIT_DEATHS
+            UNIT_DEATHS,
+            // cards and limiters
+            ACTIVES_USED, UPGRADES_USED, PASSIVES_USED, COMBOS_USED, CARD_USAGE_VIEWED, LIMITER_USAGE_VIEWED,
+            UPGRADES_PURCHASABLE, META_UPGRADES_PURCHASABLE
         }
 
         public struct Counter

@@ -1,21 +1,12 @@
 using System;
 using FENRELIX.Code.Things;
 using System.Collections.Generic;
-using FENRELIX.Code.AssetManagement;
 using Microsoft.Xna.Framework;
 using System.Collections;
 using FENRELIX.Code.Things.Units;
 using NLua;
 using System.Linq;
-using FENRELIX.Code.Logic;
-using FENRELIX.Code.Things.Particles;
-using FENRELIX.Code.Lua;
-using FENRELIX.Code.Math;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Buffs;
-using FENRELIX.Code.Scheduling;
-using FENRELIX.Code.Things.Units.AI.Target;
-using FENRELIX.States.AIEditor.ScriptActions;
 using System.Text;
 
 namespace FENRELIX

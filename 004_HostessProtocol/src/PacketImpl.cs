@@ -42,7 +42,24 @@ namespace HostessProtocol
 		ServerReject = 19,
 		
 		LuaCommand = 20,
-		DebugLog = 127
+		DebugLog = 127,
+
+		// The names HostessClient uses: the same messages, plus server notices with no packet body.
+		SERVER_ANNOUNCE = ServerAnnounce,
+		SERVER_QUERY = 21,
+		SERVER_NO_SERVER = 22,
+		SERVER_IS_GRACEFULLY_CLOSING = 23,
+		DEBUG = DebugLog,
+		KEEP_ALIVE = KeepAlive,
+		FILE_RESPONSE_BEGIN = FileResponseBegin,
+		FILE_RESPONSE_CACHED_BEGIN = FileResponseCachedBegin,
+		FILE_RESPONSE_DATA = FileResponseData,
+		FILE_RESPONSE_END = FileResponseEnd,
+		FILE_RESPONSE_FAILURE = FileResponseFailure,
+		DIRECTORY_GET_FILES_RESPONSE = DirectoryGetFilesResponse,
+		CHEAT_KEY = CheatKey,
+		FILE_EXISTS_RESPONSE = FileExistsResponse,
+		LUA_COMMAND = LuaCommand
 	}
 	
 	public enum ErrorType
@@ -52,6 +69,11 @@ namespace HostessProtocol
 		FileOpenFailed,
 		FileMasked,
 		DirectoryDoesNotExist,
-		FileRequestMatchesCache
+		FileRequestMatchesCache,
+
+		// The names HostessClient uses; a missing file or folder has its own code.
+		ERROR_NO_ERROR = Success,
+		ERROR_NOT_CHANGED = FileRequestMatchesCache,
+		ERROR_FILE_DOES_NOT_EXIST = 6
 	}
 }

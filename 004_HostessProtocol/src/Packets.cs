@@ -6,7 +6,7 @@ using System.Net.Sockets;
 
 namespace HostessProtocol
 {
-	public static class HP
+	public static partial class HP
 	{
 		public static string CleanPath(string path)
 		{

@@ -8,7 +8,7 @@ namespace FENRELIX.Code.Combat
     /// Pooled gun weapon that fires one or more projectiles per shot, fanned and spaced alternately
     /// to each side of the aim angle.
     /// </summary>
-    public class GunWeapon : Weapon
+    public partial class GunWeapon : Weapon
     {
         private int m_damageAcceleration;
         private static Pool<GunWeapon> s_pool;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FENRELIX.Code.UtilityClasses;
 
 using FENRELIX.Code.Platform;
 namespace FENRELIX.Code.DataStructures

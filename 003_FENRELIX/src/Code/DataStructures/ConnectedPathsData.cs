@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Rooms;
 using FENRELIX.Code.Players;
 
 namespace FENRELIX.Code.DataStructures

@@ -4,10 +4,8 @@ using System.Xml;
 using System.ComponentModel;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Audio;
 
 using FENRELIX;
 using FENRELIX.Code.Helpers.Serialization;

@@ -5,6 +5,8 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 
 using FENRELIX;
+using FENRELIX.Code.Helpers;
+using FENRELIX.Code.Helpers;
 
 namespace FENRELIX.Code.DataStructures
 {
@@ -117,6 +119,30 @@ namespace FENRELIX.Code.DataStructures
                 thing.GetResources(mapThingResources, visited);
             }
         }
+
+        /// <summary>
+        /// The group's id; ids compare by name.
+        /// </summary>
+        [JsonIgnore]
+        public MapThingGroupId Id { get { return new MapThingGroupId(-1, Name); } }
+
+        // Counts the live editor fills in when it summarises the groups.
+        /// <summary>
+        /// How the group's things blend when drawn (a BlendMode value).
+        /// </summary>
+        public int BlendMode { get; set; }
+
+        [JsonIgnore] public int NumThings;
+        [JsonIgnore] public int NumThingsSelectable;
+        [JsonIgnore] public int NumThingsVisible;
+        [JsonIgnore] public int NumThingsFrozen;
+        [JsonIgnore] public int NumSelectedAsLogic;
+        [JsonIgnore] public int NumSelectedAsDraw;
+
+        public void add(MapThing thing) { Add(thing); }
+        public void remove(MapThing thing) { Remove(thing); }
+        public List<MapThing> getThings() { return GetThings(); }
+        public string getName() { return Name; }
 
         public override string ToString()
         {

@@ -6,6 +6,7 @@ namespace FENRELIX.Code.DataStructures
     public enum OnFailBehavior
     {
         GOTO_NEAREST_TO_GOAL,
-        GOTO_LAST_NODE_FILLED
+        GOTO_LAST_NODE_FILLED,
+        RETREATING
     }
 }

@@ -7,6 +7,9 @@ namespace FENRELIX.Code.DataStructures
     {
         EXTENT,
         SPRITE,
-        NONE
+        NONE,
+        USE_SCALE,
+        MATCH_OWNER,
+        WIDTH_OF_AREA
     }
 }

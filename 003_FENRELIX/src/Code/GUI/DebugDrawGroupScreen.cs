@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Managers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code.DataStructures;

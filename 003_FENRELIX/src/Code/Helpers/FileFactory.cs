@@ -5,7 +5,6 @@ using System.Windows;
 using System.IO;
 using System.IO.Compression;
 using System.Xml;
-using Hostess;
 using FENRELIX.IO.Csv;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -281,6 +280,7 @@ namespace FENRELIX.Code.Helpers
 
 		private static void connectToHostess()
 		{
+			HostessClient.init( hostessServerIP, int.Parse( hostessServerPort ) );
 		}
 
 		/// <summary>

@@ -3,22 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.Internals;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.World;
 using FENRELIX.Rendering;
-using FENRELIX.Image;
-using EasyStorage;
 using NLua;
 using FENRELIX.Code.GUI;
-using FENRELIX.Code.Steam;
 using FENRELIX.Code.Network;
 
 namespace FENRELIX.Code.Players {

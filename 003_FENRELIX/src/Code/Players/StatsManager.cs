@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using HellspikeEntities;
 using Microsoft.Xna.Framework;
-using FENRELIX.Code.Saving;
 
 
 namespace FENRELIX.Code.Players

@@ -8,6 +8,7 @@ using FENRELIX.Code.Things;
 using FENRELIX.Rendering;
 using Microsoft.Xna.Framework;
 using Valvanix.DataDef;
+using AnimationDataDef = Valvanix.DataDef.AnimationDataDef;
 
 namespace FENRELIX.Code.Systems
 {

@@ -1,4 +1,3 @@
-using FENRELIX.Data;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Rendering;
 using Microsoft.Xna.Framework;
@@ -102,7 +101,7 @@ namespace FENRELIX.Code.Things
             TextureHandle texture = GetTexture();
             DrawManager.getOrResetDrawable(ref Drawable);
             Drawable.Texture = texture;
-            Drawable.Location = m_prevDrawLocation;
+            Drawable.Location = m_prevDrawLocation.XY;
             Drawable.Origin = Origin;
             Drawable.ScaleVector = Vector2.Multiply(scaleVector, scale);
             Drawable.PostRotateScaleVector = new Vector2(Data.PostRotateScaleX, Data.PostRotateScaleY);

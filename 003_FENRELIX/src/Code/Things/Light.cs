@@ -1,4 +1,5 @@
 using Valvanix.DataDef;
+using AnimationDataDef = Valvanix.DataDef.AnimationDataDef;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Code.DataStructures;

@@ -14,5 +14,7 @@ namespace FENRELIX.Code.Things
         None,
         Light,
         LightAndShadow,
+        Point = Light,
+        DirectionalShadow = LightAndShadow,
     }
 }

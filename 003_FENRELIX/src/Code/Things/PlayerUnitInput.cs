@@ -7,7 +7,7 @@ using FENRELIX.Code.Things.Units.AI;
 
 namespace FENRELIX.Code.Things
 {
-    public class PlayerUnitInput
+    public partial class PlayerUnitInput
     {
         private Vector2 _playerUnitMoveTarget = Vector2.Zero;
         private PlayerPathfinding _playerPathfinding;
@@ -79,7 +79,7 @@ namespace FENRELIX.Code.Things
             }
         }
 
-        public void HandleNoInput()
+        public virtual void HandleNoInput()
         {
             AutoUseOption = null;
             LastMouseoverTarget = null;

@@ -11,7 +11,7 @@ namespace FENRELIX.Code.Things
     /// Owns every live projectile, taking them from per-type pools and returning them when they
     /// die.
     /// </summary>
-    public class ProjectileManager : ThingManager
+    public partial class ProjectileManager : ThingManager
     {
         private const int StraightPoolSize = 128;
         private const int SmallPoolSize = 16;

@@ -11,7 +11,7 @@ namespace FENRELIX.Code.GUI.Input
     /// Keeps this frame's and last frame's keyboard state so key presses and releases can be found
     /// as edges.
     /// </summary>
-    public class KeyboardHandler
+    public partial class KeyboardHandler
     {
         #region Constants and Fields
 

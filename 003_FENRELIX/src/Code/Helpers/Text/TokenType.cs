@@ -32,6 +32,7 @@ namespace FENRELIX.Code.Helpers.Text
         QuestionMark,
         Apostrophe,
         Integer,
+        FloatingPoint,
         Whitespace,
         Word,
         EndOfStream

@@ -13,7 +13,7 @@ namespace FENRELIX.Code.Things.Units {
     /// fixed slot tables: the equipped weapon per slot and the default weapon per slot. Both tables
     /// are indexed by the integer value of Weapon.SlotType.
     /// </summary>
-    public class WeaponArsenal: IDisposable {
+    public partial class WeaponArsenal: IDisposable {
         static public Weapon CreateWeapons(string name, Unit owner) {
             Weapon weapon = Weapon.Create(name, owner);
 

@@ -8,6 +8,8 @@ namespace Valvanix.DataDef.AnimationDataDef
         Isometric,
         FromParent,
         Id,
-        Secondary
+        Secondary,
+        PerspectiveY,
+        Sorted = Isometric
     }
 }

@@ -11,7 +11,9 @@ namespace Microsoft.Xna.Framework
         /// None and Max take the implicit values 4 and 5, after the four real indices 0 to 3.
         /// </summary>
         None,
-        Max
+        Max,
+        // Any controller (value 6): a player not bound to one pad.
+        Any
     }
 
 }

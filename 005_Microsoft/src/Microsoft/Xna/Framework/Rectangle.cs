@@ -99,6 +99,11 @@ namespace Microsoft.Xna.Framework
             return new Rectangle(left, top, right - left, bottom - top);
         }
 
+        public static void Union(ref Rectangle value1, ref Rectangle value2, out Rectangle result)
+        {
+            result = Union(value1, value2);
+        }
+
         /// <summary>
         /// Grows each side outward: horizontalAmount on the left and on the right, verticalAmount
         /// on the top and on the bottom. Negative amounts shrink.

@@ -48,6 +48,14 @@ namespace Microsoft.Xna.Framework
         }
 
         /// <summary>
+        /// Each component rounded to the nearest integer (halves to even, as Math.Round does).
+        /// </summary>
+        public Point ToPointRounded()
+        {
+            return new Point((int)Math.Round(X), (int)Math.Round(Y));
+        }
+
+        /// <summary>
         /// Scales this vector in place to length 1. A zero vector becomes NaN, NaN.
         /// </summary>
         public void Normalize()

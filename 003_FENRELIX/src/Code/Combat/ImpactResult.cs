@@ -1,0 +1,11 @@
+namespace FENRELIX.Code.Combat
+{
+    /// <summary>
+    /// What a projectile's hit test decided: keep flying or stop here.
+    /// </summary>
+    public enum ImpactResult
+    {
+        CONTINUE,
+        STOP,
+    }
+}

@@ -1,0 +1,10 @@
+namespace FENRELIX
+{
+    /// <summary>
+    /// Draw-order key of a render component: lower values draw first, underneath.
+    /// </summary>
+    public struct SortScore
+    {
+        public ulong Value;
+    }
+}

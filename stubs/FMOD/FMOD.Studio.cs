@@ -1,0 +1,202 @@
+// Stand-in for the FMOD Studio C# wrapper (namespace FMOD.Studio): the System, Bank, EventDescription,
+// EventInstance and Bus calls AudioManager makes. There is no sound device: banks load when their
+// file exists, events can be created for any path, and every call returns RESULT.OK and plays
+// nothing. A started event lasts no time: it reports PLAYING until the next System.update().
+using System;
+using System.IO;
+
+namespace FMOD.Studio
+{
+    [Flags]
+    public enum INITFLAGS : uint
+    {
+        NORMAL = 0x00000000,
+        LIVEUPDATE = 0x00000001,
+    }
+
+    [Flags]
+    public enum LOAD_BANK_FLAGS : uint
+    {
+        NORMAL = 0x00000000,
+        NONBLOCKING = 0x00000001,
+    }
+
+    public enum LOADING_STATE : int
+    {
+        UNLOADING,
+        UNLOADED,
+        LOADING,
+        LOADED,
+        ERROR,
+    }
+
+    public enum STOP_MODE : int
+    {
+        ALLOWFADEOUT,
+        IMMEDIATE,
+    }
+
+    public enum PLAYBACK_STATE : int
+    {
+        PLAYING,
+        SUSTAINING,
+        STOPPED,
+        STARTING,
+        STOPPING,
+    }
+
+    public class System
+    {
+        internal static int UpdateCount;
+
+        public static RESULT create(out System studioSystem)
+        {
+            studioSystem = new System();
+            return RESULT.OK;
+        }
+
+        public RESULT initialize(int maxchannels, INITFLAGS studioflags, FMOD.INITFLAGS flags, IntPtr extradriverdata)
+        {
+            return RESULT.OK;
+        }
+
+        public RESULT loadBankFile(string filename, LOAD_BANK_FLAGS flags, out Bank bank)
+        {
+            bank = null;
+            if (!File.Exists(filename))
+                return RESULT.ERR_FILE_NOTFOUND;
+            bank = new Bank(filename);
+            return RESULT.OK;
+        }
+
+        public RESULT getEvent(string path, out EventDescription description)
+        {
+            description = string.IsNullOrEmpty(path) ? null : new EventDescription(path);
+            return description == null ? RESULT.ERR_EVENT_NOTFOUND : RESULT.OK;
+        }
+
+        public RESULT getBus(string path, out Bus bus)
+        {
+            bus = new Bus();
+            return RESULT.OK;
+        }
+
+        public RESULT setListenerAttributes(int listener, ATTRIBUTES_3D attributes)
+        {
+            return RESULT.OK;
+        }
+
+        public RESULT update()
+        {
+            UpdateCount++;
+            return RESULT.OK;
+        }
+
+        public RESULT release()
+        {
+            return RESULT.OK;
+        }
+    }
+
+    public class Bank
+    {
+        public string Path { get; private set; }
+
+        internal Bank(string path)
+        {
+            Path = path;
+        }
+
+        public RESULT getLoadingState(out LOADING_STATE state)
+        {
+            state = LOADING_STATE.LOADED;
+            return RESULT.OK;
+        }
+
+        public RESULT unload()
+        {
+            return RESULT.OK;
+        }
+    }
+
+    public class EventDescription
+    {
+        private readonly string _path;
+
+        internal EventDescription(string path)
+        {
+            _path = path;
+        }
+
+        public RESULT getPath(out string path)
+        {
+            path = _path;
+            return RESULT.OK;
+        }
+
+        public RESULT createInstance(out EventInstance instance)
+        {
+            instance = new EventInstance();
+            return RESULT.OK;
+        }
+    }
+
+    public class EventInstance
+    {
+        private PLAYBACK_STATE _state = PLAYBACK_STATE.STOPPED;
+        private int _startedAt = -1;
+
+        public RESULT start()
+        {
+            _state = PLAYBACK_STATE.PLAYING;
+            _startedAt = System.UpdateCount;
+            return RESULT.OK;
+        }
+
+        public RESULT stop(STOP_MODE mode)
+        {
+            _state = PLAYBACK_STATE.STOPPED;
+            return RESULT.OK;
+        }
+
+        public RESULT release()
+        {
+            _state = PLAYBACK_STATE.STOPPED;
+            return RESULT.OK;
+        }
+
+        public RESULT getPlaybackState(out PLAYBACK_STATE state)
+        {
+            state = _state == PLAYBACK_STATE.PLAYING && _startedAt == System.UpdateCount ? PLAYBACK_STATE.PLAYING : PLAYBACK_STATE.STOPPED;
+            return RESULT.OK;
+        }
+
+        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
+        {
+            return RESULT.OK;
+        }
+
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
+        {
+            return RESULT.OK;
+        }
+    }
+
+    public class Bus
+    {
+        public RESULT setVolume(float volume)
+        {
+            return RESULT.OK;
+        }
+
+        public RESULT setPaused(bool paused)
+        {
+            return RESULT.OK;
+        }
+
+        public RESULT stopAllEvents(STOP_MODE mode)
+        {
+            return RESULT.OK;
+        }
+    }
+}
