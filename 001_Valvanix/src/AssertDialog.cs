@@ -93,7 +93,7 @@ namespace Valvanix
 			buttonIgnore.Select();
 
 			BringToFront();
-			SetForegroundWindow(this.Handle);
+			try { SetForegroundWindow(this.Handle); } catch { }
 		}
 
 		private void PopulateMessageBox()

@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using FENRELIX.Code.DataStructures;
 using System.IO;
 using System.Text;
+using Valvanix.ToolsUI;
 
 namespace Editor
 {

@@ -3,9 +3,6 @@ using System.Linq;
 using FENRELIX;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.CollisionMasks;
-using FENRELIX.Code.Things.Flotsam;
-using FENRELIX.Code.Things.Properties;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.DataStructures;
 
@@ -1057,7 +1054,7 @@ namespace Editor
 			// so they do not fire during a drag or inside text fields.
 			if (!m_mouseDown && SelectionManager.getSelectedThings().Count > 0 && renderView.Focused)
 			{
-				FENRELIX.Code.Helpers.Clipboard.copy();
+				Clipboard.copy();
 			}
 		}
 
@@ -1068,7 +1065,7 @@ namespace Editor
 				// ChangingSelection is set around the paste so selection handlers can tell that
 				// the change came from the paste.
 				ChangingSelection = true;
-				FENRELIX.Code.Helpers.Clipboard.paste(getMouseMapLocation(), m_currentMap);
+				Clipboard.paste(getMouseMapLocation(), m_currentMap);
 				ChangingSelection = false;
 			}
 			InvalidateRenderView();

@@ -9,8 +9,9 @@ using Microsoft.Build.Evaluation;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Editor.Properties;
-using FENRELIX.Code.Utils;
 using System.ComponentModel;
+using Valvanix.ToolsUI;
+using EditorMVC;
 
 namespace Editor
 {
@@ -83,7 +84,7 @@ namespace Editor
                     {
                         Vector2 offsetSize = Vector2.Zero;
                         Vector2 drawOffset = Vector2.Zero;
-                        TextureHandle texture = AssetManager.GetThingTexture(m_thingToBuildType, m_thingToBuildName, out offsetSize, out drawOffset);
+                        TextureHandle texture = AssetManager.GetThingTexture(m_thingToBuildType, m_thingToBuildName, ref offsetSize, ref drawOffset);
 
                         Vector2 rectCenter = (mouseMapLocation + offsetSize);
                         Rectangle rect = Functions.getRectangle(rectCenter, texture);
@@ -293,7 +294,7 @@ namespace Editor
                     Vector2 offsetSize = Vector2.Zero;
                     Vector2 drawOffset = Vector2.Zero;
 
-                    TextureHandle texture = AssetManager.GetThingTexture(m_thingToBuildType, m_thingToBuildName, out offsetSize, out drawOffset);
+                    TextureHandle texture = AssetManager.GetThingTexture(m_thingToBuildType, m_thingToBuildName, ref offsetSize, ref drawOffset);
 
                     // The cursor position is shifted by the texture's offset size before snapping,
                     // the same as in the hose placement in timer_Tick, so the preview lands where

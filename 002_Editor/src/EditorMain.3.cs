@@ -7,30 +7,19 @@ using System.Drawing.Design;
 
 using System.Windows.Forms;
 using FENRELIX;
-using FENRELIX.Code.GameData;
 using FENRELIX.Code.DataStructures;
-using Game = FENRELIX.Game;
 using FENRELIX.Code.Things;
 using Editor.Properties;
-using FENRELIX.Code.SimpleShapes;
 using System.Drawing;
-using FENRELIX.Scene;
-using EdGe;
 using System.Runtime.InteropServices;
-using FENRELIX.Code.Tools.Text;
-using FENRELIX.Code.Tools.Text.ScriptEditors;
-using FENRELIX.Code.Things.Managers;
-using FENRELIX.Code.Physics;
 using ScintillaNET;
-using EdGe.Forms.CutscenesEditor;
 
 
 using Point = Microsoft.Xna.Framework.Point;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using MGVector2 = Microsoft.Xna.Framework.Vector2;
+using Valvanix.ToolsUI;
 
-using FENRELIX.Code.Tools.Text.ScriptEditors.Intellisense;
-using EdGe.Forms;
 
 
 namespace Editor
@@ -321,29 +310,15 @@ namespace Editor
             return isKeyDownWithFocus(Key.Space);
         }
 
-        [DllImport("user32.dll")]
-        static extern IntPtr GetForegroundWindow();
-
-        [DllImport("user32.dll", SetLastError = true)]
-        static extern uint GetWindowThreadProcessId(IntPtr hWnd, out Int32 ProcessId);
-
         /// <summary>
         /// True only when the foreground window belongs to this process, so key polling ignores
         /// keys pressed in other applications.
         /// </summary>
         public static bool ApplicationIsActivated()
         {
-            var activatedHandle = GetForegroundWindow();
-            if (activatedHandle == IntPtr.Zero)
-            {
-                return false;       // No window is currently activated
-            }
-
-            var procId = Process.GetCurrentProcess().Id;
-            Int32 activeProcId;
-            GetWindowThreadProcessId(activatedHandle, out activeProcId);
-
-            return activeProcId == procId;
+            // Form.ActiveForm is null while another application has focus; the user32 calls
+            // that asked this before do not exist under Mono.
+            return System.Windows.Forms.Form.ActiveForm != null;
         }
 
         private void scaleNumBox_ValueChanged(object sender, EventArgs e)

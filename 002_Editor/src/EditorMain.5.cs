@@ -2,17 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using FENRELIX.Dialog;
-using FENRELIX.Asset;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.GUI;
-using FENRELIX.Tiling;
-using FENRELIX.WorldQuery;
 
 using FENRELIX;
 using OpenTK.Graphics.OpenGL;
 using FENRELIX.Code;
-using FENRELIX.GameData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -25,17 +19,14 @@ using System.Windows;
 using System.Windows.Forms;
 #endif
 using System.Linq;
-using FENRELIX.Themes;
 using System.Runtime.InteropServices;
 using System.Drawing.Drawing2D;
-using FENRELIX.Code.IO;
-using FENRELIX.DebugOverlay.Commands;
-using FENRELIX.DebugOverlay;
+using Valvanix.ToolsUI;
 
 
 namespace Editor
 {
-    public class EditorMain : EditorForm
+    public partial class EditorMain : EditorForm
     {
         public static string m_thingToBuildName = null;
         public static Type m_thingToBuildType = Type.UNKNOWN;

@@ -2,6 +2,7 @@ using EditorMVC;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Valvanix.ToolsUI;
 namespace Editor {
     public partial class EditorMain : EditorForm {
         private void lockSelectionToggle_Click(object sender, EventArgs e) {

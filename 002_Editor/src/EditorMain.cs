@@ -7,23 +7,19 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Point = Microsoft.Xna.Framework.Point;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 using FENRELIX;
 using System.IO;
-using XNAControl;
 using FENRELIX.Code.Things;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI;
-using FENRELIX.Code.Scripting;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Items;
-using FENRELIX.Code.Statuses;
 using System.ComponentModel;
+using Valvanix.ToolsUI;
 
 
 namespace Editor

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using FENRELIX;
-using FENRELIX.GameData;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.DataStructures;
 
@@ -18,6 +17,7 @@ using Newtonsoft.Json.Linq;
 
 using Debug = FENRELIX.Debug;
 using Type = FENRELIX.GameData.Type;
+using Valvanix.ToolsUI;
 
 namespace Editor
 {
@@ -2125,7 +2125,7 @@ namespace Editor
             return WorldData.getMapThing(id);
         }
 
-        public static bool isNearThing(Vector2 location, float distance, Type type, string name)
+        public static bool isNearThing(Vector2 location, float distance, Type type, string name = null)
         {
             return getNearbyThing(location, distance, type, name, null) != null;
         }

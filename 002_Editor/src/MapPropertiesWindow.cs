@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using FENRELIX.MonoGame.Rendering;
-using FENRELIX.Maps;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
 using Microsoft.Xna.Framework;
-using FENRELIX.Project;
 using Microsoft.Xna.Framework.Graphics;
 using Point = Microsoft.Xna.Framework.Point;
+using Valvanix.ToolsUI;
 
 namespace Editor
 {

@@ -17,6 +17,7 @@ using ScintillaNET;
 using Editor.Properties;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
+using Valvanix.ToolsUI;
 
 namespace Editor {
     public class ScriptEditor : EditorForm {

@@ -1,7 +1,6 @@
 using Editor;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.States;
 using FENRELIX.Code.Things;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -290,7 +289,7 @@ namespace Editor
 
                 Color color = Functions.getColor(Color.Yellow, .5f);
                 var area = mapThing.getWorldArea().ToRectangleF();
-                area = worldToScreenArea(area);
+                area = Functions.worldToScreenArea(area);
                 DrawManager.DrawRectangle(spriteBatch, area, color);
             }
         }
@@ -426,7 +425,7 @@ namespace Editor
             scale *= Camera.Zoom;
 
             Drawable drawable = new Drawable();
-            DrawManager.getDrawable(ref drawable);
+            DrawManager.getDrawable(out drawable);
 
             drawable.Texture = mapThing.Texture;
             drawable.Origin = mapThing.Origin;

@@ -121,7 +121,7 @@ namespace Editor
             // Double-click both plays the cue and copies its name, using SetText without the
             // retries the copy button uses.
             string cueName = playNode(node);
-            Clipboard.SetText(cueName);
+            System.Windows.Forms.Clipboard.SetText(cueName);
         }
 
         private void playButton_Click(object sender, EventArgs e)
@@ -147,7 +147,7 @@ namespace Editor
                 {
                     // Retries 10 times, 100 ms apart. If the clipboard stays unavailable, the
                     // ExternalException is swallowed and nothing is copied.
-                    Clipboard.SetDataObject(cueName, /* retry */ true, /* ntimes */ 10, 100);
+                    System.Windows.Forms.Clipboard.SetDataObject(cueName, /* retry */ true, /* ntimes */ 10, 100);
                 }
                 catch (System.Runtime.InteropServices.ExternalException)
                 {

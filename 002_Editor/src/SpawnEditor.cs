@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using FENRELIX.Code.IO;
 using System.IO;
 using FENRELIX.Code.Helpers.Serialization;
 using FENRELIX;

@@ -6,6 +6,7 @@ using FENRELIX;
 using FENRELIX.Code;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Things;
+using Valvanix.ToolsUI;
 
 namespace Editor {
     public partial class TerrainEditor : EditorForm {

@@ -1,7 +1,5 @@
 using System.Diagnostics;
 using FENRELIX;
-using FENRELIX.Cont;
-using FENRELIX.Data;
 using Microsoft.Xna.Framework;
 
 namespace FENRELIX

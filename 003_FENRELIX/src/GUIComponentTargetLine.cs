@@ -80,10 +80,10 @@ namespace FENRELIX
 					
 					boundbox = Functions.center(boundbox, drawLocation);
 					collisionArea.setLocation(drawLocation);
-					using (GridManager.CollisionParameters collisionParams = GridManager.CollisionParameters.create())
+					using (CollisionParameters collisionParams = CollisionParameters.create())
 					{
-						collisionParams.UnitCheck = GridManager.CheckType.POLYGON;
-						collisionParams.ObstacleCheck = GridManager.CheckType.POLYGON;
+						collisionParams.UnitCheck = CollisionCheckType.Polygon;
+						collisionParams.ObstacleCheck = CollisionCheckType.Polygon;
 						collisionParams.BoundBox = boundbox;
 						collisionParams.Polygon = collisionArea.getPolygon();
 						collisionParams.CheckObstacles = true;
@@ -94,10 +94,10 @@ namespace FENRELIX
 						collisionParams.FriendTest = unit;
 						collisionParams.IgnoreFriendly = true;
 
-						using (GridManager.CollisionResult result = GridManager.detectCollisions(collisionParams))
+						using (CollisionResult result = GridManager.DetectCollisions(collisionParams))
 						{
-							Unit firstUnit = result.FirstUnit();
-							Obstacle firstObstacle = result.FirstObstacle();
+							Unit firstUnit = result.UnitCollisions.Count > 0 ? result.UnitCollisions[0] : null;
+							Obstacle firstObstacle = result.ObstacleCollisions.Count > 0 ? result.ObstacleCollisions[0] : null;
 
 							// Modify the color if we detected an obstacle...
 							if (firstObstacle != null || firstUnit != null)
@@ -122,7 +122,7 @@ namespace FENRELIX
 							fx.ColorMultiplier = color;
 							fx.setZLocation(m_zLocation);
 
-							MapHandle map = World.getMap();
+							Map map = World.getMap();
 							map.addVisualFx(fx);
 
 							// Test if outside camera...

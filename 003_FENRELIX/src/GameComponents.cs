@@ -1,7 +1,6 @@
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Things;
 using Microsoft.Xna.Framework;
-using Valvanix.ContentLoad;
 
 namespace FENRELIX
 {

@@ -1,6 +1,5 @@
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Helpers.Serialization;
-using Valvanix.EngineWrapper;
 
 namespace FENRELIX
 {

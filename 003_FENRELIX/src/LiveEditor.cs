@@ -628,7 +628,7 @@ namespace FENRELIX
                 // Things at exactly the world origin are left out of the framing bounds.
                 if (thing.isVisible() && thing.IsPhysicallyVisible() && !thing.UseScreenLocation && thing.Location != Vector2.Zero
                     && thing.MapThing != null && thing.MapThing.AttachToID <= 0 && thing.MapThing.Collision
-                    && thing.MapThing.ParallaxAmount == 1f && thing.getFirstGroupName().Name == "Standing")
+                    && thing.MapThing.ParallaxAmount == 1f && thing.getFirstGroupName() == "Standing")
                 {
                     Rectangle thingBounds = thing.Anim.GetDrawBounds(thing.Location, 0f, 1f);
                     if (thingBounds.Left < minX)
@@ -2032,7 +2032,7 @@ namespace FENRELIX
             OnMapThingChangesStarted(SelectedThings);
             foreach (Thing selectedThing in SelectedThings)
             {
-                float newAmbient = MaterialManager.FromName(materialName);
+                float newAmbient = MaterialManager.FromName(materialName).Ambient;
                 foreach (Thing thing in SelectedThings)
                 {
                     thing.MapThing.Ambient = newAmbient;
@@ -2470,7 +2470,7 @@ namespace FENRELIX
             thing.MapThing.RemoveFromGroup(thing.DrawGroup);
             thing.MapThing.AddToGroup(newGroupId, true);
             SyncThingToMapThing(thing);
-            RecordLastValueChanged(thing, "Group", thing.getFirstGroupName().Name);
+            RecordLastValueChanged(thing, "Group", thing.getFirstGroupName());
         }
 
         static private void SelectionGroupDown()
@@ -3310,7 +3310,7 @@ namespace FENRELIX
                     oldToNewId[newId] = replacedThing.Id;
 
                     MapThing newMapThing = new MapThing(replacedThing.MapThing, newId);
-                    newMapThing.DataType = thingType;
+                    newMapThing.DataType = GameData.ToThingType(thingType);
                     newMapThing.Name = thingName;
 
                     MapThingGroup group = World.GroupManager.Get(newMapThing.GetFirstGroupName());
@@ -3468,7 +3468,7 @@ namespace FENRELIX
                 PlatformService.CopyToClipboard(copyStr);
 
                 LiveEditorServer.LastSingleCopyName = single.MapThing.Name;
-                LiveEditorServer.LastSingleCopyType = single.MapThing.DataType;
+                LiveEditorServer.LastSingleCopyType = GameData.ToDataType(single.MapThing.DataType);
                 LiveEditorServer.LastSingleCopyGroup = single.MapThing.GetFirstGroupName().Name;
                 LiveEditorServer.PreferAssetSwatchSelection = false;
             }

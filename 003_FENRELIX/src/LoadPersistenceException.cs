@@ -1,11 +1,7 @@
 using System;
-using FENRELIX.Code.AssetManagement;
-using FENRELIX.Code.ExpressionSystem;
-using FENRELIX.Code.Scheduling;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Things.Units;
 using FENRELIX.Code.Things.Units.AI;
-using FENRELIX.Saving;
 using NLua.Exceptions;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.Players;

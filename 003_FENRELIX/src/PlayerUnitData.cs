@@ -79,6 +79,8 @@ namespace FENRELIX
 
         private float mPhantomOutlineWidth;
 
+        private string mPartner;
+
         /// <summary>
         /// Copies every setting through the properties, so this class's non-public setters stay
         /// usable from here; a field added to the class must be added here too or copies silently
@@ -120,6 +122,7 @@ namespace FENRELIX
             this.PhantomGradientTop = original.PhantomGradientTop;
             this.PhantomGradientBottom = original.PhantomGradientBottom;
             this.PhantomOutlineWidth = original.PhantomOutlineWidth;
+            this.Partner = original.Partner;
         }
 
         [Package]
@@ -172,6 +175,11 @@ namespace FENRELIX
         public string GainControlVfx { get { return this.mGainControlVfx; } protected set { this.mGainControlVfx = value; } }
 
         public int PlayerIndex { get { return this.mPlayerIndex; } set { this.mPlayerIndex = value; } }
+        /// <summary>
+        /// The unit this player unit fights beside; a weapon card goes to the unit whose data names one.
+        /// </summary>
+        [Package(GameDataType.Unit)]
+        public string Partner { get { return this.mPartner; } protected set { this.mPartner = value; } }
 
         public bool AIControlled { get { return this.mAIControlled; } set { this.mAIControlled = value; } }
 

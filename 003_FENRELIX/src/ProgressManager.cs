@@ -8,14 +8,10 @@ using System.Collections;
 using System;
 using System.Linq;
 using System.IO;
-using FENRELIX.Code.Input;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Store;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Platform.Android;
 using FENRELIX.Code.Helpers.Serialization;
 using System.Diagnostics;
-using FENRELIX.Code.Scene.Enviornment;
 using FENRELIX.Code.Players;
 using System.Threading.Tasks;
 

@@ -12,9 +12,10 @@ namespace FENRELIX
     /// <summary>
     /// The stack of screens. Each frame Update reads every controller's input, then updates the
     /// screens from the top down: the first screen that is on (not fading off) gets the input of
-    /// its controlling player (the mouse controller's by default) and, unless it is the gameplay
-    /// screen or the HUD or lets players keep unit control, screens below it are told another
-    /// screen has focus and get no input. Draw draws them from the bottom up. Gameplay screens
+    /// its controlling player (the mouse controller's by default; a menu only on frames with some
+    /// input, the gameplay screen and HUD every frame) and, unless it is the gameplay screen or
+    /// the HUD or lets players keep unit control, screens below it are told another screen has
+    /// focus and get no input. Draw draws them from the bottom up. Gameplay screens
     /// stay at the bottom, the HUD right above them, others are stacked in the order added.
     /// Errors added with AddError are shown one at a time in a dialog while CanProcessErrors.
     /// Screen time (ElapsedTime) runs with the frames and is saved with the progress.
@@ -90,23 +91,18 @@ namespace FENRELIX
 
         private static bool IsGameplay(MenuScreen screen)
         {
-            return screen is GameplayScreen || screen is InGameUI;
+            return screen.StackLayer < MenuScreen.MenuLayer;
         }
 
+        /// <summary>
+        /// Puts the screen on top of the screens of its layer (gameplay, HUD, menus) and loads it.
+        /// </summary>
         public void AddScreen(MenuScreen screen)
         {
             screen.ScreenManager = this;
             screen.OpenTime = getElapsedTime();
             int index = m_screens.Count;
-            if (screen is GameplayScreen || screen is InGameUI)
-            {
-                index = 0;
-                while (index < m_screens.Count && m_screens[index] is GameplayScreen) index++;
-                if (screen is GameplayScreen)
-                {
-                    while (index > 0 && m_screens[index - 1] is InGameUI) index--;
-                }
-            }
+            while (index > 0 && m_screens[index - 1].StackLayer > screen.StackLayer) index--;
             m_screens.Insert(index, screen);
             screen.LoadContent();
         }
@@ -229,15 +225,15 @@ namespace FENRELIX
 
         /// <summary>
         /// Closes every screen but the gameplay screen and the HUD: at once when immediately,
-        /// otherwise by fading them off; dialogs and the launch screen stay when asked to.
+        /// otherwise by fading them off; dialogs and the error dialog stay when asked to.
         /// </summary>
-        public void removeAllNonGameplayScreens(bool immediately, bool keepDialogs = false, bool keepLaunchScreen = false)
+        public void removeAllNonGameplayScreens(bool immediately, bool keepDialogs = false, bool keepErrors = false)
         {
             foreach (MenuScreen screen in m_screens.ToArray())
             {
                 if (IsGameplay(screen)) continue;
-                if (keepDialogs && screen is ExitConfirmDialog) continue;
-                if (keepLaunchScreen && screen is LaunchScreen) continue;
+                if (keepErrors && screen == m_errorDialog) continue;
+                if (keepDialogs && screen is ExitConfirmDialog && screen != m_errorDialog) continue;
                 if (immediately) RemoveScreen(screen);
                 else screen.ExitScreen();
             }
@@ -342,7 +338,11 @@ namespace FENRELIX
                 if (screen.IsExiting || (screen.ScreenState != ScreenState.TransitionOn && screen.ScreenState != ScreenState.Active)) continue;
                 if (!otherScreenHasFocus)
                 {
-                    screen.HandleInput(InputFor(screen), elapsedSeconds);
+                    InputHandler input = InputFor(screen);
+                    if (IsGameplay(screen) || input.WasAnyInputGiven() || input.ForceSelectPressFrames > 0)
+                    {
+                        screen.HandleInput(input, elapsedSeconds);
+                    }
                     if (screen.BlockLowerInput || (!IsGameplay(screen) && !screen.Data.AllowUnitInput)) otherScreenHasFocus = true;
                 }
             }
@@ -358,7 +358,7 @@ namespace FENRELIX
                 if (screen.ScreenState != ScreenState.Hidden) screen.Draw(gameTime);
             }
             InGameUI ui = GetInGameUI();
-            if (ui != null) ui.DrawOverScreensPass(SpriteBatch);
+            if (ui != null) ui.DrawOverScreensPass(gameTime);
         }
 
         #endregion

@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.Tile;
-using Valvanix.Gameplay;
 
 namespace FENRELIX 
 {

@@ -1,5 +1,4 @@
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.Player;
 using Microsoft.Xna.Framework;
 using System.Runtime.CompilerServices;
 

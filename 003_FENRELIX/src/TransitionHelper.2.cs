@@ -9,7 +9,7 @@ namespace FENRELIX
   /// Float transition from StartValue to EndValue, linear or smoothstepped, drawn from a shared
   /// pool.
   /// </summary>
-  public sealed class TransitionHelper
+  public sealed partial class TransitionHelper
   {
     public float StartValue { get; private set; }
     public float EndValue { get; private set; }

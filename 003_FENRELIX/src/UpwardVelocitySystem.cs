@@ -1,5 +1,4 @@
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.Tile;
 
 namespace FENRELIX 
 {

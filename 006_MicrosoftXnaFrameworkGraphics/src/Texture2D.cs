@@ -108,6 +108,21 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         /// <summary>
+        /// Reads the whole texture back from GL into data, in the texture's format (for Color,
+        /// an array of Width * Height).
+        /// </summary>
+        public void GetData<T>(T[] data) where T : struct
+        {
+            PixelInternalFormat glInternalFormat;
+            PixelFormat glFormat;
+            PixelType glType;
+            Format.GetGLFormat(out glInternalFormat, out glFormat, out glType);
+
+            GL.BindTexture(TextureTarget.Texture2D, _textureId);
+            GL.GetTexImage(TextureTarget.Texture2D, 0, glFormat, glType, data);
+        }
+
+        /// <summary>
         /// Reads the texture back from GL and writes it as PNG, rows in GL's order.
         /// </summary>
         public virtual unsafe void SaveAsPng(Stream stream)

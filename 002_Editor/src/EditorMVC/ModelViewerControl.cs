@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Editor;
 using System.Diagnostics;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Rendering;
 using FENRELIX.Code.GUI;
 using FENRELIX.Rendering;
 
@@ -153,7 +152,7 @@ namespace EditorMVC
             Color color = Color.White;
             // Set shader and shader settings based on team colors / player effects
             Drawable toDraw = new Drawable();
-            DrawManager.getDrawable(ref toDraw);
+            DrawManager.getDrawable(out toDraw);
             {
                 toDraw.Location = drawLocation;
                 toDraw.LocationZ = locationZ;
@@ -536,7 +535,7 @@ namespace EditorMVC
             DrawManager.End();
 
 			// draw light/shadow layer;
-			Effect lightEffect = AssetManager.GetEffect("Light");
+			var lightEffect = AssetManager.GetEffect("Light");
 			// Lights are drawn with a multiplicative 2x blend, so they brighten or darken what was
 			// drawn before them instead of covering it.
 			DrawManager.Begin(spriteBatch, RenderingStates.Multiplicative2x, null, null, null, lightEffect);
@@ -549,7 +548,7 @@ namespace EditorMVC
 				Vector2 drawLocation = lightThing.getDrawLocation();
 				Color lightColor = lightThing.Color;
 
-				DrawManager.getDrawable(ref toDraw);
+				DrawManager.getDrawable(out toDraw);
 				{
 					TextureHandle texture = AssetManager.GetTexture(lightThing.ThingData.Light);
 
@@ -672,7 +671,7 @@ namespace EditorMVC
             TextureHandle texture = AssetManager.GetTexture("Obstacles\\LightGeneric");
 
             Drawable lightDrawable = new Drawable();
-            DrawManager.getDrawable(ref lightDrawable);
+            DrawManager.getDrawable(out lightDrawable);
             {
                 lightDrawable.Texture = texture;
                 // The light icon is scaled by Camera.Zoom. It is placed at the light's Z plus
@@ -972,7 +971,7 @@ namespace EditorMVC
 						Vector2 shadowLocation = mapThing.getLocation();
 						shadowLocation = shadowLocation + mapThing.ThingData.m_shadowOffset * drawScale;
 						Drawable toDraw = new Drawable();
-						DrawManager.getDrawable(ref toDraw);
+						DrawManager.getDrawable(out toDraw);
 						{
 							toDraw.Texture = shadowTexture;
 							toDraw.Location = shadowLocation;
@@ -1011,7 +1010,7 @@ namespace EditorMVC
 
 					// Old:
 					Drawable toDraw = new Drawable();
-					DrawManager.getDrawable(ref toDraw);
+					DrawManager.getDrawable(out toDraw);
 					{
 						toDraw.Texture = mapThing.Texture;
 						toDraw.Location = screenLocation;

@@ -1,6 +1,5 @@
 using System;
 using FENRELIX.Code.Platform;
-using FENRELIX.Code.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Diagnostics;

@@ -1,4 +1,3 @@
-using FENRELIX.Loading;
 using FENRELIX.Code;
 using System.Reflection;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 #region usings
 
 using FENRELIX.Code.Platform;
-using FENRELIX.Code.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics; // GraphicsDevice
 

@@ -1,4 +1,3 @@
-using FENRELIX.Assets;
 
 namespace FENRELIX.Rendering
 {

@@ -1,4 +1,3 @@
-using FENRELIX.Assets;
 using FENRELIX.Code.Platform;
 
 namespace FENRELIX.Rendering

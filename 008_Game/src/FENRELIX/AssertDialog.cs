@@ -57,7 +57,7 @@ namespace FENRELIX
 
       // Force foreground
       this.BringToFront();
-      SetForegroundWindow(this.Handle);
+      try { SetForegroundWindow(this.Handle); } catch { }
     }
 
     private void PopulateMessageBox()

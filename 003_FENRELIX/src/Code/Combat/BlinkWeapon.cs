@@ -1,6 +1,5 @@
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.Projectiles;
 using Microsoft.Xna.Framework;
 using System;
 using System.Linq;

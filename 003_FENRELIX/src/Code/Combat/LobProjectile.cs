@@ -1,16 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
-using FENRELIX.Code.Lib.Utility;
-using FENRELIX.Code.Lib;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Lib.Exceptions;
-using FENRELIX.Code.Map;
-using FENRELIX.Code.Data;
-using FENRELIX.Code.File;
-using FENRELIX.Code.Things.Body;
-using FENRELIX.Code.Grid;
-using FENRELIX.Code.Resource;
 
 namespace FENRELIX.Code.Combat
 {

@@ -1,9 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
-using FENRELIX.Code.Lib.Utility;
-using FENRELIX.Code.Lib;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Map;
 
 namespace FENRELIX.Code.Combat
 {

@@ -124,7 +124,7 @@ namespace FENRELIX.Code.DataStructures
         /// The group's id; ids compare by name.
         /// </summary>
         [JsonIgnore]
-        public MapThingGroupId Id { get { return new MapThingGroupId(-1, Name); } }
+        public MapThingGroupId Id { get { return new MapThingGroupId(-1, Name); } set { Name = value.Name; } }
 
         // Counts the live editor fills in when it summarises the groups.
         /// <summary>

@@ -3,7 +3,6 @@ using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
-using FENRELIX.Code.Utility;
 using FENRELIX.Code.Combat;
 
 namespace FENRELIX.Code.GUI

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.LoadScreen;
-using FENRELIX.Code.Statics;
 
 namespace FENRELIX.Code.GUI
 {

@@ -1,9 +1,7 @@
 using FENRELIX.Code;
-using FENRELIX.Code.CydazaObjects;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Scripting;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

@@ -211,7 +211,7 @@ namespace FENRELIX.Code.GUI
 		{
 			// Hack to match Xbox due to discrepency from DirectX. Perhaps this is a different rendering background issue from DirectX though.
 			float minLineSpacing = 67.200005f;
-			int fontLineSpacing = FENRELIX.Code.GUI.Fonts.GetSpriteFont(_fontHandle).LineSpacing;
+			int fontLineSpacing = Fonts.GetSpriteFont(_fontHandle).LineSpacing;
 			return Math.Max(fontLineSpacing, minLineSpacing) *  getDrawScale();
 		}
 
@@ -457,7 +457,7 @@ namespace FENRELIX.Code.GUI
 			data.Texture = AssetManager.GetTexture("Dev\\Missing");
 			data.Scale = 1f;
 
-			Controls.RemappableButton buttonToDraw = null;
+			RemappableControl buttonToDraw = null;
 			if (marker.Equals("{LB}"))
 			{
 				buttonToDraw = Controls.CycleLeft;
@@ -557,13 +557,13 @@ namespace FENRELIX.Code.GUI
 
 			if (buttonToDraw != null)
 			{
-				string path = buttonToDraw.getTexturePath(out data.Scale);
+				string path = buttonToDraw.GetTexturePath(out data.Scale, out _);
 				data.Texture = AssetManager.GetTexture(path);
 
 				// A blank key image carries no label of its own, so the key name is drawn over it.
 				if (path == "GUI\\BlankKey")
 				{
-					data.Text = buttonToDraw.getKeyString();
+					data.Text = buttonToDraw.GetKeyString();
 				}
 			}
 

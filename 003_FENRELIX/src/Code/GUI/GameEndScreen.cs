@@ -4,7 +4,6 @@ using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FENRELIX.Code.Data;
 using FENRELIX.Code.Things;
 
 namespace FENRELIX.Code.GUI 

@@ -73,7 +73,7 @@ namespace FENRELIX.Code.GUI
                 case VSYNC:
                     // Index 0 means "on" and maps to a swap interval of 1, which waits for one
                     // vertical blank per present; index 1 maps to 0, presenting without waiting.
-                    App.SwapInterval(m_textSliders[id].Index == 0 ? 1 : 0);
+                    App.Instance.SwapInterval = m_textSliders[id].Index == 0 ? 1 : 0;
                     break;
                 default:
                     break;

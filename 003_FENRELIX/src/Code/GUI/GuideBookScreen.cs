@@ -2,9 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using FENRELIX.Code.Globals;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Managers;
 using Microsoft.Xna.Framework;
 using NLua;
 

@@ -5,7 +5,6 @@ using FENRELIX;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Maps;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -141,7 +141,7 @@ namespace FENRELIX.Code.GUI
         /// If card is non-null it takes precedence over enemyUpgrade for naming, layout and data.
         /// Components are added in draw order, so later ones are drawn over earlier ones.
         /// </summary>
-        public InspectScreen(ScreenManager screenManager, FENRELIX.Code.Players.Card card, UpgradeData enemyUpgrade) : base(screenManager)
+        public InspectScreen(ScreenManager screenManager, FENRELIX.Code.Players.Card card, UpgradeData enemyUpgrade = null) : base(screenManager)
         {
             this.InspectCard = card;
             this.InspectUpgrade = enemyUpgrade;

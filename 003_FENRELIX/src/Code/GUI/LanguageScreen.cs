@@ -1,11 +1,7 @@
 using System;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Helpers.Services;
-using FENRELIX.Code.IO;
-using FENRELIX.Code.IO.Logging;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 
 namespace FENRELIX.Code.GUI {
     /// <summary>

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Helpers.Services;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Systems;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FENRELIX.Code.GUI.Gamepad;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Managers;
 using FENRELIX.Code.Network;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Platform;
-using FENRELIX.Code.Utility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 

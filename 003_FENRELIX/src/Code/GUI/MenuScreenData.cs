@@ -7,6 +7,16 @@ namespace FENRELIX.Code.GUI
     public class MenuScreenData
     {
         /// <summary>
+        /// The screen's name (its class name unless the layout gives one).
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Played when the selection moves.
+        /// </summary>
+        public SoundCue SelectionSound { get; set; }
+
+        /// <summary>
         /// The cursor shows over this screen even where it otherwise would not.
         /// </summary>
         public bool ForceShowCursor { get; set; }

@@ -1,6 +1,5 @@
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Message;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 using Microsoft.Xna.Framework;
@@ -8,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 
 namespace FENRELIX.Code.GUI {
-	public class PlayerUI :UISystem {
+	public partial class PlayerUI :UISystem {
 		// ------------------------- PROPERTIES -------------------------
 		public List<GUIComponentLine> AimLines { get; set; }
 		public GUIComponentLine		AimLine				{ get; set; }
@@ -88,7 +87,7 @@ namespace FENRELIX.Code.GUI {
 			setLocation(location);
 		}
 
-		public void showLockOnLine(Unit unit, Thing target, Weapon weapon, float maxRange = float.MaxValue,
+		public void showLockOnLine(Unit unit, Thing target, Weapon weapon = null, float maxRange = float.MaxValue,
 			bool penetrates = false, string animName = null)
 		{
 			showLockOnLine(unit, target.getLocation(), weapon, maxRange, penetrates, animName);
@@ -236,7 +235,7 @@ namespace FENRELIX.Code.GUI {
 
 					AimLine.SetAnimation(weapon.Data.AimLineAnimation);
 					AimLine.setVertices(start, cutoff);
-					GunWeapon chargeWeapon = unit.Arsenal.ContinuousWeapon;
+					GunWeapon chargeWeapon = (GunWeapon)unit.Arsenal.ContinuousWeapon;
 					if(chargeWeapon.ProjectileData != null) {
 						float projRad = chargeWeapon.ProjectileData.DamageRadius;
 						// The width here is four times the projectile radius. A radius of 10 gives
@@ -589,6 +588,7 @@ namespace FENRELIX.Code.GUI {
 				TargetReticleAnim.Hide();
 			}
 			base.Update(elapsedSeconds);
+			UpdateElbowLines();
 			PassLine.Update(elapsedSeconds);
 			AimLine.Update(elapsedSeconds);
 			RallyPoint.Update( elapsedSeconds );

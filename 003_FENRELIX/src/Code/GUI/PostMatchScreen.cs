@@ -1,7 +1,5 @@
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.GameObjects;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Input;
 using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.GUI

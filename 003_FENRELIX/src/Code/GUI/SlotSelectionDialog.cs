@@ -1,5 +1,4 @@
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Graphics;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;

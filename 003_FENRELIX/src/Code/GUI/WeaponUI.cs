@@ -290,10 +290,10 @@ namespace FENRELIX.Code.GUI
         {
             switch (index)
             {
-                case 0: return (Controls.PrimaryAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.PrimaryAttack.getKeyString());
-                case 1: return (Controls.SecondaryAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.SecondaryAttack.getKeyString());
-                case 2: return (Controls.ThirdAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.ThirdAttack.getKeyString());
-                case 3: return (Controls.FourthAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.FourthAttack.getKeyString());
+                case 0: return (Controls.PrimaryAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.PrimaryAttack.GetKeyString());
+                case 1: return (Controls.SecondaryAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.SecondaryAttack.GetKeyString());
+                case 2: return (Controls.ThirdAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.ThirdAttack.GetKeyString());
+                case 3: return (Controls.FourthAttack.HasLongButtonName() == true) ? (string.Empty) : (Controls.FourthAttack.GetKeyString());
             }
 
             // Indices outside 0–3 get this placeholder text rather than an exception.

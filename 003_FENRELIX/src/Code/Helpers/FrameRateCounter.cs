@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using BinkLib;
+using Bink = BinkLib.Bink;
 using FENRELIX.Code;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;

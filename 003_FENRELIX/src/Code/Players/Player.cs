@@ -7,7 +7,6 @@ using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Network;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Rendering;
 
 using NLua;
 

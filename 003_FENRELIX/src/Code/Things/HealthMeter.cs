@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Testing;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Players;
 

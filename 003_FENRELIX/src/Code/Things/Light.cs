@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Rendering;
 using System;
-using DataDef = FENRELIX.Code.DataDefinitions;
+using DataDef = Valvanix.DataDef.AnimationDataDef;
 using FENRELIX.Code.Helpers;
 
 namespace FENRELIX.Code.Things
@@ -239,7 +239,7 @@ namespace FENRELIX.Code.Things
                     attachedScale *= AttachedToAnim.GetDrawScale();
                 }
 
-                if(AttachedToAnim.Data.AngleFromOwner == DataDef.ThingAngleType.Direct)
+                if(AttachedToAnim.Data.AngleFromOwner == DataDef.FromOwnerBehavior.Take)
                 {
                     attachedAngle = (float)AttachedToAnim.GetAngle();
                 }

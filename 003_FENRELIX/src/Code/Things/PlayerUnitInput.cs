@@ -108,7 +108,7 @@ namespace FENRELIX.Code.Things
             else
             {
                 UsingMouse = input.UsingMouse;
-                UsingDirectControl = input.UsingDirectControl && !Code.ConfigOptions.GamepadCursorControl;
+                UsingDirectControl = input.UsingDirectControl && !ConfigOptions.GamepadCursorControl;
             }
 
             //controling stopping...
@@ -155,7 +155,7 @@ namespace FENRELIX.Code.Things
                 return;
             }
 
-            if (!player.AllowInput && !Code.ConfigOptions.GodMode)
+            if (!player.AllowInput && !ConfigOptions.GodMode)
             {
                 return;
             }
@@ -714,7 +714,7 @@ namespace FENRELIX.Code.Things
         private void UpdateAttackTarget(Code.Players.Player player, InputHandler input)
         {
             //if not using mouse don't use Attack target.
-            if (!UsingMouse && !Code.ConfigOptions.GamepadCursorControl)
+            if (!UsingMouse && !ConfigOptions.GamepadCursorControl)
             {
                 AttackTarget.clear();
                 return;
@@ -1105,7 +1105,7 @@ namespace FENRELIX.Code.Things
             // With fire-on-select or a gamepad, the weapon fires on a press, on full auto, or
             // while charging. A held non-auto weapon on mouse only selects the reticle slot.
             // Without fire-on-select on mouse, a held control both selects the slot and fires.
-            if (Code.ConfigOptions.FireOnSelect || !UsingMouse)
+            if (ConfigOptions.FireOnSelect || !UsingMouse)
             {
                 if (weapon.IsFullyAutomatic() || newInput || (weapon.Data.ChargeTime > 0f && weapon.getFractionCharged() > 0f))
                 {
@@ -1258,7 +1258,7 @@ namespace FENRELIX.Code.Things
 
                 
 
-                if (Code.ConfigOptions.AutoLock &&
+                if (ConfigOptions.AutoLock &&
                     weaponFired != null && weaponFired.Control == Controls.Cast && !Owner.GetPlayer().ShouldUsePlayerAI())
                 {
                     return true;

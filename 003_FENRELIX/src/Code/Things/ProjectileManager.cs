@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.Combat;
 using FENRELIX.Rendering;
-using FENRELIX.Code.Controllers;
-using FENRELIX.Code.Graphics;
 
 namespace FENRELIX.Code.Things
 {

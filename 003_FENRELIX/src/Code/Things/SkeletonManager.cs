@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using FENRELIX.Helpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Spine;
-using FENRELIX.Code.Core;
-using FENRELIX.Code.Rendering;
-using FENRELIX.Code.Utility;
 
 namespace FENRELIX.Code.Things
 {

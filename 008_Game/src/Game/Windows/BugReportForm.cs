@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Threading.Tasks;
 using FENRELIX;
+using Valvanix.BasecampBugReporter;
 
 namespace Game.Windows
 {

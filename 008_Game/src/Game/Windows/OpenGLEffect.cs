@@ -151,7 +151,7 @@ namespace Game.Windows
                 // up to "Terrain4".
                 var name = UberCount > 1 ? (fileName + i) : fileName;
                 var pixel = definition + pixelShader;
-                var newEffect = new OpenGLEffectImpl(this, name, pixel, vertex, i);
+                var newEffect = new OpenGLEffectImpl(this, name, vertex, pixel, i);
                 ChildEffects.Add(newEffect);
                 // A flag is set on the effect if any variant needs it.
                 Uses3DCamera |= newEffect.Uses3DCamera;
@@ -204,7 +204,7 @@ namespace Game.Windows
             }
         }
 
-        public void Flush(IntPtr vertPtr) {
+        public override void Flush(IntPtr vertPtr) {
             OpenGLEffectImpl child = ChildEffects[_uberIndex];
             child.Flush(vertPtr);
 

@@ -134,6 +134,14 @@ namespace Game.Windows
         }
 
         /// <summary>
+        /// Writes count matrices (16 floats each) to the parameter value cache.
+        /// </summary>
+        public unsafe void SetValue(Matrix* value, int count)
+        {
+            SetValue((float*)value, count * 16);
+        }
+
+        /// <summary>
         /// Writes a new 3x3 matrix to the parameter value cache,
         /// and marks it dirty for shader linkage.
         /// </summary>

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using FENRELIX.Code.Helpers.Serialization;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Platform;
-using FENRELIX.Code.Platform.Windows;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using System.IO;
@@ -12,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace FENRELIX.Code.GUI.Input
 {
-    public static class Controls
+    public static partial class Controls
     {
         public static RemappableControl Up;
         public static RemappableControl Down;
@@ -322,6 +321,7 @@ namespace FENRELIX.Code.GUI.Input
             OpenWagon = new RemappableControl("OpenWagon", Buttons.Y);
             OpenWagon.TextSymbol = "{OW}";
 
+            SetupSlotControls();
             Scheme = new List<RemappableControl>();
             AddControls(Scheme);
             // The mouse-move preset is the starting keyboard and mouse layout. It needs Scheme
@@ -376,6 +376,7 @@ namespace FENRELIX.Code.GUI.Input
 
             // This runs after every key and mouse button is assigned, so each control sees its
             // finished preset.
+            SetSlotKeyDefaults();
             foreach (RemappableControl control in Scheme)
                 control.SetMouseAndKeyDefaults();
             
@@ -429,6 +430,7 @@ namespace FENRELIX.Code.GUI.Input
             ToggleInventoryTab.AddKey(Keys.I);
             CloseRosterTab.AddKey(Keys.T);
 
+            SetSlotKeyDefaults();
             foreach (RemappableControl control in Scheme)
                 control.SetMouseAndKeyDefaults();
 
@@ -480,6 +482,7 @@ namespace FENRELIX.Code.GUI.Input
             ToggleInventoryTab.AddKey(Keys.I);
             CloseRosterTab.AddKey(Keys.T);
 
+            SetSlotKeyDefaults();
             foreach (RemappableControl control in Scheme)
                 control.SetMouseAndKeyDefaults();
 
@@ -523,6 +526,7 @@ namespace FENRELIX.Code.GUI.Input
             controls.Add(Cast);
             controls.Add(Jump);
             controls.Add(Sprint);
+            AddSlotControls(controls);
 
 
             // Index is the control's position in Scheme, so the order of the Add calls above fixes
@@ -532,7 +536,7 @@ namespace FENRELIX.Code.GUI.Input
             for (int i = 0; i < controls.Count; i++)
             {
                 controls[i].Index = i;
-                GUIComponentTextBox.Delims.Add(controls[i].TextSymbol);
+                if (controls[i].TextSymbol != null) GUIComponentTextBox.Delims.Add(controls[i].TextSymbol);
             }
         }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using FENRELIX.Code.Managers;
-using FENRELIX.Code.Utility;
 using Microsoft.Xna.Framework.Input;
 
 namespace FENRELIX.Code.GUI.Input

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Combat.Effects;
 
 
 namespace FENRELIX.Code.Things.Units {

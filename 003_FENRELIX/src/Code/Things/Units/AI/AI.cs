@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.UserInterface.Console;
 using System.Linq;
-using FENRELIX.Code.Enemy;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Data.Report;
 using System.Diagnostics;
-using FENRELIX.Code.Sprites;
-using FENRELIX.Code.Mods;
-using FENRELIX.Code.StaticData;
 using System;
 using Microsoft.Xna.Framework;
 

@@ -3,7 +3,6 @@ using FENRELIX.Code;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Tiles;
 using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.Things.Units.AI {

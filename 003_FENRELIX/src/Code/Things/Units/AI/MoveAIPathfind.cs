@@ -1,6 +1,5 @@
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Things.Components;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
@@ -124,7 +123,7 @@ namespace FENRELIX.Code.Things.Units.AI
                         // Zero means unset; the angle stays fixed until engagement or a failed
                         // path clears it, so the unit keeps circling to one side.
                         if (m_flankAngle == 0)
-                            m_flankAngle = Deterministic.RandomAngle(Math.RequestName.PATHFIND_MOVE_COVER);
+                            m_flankAngle = Deterministic.RandomAngle(Deterministic.Key.PATHFIND_MOVE_COVER);
                         Vector2 flankLocation = targetThing.getLocation();
                         targetLocation = Functions.shift(flankLocation, m_flankAngle, Data.FlankDistanceWhenDisengaged);
                     }

@@ -58,7 +58,7 @@ namespace FENRELIX.Code.Things.Units.AI
             if (NextTurnTime < 0f)
             {
                 //Pick new direction
-                int val = Deterministic.RandomInt(4, Math.RequestName.MOVE_RANDOM_DIRECTION);
+                int val = Deterministic.RandomInt(4, Deterministic.Key.MOVE_RANDOM_DIRECTION);
                 if (val == 0)
                     m_direction = UP_RIGHT;
                 else if (val == 1)
@@ -115,8 +115,8 @@ namespace FENRELIX.Code.Things.Units.AI
 
         private void PickNextTurnTime()
         {
-            NextTurnTime = Deterministic.RandomFloat(Data.RandomTurnIntervalMin, Data.RandomTurnIntervalMax, Math.RequestName.MOVE_RANDOM_TURN);
-            NextTurnDelay = Deterministic.RandomFloat(Data.TurnDelayMin, Data.TurnDelayMax, Math.RequestName.MOVE_RANDOM_TURN);
+            NextTurnTime = Deterministic.RandomFloat(Data.RandomTurnIntervalMin, Data.RandomTurnIntervalMax, Deterministic.Key.MOVE_RANDOM_TURN);
+            NextTurnDelay = Deterministic.RandomFloat(Data.TurnDelayMin, Data.TurnDelayMax, Deterministic.Key.MOVE_RANDOM_TURN);
         }
 
         public override void onDestinationInvalid()
@@ -131,9 +131,9 @@ namespace FENRELIX.Code.Things.Units.AI
             if (World.isTimePast(m_lastTurnTime + 1f))
                 NextTurnTime = 0f;
             else
-                NextTurnTime = Deterministic.RandomFloat(Data.RandomTurnIntervalMin * .3f, Data.RandomTurnIntervalMax * .3f, Math.RequestName.MOVE_RANDOM_TURN);
+                NextTurnTime = Deterministic.RandomFloat(Data.RandomTurnIntervalMin * .3f, Data.RandomTurnIntervalMax * .3f, Deterministic.Key.MOVE_RANDOM_TURN);
 
-            NextTurnDelay = Deterministic.RandomFloat(Data.TurnDelayMin, Data.TurnDelayMax, Math.RequestName.MOVE_RANDOM_TURN);
+            NextTurnDelay = Deterministic.RandomFloat(Data.TurnDelayMin, Data.TurnDelayMax, Deterministic.Key.MOVE_RANDOM_TURN);
         }
 
         public override void onCannotMakeTurn()

@@ -1,7 +1,5 @@
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Profiler;
-using FENRELIX.Code.Things.Components;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

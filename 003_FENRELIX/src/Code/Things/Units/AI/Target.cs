@@ -1,5 +1,4 @@
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.Sprites;
 using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.Things.Units.AI

@@ -146,9 +146,17 @@ namespace Microsoft.Xna.Framework.Graphics
         /// </summary>
         public Vector2 MeasureString(StringBuilder text)
         {
+            return MeasureString(text, text.Length);
+        }
+
+        /// <summary>
+        /// The size of the first count characters only (the console measures up to its caret).
+        /// </summary>
+        public Vector2 MeasureString(StringBuilder text, int count)
+        {
             float width = 0f, lineWidth = 0f;
             int lines = 1;
-            for (int i = 0; i < text.Length; ++i)
+            for (int i = 0; i < System.Math.Min(count, text.Length); ++i)
             {
                 char c = text[i];
                 if (c == '\n')

@@ -1,0 +1,28 @@
+using System.IO;
+using System.Windows.Forms;
+
+namespace Editor
+{
+    static partial class Program
+    {
+        /// <summary>
+        /// Runs the editor from the current directory, which holds Content/: textures are read
+        /// from Content/Textures and the log goes to EditorLog.txt there. Returns when the main
+        /// window closes.
+        /// </summary>
+        static void Run(string[] args)
+        {
+            WorkingDirectory = Directory.GetCurrentDirectory();
+            TEXTURE_PATH = Path.Combine(WorkingDirectory, "Content", "Textures");
+
+            // The render view makes its GL context on the control's own window (GLX, WGL), so
+            // OpenTK must use the native platform rather than SDL2.
+            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            m_editor = new EditorMain(Path.Combine(WorkingDirectory, "EditorLog.txt"));
+            Application.Run(m_editor);
+        }
+    }
+}

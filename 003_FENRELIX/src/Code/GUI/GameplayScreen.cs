@@ -1,0 +1,69 @@
+using FENRELIX.Code.GUI.Input;
+using FENRELIX.Code.Players;
+using Microsoft.Xna.Framework;
+
+namespace FENRELIX.Code.GUI
+{
+    /// <summary>
+    /// The bottom screen, which plays the world: it updates and draws the world once a map is in
+    /// progress and hands every player the input of its controller. Adding it adds the in-game UI
+    /// (HUD) above it.
+    /// </summary>
+    public class GameplayScreen : MenuScreen
+    {
+        private static InGameUI s_inGameUI;
+
+        public GameplayScreen(ScreenManager screenManager) : base(screenManager)
+        {
+            TransitionOnTime = System.TimeSpan.Zero;
+            TransitionOffTime = System.TimeSpan.Zero;
+            _loadDefaultComponents = false;
+        }
+
+        public override int StackLayer
+        {
+            get { return GameplayLayer; }
+        }
+
+        public static InGameUI getInGameUI()
+        {
+            return s_inGameUI;
+        }
+
+        public override void LoadContent()
+        {
+            if (s_inGameUI == null || ScreenManager.GetInGameUI() == null)
+            {
+                s_inGameUI = new InGameUI(ScreenManager);
+                ScreenManager.AddScreen(s_inGameUI);
+            }
+        }
+
+        public override void Update(float elapsedSeconds, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(elapsedSeconds, otherScreenHasFocus, coveredByOtherScreen);
+            if (World.isInProgress()) World.Update(elapsedSeconds);
+        }
+
+        /// <summary>
+        /// Each player reads its own controller; the players decide themselves what a menu on top
+        /// lets through.
+        /// </summary>
+        public override void HandleInput(InputHandler input, float elapsedSeconds)
+        {
+            if (!World.isInProgress()) return;
+            foreach (Player player in PlayerManager.Players)
+            {
+                if (player == null) continue;
+                int index = (int)player.ControllerIndex;
+                InputHandler playerInput = index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
+                if (playerInput != null) player.HandleInput(elapsedSeconds, playerInput);
+            }
+        }
+
+        public override void Draw(float elapsedSeconds)
+        {
+            if (World.isInProgress()) World.Draw(ScreenManager.SpriteBatch);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FENRELIX.Code.Things
+{
+    public partial class ProjectileManager
+    {
+        public static void initPool()
+        {
+            InitPool();
+        }
+    }
+}

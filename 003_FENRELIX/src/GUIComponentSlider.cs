@@ -1,0 +1,40 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace FENRELIX
+{
+    /// <summary>
+    /// A value from 0 to 1 shown as a bar: the layout's Graphic filled to the value.
+    /// </summary>
+    public class GUIComponentSlider : GUIComponentImage
+    {
+        private float m_value;
+
+        public float Step { get; set; }
+
+        public float Value
+        {
+            get { return m_value; }
+            set { m_value = MathHelper.Clamp(value, 0f, 1f); }
+        }
+
+        public GUIComponentSlider(Vector2 location) : base(location)
+        {
+            Step = 0.1f;
+        }
+
+        /// <summary>
+        /// Moves the value a step up (direction 1) or down (-1).
+        /// </summary>
+        public void change(int direction)
+        {
+            Value = m_value + direction * Step;
+        }
+
+        public override void Draw(SpriteBatch spriteBatch)
+        {
+            setWidthFraction(m_value);
+            base.Draw(spriteBatch);
+        }
+    }
+}

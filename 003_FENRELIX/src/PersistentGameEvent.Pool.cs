@@ -1,0 +1,13 @@
+namespace FENRELIX
+{
+    public partial class PersistentGameEvent
+    {
+        /// <summary>
+        /// The editor's name for InitPool.
+        /// </summary>
+        public static void initPool()
+        {
+            InitPool();
+        }
+    }
+}
