@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using FENRELIX.Code.GUI;
+using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Rendering;
@@ -177,7 +178,11 @@ namespace FENRELIX
             _lightSystem = new LightSystem();
             _fluidGrid = new FluidGridComponent();
 
+            PlayerManager.init();
             ScreenManager = new ScreenManager(this);
+            DebugFunctions.RegisterKeys();
+            if (ConfigOptions.DebugKeysEnabled)
+                LiveEditorServer.Start();
             ScreenManager.AddScreen(LaunchScreen.Create(ScreenManager));
             Log.Info("App initialized");
         }
@@ -229,7 +234,18 @@ namespace FENRELIX
         {
             s_inUpdate = true;
             Stats.Update();
+            InputHandler input = PlayerManager.Inputs[0];
+            Code.Network.NetworkManager.Update();
+            Code.Network.Server.Update();
+            Code.Network.Client.Update();
             ScreenManager.Update(elapsed);
+            if (input != null)
+            {
+                Debug.HandleDebugKeys(input, elapsed);
+                DebugOverlay.Update(input, elapsed);
+            }
+            ScriptManager.Update(elapsed);
+            AudioManager.StaticUpdate();
             CursorManager.Update();
             CursorManager.LogicUpdate(elapsed);
             _bloom.Update(elapsed);
@@ -247,6 +263,9 @@ namespace FENRELIX
             DrawManager.SetRenderTarget(null);
             DrawManager.Clear(Color.Black);
             ScreenManager.Draw(elapsed);
+            LiveEditorDrawing.Draw(AssetManager.GetEffect("Default"));
+            Debug.DrawFadingCircles();
+            DebugOverlay.Draw();
             CursorManager.Draw(spriteBatch);
             CursorManager.DebugDraw(spriteBatch);
             DrawSaveSpinner(spriteBatch);

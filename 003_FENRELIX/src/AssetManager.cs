@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FENRELIX.Code.Platform;
+using FENRELIX.Code.DataStructures;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -140,6 +141,25 @@ namespace FENRELIX
                     TextureHandleManager.Add(LoadEntry(name, null, false));
                 }
             }
+        }
+
+        /// <summary>
+        /// The texture a thing of that kind and name is drawn with: its data's Graphic (the name
+        /// when it has none), the first frame when that is an animation. offset gets the
+        /// texture's trim origin and center its middle, both in drawn units.
+        /// </summary>
+        public static TextureHandle GetThingTexture(GameData.Type type, string name, ref Vector2 offset, ref Vector2 center)
+        {
+            ThingData data = MapThing.getThingData(type, name);
+            string graphic = data != null && !string.IsNullOrEmpty(data.Graphic) ? data.Graphic : name;
+            AnimationData animation = GameDataManager.getAnimationData(graphic);
+            TextureHandle texture = GetTexture(animation != null ? GameDataManager.GetTextureName(animation.getFrameName(0)) : graphic, name, false);
+            if (!texture.IsNull)
+            {
+                offset = texture.Atlas.Origin * texture.Atlas.ScaleRatio;
+                center = texture.getCenter();
+            }
+            return texture;
         }
 
         /// <summary>

@@ -88,7 +88,8 @@ namespace FENRELIX
 
         // Main thread (recording) state.
         private static GraphicsDevice s_device;
-        private static Viewport s_backBufferViewport;
+        // The back buffer's size as the device has it now; the editor's control resizes it.
+        private static Viewport s_backBufferViewport => new Viewport(0, 0, s_device.PresentationParameters.BackBufferWidth, s_device.PresentationParameters.BackBufferHeight);
         private static Viewport s_viewport;
         private static Rectangle s_scissor;
         private static RenderCommandBegin s_openBegin;
@@ -109,7 +110,6 @@ namespace FENRELIX
         public static void Initialize(GraphicsDevice device)
         {
             s_device = device;
-            s_backBufferViewport = device.Viewport;
             s_viewport = s_backBufferViewport;
             s_renderViewport = s_backBufferViewport;
             s_scissor = new Rectangle(0, 0, s_viewport.Width, s_viewport.Height);

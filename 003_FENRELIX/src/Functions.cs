@@ -108,7 +108,7 @@ namespace FENRELIX
         /// The value to use for a ranged setting: halfway between low and high when a range is
         /// given, else the plain value.
         /// </summary>
-        public static float GetAverageValue(float value, float low, float high)
+        public static float GetAverageValue(this float value, float low, float high)
         {
             if (low == 0f && high == 0f)
             {

@@ -6,5 +6,7 @@ namespace FENRELIX
     public struct SortScore
     {
         public ulong Value;
+
+        public static implicit operator SortScore(ulong value) => new SortScore { Value = value };
     }
 }

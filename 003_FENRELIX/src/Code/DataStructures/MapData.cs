@@ -38,7 +38,7 @@ namespace FENRELIX.Code.DataStructures
 
         public string Name { get; set; }
         public string TitleId { get; set; }
-        public Point Size { get; set; }
+        public Point Size;
         public Color BackdropColor { get; set; }
         public Vector3 AmbientLightColor { get; set; }
         public float Brightness { get; set; }

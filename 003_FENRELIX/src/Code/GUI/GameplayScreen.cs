@@ -52,6 +52,7 @@ namespace FENRELIX.Code.GUI
         public override void HandleInput(InputHandler input, float elapsedSeconds)
         {
             if (!World.isInProgress()) return;
+            if (LiveEditor.HandleInput(input, elapsedSeconds)) return;
             foreach (Player player in PlayerManager.Players)
             {
                 if (player == null) continue;

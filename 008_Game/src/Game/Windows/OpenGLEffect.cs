@@ -144,7 +144,7 @@ namespace Game.Windows
             ChildEffects = new List<OpenGLEffectImpl>(UberCount);
 
             for (int i = 0; i < UberCount; ++i) {
-                var definition = UberIndexDefines[i];
+                var definition = GLSLShader.PREAMBLE + UberIndexDefines[i];
                 var fileName = shaderName;
                 var vertex = definition + vertexShader;
                 // With several variants the index is appended to the name, for example "Terrain0"

@@ -15,6 +15,9 @@ namespace Game.Windows
 		{
 			// Any existing extension is replaced with .Cur.
 			var path = Path.ChangeExtension(name, ".Cur");
+			// No user32 outside Windows: the WinForms runtime loads the cursor file itself.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				return new WindowsCursor(new System.Windows.Forms.Cursor(path));
 			var handle = LoadCursorFromFile(path);
 			// A zero handle means the load failed; Win32Exception reads the last error, which
 			// SetLastError preserves.

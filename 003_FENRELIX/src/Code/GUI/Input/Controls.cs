@@ -434,7 +434,7 @@ namespace FENRELIX.Code.GUI.Input
             foreach (RemappableControl control in Scheme)
                 control.SetMouseAndKeyDefaults();
 
-            InGameUI inUI = App.GetScreenManager().GetInGameUI();
+            InGameUI inUI = App.Instance?.ScreenManager?.GetInGameUI(); // none yet when the static constructor runs
             if (inUI != null)
                 inUI.OnControlSchemeChanged();
         }
