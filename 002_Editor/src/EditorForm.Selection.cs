@@ -785,9 +785,9 @@ namespace Editor
 
 				if (mapThing.DrawLayer != drawLayer)
 				{
-					// DrawLayer.NONE marks mixed draw layers, and the combo box is then left
-					// blank.
-					drawLayer = DrawLayer.NONE;
+					// DrawLayer.COUNT (no real layer) marks mixed draw layers, and the combo box is
+					// then left blank.
+					drawLayer = DrawLayer.COUNT;
 				}
 				if (firstGroupName != mapThing.getFirstGroupName())
 				{
@@ -841,7 +841,7 @@ namespace Editor
 			commentsTextBox.Text = firstThing.Comments;
 			rotationSpeedNumBox.Value = (decimal) firstThing.RotationSpeed;
 
-			if (drawLayer != DrawLayer.NONE)
+			if (drawLayer != DrawLayer.COUNT)
 			{
 				drawLayerComboBox.SelectedItem = drawLayer.ToString();
 			}

@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
+using FENRELIX.Code.DataStructures;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Editor
 {
     /// <summary>
-    /// Small helpers shared by the editor windows: saving and restoring a window's place, and
-    /// colour conversions for the colour buttons.
+    /// Small helpers shared by the editor windows: saving and restoring a window's place, colour
+    /// conversions for the colour buttons, and map lights for the render view.
     /// </summary>
     public static class EditorHelpers
     {
@@ -76,6 +79,21 @@ namespace Editor
         public static Microsoft.Xna.Framework.Color ToXnaColor(Color color, float alpha = 1f)
         {
             return new Microsoft.Xna.Framework.Color(color.R / 255f, color.G / 255f, color.B / 255f, alpha);
+        }
+
+        /// <summary>
+        /// The map's light things as shader lights: each at its location, raised to its own Z plus
+        /// LightZ, with its light colour, radius and intensity.
+        /// </summary>
+        public static List<LightDefinition> ToLightDefinitions(List<MapThing> lights)
+        {
+            return lights.ConvertAll(light => new LightDefinition
+            {
+                Position = new Microsoft.Xna.Framework.Vector3(light.getLocation(), light.getZLocation() + light.LightZ),
+                Radius = light.LightRadius,
+                Color = light.LightColor.ToVector3(),
+                Intensity = light.LightIntensity,
+            });
         }
     }
 }

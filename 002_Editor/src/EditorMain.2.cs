@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
+using Microsoft.Build.Construction;
 using Microsoft.Build.Evaluation;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
@@ -625,7 +626,7 @@ namespace Editor
                 return;
 
             string fileName = Path.Combine(Program.WorkingDirectory, "Content", "Content.csproj");
-            var project = new Project(fileName);
+            var project = new Project(ProjectRootElement.Open(fileName));
 
             // The include paths are relative to the content root, and this is how they are looked
             // up in the project; the script file lives under Scripts rather than Maps.
@@ -661,7 +662,7 @@ namespace Editor
                 return;
 
             string fileName = Path.Combine(Program.WorkingDirectory, "Content", "Content.csproj");
-            var project = new Project(fileName);
+            var project = new Project(ProjectRootElement.Open(fileName));
 
             var filesToAdd = new List<string>
                 {
@@ -698,7 +699,7 @@ namespace Editor
                 // again does not create duplicate project entries.
                 if (File.Exists(Path.Combine(contentRoot, f)) && project.GetItemsByEvaluatedInclude(f).Count <= 0)
                 {
-                    project.AddItem("Content", f, metadata);
+                    project.Xml.AddItem("Content", f, metadata);
                 }
             }
 

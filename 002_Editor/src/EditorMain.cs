@@ -11,6 +11,7 @@ using Point = Microsoft.Xna.Framework.Point;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 using FENRELIX;
+using FENRELIX.Code;
 using System.IO;
 using FENRELIX.Code.Things;
 using Newtonsoft.Json;
@@ -211,12 +212,12 @@ namespace Editor
             m_timer.Interval = 1;
             m_timer.Enabled = true;
 
-            drawLayerComboBox.Items.Add(DrawLayer.Background.ToString());
-            drawLayerComboBox.Items.Add(DrawLayer.Normal.ToString());
-            drawLayerComboBox.Items.Add(DrawLayer.Foreground.ToString());
-            // The selection is found through IndexOf on the name, so the default stays Normal even
+            drawLayerComboBox.Items.Add(DrawLayer.BACKGROUND.ToString());
+            drawLayerComboBox.Items.Add(DrawLayer.GROUND.ToString());
+            drawLayerComboBox.Items.Add(DrawLayer.FLYING.ToString());
+            // The selection is found through IndexOf on the name, so the default stays GROUND even
             // if the item order above changes.
-            drawLayerComboBox.SelectedIndex = drawLayerComboBox.Items.IndexOf(DrawLayer.Normal.ToString());
+            drawLayerComboBox.SelectedIndex = drawLayerComboBox.Items.IndexOf(DrawLayer.GROUND.ToString());
 
             attachmentModeLabel.Text = string.Empty;
             spacerLabel.Text = string.Empty;

@@ -648,8 +648,9 @@ namespace Editor
                     if (screenBounds.Intersects(rect))
                     {
                         // DrawLayer is used as an index, so drawLists needs one slot per DrawLayer
-                        // value.
-                        drawLists[(int)mapThing.DrawLayer].Add(mapThing);
+                        // value. Things on a terrain layer go with the TERRAIN layer, under the
+                        // standing things.
+                        drawLists[(int)(mapThing.drawWithTerrain() ? DrawLayer.TERRAIN : mapThing.DrawLayer)].Add(mapThing);
                     }
                 }
             }

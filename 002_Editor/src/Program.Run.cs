@@ -18,6 +18,7 @@ namespace Editor
             // The render view makes its GL context on the control's own window (GLX, WGL), so
             // OpenTK must use the native platform rather than SDL2.
             OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
+            FENRELIX.Code.Platform.PlatformFile.Initialize(new Game.Windows.WindowsFile());
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

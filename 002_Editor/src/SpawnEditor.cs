@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using FENRELIX.Code.Helpers.Serialization;
 using FENRELIX;
+using FENRELIX.Code;
 
 namespace Editor
 {

@@ -144,16 +144,19 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// The texture a thing of that kind and name is drawn with: its data's Graphic (the name
-        /// when it has none), the first frame when that is an animation. offset gets the
-        /// texture's trim origin and center its middle, both in drawn units.
+        /// The texture a thing of that kind and name is drawn with: its data's Graphic, the first
+        /// frame when that is an animation; NULL when it has none. offset gets the texture's trim
+        /// origin and center its middle, both in drawn units.
         /// </summary>
         public static TextureHandle GetThingTexture(GameData.Type type, string name, ref Vector2 offset, ref Vector2 center)
         {
             ThingData data = MapThing.getThingData(type, name);
-            string graphic = data != null && !string.IsNullOrEmpty(data.Graphic) ? data.Graphic : name;
-            AnimationData animation = GameDataManager.getAnimationData(graphic);
-            TextureHandle texture = GetTexture(animation != null ? GameDataManager.GetTextureName(animation.getFrameName(0)) : graphic, name, false);
+            if (data == null || string.IsNullOrEmpty(data.Graphic))
+            {
+                return TextureHandle.NULL;
+            }
+            AnimationData animation = GameDataManager.getAnimationData(data.Graphic);
+            TextureHandle texture = GetTexture(animation != null ? animation.getFrameName(1) : data.Graphic, name, true);
             if (!texture.IsNull)
             {
                 offset = texture.Atlas.Origin * texture.Atlas.ScaleRatio;

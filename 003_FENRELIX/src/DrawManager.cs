@@ -107,13 +107,17 @@ namespace FENRELIX
         private static Matrix? s_renderScale;
         private static List<LightDefinition> s_renderLights;
 
-        public static void Initialize(GraphicsDevice device)
+        /// <summary>
+        /// renderBatch is the batch replays draw through (one on device when null).
+        /// </summary>
+        public static void Initialize(GraphicsDevice device, SpriteBatch renderBatch = null)
         {
             s_device = device;
             s_viewport = s_backBufferViewport;
             s_renderViewport = s_backBufferViewport;
             s_scissor = new Rectangle(0, 0, s_viewport.Width, s_viewport.Height);
-            s_renderBatch = new SpriteBatch(device) { MeshManager = new RenderMeshManager() };
+            s_renderBatch = renderBatch ?? new SpriteBatch(device);
+            s_renderBatch.MeshManager = new RenderMeshManager();
             s_renderBatch.StringEffect = SpriteBatchBase.GlobalDefaultStringEffect ?? AssetManager.GetEffect("Text");
             s_unlitEffect = AssetManager.GetEffect("Unlit");
             RenderCommands.s_ZOnlyEffect = AssetManager.GetEffect("ZOnly");

@@ -194,6 +194,8 @@ namespace FENRELIX
 			if (tcpClient.Connected)
 				OnConnected();
 
+			// The threads check the connection through hostessClient, which init sets only after this returns.
+			hostessClient = this;
 			serverThread = new Thread(ServerThreadProc);
 			serverThread.Name = "HostessClient";
 			serverThread.IsBackground = true;

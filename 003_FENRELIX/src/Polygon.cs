@@ -174,7 +174,8 @@ namespace FENRELIX
 
         public void Dispose()
         {
-            Points.Clear();
+            // A new list, not Clear: callers may return Points from inside their using block.
+            Points = new List<Vector2>();
             Center = Vector2.Zero;
             Radius = 0f;
             lock (s_free)

@@ -238,6 +238,7 @@ namespace FENRELIX
             TextVisualFx.initPool();
             FlasherFactory.init();
             GridManager.initPools();
+            OffsetHelper.initPool(); TransitionHelper.initPool(); DelayedGameEvent.initPool(); TriggeredGameEvent.initPool(); PersistentGameEvent.InitPool(); UpdateGameEvent.InitPool();
         }
 
         public static void Reset()
@@ -309,6 +310,8 @@ namespace FENRELIX
             {
                 Camera.moveTo(mapData.TimeLapseCameraLocation);
             }
+            // A restored save puts back the player's place, the clocks and the camera.
+            ProgressManager.PostScriptLoad();
         }
 
         /// <summary>
@@ -613,6 +616,7 @@ namespace FENRELIX
                 s_hasBeginRequest = false;
                 MapData data = getMap().Data;
                 Reset(false);
+                ProgressManager.PreScriptLoad();
                 PostLoad(data);
                 BeginWorld();
                 start();
@@ -709,6 +713,9 @@ namespace FENRELIX
         public static void Draw(SpriteBatch spriteBatch)
         {
             if (!s_preDrawThreadEnabled || !s_running) GatherDrawLists();
+            DrawManager.SetCameraData(Camera.getLocation(), Camera.Zoom);
+            DrawManager.Begin(spriteBatch, BlendState.AlphaBlend);
+            getMap().Background.drawBackdrop(spriteBatch);
             Terrain.Draw(spriteBatch);
             HashSet<string> drawn = new HashSet<string>();
             foreach (MapThingGroup group in s_groupManager.Groups)
@@ -722,6 +729,7 @@ namespace FENRELIX
                 if (!drawn.Contains(entry.Key)) DrawList(spriteBatch, entry.Value);
             }
             AnimationManager.World.Draw(spriteBatch);
+            DrawManager.End();
         }
 
         private static void DrawList(SpriteBatch spriteBatch, List<IRenderComponent> list)

@@ -22,8 +22,8 @@ namespace Microsoft.Xna.Framework.Graphics
         private static bool s_depthEnable, s_depthWrite;
 
         /// <summary>
-        /// RenderMesh emits triangles clockwise on screen (Y down), which GL, with Y up, sees as
-        /// counter-clockwise; the cull modes name the winding on screen.
+        /// RenderMesh emits triangles clockwise on screen (Y down); the camera matrices flip Y, so
+        /// GL sees them clockwise too. The cull modes name the winding on screen.
         /// </summary>
         public static void SetRasterizerStates(RasterizerState state)
         {
@@ -37,12 +37,12 @@ namespace Microsoft.Xna.Framework.Graphics
                     break;
                 case CullMode.CullCounterClockwiseFace:
                     GL.Enable(EnableCap.CullFace);
-                    GL.FrontFace(FrontFaceDirection.Ccw);
+                    GL.FrontFace(FrontFaceDirection.Cw);
                     GL.CullFace(CullFaceMode.Back);
                     break;
                 case CullMode.CullClockwiseFace:
                     GL.Enable(EnableCap.CullFace);
-                    GL.FrontFace(FrontFaceDirection.Cw);
+                    GL.FrontFace(FrontFaceDirection.Ccw);
                     GL.CullFace(CullFaceMode.Back);
                     break;
             }

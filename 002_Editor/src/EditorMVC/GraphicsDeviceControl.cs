@@ -21,6 +21,7 @@ namespace EditorMVC
     {
         private static readonly GraphicsMode s_mode = new GraphicsMode(new ColorFormat(8, 8, 8, 8), 24, 8);
         private static IntPtr s_x11VisualInfo;
+        private static IntPtr s_x11Visual, s_x11Colormap;
 
         private GraphicsContext _context;
         private IWindowInfo _windowInfo;
@@ -66,6 +67,35 @@ namespace EditorMVC
         /// Draws one frame; the caller presents it.
         /// </summary>
         protected abstract void Draw();
+
+        /// <summary>
+        /// Under X11 only this control's window is made with the context's visual: Mono's driver
+        /// leaves forms made later with that visual unpainted (black).
+        /// </summary>
+        protected override void CreateHandle()
+        {
+            if (s_x11Visual == IntPtr.Zero)
+            {
+                base.CreateHandle();
+                return;
+            }
+            SetX11Visual(s_x11Visual, s_x11Colormap);
+            try
+            {
+                base.CreateHandle();
+            }
+            finally
+            {
+                SetX11Visual(IntPtr.Zero, IntPtr.Zero);
+            }
+        }
+
+        private static void SetX11Visual(IntPtr visual, IntPtr colormap)
+        {
+            Type xplatui = X11Driver();
+            xplatui.GetField("CustomVisual", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, visual);
+            xplatui.GetField("CustomColormap", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, colormap);
+        }
 
         protected override void OnHandleCreated(EventArgs e)
         {
@@ -176,8 +206,8 @@ namespace EditorMVC
 
         /// <summary>
         /// Under X11 a GL context can only draw to windows of its visual. The context is made
-        /// first (against the root window), then Mono's WinForms X11 driver is told to make its
-        /// windows with the context's visual; so this runs before the handle is made.
+        /// first (against the root window) and its visual kept for CreateHandle; so this runs
+        /// before the handle is made.
         /// </summary>
         private static GraphicsContext CreateX11Context()
         {
@@ -196,9 +226,8 @@ namespace EditorMVC
                     throw new NotSupportedException("No X11 visual for the OpenGL mode " + context.GraphicsMode);
                 }
                 var info = (XVisualInfo)Marshal.PtrToStructure(s_x11VisualInfo, typeof(XVisualInfo));
-                xplatui.GetField("CustomVisual", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, info.Visual);
-                xplatui.GetField("CustomColormap", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
-                    .SetValue(null, XCreateColormap(display, root, info.Visual, 0));
+                s_x11Visual = info.Visual;
+                s_x11Colormap = XCreateColormap(display, root, info.Visual, 0);
             }
             return context;
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 
 using FENRELIX;
+using FENRELIX.Code;
 using FENRELIX.Code.DataStructures;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -60,8 +61,8 @@ namespace EditorMVC
 			FENRELIX.Terrain.Initialize(this.GraphicsDevice);
 			StandardFont = FENRELIX.Fonts.GetFont ( FENRELIX.Fonts.Conversation );
 
-			m_drawLists = new List<MapThing>[11];
-			for (int ii = 0; ii < 11; ++ii)
+			m_drawLists = new List<MapThing>[(int)DrawLayer.COUNT];
+			for (int ii = 0; ii < m_drawLists.Length; ++ii)
 			{
 				m_drawLists[ii] = new List<MapThing>();
 			}
@@ -73,11 +74,11 @@ namespace EditorMVC
 			m_doubleShroudEffect = AssetManager.GetEffect("Shroud2");
 
 			RenderTargetManager = new FENRELIX.Rendering.RenderTargetManager();
-			BlurComponent = new FENRELIX.Rendering.BlurComponent(ParentEditor.Game, RenderTargetManager);
-			BlurComponent.ExternalInit();
+			BlurComponent = new FENRELIX.Rendering.BlurComponent(RenderTargetManager);
+			BlurComponent.LoadContent(GraphicsDevice);
 
-			BloomComponent = new FENRELIX.Rendering.BloomComponent(ParentEditor.Game, RenderTargetManager);
-			BloomComponent.ExternalInit();
+			BloomComponent = new FENRELIX.Rendering.BloomComponent(RenderTargetManager);
+			BloomComponent.LoadContent(GraphicsDevice);
 
 			Camera.LoadContent();
 		}
@@ -247,7 +248,7 @@ namespace EditorMVC
                     }
                     // This light data stays set until the end of Draw, where it is cleared to null
                     // and zero.
-                    DrawManager.setEditorLightData(MapEditor.getLight3Ds(), ambientOverride);
+                    DrawManager.setEditorLightData(EditorHelpers.ToLightDefinitions(MapEditor.getLight3Ds()), ambientOverride);
 					// Rebake shaders that ever reference lights
 					DrawManager.ApplyLight3Ds(spriteBatch);
 
@@ -265,11 +266,9 @@ namespace EditorMVC
 						DrawManager.Begin(spriteBatch, null, null, null, null, null, null, true);
 					}
 
-					// Background and Ground draw in list order. Obstacle and the later layers are
+					// The flat layers below GROUND draw in list order. GROUND and the later layers are
 					// sorted by SortScore so that overlapping things stack correctly.
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Background, false, false);
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Ground, false, false);
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Obstacle, /*sort*/true, false);
+					for (DrawLayer layer = 0; layer < DrawLayer.GROUND; ++layer) drawLayer(spriteBatch, layer, false, false);
 
 					FENRELIX.Terrain.cleanupLayers();
 					FENRELIX.Terrain.Draw(spriteBatch);
@@ -286,10 +285,7 @@ namespace EditorMVC
 					DrawManager.End();
 					DrawManager.Begin(spriteBatch);
 
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Unit, /*sort*/true, false);	// peasant are walking behind living tree, so use sort to fix
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.LowFx, /*sort*/true, false);
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Fx, /*sort*/true, false);
-					drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.HighFx, /*sort*/true, false);
+					for (DrawLayer layer = DrawLayer.GROUND; layer < DrawLayer.COUNT; ++layer) drawLayer(spriteBatch, layer, /*sort*/true, false);	// peasant are walking behind living tree, so use sort to fix
 
 					DrawManager.End();
 
@@ -347,14 +343,7 @@ namespace EditorMVC
                         DrawManager.Clear(Color.Transparent);
                         DrawManager.Begin(spriteBatch, null, null, null, null, DrawManager.s_unlitEffect);
 
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.Background, m_drawCollision);
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.Ground, m_drawCollision);
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.Obstacle, m_drawCollision);
-
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.Unit, m_drawCollision);
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.LowFx, m_drawCollision);
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.Fx, m_drawCollision);
-                        DrawExtents(spriteBatch, FENRELIX.Code.Things.DrawLayer.HighFx, m_drawCollision);
+                        for (DrawLayer layer = 0; layer < DrawLayer.COUNT; ++layer) DrawExtents(spriteBatch, layer, m_drawCollision);
 
                         DrawManager.End();
                         DrawManager.SetRenderTarget(renderTarget);
@@ -388,14 +377,7 @@ namespace EditorMVC
 					// so they land above every layer of sprites.
 					if(Editor.Properties.Settings.Default.ShowEditorComments && !EditorMain.ShouldHideClutter())
 					{
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Background, false, true);
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Ground, false, true);
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Obstacle, /*sort*/true, true);
-
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Unit, /*sort*/true, true);	// peasant are walking behind living tree, so use sort to fix
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.LowFx, /*sort*/true, true);
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.Fx, /*sort*/true, true);
-						drawLayer(spriteBatch, FENRELIX.Code.Things.DrawLayer.HighFx, /*sort*/true, true);
+						for (DrawLayer layer = 0; layer < DrawLayer.COUNT; ++layer) drawLayer(spriteBatch, layer, /*sort*/layer >= DrawLayer.GROUND, true);
 					}
 
 					if(MapEditor.DrawOutlinesOnTop)
@@ -1164,10 +1146,10 @@ namespace EditorMVC
             {
                 ObstacleData data = GameDataManager.getObstacleData(thing.Name);
                 // In collision mode only obstacle data that stops units, has collision on, lies in
-                // the Fx layer, sits at or below MaxCollisionZ and has an animation that allows
+                // the GROUND layer, sits at or below MaxCollisionZ and has an animation that allows
                 // collision draws a filled red polygon.
                 if (data == null || !data.StopsUnits || !thing.Collision ||
-                    thing.DrawLayer != FENRELIX.Code.Things.DrawLayer.Fx || thing.getZLocation() > data.MaxCollisionZ || 
+                    thing.DrawLayer != FENRELIX.Code.Things.DrawLayer.GROUND || thing.getZLocation() > data.MaxCollisionZ || 
                     ( thing.Anim != null && thing.Anim.Data.OwnerHasNoCollision ) )
                 {
                     return;

@@ -171,8 +171,8 @@ namespace FENRELIX.Code.DataStructures
         {
             get
             {
-                ThingData data = ThingData;
-                return data != null && !string.IsNullOrEmpty(data.Graphic) ? AssetManager.GetTexture(data.Graphic) : default(TextureHandle);
+                Vector2 offset = Vector2.Zero, center = Vector2.Zero;
+                return AssetManager.GetThingTexture(DataType, Name, ref offset, ref center);
             }
         }
 

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using FENRELIX;
+using FENRELIX.Code.Platform;
+using FENRELIX.Code.Things;
+using Game.Windows;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Valvanix.DataDef.AnimationDataDef;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	[Collection("Engine statics")]
+	public class RenderTests : IDisposable
+	{
+		/// <summary>
+		/// An IPlatformRenderer with no device: textures are plain Texture2D objects (an image
+		/// stream gives one of the image's size), other calls do nothing.
+		/// </summary>
+		private sealed class NoDeviceRenderer : RealProxy
+		{
+			private static int s_nextId = 1000;
+
+			public NoDeviceRenderer() : base(typeof(IPlatformRenderer)) { }
+
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				var method = (System.Reflection.MethodInfo)call.MethodBase;
+				object ret = null;
+				if (method.Name == "CreateTexture2D" && call.Args[0] is Stream stream)
+				{
+					using (var image = new System.Drawing.Bitmap(stream))
+						ret = new Texture2D(image.Width, image.Height, SurfaceFormat.Color) { Id = ++s_nextId };
+				}
+				else if (method.Name == "CreateTexture2D")
+				{
+					ret = new Texture2D((int)call.Args[0], (int)call.Args[1], (SurfaceFormat)call.Args[2]) { Id = ++s_nextId };
+				}
+				else if (method.ReturnType.IsValueType && method.ReturnType != typeof(void))
+				{
+					ret = Activator.CreateInstance(method.ReturnType);
+				}
+				return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		internal static IPlatformRenderer NoDevice()
+		{
+			return (IPlatformRenderer)new NoDeviceRenderer().GetTransparentProxy();
+		}
+
+		/// <summary>
+		/// The render thread's batch: End keeps what each flush would have drawn instead of
+		/// drawing it.
+		/// </summary>
+		private sealed class RecordingBatch : SpriteBatch
+		{
+			public readonly List<List<(int Texture, Vector2 Center, Vector2 UvTopLeft, Vector2 UvBottomRight)>> Flushed =
+				new List<List<(int, Vector2, Vector2, Vector2)>>();
+
+			public RecordingBatch(GraphicsDevice device) : base(device) { }
+
+			public override void End(bool clearEffect = true)
+			{
+				if (Meshes.Count > 0)
+				{
+					Flushed.Add(Meshes.Select(m => (m.TextureID, m.Center, m.Vertices[0].TextureCoordinate, m.Vertices[3].TextureCoordinate)).ToList());
+					Meshes.Clear();
+				}
+			}
+		}
+
+		private readonly string _content = Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N"));
+		private readonly IPlatformRenderer _renderer = Renderer.Instance;
+		private readonly RecordingBatch _batch;
+
+		public RenderTests()
+		{
+			Renderer.Instance = NoDevice();
+			Directory.CreateDirectory(Path.Combine(_content, "Textures", "RenderTest"));
+			AssetManager.Initialize(new GameAssetManager(_content));
+			var device = new GraphicsDevice(new PresentationParameters { BackBufferWidth = 800, BackBufferHeight = 600 });
+			_batch = new RecordingBatch(device);
+			DrawManager.Initialize(device, _batch);
+			// Drop whatever an earlier test left in the frames.
+			DrawManager.EndDraw();
+			RenderCommands.EndWrite();
+			if (RenderCommands.BeginRead(0)) RenderCommands.EndRead();
+		}
+
+		public void Dispose()
+		{
+			AssetManager.Initialize(null);
+			Renderer.Instance = _renderer;
+			Directory.Delete(_content, true);
+		}
+
+		private void WriteImage(string name, int width, int height)
+		{
+			using (var image = new System.Drawing.Bitmap(width, height))
+				image.Save(Path.Combine(_content, "Textures", "RenderTest", name + ".png"), System.Drawing.Imaging.ImageFormat.Png);
+		}
+
+		/// <summary>
+		/// Publishes the recorded frame and replays it as the render thread does.
+		/// </summary>
+		private void Replay()
+		{
+			DrawManager.EndDraw();
+			RenderCommands.EndWrite();
+			Assert.True(RenderCommands.BeginRead(0));
+			RenderCommands.Execute();
+			RenderCommands.EndRead();
+		}
+
+		[Fact]
+		public void TexturesLoadOnceByCleanNameWithTheirSiblingAndReloadInPlace()
+		{
+			WriteImage("rock", 4, 2);
+			WriteImage("rock_normal", 4, 2);
+			TextureHandle rock = AssetManager.GetTexture("Content/Textures/RenderTest/rock.png");
+			Assert.Equal(rock, AssetManager.GetTexture("renderTEST\\Rock"));
+			Assert.Equal(new Point(4, 2), new Point(rock.Width, rock.Height));
+			Assert.Equal(SiblingTextureType.Normal, rock.Sibling.Type);
+			Assert.Equal("RenderTest\\rock_normal", rock.Sibling.ToString());
+			Assert.Equal(TextureHandle.NULL, AssetManager.GetTexture(""));
+
+			// A missing file is a blank placeholder, not a null handle.
+			TextureHandle missing = AssetManager.GetTexture("RenderTest/none", null, false);
+			Assert.False(missing.IsNull);
+			Assert.Equal(new Point(1, 1), new Point(missing.Width, missing.Height));
+
+			// A changed file reloads under the handle already given out.
+			WriteImage("rock", 8, 8);
+			AssetManager.InvalidateTexture("RenderTest\\rock");
+			Assert.Equal(new Point(8, 8), new Point(rock.Width, rock.Height));
+		}
+
+		[Fact]
+		public void RecordedFrameReplaysAtlasRegionsInOrderAndOnlyTheNewestFrameIsDrawn()
+		{
+			// A 64x32 page whose region 16,8 32x16 holds an image authored at twice that size.
+			var page = new Texture2D(64, 32, SurfaceFormat.Color) { Id = 77 };
+			TextureHandle image = TextureHandleManager.Add(new TextureAtlasEntry
+			{
+				Name = "RenderTest\\atlased", Texture = page, Rect = new Rectangle(16, 8, 32, 16), ScaleRatio = new Vector2(2, 2),
+			});
+			TextureHandle found;
+			Assert.True(TextureHandleManager.TryFind("rendertest\\ATLASED", out found));
+			Assert.Equal(image, found);
+
+			Drawable drawable = Drawable.Default;
+			drawable.Texture = image;
+			drawable.Location = new Vector2(100, 50);
+			DrawManager.Begin(null);
+			DrawManager.Draw(null, ref drawable);
+			DrawManager.End();
+			DrawManager.EndDraw();
+			RenderCommands.EndWrite();
+
+			// The render thread was too slow: the newer frame replaces this one.
+			DrawManager.Begin(null);
+			DrawManager.Draw(null, ref drawable);
+			drawable.SourceRectangle = new Rectangle(0, 0, 32, 16);
+			DrawManager.Draw(null, ref drawable);
+			DrawManager.DrawRectangle(new RectangleF(0, 0, 10, 10), Color.Red);
+			Replay();
+
+			var draws = Assert.Single(_batch.Flushed);
+			Assert.Equal(new[] { 77, 77, AssetManager.GetBlankTexture().Texture.Id }, draws.Select(d => d.Texture));
+			// The whole region, then the authored top-left quarter of it.
+			Assert.Equal(new Vector2(0.25f, 0.25f), draws[0].UvTopLeft);
+			Assert.Equal(new Vector2(0.75f, 0.75f), draws[0].UvBottomRight);
+			Assert.Equal(new Vector2(0.25f, 0.25f), draws[1].UvTopLeft);
+			Assert.Equal(new Vector2(0.5f, 0.5f), draws[1].UvBottomRight);
+			Assert.False(RenderCommands.BeginRead(0));
+		}
+
+		private static AnimationData Spinner(bool loop)
+		{
+			// Four frames at 8 per second: a half-second run.
+			return new AnimationData("Spinner", new AnimationDataDef
+			{
+				Type = AnimationType.Book, FilePath = "RenderTest\\spin", NumFrames = 4, PlaySpeed = 8f, Loop = loop,
+			});
+		}
+
+		[Fact]
+		public void AnimationAdvancesFramesWithTimeAndLoopsOrEnds()
+		{
+			var anim = new Animation();
+			anim.Init(Spinner(true), Vector2.Zero, 0f);
+			Assert.Equal(0, anim.Frame);
+			anim.Update(0.125f);
+			Assert.Equal(1, anim.Frame);
+			Assert.Equal(AssetManager.GetTexture("RenderTest\\spin0002"), anim.GetTexture());
+			anim.Update(0.25f);
+			Assert.Equal(3, anim.Frame);
+			// The run ends and starts over, keeping the time past its end.
+			Assert.Equal(LifeStatus.ALIVE, anim.Update(0.25f));
+			anim.Update(0.125f);
+			Assert.Equal(2, anim.Frame);
+
+			var once = new Animation();
+			once.Init(Spinner(false), Vector2.Zero, 0f);
+			Assert.Equal(LifeStatus.ALIVE, once.Update(0.375f));
+			Assert.Equal(LifeStatus.DEAD, once.Update(0.125f));
+			Assert.Equal(3, once.Frame);
+		}
+
+		[Fact]
+		public void AnimationsDrawByLayerThenHeightOnScreen()
+		{
+			Directory.SetCurrentDirectory(NetworkTests.Root());
+			PlatformFile.Initialize(new WindowsFile());
+			GameDataManager.ReadGameData();
+			var pool = new AnimationManager();
+			pool.Create("JumpDust", new Vector2(10, 500));
+			pool.Create("JumpDust", new Vector2(20, 100));
+			pool.Create("JumpDust", new Vector2(30, 900)).DrawLayer = DrawLayer.BACKGROUND;
+
+			DrawManager.Begin(null);
+			pool.Draw(null);
+			Replay();
+
+			Assert.Equal(new[] { 30f, 20f, 10f }, Assert.Single(_batch.Flushed).Select(d => d.Center.X));
+		}
+	}
+}

@@ -1,0 +1,275 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FENRELIX;
+using FENRELIX.Code.DataStructures;
+using FENRELIX.Code.Platform;
+using FENRELIX.Code.Players;
+using FENRELIX.Code.Things;
+using Game.Windows;
+using Microsoft.Xna.Framework;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	/// <summary>
+	/// The engine as the program starts it, without a window or GL: the game's file service, an
+	/// App with its screen manager, light and fluid grids (what App.Initialize makes after the
+	/// device-bound assets), textures as plain objects, the shipped Content's game data.
+	/// </summary>
+	internal static class Engine
+	{
+		static IPlatformRenderer s_renderer;
+		static Player[] s_players;
+
+		public static void Start()
+		{
+			Directory.SetCurrentDirectory(NetworkTests.Root());
+			PlatformFile.Initialize(new WindowsFile());
+			s_renderer = Renderer.Instance;
+			Renderer.Instance = RenderTests.NoDevice();
+			var app = new App(new SDL2_Service(IntPtr.Zero), "Content");
+			App.Instance = app;
+			app.CreateDevice(1024, 576, false);
+			AssetManager.Initialize(new GameAssetManager("Content"));
+			const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+			typeof(App).GetProperty(nameof(App.ScreenManager)).SetValue(app, new ScreenManager(app));
+			typeof(App).GetField("_lightSystem", Private).SetValue(app, new LightSystem());
+			typeof(App).GetField("_fluidGrid", Private).SetValue(app, new FluidGridComponent());
+			GameDataManager.ReadGameData();
+			// A new game's progress and players (App.Initialize makes the players).
+			ProgressManager.Reset();
+			s_players = PlayerManager.Players;
+			PlayerManager.init();
+		}
+
+		/// <summary>
+		/// Loads a map the way the launch screen does, then builds its things.
+		/// </summary>
+		public static void LoadMap(string name)
+		{
+			string map = Path.Combine(MapData.getDefaultMapPath(), name + MapData.MapExtension);
+			MapData data = MapData.LoadMapData(MapData.Serializer, map);
+			var things = MapData.LoadMapThings(MapData.Serializer, Path.ChangeExtension(map, MapData.ThingExtension));
+			things = MapData.LoadPrefabs(MapData.Serializer, data, things);
+			MapData.RemoveImposters(data, things);
+			data.AddThings(things);
+			PoolManager.Init();
+			World.Reset();
+			World.getMap().Load(data);
+			World.PostLoad(data);
+		}
+
+		public static void Stop()
+		{
+			World.Reset();
+			typeof(PlayerManager).GetProperty(nameof(PlayerManager.Players)).SetValue(null, s_players);
+			App.Instance = null;
+			AssetManager.Initialize(null);
+			Renderer.Instance = s_renderer;
+		}
+	}
+
+	[Collection("Engine statics")]
+	public class WorldTests : IDisposable
+	{
+		public WorldTests()
+		{
+			Engine.Start();
+		}
+
+		public void Dispose()
+		{
+			Engine.Stop();
+		}
+
+		static PlayerUnit Player()
+		{
+			return UnitManager.GetPlayerControlled().Single();
+		}
+
+		/// <summary>
+		/// Spawns an enemy the way spawn weapons and detonations do.
+		/// </summary>
+		static Unit Enemy(Vector2 location)
+		{
+			return UnitManager.Create(GameDataManager.getUnitData("1_BaseAttacker"), location, null, null);
+		}
+
+		static void Run(float seconds, Func<bool> until = null)
+		{
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) World.Update(1 / 60f);
+		}
+
+		[Fact]
+		public void MapThingsBecomeUnitsAndObstaclesOfTheirData()
+		{
+			Engine.LoadMap("Campaign");
+			PlayerUnit player = Player();
+			Assert.Equal(new Vector2(1024, 1024), player.getLocation());
+			Assert.Equal(new[] { "1_BaseAttacker", "1_BaseAttacker" }, UnitManager.GetAll().Where(u => u != player).Select(u => u.GetName()));
+			Assert.Equal("Sidearm", player.GetPrimaryWeapon().getName());
+			Assert.Equal(100f, player.Life.Health);
+		}
+
+		static Polygon Square(float x, float y, float half)
+		{
+			return Polygon.Create(new Rectangle((int)(x - half), (int)(y - half), (int)(2 * half), (int)(2 * half)));
+		}
+
+		/// <summary>
+		/// What a 20x20 square at x, y hits on the loaded map.
+		/// </summary>
+		static CollisionResult Query(float x, float y, Action<CollisionParameters> set)
+		{
+			using (Polygon probe = Square(x, y, 10))
+			using (var cp = CollisionParameters.create())
+			{
+				cp.Polygon = probe;
+				cp.BoundBox = probe.GetBoundingBox();
+				set(cp);
+				return GridManager.DetectCollisions(cp);
+			}
+		}
+
+		[Fact]
+		public void PolygonsOverlapWillMeetAlongTheirMotionAndArePushedApart()
+		{
+			using (Polygon a = Square(0, 0, 10), b = Square(15, 0, 10), far = Square(40, 0, 10))
+			{
+				var hit = PolygonHelpers.PolygonCollision(a, b, Vector2.Zero);
+				Assert.True(hit.Intersect);
+				Assert.Equal(new Vector2(-5, 0), hit.MinimumTranslationVector);
+
+				var moving = PolygonHelpers.PolygonCollision(b, far, new Vector2(10, 0));
+				Assert.False(moving.Intersect);
+				Assert.True(moving.WillIntersect);
+				Assert.False(PolygonHelpers.PolygonCollision(b, far, new Vector2(4, 0)).WillIntersect);
+			}
+		}
+
+		[Fact]
+		public void CircleNearASquareCollidesByDistanceNotByBoundingBox()
+		{
+			using (Polygon square = Square(0, 0, 10))
+			{
+				var side = PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(0, 14), 6), Vector2.Zero);
+				Assert.True(side.Intersect);
+				Assert.Equal(new Vector2(0, 2), side.MinimumTranslationVector);
+				// Off the corner the boxes overlap but the circle is 4.1 from the corner.
+				Assert.False(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 4), Vector2.Zero).Intersect);
+				Assert.True(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 5), Vector2.Zero).Intersect);
+			}
+		}
+
+		[Fact]
+		public void GridFindsTheMapsObstaclesAndUnitsAQueryTouches()
+		{
+			Engine.LoadMap("Campaign");
+			using (var all = Query(860, 790, cp => { }))
+				Assert.Equal(new[] { "GroundTile", "Rock" }, all.ObstacleCollisions.Select(o => o.GetName()).OrderBy(n => n));
+			using (var rock = Query(860, 790, cp => cp.RequireStopsUnits = true))
+			{
+				Assert.Equal("Rock", rock.ObstacleCollisions.Single().GetName());
+				Assert.Equal(new Vector2(0, -10), rock.MinimumTranslationVector);
+			}
+			using (var units = Query(1024 + 40, 1024, cp => cp.UnitCheck = CollisionCheckType.CircleCircle))
+				Assert.Same(Player(), units.UnitCollisions.Single());
+		}
+
+		[Fact]
+		public void UnitWalkingIntoARockStopsAtItsEdge()
+		{
+			Engine.LoadMap("Campaign");
+			PlayerUnit player = Player();
+			Vector2 rock = new Vector2(860, 820);
+			World.start();
+			player.MoveInput(rock, 1f, true);
+			Run(2);
+			Vector2 gap = player.getLocation() - rock;
+			Assert.True(Math.Max(Math.Abs(gap.X), Math.Abs(gap.Y)) >= 51.9f, "inside the rock at " + player.getLocation());
+			Assert.True(Vector2.Distance(player.getLocation(), rock) < 80, "stopped short at " + player.getLocation());
+		}
+
+		[Fact]
+		public void ProjectileFlyingIntoAnEnemyDealsItsDamageOnce()
+		{
+			Engine.LoadMap("Campaign");
+			PlayerUnit player = Player();
+			Unit enemy = Enemy(player.getLocation() + new Vector2(200, 0));
+			World.start();
+			var gun = player.GetPrimaryWeapon();
+			gun.setAngle(0);
+			gun.pullTrigger();
+			Run(1, () => enemy.Life.Health < 40);
+			Assert.Equal(30f, enemy.Life.Health);
+			Assert.Same(player, enemy.Life.LastDamageSource);
+			Run(0.5f);
+			Assert.Equal(30f, enemy.Life.Health);
+		}
+
+		[Fact]
+		public void EnemyShotToZeroHealthDiesAndLeavesTheWorldAndGrid()
+		{
+			Engine.LoadMap("Campaign");
+			PlayerUnit player = Player();
+			Unit enemy = Enemy(player.getLocation() + new Vector2(150, 0));
+			World.start();
+			var gun = player.GetPrimaryWeapon();
+			for (int frame = 0; frame < 300 && enemy.isAlive(); frame++)
+			{
+				gun.setAngle(FENRELIX.Functions.GetAngle(player.getLocation(), enemy.getLocation()));
+				gun.pullTrigger();
+				World.Update(1 / 60f);
+			}
+			Assert.False(enemy.isAlive());
+			Assert.Equal(0f, enemy.Life.Health);
+			Run(0.1f);
+			Assert.True(enemy.IsDisposed);
+			Assert.DoesNotContain(UnitManager.GetAll(), u => ReferenceEquals(u, enemy));
+			Assert.Null(World.GetActiveThing(enemy.Id));
+			Assert.DoesNotContain(Enumerable.Range(0, 64).SelectMany(i => GridManager.GetGridSquare(i).getUnits()), u => ReferenceEquals(u, enemy));
+		}
+
+		[Fact]
+		public void EnemyAiTargetsThePlayerInRangeAndClosesIn()
+		{
+			Engine.LoadMap("Campaign");
+			PlayerUnit player = Player();
+			Unit enemy = Enemy(player.getLocation() + new Vector2(400, 0));
+			World.start();
+			Run(3, () => Vector2.Distance(enemy.getLocation(), player.getLocation()) < 150);
+			Assert.Same(player, enemy.GetTargetThing());
+			Assert.True(Vector2.Distance(enemy.getLocation(), player.getLocation()) < 150);
+		}
+
+		[Fact]
+		public void WeaponWaitsOutItsCooldownAndReloadsAnEmptyClip()
+		{
+			Engine.LoadMap("Campaign");
+			var snipe = FENRELIX.Code.Combat.Weapon.Create("Snipe", Player());
+			Assert.Equal(5, snipe.getAmmo());
+			snipe.pullTrigger();
+			Assert.Equal(4, snipe.getAmmo());
+			Assert.True(snipe.isCoolingDown());
+			snipe.update(0.5f);
+			snipe.pullTrigger();
+			Assert.Equal(4, snipe.getAmmo());
+			for (int shot = 0; shot < 4; shot++)
+			{
+				snipe.update(1f);
+				snipe.pullTrigger();
+			}
+			Assert.Equal(0, snipe.getAmmo());
+			Assert.True(snipe.isReloading());
+			snipe.update(1.5f);
+			snipe.pullTrigger();
+			Assert.False(snipe.canFire());
+			snipe.update(0.6f);
+			Assert.Equal(5, snipe.getAmmo());
+			Assert.True(snipe.canFire());
+		}
+	}
+}
