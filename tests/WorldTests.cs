@@ -87,7 +87,7 @@ namespace Tests
 
 		static PlayerUnit Player()
 		{
-			return UnitManager.GetPlayerControlled().Single();
+			return UnitManager.GetPlayerControlled().Single(u => u.GetName() == "_PlayerUnit");
 		}
 
 		/// <summary>
@@ -109,7 +109,8 @@ namespace Tests
 			Engine.LoadMap("Campaign");
 			PlayerUnit player = Player();
 			Assert.Equal(new Vector2(1024, 1024), player.getLocation());
-			Assert.Equal(new[] { "1_BaseAttacker", "1_BaseAttacker" }, UnitManager.GetAll().Where(u => u != player).Select(u => u.GetName()));
+			Assert.Equal(new[] { "_PartnerUnit", "1_BaseAttacker", "1_BaseAttacker" }, UnitManager.GetAll().Where(u => u != player).Select(u => u.GetName()));
+			Assert.Same(player.Partner.Partner, player);
 			Assert.Equal("Sidearm", player.GetPrimaryWeapon().getName());
 			Assert.Equal(100f, player.Life.Health);
 		}

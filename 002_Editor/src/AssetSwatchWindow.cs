@@ -120,7 +120,7 @@ namespace Editor
         static Image GetImage(string graphicName)
         {
             string path = Path.GetFullPath(Program.TEXTURE_PATH);
-            graphicName = AssetManager.CleanPath(graphicName);
+            graphicName = AssetManager.CleanPath(graphicName).Replace('\\', Path.DirectorySeparatorChar);
             path = Path.Combine(path, graphicName);
             // Extensions are tried in order and the first existing file wins.
             foreach (var ext in EditorAssetManager.Extensions)

@@ -122,7 +122,7 @@ namespace Editor
             AudioManager.RealTimeFadeIn(0f);
             AudioManager.AmbienceFadeIn(0f);
             AudioManager.MusicFadeIn(0f);
-            ScriptManager.RootPath = Path.Combine(Program.WorkingDirectory, "Content", "Scripts\\");
+            ScriptManager.RootPath = Path.Combine(Program.WorkingDirectory, "Content", "Scripts") + Path.DirectorySeparatorChar;
 
             InitializeComponent();
             // Saved geometry is applied only after InitializeComponent, because the controls it

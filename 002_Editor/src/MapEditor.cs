@@ -128,8 +128,8 @@ namespace Editor
 
             // The new range starts at the Max of the last range in IdRange's sort order and spans
             // 10000 IDs. For example, existing ranges 0..10000 and 10000..20000 give this machine
-            // 20000..30000. With no file or an empty file it gets 0..10000.
-            int min = ranges.Count > 0 ? ranges[ranges.Count - 1].Max : 0;
+            // 20000..30000. With no file or an empty file it gets 1..10001 (0 is no id).
+            int min = ranges.Count > 0 ? ranges[ranges.Count - 1].Max : 1;
             int max = min + 10000;
             pairs[Environment.MachineName] = new IdRange(min, max);
 

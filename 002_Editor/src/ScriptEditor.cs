@@ -83,9 +83,10 @@ namespace Editor {
         /// <summary>
         /// Strips everything up to the last "Scripts\" and then up to the last "Maps\", leaving the
         /// id used to match tabs. For example, C:\Game\Scripts\Maps\town.scripts gives
-        /// town.scripts. Only backslashes are matched.
+        /// town.scripts. Path separators are first turned into backslashes.
         /// </summary>
         string GetScriptIdFromPath( string path ) {
+            path = path.Replace( Path.DirectorySeparatorChar, '\\' );
             int pos = path.LastIndexOf( "Scripts\\" );
             if ( pos >= 0 ) {
                 path = path.Substring( pos + "Scripts\\".Length );
@@ -585,7 +586,7 @@ namespace Editor {
                 if ( curIndex < 0 ) {
                     var fullPath = Path.Combine( ScriptManager.RootPath, id );
                     if ( !File.Exists( fullPath ) ) {
-                        fullPath = Path.Combine( AssetManager.RootDirectory, "Maps\\", id );
+                        fullPath = Path.Combine( AssetManager.RootDirectory, "Maps", id );
                     }
                     if ( File.Exists( fullPath ) ) {
                         LoadScript( fullPath, System.IO.File.ReadAllLines( fullPath ), false );

@@ -50,8 +50,10 @@ namespace Editor
 			// The \G anchor makes each pattern match only at the exact offset StyleSection passes
 			// in, never further along the text. With an empty keyword list the pattern becomes
 			// \G\b()\b, which can match zero characters.
-			return new Regex(string.Format(@"\G\b({0})\b",
-				string.Join("|", keywords.ToArray())));
+			// An empty list therefore gets a pattern that never matches.
+			string[] list = keywords.ToArray();
+			return new Regex(list.Length == 0 ? "(?!)" : string.Format(@"\G\b({0})\b",
+				string.Join("|", list)));
 		}
 
 		public static IEnumerable<string> KeywordsFromProperties(params Type[] types)

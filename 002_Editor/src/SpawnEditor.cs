@@ -587,13 +587,12 @@ namespace Editor
             using (Stream stream = File.OpenRead(fullFileName))
             {
                 ILoadData loadData = new JsonLoadData(stream);
-                // Reads in the order export writes: the point count, then for each point its name
-                // string followed by what load reads.
+                // Reads in the order export writes: the point count, then for each point what save
+                // wrote (its version, then its name and the rest), which load reads back.
                 int numElements = loadData.loadInt();
                 for (int i = 0; i < numElements; ++i)
                 {
-                    string dataName = loadData.loadString();
-                    SpawnPointData spawnPointData = new SpawnPointData(dataName);
+                    SpawnPointData spawnPointData = new SpawnPointData(null);
                     spawnPointData.load(loadData);
                     m_spawnPointData.Add(spawnPointData);
                 }

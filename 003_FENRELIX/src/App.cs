@@ -88,6 +88,8 @@ namespace FENRELIX
             IsRunning = true;
             Profiler.Init();
             Profiler.ThreadName("Main Thread");
+            // Content/Game/DataSource.xml picks the disk or a Hostess server for the game's files.
+            Code.Helpers.FileFactory.init();
             Log.Info("App created, assets in {0}", assetDirectory);
         }
 
@@ -237,6 +239,8 @@ namespace FENRELIX
             InputHandler input = PlayerManager.Inputs[0];
             Code.Network.NetworkManager.Update();
             Code.Network.Server.Update();
+            if (input != null && Code.Network.Client.State == Code.Network.ClientState.Active)
+                SetNetworkInput(input);
             Code.Network.Client.Update();
             ScreenManager.Update(elapsed);
             if (input != null)
@@ -253,6 +257,29 @@ namespace FENRELIX
         }
 
         /// <summary>
+        /// Hands the local player's controls, cursor and stick to the network client, which sends
+        /// them to the server.
+        /// </summary>
+        private static void SetNetworkInput(InputHandler input)
+        {
+            Code.Network.InputState state = Code.Network.Client.Input;
+            if (state.ControlStates == null || state.ControlStates.Length != Controls.Count)
+                state.ControlStates = new RemappableControlState[Controls.Count];
+            for (int i = 0; i < Controls.Count; i++)
+            {
+                RemappableControl control = Controls.Scheme[i];
+                state.ControlStates[i] = (input.IsDown(control) ? RemappableControlState.IsDown : RemappableControlState.None)
+                    | (input.WasPressed(control) ? RemappableControlState.WasPressed : RemappableControlState.None)
+                    | (input.WasReleased(control) ? RemappableControlState.WasReleased : RemappableControlState.None);
+            }
+            state.CursorLocation = input.GetCursorLocation();
+            state.LeftStickLocation = input.GetLeftStickLocation();
+            state.UsingDirectControl = input.UsingDirectControl;
+            state.UsingMouse = input.UsingMouse;
+            Code.Network.Client.Input = state;
+        }
+
+        /// <summary>
         /// Records the frame: the cleared back buffer, the screens, the cursor and the save
         /// indicator; then publishes it to the render thread.
         /// </summary>
@@ -263,9 +290,16 @@ namespace FENRELIX
             DrawManager.SetRenderTarget(null);
             DrawManager.Clear(Color.Black);
             ScreenManager.Draw(elapsed);
+            // The editor and debug drawing expect an open batch: 1920x1080 units like the world,
+            // except the overlay text, which is in back buffer pixels.
+            DrawManager.Begin(spriteBatch, null, null, null, null, null, null, true);
             LiveEditorDrawing.Draw(AssetManager.GetEffect("Default"));
             Debug.DrawFadingCircles();
+            DrawManager.Begin(spriteBatch);
             DebugOverlay.Draw();
+            DrawManager.Begin(spriteBatch, null, null, null, null, null, null, true);
+            Code.Network.NetworkManager.DebugDraw(spriteBatch);
+            DrawManager.End();
             CursorManager.Draw(spriteBatch);
             CursorManager.DebugDraw(spriteBatch);
             DrawSaveSpinner(spriteBatch);
@@ -508,6 +542,7 @@ namespace FENRELIX
         {
             Instance?.Exit();
             PlatformAnalytics.Shutdown();
+            Code.Helpers.FileFactory.shutdown();
             Profiler.Shutdown();
         }
 

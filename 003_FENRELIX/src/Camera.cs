@@ -130,9 +130,12 @@ namespace FENRELIX
             Zoom = MathHelper.Clamp(zoom, 0.05f, 10f);
         }
 
+        /// <summary>
+        /// Scales the zoom by amount (0.9 out, 1/0.9 back in).
+        /// </summary>
         public static void zoom(float amount)
         {
-            setZoom(Zoom + amount);
+            setZoom(Zoom * amount);
         }
 
         public static void resetZoom()

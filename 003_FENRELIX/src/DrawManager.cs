@@ -397,14 +397,17 @@ namespace FENRELIX
                 new Vector2(length, width), SpriteEffects.None, RenderMeshType.SimpleQuad, screenSpace, parallax);
         }
 
+        /// <summary>
+        /// A line in world space (the level editor's map-area outlines and grid).
+        /// </summary>
         public static void DrawLine(SpriteBatch spriteBatch, Vector2 start, Vector2 end, float width, Color color)
         {
-            DrawLine(start, end, width, color);
+            DrawLine(start, end, width, color, false);
         }
 
         public static void DrawLine(SpriteBatch spriteBatch, Vector2 start, float angle, float length, float width, Color color)
         {
-            DrawLine(start, angle, length, width, color);
+            DrawLine(start, angle, length, width, color, false);
         }
 
         public static void DrawString(SpriteBatch spriteBatch, StringDrawable stringDrawable)

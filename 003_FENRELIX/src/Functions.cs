@@ -310,12 +310,13 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// With ConfigOptions.IsometricMovement on, turns a stick or key direction so that up and
-        /// right follow the two isometric grid axes; otherwise returns it as it is. The length is
-        /// kept.
+        /// Turns a stick or key direction (Y up) into a world direction (Y down); with
+        /// ConfigOptions.IsometricMovement on, up and right then follow the two isometric grid
+        /// axes. The length is kept.
         /// </summary>
         public static Vector2 rotateInput(Vector2 input)
         {
+            input.Y = -input.Y;
             if (!ConfigOptions.IsometricMovement || input == Vector2.Zero)
             {
                 return input;

@@ -152,6 +152,7 @@ namespace FENRELIX
             m_flasher.Min = Data.FlashMin;
             m_flasher.Max = Data.FlashMax;
             if (Data.TooltipId != null) TooltipId = Data.TooltipId;
+            if (Data.Command != null) setCommand(Data.Command);
             if (!Data.Visible) m_isVisible = false;
         }
 
@@ -487,7 +488,7 @@ namespace FENRELIX
             FadeOpacity = FadeTarget;
             ScaleModifier = ScaleTarget;
             if (ColorTarget != NO_COLOR) m_color = ColorTarget;
-            if (MoveTarget != Vector2.Zero) m_location = MoveTarget;
+            if (MoveTarget != Vector2.Zero) setLocation(MoveTarget);
         }
 
         #endregion
@@ -764,9 +765,13 @@ namespace FENRELIX
 
             if (MoveTarget != Vector2.Zero && m_location != MoveTarget)
             {
+                // Moved through setLocation, so components with parts (a card slot) take them
+                // along.
+                Vector2 target = MoveTarget;
                 float amount = MathHelper.Clamp(MoveSpeed * elapsedSeconds, 0f, 1f);
-                m_location = Vector2.Lerp(m_location, MoveTarget, amount);
-                if (Vector2.DistanceSquared(m_location, MoveTarget) < 0.25f) m_location = MoveTarget;
+                Vector2 next = Vector2.Lerp(m_location, target, amount);
+                setLocation(Vector2.DistanceSquared(next, target) < 0.25f ? target : next);
+                MoveTarget = target;
             }
 
             if (WobbleDistance != 0f) m_wobbleTime += elapsedSeconds;

@@ -70,6 +70,11 @@ namespace FENRELIX
         public string FadeInAnimation { get; set; }
         public string FadeOutAnimation { get; set; }
 
+        /// <summary>
+        /// The command the component raises when activated ("CANCEL" leaves its screen).
+        /// </summary>
+        public string Command { get; set; }
+
         public float HeightLineScalar { get; set; }
         public float LerpStart { get; set; }
         public float LerpEnd { get; set; }
@@ -114,6 +119,7 @@ namespace FENRELIX
             RevealSpeed = 0f;
             ActionSound = ToggleOnSound = ToggleOffSound = null;
             FadeInAnimation = FadeOutAnimation = null;
+            Command = null;
             HeightLineScalar = 1f;
             LerpStart = 0f;
             LerpEnd = 1f;

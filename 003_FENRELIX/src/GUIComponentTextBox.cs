@@ -149,7 +149,7 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Shows the description of a text id.
+        /// Shows (and fades in) the description of a text id.
         /// </summary>
         public void ShowDescription(string id)
         {
@@ -157,6 +157,7 @@ namespace FENRELIX
             LastHelpTextId = id;
             LastDescriptionId = id;
             show();
+            FadeIn();
         }
 
         /// <summary>

@@ -25,9 +25,10 @@ namespace FENRELIX
             UNIT,
             SPAWNPOINT,
             AREA,
-            AREA_VOLUME,
-            MapArea,
-            CUSTOM,
+            // Names of the same kind of thing (a map area) in different parts of the code.
+            AREA_VOLUME = AREA,
+            MapArea = AREA,
+            CUSTOM = AREA + 3,
             TOPDOWNTILE,
         }
 

@@ -198,6 +198,13 @@ namespace FENRELIX
         /// </summary>
         public override void HandleInput(InputHandler input)
         {
+            // The inventory control opens the hand (HandScreen closes on the same control).
+            Code.Players.Player player = Code.Players.PlayerManager.getPlayer();
+            if (input.WasPressed(Controls.Inventory) && player != null && player.Deck != null && World.isRunning() && !ScreenManager.HasScreen(typeof(HandScreen)))
+            {
+                ScreenManager.AddScreen(new HandScreen(ScreenManager, player.Deck));
+                return;
+            }
             foreach (UISystem system in m_uiSystems)
             {
                 if (system.handleInput(input)) return;
@@ -221,7 +228,7 @@ namespace FENRELIX
             if (DrawOverScreens)
             {
                 m_drawingOver = true;
-                Draw(gameTime);
+                Draw((float)gameTime.ElapsedGameTime.TotalSeconds);
                 m_drawingOver = false;
             }
             if (TooltipText.FadeOpacity <= 0f) return;

@@ -356,6 +356,10 @@ namespace FENRELIX
 
         public static void ToggleEditingMode()
         {
+            ConfigOptions.EditingMode = !ConfigOptions.EditingMode;
+            // Leaving resets the editor so the next toggle starts live editing again.
+            if (!ConfigOptions.EditingMode)
+                Reset();
         }
 
         public static void ToggleParseTextMarkup()
@@ -1609,9 +1613,12 @@ namespace FENRELIX
                     bounds = Functions.SquashAndStretchRectangle(squashStretchScale, scanThrough.GetSquashStretchAngle(), scanThrough.GetDrawLocRelOffsetY(), ref bounds);
                 }
 
-                // Rectangle.Empty starts at 0,0, so the union always includes the world origin as
-                // well as the real bounds.
-                Rectangle.Union(ref unionBounds, ref bounds, out unionBounds);
+                // The root's bounds start the union, so the empty start rectangle at 0,0 is not
+                // part of it.
+                if (scanThrough == root)
+                    unionBounds = bounds;
+                else
+                    Rectangle.Union(ref unionBounds, ref bounds, out unionBounds);
 
                 scanThrough = scanThrough.ChildAnimation;
             }

@@ -46,7 +46,7 @@ namespace FENRELIX
         /// from 6, old world states up to 3, and active things up to 2. Load and LoadAsync report
         /// anything outside MinSaveVersion..MaxSaveVersion as Corrupt.
         /// </summary>
-        public const int MaxSaveVersion = 7;
+        public const int MaxSaveVersion = 8;
         public const int MinSaveVersion = 1;
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace FENRELIX
             SaveResult result2 = SaveToDevice(cloud, ref SaveParams, m_saveData.toStream);
 
             if (result != SaveResult.SUCCESS) return result;
-            if (result2 != SaveResult.SUCCESS) return result2;
+            if (result2 != SaveResult.SUCCESS && cloud != null) return result2;
             return SaveResult.SUCCESS;
         }
 
@@ -649,7 +649,7 @@ namespace FENRELIX
             }
 
             if (result != SaveResult.SUCCESS) return result;
-            if (result2 != SaveResult.SUCCESS) return result2;
+            if (result2 != SaveResult.SUCCESS && saveDevice2 != null) return result2;
             return SaveResult.SUCCESS;
         }
 
@@ -1132,6 +1132,8 @@ namespace FENRELIX
 
             // The persisted variable names are read back at the end of RestoreGlobalState.
             saveData.saveStringList("PersistedVariables", ScriptManager.s_variablesToPersist);
+            // From version 8 on, the first player's deck follows.
+            PlayerManager.getPlayer().Deck.Save(saveData);
 
             stopWatch.Stop();
             Console.WriteLine("Gather global state in {0}ms", stopWatch.ElapsedMilliseconds);
@@ -1260,7 +1262,7 @@ namespace FENRELIX
                 if (World.getMap() != null)
                 {
                     World.BeginRequest beginType = World.BeginRequest.NORMAL;
-                    if (World.getMap().Data.Name == currentMap)
+                    if (World.getMap().getName() == currentMap)
                     {
                         beginType = World.BeginRequest.NOLOAD;
                     }
@@ -1273,7 +1275,7 @@ namespace FENRELIX
                 if (World.getMap() != null)
                 {
                     World.BeginRequest beginType = World.BeginRequest.NORMAL;
-                    if (World.getMap().Data.Name == startNextMap)
+                    if (World.getMap().getName() == startNextMap)
                     {
                         beginType = World.BeginRequest.NOLOAD;
                     }
@@ -1352,6 +1354,12 @@ namespace FENRELIX
                 }
             }
             ScriptManager.s_variablesToPersist = loadData.loadStringList();
+            if (loadData.Version >= 8)
+            {
+                Player player = PlayerManager.getPlayer();
+                player.Deck = new Deck(player);
+                player.Deck.Load(loadData);
+            }
         }
 
         private static ILoadData s_currentLoadData = null;

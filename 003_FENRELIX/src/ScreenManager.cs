@@ -109,7 +109,8 @@ namespace FENRELIX
 
         /// <summary>
         /// Opens the screen class of that name (in FENRELIX.Code.GUI or elsewhere in the game),
-        /// built with its ScreenManager constructor or with Init(manager, styleXML); null and an
+        /// built with its (manager, styleXML) or (manager) constructor, with Init(manager, styleXML)
+        /// after a parameterless one, or else with the manager and default values; null and an
         /// error logged when there is no such screen.
         /// </summary>
         public MenuScreen AddScreen(string screenName, string styleXML, PlayerIndex? controllingPlayer)
@@ -129,14 +130,47 @@ namespace FENRELIX
             {
                 screen = (MenuScreen)Activator.CreateInstance(type, this);
             }
-            else
+            else if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 screen = (MenuScreen)Activator.CreateInstance(type, true);
                 screen.Init(this, styleXML);
             }
+            else
+            {
+                screen = CreateWithDefaults(type);
+                if (screen == null)
+                {
+                    Log.Error("AddScreen: {0} cannot be built by name", screenName);
+                    return null;
+                }
+            }
             screen.ControllingPlayer = controllingPlayer;
             AddScreen(screen);
             return screen;
+        }
+
+        /// <summary>
+        /// Builds the screen with a public constructor whose first parameter is the manager; the
+        /// other parameters get their default values (null, zero) as a screen opened by name has
+        /// nothing else to give (a message screen shows its layout's text). Null when there is none.
+        /// </summary>
+        private MenuScreen CreateWithDefaults(Type type)
+        {
+            foreach (ConstructorInfo constructor in type.GetConstructors())
+            {
+                ParameterInfo[] parameters = constructor.GetParameters();
+                if (parameters.Length == 0 || parameters[0].ParameterType != typeof(ScreenManager)) continue;
+                var args = new object[parameters.Length];
+                args[0] = this;
+                for (int i = 1; i < parameters.Length; i++)
+                {
+                    Type parameterType = parameters[i].ParameterType;
+                    if (parameters[i].HasDefaultValue) args[i] = parameters[i].DefaultValue;
+                    else if (parameterType.IsValueType) args[i] = Activator.CreateInstance(parameterType);
+                }
+                return (MenuScreen)constructor.Invoke(args);
+            }
+            return null;
         }
 
         private static Type FindScreenType(string name)
@@ -355,10 +389,15 @@ namespace FENRELIX
             var gameTime = new GameTime(m_totalTime, TimeSpan.FromSeconds(elapsedSeconds));
             foreach (MenuScreen screen in m_screens.ToArray())
             {
-                if (screen.ScreenState != ScreenState.Hidden) screen.Draw(gameTime);
+                if (screen.ScreenState != ScreenState.Hidden) screen.Draw(elapsedSeconds);
             }
             InGameUI ui = GetInGameUI();
             if (ui != null) ui.DrawOverScreensPass(gameTime);
+            // What the screens show over the HUD (Draw(GameTime)), after it.
+            foreach (MenuScreen screen in m_screens.ToArray())
+            {
+                if (screen.ScreenState != ScreenState.Hidden) screen.Draw(gameTime);
+            }
         }
 
         #endregion

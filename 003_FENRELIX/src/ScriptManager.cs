@@ -194,6 +194,7 @@ end
                 s_lua.Dispose();
             s_scripts.Clear();
             NamedScripts.Clear();
+            ScriptDebugger.Reset();
             s_lua = new Lua();
             s_lua.DoString(Runtime, "runtime");
             RegisterFunctions(s_lua);
@@ -481,6 +482,7 @@ end
 
             object[] result = null;
             Run(() => result = s_lua.GetFunction("_updateScripts").Call(elapsedSeconds));
+            ScriptDebugger.TrackVariableChanges(s_lua);
             var errors = result != null && result.Length > 0 ? result[0] as LuaTable : null;
             if (errors != null)
             {

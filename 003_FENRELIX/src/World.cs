@@ -322,6 +322,20 @@ namespace FENRELIX
             s_inProgress = true;
             foreach (Unit unit in UnitManager.GetAll()) unit.Arsenal.onWorldStart();
             getMap().Begin();
+            // A new game (no save file yet, or --reset) saves once its first map's load scripts
+            // have run; a damaged save is left for its error dialog.
+            if (ProfileManager.ActiveSaveFilePath == null && ProfileManager.canSaveLoad() && (App.CommandLineReset || !ProgressManager.HasSave(ProfileManager.ActiveProfile)))
+                Log.Info("New game save: {0}", ProgressManager.save(ProfileManager.ActiveProfile));
+
+            // A networked match (ServerAddress set): the game listening at that address serves
+            // the map, any other joins it.
+            if (ConfigOptions.Server != null && !Code.Network.Server.IsServer && Code.Network.Client.State == Code.Network.ClientState.Disconnected)
+            {
+                if (PlatformNetwork.IsLocalAddress(ConfigOptions.Server))
+                    Code.Network.Server.Start(getMap().getName());
+                else
+                    Code.Network.Client.Connect(ConfigOptions.Server, PlayerManager.GetPlayer().DraftPicks);
+            }
         }
 
         #endregion
@@ -388,8 +402,6 @@ namespace FENRELIX
                     if (unitData != null) thing = UnitManager.Create(unitData, mapThing.Location, mapThing, mapThing.GroupNames);
                     break;
                 case GameData.Type.AREA:
-                case GameData.Type.AREA_VOLUME:
-                case GameData.Type.MapArea:
                     MapArea area = new MapArea(mapThing);
                     MapAreaManager.add(area);
                     GridManager.AddMapArea(area);
@@ -632,6 +644,7 @@ namespace FENRELIX
             foreach (ThingManager manager in s_managers) manager.Update(elapsed);
             UpdateVisualFx(elapsed);
             AnimationManager.World.Update(elapsed);
+            Terrain.Update(elapsed);
             foreach (ThingSystem system in s_systems.Values) system.Update(elapsed);
             ActivateInRange();
             App.GetLightSystem().Update();
@@ -714,7 +727,8 @@ namespace FENRELIX
         {
             if (!s_preDrawThreadEnabled || !s_running) GatherDrawLists();
             DrawManager.SetCameraData(Camera.getLocation(), Camera.Zoom);
-            DrawManager.Begin(spriteBatch, BlendState.AlphaBlend);
+            // World units are 1920x1080 screen pixels (Camera.WIDTH), scaled to the window.
+            DrawManager.Begin(spriteBatch, BlendState.AlphaBlend, useResolutionScale: true);
             getMap().Background.drawBackdrop(spriteBatch);
             Terrain.Draw(spriteBatch);
             HashSet<string> drawn = new HashSet<string>();

@@ -16,8 +16,10 @@ namespace Microsoft.Xna.Framework.Graphics
             switch (format)
             {
                 case SurfaceFormat.Color:
+                    // Client memory is B, G, R, A, the order of System.Drawing's 32-bit bitmaps,
+                    // which textures are loaded from and screenshots are saved to.
                     glInternalFormat = PixelInternalFormat.Rgba;
-                    glFormat = PixelFormat.Rgba;
+                    glFormat = PixelFormat.Bgra;
                     glType = PixelType.UnsignedByte;
                     return;
                 default:

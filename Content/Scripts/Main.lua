@@ -19,3 +19,22 @@ function CalcXpBonusMultiplier()
     end
     return multiplier
 end
+
+-- The guide book (GuideBookScreen): ten chapters of entries, each entry a text id (TextA, TextB:
+-- its pages) and whether it is unlocked and read. Chapter 7 is the calendar (CalendarScreen): its
+-- entries with Data are the days listed, newest first, named by their Text id.
+GuideBook = {}
+for chapter = 1, 10 do
+    GuideBook[chapter] = { ChapterTitle = "GuideBook_Chapter", Decipherable = true,
+        Entries = { { TextA = "GuideBook_Entry", Unlocked = true, Viewed = false } } }
+end
+GuideBook[7].Entries = {
+    { TextA = "Calendar_Day1", Text = "Calendar_Day1", Unlocked = true, Viewed = false, Data = { Day = 1 } },
+    { TextA = "Calendar_Day2", Text = "Calendar_Day2", Unlocked = true, Viewed = false, Data = { Day = 2 } },
+}
+
+-- The places of the campaign (the calendar lists each one's quests; a save's summary names the
+-- current one's Location) and the league standing the save summary reads.
+NodeData = { { Location = "Campaign", QuestMenuOptions = { "Campaign" } } }
+currentNodeId = 1
+League = { { TeamNextMatchVenue = "Campaign", AscensionMatchesPlayed = 0 } }

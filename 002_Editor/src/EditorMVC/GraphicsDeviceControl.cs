@@ -26,6 +26,7 @@ namespace EditorMVC
         private GraphicsContext _context;
         private IWindowInfo _windowInfo;
         private bool _vsync = true;
+        private int _paintEnd, _paintTime;
 
         protected GraphicsDeviceControl()
         {
@@ -146,6 +147,13 @@ namespace EditorMVC
                 return;
             }
 
+            // A frame slower than the redraw timer (software GL) would leave the UI thread
+            // painting only this control; after each frame as much time again goes to the rest.
+            if (Environment.TickCount - _paintEnd < _paintTime)
+            {
+                return;
+            }
+            int start = Environment.TickCount;
             _context.MakeCurrent(_windowInfo);
             OpenGLThreadHelper.Run();
             int width = Math.Max(1, ClientSize.Width);
@@ -155,6 +163,8 @@ namespace EditorMVC
             GraphicsDevice.Viewport = new Viewport(0, 0, width, height);
             Draw();
             _context.SwapBuffers();
+            _paintEnd = Environment.TickCount;
+            _paintTime = _paintEnd - start;
         }
 
         protected override void OnResize(EventArgs e)

@@ -128,6 +128,7 @@ namespace FENRELIX.Code
             ChildGraphics = new List<string>();
             StartFxChildGraphics = new List<string>();
             DetonateChildGraphics = new List<string>();
+            StartSound = ImpactSound = LobFallSound = SoundCue.InvalidCue;
         }
 
         public static List<ProjectileData> ReadXml(string fileName)

@@ -151,7 +151,7 @@ namespace FENRELIX
           if (System.Diagnostics.Debugger.IsAttached) 
             System.Diagnostics.Debugger.Break();
           else
-             System.Diagnostics.Debugger.Launch();
+             try { System.Diagnostics.Debugger.Launch(); } catch { } // Mono has no debugger to launch
           break;
         case Result.IgnoreAlways:
           Ignore.Add(filePath);

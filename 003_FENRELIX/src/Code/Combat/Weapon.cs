@@ -827,7 +827,11 @@ namespace FENRELIX.Code.Combat
         public void DeathUpdate(float elapsedSeconds)
         {
             if (m_cooldownRemaining > 0f) m_cooldownRemaining -= elapsedSeconds;
-            if (m_reloadRemaining > 0f) m_reloadRemaining -= elapsedSeconds;
+            if (m_reloadRemaining > 0f)
+            {
+                m_reloadRemaining -= elapsedSeconds;
+                if (m_reloadRemaining <= 0f) reloadInstantly();
+            }
             cancelCharge();
         }
 

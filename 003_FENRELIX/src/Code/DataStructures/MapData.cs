@@ -194,16 +194,31 @@ namespace FENRELIX.Code.DataStructures
             }
         }
 
+        /// <summary>
+        /// The editors add and delete things through the groups (group.add/remove), so the list
+        /// follows them: a grouped thing no group holds is dropped, a thing new to a group joins.
+        /// </summary>
         public List<MapThing> getAllThings()
         {
+            var inGroups = new Dictionary<int, MapThing>();
+            foreach (MapThingGroup group in ThingGroups)
+                foreach (MapThing thing in group.Things.Values) inGroups[thing.Id] = thing;
+            MapThing held;
+            m_things.RemoveAll(t => t.GroupNames.Count > 0 && !(inGroups.TryGetValue(t.Id, out held) && held == t));
+            var listed = new HashSet<MapThing>(m_things);
+            m_things.AddRange(inGroups.Values.Where(t => !listed.Contains(t)));
+            m_thingsById.Clear();
+            foreach (MapThing thing in m_things) m_thingsById[thing.Id] = thing;
             return m_things;
         }
 
         public MapThing getMapThing(int id)
         {
             MapThing thing;
+            foreach (MapThingGroup group in ThingGroups)
+                if (group.Things.TryGetValue(id, out thing)) return thing;
             m_thingsById.TryGetValue(id, out thing);
-            return thing;
+            return thing != null && thing.GroupNames.Count == 0 ? thing : null;
         }
 
         public bool HasGroup(string name)

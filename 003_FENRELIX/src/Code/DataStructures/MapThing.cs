@@ -119,6 +119,8 @@ namespace FENRELIX.Code.DataStructures
             Location = location;
             Id = id;
             if (!string.IsNullOrEmpty(groupId.Name)) GroupNames.Add(groupId.Name);
+            // A thing the level editor places or pastes draws through its animation.
+            if (World.IN_EDITOR) setupEditorHelpers(true);
         }
 
         public MapThing(GameDataType type, string name, Vector2 location, MapThingGroupId groupId, int id)
@@ -135,8 +137,12 @@ namespace FENRELIX.Code.DataStructures
         /// </summary>
         public MapThing(MapThing original, int id) : this()
         {
+            Name = original.Name;
+            DataType = original.DataType;
+            m_thingData = original.m_thingData;
             copyAttributes(original);
             Id = id;
+            if (World.IN_EDITOR) setupEditorHelpers(true);
         }
 
         private static GameData.Type ToThingType(GameDataType type)
@@ -183,12 +189,10 @@ namespace FENRELIX.Code.DataStructures
         }
 
         /// <summary>
-        /// Takes every setting of other except its id and attachments.
+        /// Takes every setting of other except its id, kind (name and type) and attachments.
         /// </summary>
         public void copyAttributes(MapThing other)
         {
-            Name = other.Name;
-            DataType = other.DataType;
             Location = other.Location;
             OffsetZ = other.OffsetZ;
             Offset = other.Offset;
@@ -231,7 +235,6 @@ namespace FENRELIX.Code.DataStructures
             LightZ = other.LightZ;
             GroupNames = new List<string>(other.GroupNames);
             Points = new List<Vector2>(other.Points);
-            m_thingData = other.m_thingData;
         }
 
         public void CopyAttributes(MapThing other)

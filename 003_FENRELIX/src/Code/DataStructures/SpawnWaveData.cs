@@ -26,7 +26,7 @@ namespace FENRELIX.Code.DataStructures
         public float MaxInterval = 1f;
         public float FirstSpawnMinInterval;
         public float FirstSpawnMaxInterval;
-        public int LoopToWave = -1;
+        public int LoopToWave;
         public int RepeatTimes = 1;
         public ScalarData Scalar = new ScalarData();
 

@@ -89,14 +89,14 @@ namespace FENRELIX.Code.GUI
 
             
             LuaTable nodedata = ScriptManager.LuaInterface["NodeData"] as LuaTable;
-            foreach (DictionaryEntry nodematch in nodedata)
+            foreach (DictionaryEntry nodematch in (IDictionary)ScriptManager.LuaInterface.GetTableDict(nodedata))
             {
                 LuaTable node = nodematch.Value as LuaTable;
                 LuaTable quests = node["QuestMenuOptions"] as LuaTable;
                 if (quests != null)
                 {
 
-                    foreach (DictionaryEntry quest in quests)
+                    foreach (DictionaryEntry quest in (IDictionary)ScriptManager.LuaInterface.GetTableDict(quests))
                     {
                         string questval = quest.Value as string;
                         String displaytext = GameDataManager.GetDisplayName(questval + "_QuestDescription");

@@ -6,8 +6,8 @@ namespace FENRELIX.Code.GUI
 {
     /// <summary>
     /// The bottom screen, which plays the world: it updates and draws the world once a map is in
-    /// progress and hands every player the input of its controller. Adding it adds the in-game UI
-    /// (HUD) above it.
+    /// progress, then updates every player, and hands every player the input of its controller.
+    /// Adding it adds the in-game UI (HUD) above it.
     /// </summary>
     public class GameplayScreen : MenuScreen
     {
@@ -42,7 +42,17 @@ namespace FENRELIX.Code.GUI
         public override void Update(float elapsedSeconds, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(elapsedSeconds, otherScreenHasFocus, coveredByOtherScreen);
-            if (World.isInProgress()) World.Update(elapsedSeconds);
+            // A map restart (Player.RestartMap) resets the world first; World.Update begins it again.
+            if (!World.isInProgress() && !World.HasBeginRequest) return;
+            World.Update(elapsedSeconds);
+            // Each player's frame after the world's: what its unit can use, and uses on arrival.
+            foreach (Player player in PlayerManager.Players)
+            {
+                if (player == null) continue;
+                int index = (int)player.ControllerIndex;
+                InputHandler playerInput = index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
+                player.Update(elapsedSeconds, playerInput == null || playerInput.DoFx);
+            }
         }
 
         /// <summary>

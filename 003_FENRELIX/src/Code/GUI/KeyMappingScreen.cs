@@ -10,7 +10,8 @@ namespace FENRELIX.Code.GUI
     /// Lists every control with its binding (keyboard and mouse, or gamepad, by the control
     /// scheme in use). Activating one starts remapping it (ControlToRemap): the next key, mouse
     /// button or gamepad button pressed becomes its binding; Escape stops. The X button restores
-    /// the default bindings; leaving saves them for the profile. Layout:
+    /// the default bindings; leaving saves them for the profile (the active one when none is given,
+    /// as when opened by name). Layout:
     /// Content\Game\GUI\KeyMappingScreen.xml (ControlButton for every control).
     /// </summary>
     public class KeyMappingScreen : MenuScreen
@@ -28,7 +29,7 @@ namespace FENRELIX.Code.GUI
 
         public KeyMappingScreen(ScreenManager screenManager, string profile) : base(screenManager)
         {
-            m_profile = profile;
+            m_profile = profile ?? ProfileManager.ActiveProfile;
             BlockLowerInput = true;
             m_buttonArrangement = ButtonArrangement.GRID;
             CreateSharedComponents();
@@ -39,7 +40,7 @@ namespace FENRELIX.Code.GUI
             {
                 if (i % ButtonsPerColumn == 0) m_columnLengths.Add(0);
                 m_columnLengths[m_columnLengths.Count - 1]++;
-                var location = start + new Vector2((i / ButtonsPerColumn) * 560f, (i % ButtonsPerColumn) * 64f);
+                var location = start + new Vector2((i / ButtonsPerColumn) * 440f, (i % ButtonsPerColumn) * 64f);
                 var button = new GUIComponentButton(location) { Name = "ControlButton", Owner = this };
                 button.SelfOnActivated = StartRemap;
                 m_controls[button] = Controls.Scheme[i];

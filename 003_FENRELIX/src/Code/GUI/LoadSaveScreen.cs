@@ -24,17 +24,17 @@ namespace FENRELIX.Code.GUI
             TitleText.setText(GameDataManager.GetDisplayName("LoadSave"));
 
             string[] saves = ProgressManager.GetSaves() ?? new string[0];
-            Vector2 start = new Vector2(GUIConstants.NATIVE_TITLE_SAFE_AREA.Left + 200, GUIConstants.NATIVE_TITLE_SAFE_AREA.Top);
+            Vector2 start = new Vector2(GUIConstants.NATIVE_TITLE_SAFE_AREA.Left + 200, GUIConstants.NATIVE_TITLE_SAFE_AREA.Top + 120);
             GUIComponentButton first = null;
             for (int i = 0; i < saves.Length && i < MaxButtons; i++)
             {
                 if (i % ButtonsPerColumn == 0) m_columnLengths.Add(0);
                 m_columnLengths[m_columnLengths.Count - 1]++;
-                var button = new GUIComponentButton(start + new Vector2((i / ButtonsPerColumn) * 600f, (i % ButtonsPerColumn) * 76.8f))
+                var button = new GUIComponentButton(start + new Vector2((i / ButtonsPerColumn) * 600f, (i % ButtonsPerColumn) * 64f))
                 {
                     Name = "SaveFileButton",
                     Owner = this,
-                    DataValue = saves[i],
+                    DataValue = SavePath(saves[i]),
                 };
                 button.setText(PlatformFile.GetFileNameWithoutExtension(saves[i]));
                 button.SelfOnActivated = LoadSave;
@@ -45,6 +45,16 @@ namespace FENRELIX.Code.GUI
             CancelButton.OnActivated = ExitScreen;
             Load("Content\\Game\\GUI\\LoadSaveScreen.xml");
             if (first != null) selectComponent(first);
+        }
+
+        /// <summary>
+        /// The full path of a listed save (the save list gives names on the local save device;
+        /// a dev load takes a path).
+        /// </summary>
+        private static string SavePath(string save)
+        {
+            IPlatformSaveDevice device = ProfileManager.LocalSaveDevice;
+            return device != null && !System.IO.Path.IsPathRooted(save) ? device.FilePath(null, null, save) : save;
         }
 
         private void LoadSave(GUIComponent component)

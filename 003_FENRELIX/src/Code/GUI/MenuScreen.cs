@@ -25,7 +25,8 @@ namespace FENRELIX.Code.GUI
     ///
     /// Load reads a layout file: an XML document whose root element's attributes set Data and
     /// whose child elements each name a component, by the screen's property of that name or by
-    /// the components' Name, and set its GUIComponentData (location X/Y, Graphic, Text, ...).
+    /// the components' Name, and set its GUIComponentData (location X/Y, Graphic, Text, ...); an
+    /// element inside one sets a part of those components (by its property name) the same way.
     /// Unless _loadDefaultComponents is cleared, the shared layout of the common components
     /// (DefaultComponentsFile) is read first.
     /// </summary>
@@ -288,23 +289,33 @@ namespace FENRELIX.Code.GUI
         }
 
         /// <summary>
-        /// The confirm button of a screen whose own input decides what confirming does.
+        /// The confirm button with the screen's X and Y buttons beside it (hidden until the screen
+        /// shows them); createConfirmButtonOnly makes the confirm button alone.
         /// </summary>
         public static GUIComponentButton createConfirmButton(MenuScreen owner)
         {
+            owner.XButton = Replace(owner, owner.XButton, createButtonX(owner));
+            owner.YButton = Replace(owner, owner.YButton, createButtonY(owner));
+            owner.XButton.HideAndDisable();
+            owner.YButton.HideAndDisable();
             return createConfirmButtonOnly(owner);
         }
 
+        /// <summary>
+        /// A new X-styled button on the screen; the caller keeps it (as XButton or otherwise).
+        /// </summary>
         public static GUIComponentButton createButtonX(MenuScreen owner)
         {
             var button = ControlButton(owner, "XButton", null, owner.getExitButtonLocation() + new Vector2(300f, 0f), Buttons.X);
-            return owner.XButton = Replace(owner, owner.XButton, button);
+            owner.addComponent(button);
+            return button;
         }
 
         public static GUIComponentButton createButtonY(MenuScreen owner)
         {
             var button = ControlButton(owner, "YButton", null, owner.getExitButtonLocation() + new Vector2(600f, 0f), Buttons.Y);
-            return owner.YButton = Replace(owner, owner.YButton, button);
+            owner.addComponent(button);
+            return button;
         }
 
         /// <summary>
@@ -347,6 +358,7 @@ namespace FENRELIX.Code.GUI
             }
             using (XmlTextReader reader = PlatformFile.CreateXmlTextReader(path))
             {
+                List<GUIComponent> owners = null;
                 while (reader.Read())
                 {
                     if (reader.NodeType != XmlNodeType.Element) continue;
@@ -357,20 +369,27 @@ namespace FENRELIX.Code.GUI
                     }
                     else if (reader.Depth == 1)
                     {
-                        ApplyElement(reader, path);
+                        owners = ApplyElement(reader, path, null);
+                    }
+                    else if (reader.Depth == 2 && owners != null)
+                    {
+                        // A child element sets a part of the components above, by its property
+                        // name (the icon of a card slot, say).
+                        ApplyElement(reader, path, owners);
                     }
                 }
             }
         }
 
-        private void ApplyElement(XmlTextReader reader, string path)
+        private List<GUIComponent> ApplyElement(XmlTextReader reader, string path, List<GUIComponent> owners)
         {
             var targets = new List<GUIComponent>();
-            FindComponents(reader.Name, targets);
+            if (owners == null) FindComponents(reader.Name, targets);
+            else foreach (GUIComponent owner in owners) AddComponentProperty(owner, reader.Name, targets);
             if (targets.Count == 0)
             {
                 Log.Info("Layout {0}: {1} has no component {2}", path, GetType().Name, reader.Name);
-                return;
+                return null;
             }
             string name = reader.Name;
             while (reader.MoveToNextAttribute())
@@ -383,6 +402,7 @@ namespace FENRELIX.Code.GUI
                 if (target.Name == null) target.Name = name;
                 target.ApplyData();
             }
+            return targets;
         }
 
         /// <summary>
@@ -844,9 +864,12 @@ namespace FENRELIX.Code.GUI
         {
         }
 
+        /// <summary>
+        /// Drawn after the HUD, over it: nothing by default (screens draw their info panel over
+        /// the HUD here with DrawInfoPanelOverUI); the components are drawn by Draw(float) before.
+        /// </summary>
         public virtual void Draw(GameTime gameTime)
         {
-            Draw((float)gameTime.ElapsedGameTime.TotalSeconds);
         }
 
         /// <summary>

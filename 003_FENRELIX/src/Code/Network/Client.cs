@@ -43,6 +43,7 @@ namespace FENRELIX.Code.Network
             s_attempt.DraftPicks = draftPicks;
             State = ClientState.Connecting;
             s_clock.Restart();
+            Log.Info( "Network client: connecting to {0}", server );
         }
 
         /// <summary>
@@ -245,6 +246,7 @@ namespace FENRELIX.Code.Network
 
         static void NextStep( ClientState state )
         {
+            Log.Info( "Network client: {0} (server {1}, id {2})", state, s_attempt.Server, s_connection.Id );
             State = state;
             s_attempt.LastRecvTime = Time;
             s_attempt.NextSendTime = Time;

@@ -16,7 +16,10 @@ namespace FENRELIX.Code.Network
         private static byte[] s_data;
         private static int s_position;
 
-        public static string Root { get { return Path.Combine(PlatformService.GetUserDataPath(), "Replays"); } }
+        /// <summary>
+        /// The user data folder's Replays, made when missing.
+        /// </summary>
+        public static string Root { get { return Directory.CreateDirectory(Path.Combine(PlatformService.GetUserDataPath(), "Replays")).FullName; } }
 
         public static bool IsPlayback { get; private set; }
 

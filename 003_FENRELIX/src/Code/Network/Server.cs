@@ -64,6 +64,7 @@ namespace FENRELIX.Code.Network
             IsServer = true;
             Map = map;
             s_clock.Restart();
+            Log.Info( "Network server: serving {0}", map );
         }
 
         public static void Stop()
@@ -187,6 +188,9 @@ namespace FENRELIX.Code.Network
                 // A fresh state, because only the controls that are down are sent.
                 InputState input = new InputState();
                 input.Read( ref msg );
+                // Logged when the client's controls go down or all come up.
+                if ( input.HasControlState() != client.Input.HasControlState() )
+                    Log.Info( "Network server: client {0} input {1}", id, input );
                 client.Input = input;
             }
         }
@@ -255,6 +259,7 @@ namespace FENRELIX.Code.Network
                 }
                 client.Connection = new ConnectionInfo { Id = s_nextClientId++, Address = msg.Address, OutgoingSequence = 1 };
                 client.State = ServerClientState.Connecting;
+                Log.Info( "Network server: client {0} at {1} Connecting", client.Connection.Id, msg.Address );
             }
             client.DraftPicks = picks;
             client.Connection.LastRecvTime = Time;
@@ -320,7 +325,10 @@ namespace FENRELIX.Code.Network
                 return null;
             moved = client.State < state;
             if ( moved )
+            {
                 client.State = state;
+                Log.Info( "Network server: client {0} at {1} {2}", id, msg.Address, state );
+            }
             client.Connection.LastRecvTime = Time;
             return client;
         }

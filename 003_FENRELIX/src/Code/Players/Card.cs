@@ -9,7 +9,7 @@ namespace FENRELIX.Code.Players
     /// supply while in play, and after being blown out it stays unplayable for UnplayableTurns
     /// hands.
     /// </summary>
-    public class Card
+    public class Card : System.IComparable<Card>
     {
         public enum CardType
         {
@@ -120,6 +120,14 @@ namespace FENRELIX.Code.Players
         /// <summary>
         /// The weapon's icon for weapon cards, otherwise the card icon named after the card.
         /// </summary>
+        /// <summary>
+        /// Cards sort (in the hand screen) in the order they joined the deck.
+        /// </summary>
+        public int CompareTo(Card other)
+        {
+            return other == null ? 1 : Index.CompareTo(other.Index);
+        }
+
         public string GetIconName()
         {
             WeaponData weaponData = GameDataManager.getWeaponData(Name);

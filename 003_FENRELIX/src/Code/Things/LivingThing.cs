@@ -17,9 +17,13 @@ namespace FENRELIX.Code.Things
         public bool BeingVacuumed { get; set; }
 
         /// <summary>
-        /// Unit vector of the current motion, zero when still.
+        /// Unit vector of the way the thing faces (its angle); the mouse turn nudges it toward
+        /// the new heading and a jump sets off along it.
         /// </summary>
-        public Vector2 Direction { get; protected set; }
+        public Vector2 Direction
+        {
+            get { return Functions.CalcUnitVector(getAngle()); }
+        }
 
         protected LivingThing(Vector2 location, ThingData thingData, LifeData lifeData, MapThing mapThing)
             : base(location, thingData, mapThing)
@@ -97,6 +101,9 @@ namespace FENRELIX.Code.Things
         /// </summary>
         public virtual float TakeHit(float damage, Unit source, float angle)
         {
+            // The debug god modes scale what the player's units deal and take.
+            if (source is PlayerUnit) damage *= ConfigOptions.DamageMultiplier;
+            if (this is PlayerUnit) damage *= ConfigOptions.DamageTakenMultiplier;
             float lost = Life.TakeDamage(damage, source);
             if (lost > 0f)
             {
@@ -110,7 +117,8 @@ namespace FENRELIX.Code.Things
         }
 
         /// <summary>
-        /// Called when health reaches zero: plays the death graphic and destroys the thing.
+        /// Called when health reaches zero: plays the death graphic, destroys the thing and runs
+        /// the OnDeath scripts.
         /// </summary>
         public virtual void OnLifeDepleted(Unit source)
         {
@@ -119,6 +127,7 @@ namespace FENRELIX.Code.Things
                 AnimationManager.World.Create(Life.Data.DeathGraphic, getLocation(), getAngle());
             }
             destroy();
+            ScriptManager.onDeath(this, source);
         }
 
         /// <summary>
@@ -141,7 +150,6 @@ namespace FENRELIX.Code.Things
             LifeStatus status = base.Update(elapsedSeconds);
             Vector2 moved = getLocation() - before;
             m_previousSpeed = elapsedSeconds > 0 ? moved.Length() / elapsedSeconds : 0f;
-            if (moved != Vector2.Zero) Direction = Vector2.Normalize(moved);
             return isAlive() ? status : LifeStatus.DEAD;
         }
     }

@@ -458,6 +458,21 @@ namespace FENRELIX.Code.Things
             Body.AdjustScale(ref args);
         }
 
+        /// <summary>
+        /// When the player has no living unit left the death screen opens; either of its
+        /// continue buttons restarts the map.
+        /// </summary>
+        public override void OnLifeDepleted(Unit source)
+        {
+            base.OnLifeDepleted(source);
+            Player player = GetPlayer();
+            if (player == null || player.GetNumLivingUnits() > 0) return;
+            var screen = new GUI.DeathScreen(App.GetScreenManager());
+            screen.ContinueWithoutLimiters.OnActivated = Player.RestartMap;
+            screen.ContinueWithLimiters.OnActivated = Player.RestartMap;
+            App.GetScreenManager().AddScreen(screen);
+        }
+
         public override LifeStatus UpdateSelf(float elapsedSeconds)
         {
             LifeStatus status = base.UpdateSelf(elapsedSeconds);

@@ -45,6 +45,7 @@ namespace FENRELIX.Code.Things
         private float m_goalAngle;
         private float m_barrelAngle;
         private bool m_barrelAimed;
+        private bool? m_wasPlayerControlled;
 
         public UnitData Data { get; private set; }
         public UnitAI AI { get; private set; }
@@ -848,7 +849,11 @@ namespace FENRELIX.Code.Things
                 return LifeStatus.DEAD;
             }
             Status.Update(elapsedSeconds);
-            if (AI != null && !IsPlayerControlled() && World.isRunning()) AI.update(this, elapsedSeconds);
+            bool controlled = IsPlayerControlled();
+            // A unit the player takes over drops the move order its AI gave it.
+            if (controlled && m_wasPlayerControlled == false) StopMoving();
+            m_wasPlayerControlled = controlled;
+            if (AI != null && !controlled && World.isRunning()) AI.update(this, elapsedSeconds);
             UpdateMovement(elapsedSeconds);
             UpdateRotation(elapsedSeconds);
             Arsenal.update(elapsedSeconds);

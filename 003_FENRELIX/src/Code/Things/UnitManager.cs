@@ -38,9 +38,29 @@ namespace FENRELIX.Code.Things
             s_byId[unit.Id] = unit;
             PlayerUnit playerUnit = unit as PlayerUnit;
             if (playerUnit != null && s_originalPlayerUnit == null) s_originalPlayerUnit = playerUnit;
+            if (playerUnit != null) JoinPartner(playerUnit);
             GridManager.UpdateUnit(unit);
             AddAutoLockable(unit);
             World.RegisterThing(unit);
+        }
+
+        /// <summary>
+        /// Pairs a player unit with the player unit its data names as Partner, or with the one
+        /// whose data names it: each becomes the other's Partner.
+        /// </summary>
+        private static void JoinPartner(PlayerUnit unit)
+        {
+            foreach (Unit other in s_units)
+            {
+                PlayerUnit partner = other as PlayerUnit;
+                if (partner == null || partner == unit) continue;
+                if (unit.Data.PlayerUnitData.Partner == partner.Data.Name || partner.Data.PlayerUnitData.Partner == unit.Data.Name)
+                {
+                    unit.Partner = partner;
+                    partner.Partner = unit;
+                    return;
+                }
+            }
         }
 
         private static void Remove(Unit unit)

@@ -412,14 +412,14 @@ namespace Game.Windows
                     Marshal.Copy(bits.Scan0 + y * bits.Stride, pixels, y * width * 4, width * 4);
                 bitmap.UnlockBits(bits);
 
-                // The bitmap holds B, G, R, A; Color textures are R, G, B, A with premultiplied
-                // alpha (the sprite blend is One, InverseSourceAlpha).
+                // The bitmap holds B, G, R, A, the client order of Color textures; alpha is
+                // premultiplied (the sprite blend is One, InverseSourceAlpha).
                 for (int i = 0; i < pixels.Length; i += 4)
                 {
-                    byte blue = pixels[i], alpha = pixels[i + 3];
-                    pixels[i] = (byte)(pixels[i + 2] * alpha / 255);
+                    byte alpha = pixels[i + 3];
+                    pixels[i] = (byte)(pixels[i] * alpha / 255);
                     pixels[i + 1] = (byte)(pixels[i + 1] * alpha / 255);
-                    pixels[i + 2] = (byte)(blue * alpha / 255);
+                    pixels[i + 2] = (byte)(pixels[i + 2] * alpha / 255);
                 }
                 return CreateTexture2D(width, height, SurfaceFormat.Color, pixels, pixels.Length, nearest);
             }

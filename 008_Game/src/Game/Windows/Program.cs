@@ -53,6 +53,8 @@ namespace Game.Windows
                     App.Instance.ReportBug(message, detailMessage, stackTrace);
                 }
             }
+            // Mono takes the closed dialog and bug form off the screen only while it pumps messages.
+            System.Windows.Forms.Application.DoEvents();
         }
 
         // Moves the candidate modes with the given aspect ratio into the resolution list until it is full
