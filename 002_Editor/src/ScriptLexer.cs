@@ -48,9 +48,8 @@ namespace Editor
 		private static Regex RegexFromKeywords(IEnumerable<string> keywords)
 		{
 			// The \G anchor makes each pattern match only at the exact offset StyleSection passes
-			// in, never further along the text. With an empty keyword list the pattern becomes
-			// \G\b()\b, which can match zero characters.
-			// An empty list therefore gets a pattern that never matches.
+			// in, never further along the text. An empty keyword list would give \G\b()\b, which
+			// can match zero characters, so it gets a pattern that never matches instead.
 			string[] list = keywords.ToArray();
 			return new Regex(list.Length == 0 ? "(?!)" : string.Format(@"\G\b({0})\b",
 				string.Join("|", list)));

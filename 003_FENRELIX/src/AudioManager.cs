@@ -393,11 +393,5 @@ namespace FENRELIX
             if (result != RESULT.OK)
                 throw new Code.Audio.AudioDriverUpgradeException(string.Format("FMOD {0} failed: {1}", call, result));
         }
-
-        private static void Check(RESULT result, string call)
-        {
-            if (result != RESULT.OK)
-                Log.Error("FMOD {0} failed: {1}", call, result);
-        }
     }
 }

@@ -15,7 +15,6 @@ namespace FENRELIX
     public static class Camera
     {
         public const float MIN_GAME_ZOOM = 0.5f;
-        public const float MAX_GAME_ZOOM = 2f;
         private const float LAZY_TETHER_RATE = 6f;
         private const float EXPANDED_MARGIN = 0.25f;
 
@@ -39,7 +38,6 @@ namespace FENRELIX
         private static float s_vignetteIntensity;
         private static Color s_vignetteColor;
         private static bool s_drawClamps;
-        private static TextureHandle s_blank;
 
         public static float Zoom { get; private set; }
         public static bool UseDynamicZoom { get; set; }
@@ -55,9 +53,11 @@ namespace FENRELIX
             UseLazyTether = true;
         }
 
+        /// <summary>
+        /// Nothing to load: the overlays draw with DrawManager's blank texture.
+        /// </summary>
         public static void LoadContent()
         {
-            s_blank = AssetManager.GetBlankTexture();
         }
 
         #region Location and size

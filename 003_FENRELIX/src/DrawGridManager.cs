@@ -6,8 +6,7 @@ namespace FENRELIX
 {
     /// <summary>
     /// Spatial grid over the map of the Things whose drawing is cached by area (map areas and
-    /// their edges). Marking a Thing re-files it under the cells its area covers and flags those
-    /// cells for a redraw; GetDirtyCells hands the flagged cells out once.
+    /// their edges). Marking a Thing re-files it under the cells its area covers.
     /// </summary>
     public static class DrawGridManager
     {
@@ -16,7 +15,6 @@ namespace FENRELIX
         private static Rectangle s_area;
         private static readonly Dictionary<Point, List<Thing>> s_cells = new Dictionary<Point, List<Thing>>();
         private static readonly Dictionary<Thing, List<Point>> s_thingCells = new Dictionary<Thing, List<Point>>();
-        private static readonly HashSet<Point> s_dirty = new HashSet<Point>();
 
         public static void Initialize(Rectangle mapArea)
         {
@@ -28,7 +26,6 @@ namespace FENRELIX
         {
             s_cells.Clear();
             s_thingCells.Clear();
-            s_dirty.Clear();
         }
 
         public static void MarkForUpdate(Thing thing)
@@ -49,22 +46,16 @@ namespace FENRELIX
                     }
                     things.Add(thing);
                     cells.Add(cell);
-                    s_dirty.Add(cell);
                 }
             }
             s_thingCells[thing] = cells;
         }
 
         /// <summary>
-        /// A Thing's groups changed (they decide how it draws): its cells need a redraw.
+        /// A Thing's groups changed (they decide how it draws); its cells stay as they are.
         /// </summary>
         public static void MarkGroupChanged(Thing thing)
         {
-            List<Point> cells;
-            if (s_thingCells.TryGetValue(thing, out cells))
-            {
-                s_dirty.UnionWith(cells);
-            }
         }
 
         public static void Remove(Thing thing)
@@ -77,18 +68,8 @@ namespace FENRELIX
             foreach (Point cell in cells)
             {
                 s_cells[cell].Remove(thing);
-                s_dirty.Add(cell);
             }
             s_thingCells.Remove(thing);
-        }
-
-        /// <summary>
-        /// Moves the cells flagged since the last call into result.
-        /// </summary>
-        public static void GetDirtyCells(List<Point> result)
-        {
-            result.AddRange(s_dirty);
-            s_dirty.Clear();
         }
 
         private static int FloorDiv(int value)

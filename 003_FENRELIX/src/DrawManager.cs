@@ -335,16 +335,6 @@ namespace FENRELIX
             DrawRectangle(rectangle, color);
         }
 
-        public static void DrawRectangle(SpriteBatch spriteBatch, Rectangle rectangle, Color color)
-        {
-            DrawRectangle(rectangle.ToRectangleF(), color);
-        }
-
-        public static void DrawRectangle(Rectangle rectangle, Color color)
-        {
-            DrawRectangle(rectangle.ToRectangleF(), color);
-        }
-
         /// <summary>
         /// A filled screen-space rectangle.
         /// </summary>

@@ -19,7 +19,5 @@ namespace FENRELIX
             IsDirty = false;
             IsStatic = false;
         }
-
-        public bool IsValid => Id != 0;
     }
 }

@@ -1,4 +1,3 @@
-using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -20,11 +19,6 @@ namespace FENRELIX
         public float FontSizeRatio => Fonts.GetSizeRatio(this);
 
         public Vector2 MeasureString(string text)
-        {
-            return Fonts.GetSpriteFont(this).MeasureString(text) * FontSizeRatio;
-        }
-
-        public Vector2 MeasureString(StringBuilder text)
         {
             return Fonts.GetSpriteFont(this).MeasureString(text) * FontSizeRatio;
         }

@@ -277,14 +277,6 @@ namespace FENRELIX
             return diff > Constants.PI_F ? diff - Constants.TWO_PI_F : diff;
         }
 
-        /// <summary>
-        /// Overload for direction vectors: the signed turn from one direction to another.
-        /// </summary>
-        public static float arcDistanceInDirection(Vector2 from, Vector2 to)
-        {
-            return arcDistanceInDirection(GetAngle(Vector2.Zero, from), GetAngle(Vector2.Zero, to));
-        }
-
         #endregion
 
         #region Vectors and points

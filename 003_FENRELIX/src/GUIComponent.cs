@@ -214,7 +214,7 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Starts a move to target at the layout's move speed unless keepSpeed.
+        /// Starts a move to target; resetSpeed goes back to the layout's move speed.
         /// </summary>
         public void InitMoveTarget(Vector2 target, bool resetSpeed = true)
         {
@@ -389,11 +389,6 @@ namespace FENRELIX
         public void disable()
         {
             m_enabled = false;
-        }
-
-        public bool IsEnabled
-        {
-            get { return m_enabled; }
         }
 
         public void Hide()
@@ -621,11 +616,6 @@ namespace FENRELIX
         public void SyncFlashTiming(GUIComponent other)
         {
             m_flasher.SyncWith(other.m_flasher);
-        }
-
-        public bool IsFlashing
-        {
-            get { return m_flasher.Active; }
         }
 
         #endregion

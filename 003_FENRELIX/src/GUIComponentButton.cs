@@ -91,11 +91,6 @@ namespace FENRELIX
             TextBox.setText(text);
         }
 
-        public void addText(string text)
-        {
-            TextBox.addText(text);
-        }
-
         public bool HasText()
         {
             return TextBox.HasText();

@@ -159,10 +159,5 @@ namespace FENRELIX
         {
             return FlashColor == null ? Microsoft.Xna.Framework.Color.White : GameDataManager.GetColor(FlashColor);
         }
-
-        public GUIComponentData Clone()
-        {
-            return (GUIComponentData)MemberwiseClone();
-        }
     }
 }

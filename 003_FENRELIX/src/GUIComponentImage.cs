@@ -46,12 +46,6 @@ namespace FENRELIX
             m_texture = string.IsNullOrEmpty(name) ? TextureHandle.NULL : AssetManager.GetTexture(name);
         }
 
-        public void setTexture(TextureHandle texture)
-        {
-            m_texture = texture;
-            TextureName = texture.IsNull ? null : texture.ToString();
-        }
-
         public TextureHandle getTexture()
         {
             return m_texture;

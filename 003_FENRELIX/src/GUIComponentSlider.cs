@@ -10,25 +10,10 @@ namespace FENRELIX
     {
         private float m_value;
 
-        public float Step { get; set; }
-
         public float Value
         {
             get { return m_value; }
             set { m_value = MathHelper.Clamp(value, 0f, 1f); }
-        }
-
-        public GUIComponentSlider(Vector2 location) : base(location)
-        {
-            Step = 0.1f;
-        }
-
-        /// <summary>
-        /// Moves the value a step up (direction 1) or down (-1).
-        /// </summary>
-        public void change(int direction)
-        {
-            Value = m_value + direction * Step;
         }
 
         public override void Draw(SpriteBatch spriteBatch)

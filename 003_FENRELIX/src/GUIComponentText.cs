@@ -178,11 +178,6 @@ namespace FENRELIX
             _fontHandle = Fonts.GetFont(fontName);
         }
 
-        public void setFont(FontHandle font)
-        {
-            _fontHandle = font;
-        }
-
         public void setTextColor(Color color)
         {
             setColor(color);

@@ -24,7 +24,6 @@ namespace FENRELIX
         private static readonly string[] s_textureExtensions = { ".png", ".jpg", ".bmp" };
 
         private readonly Dictionary<string, List<string>> _manifests = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, PackageGroup> _loadedPackages = new Dictionary<string, PackageGroup>(StringComparer.OrdinalIgnoreCase);
 
         public GameAssetManager(string rootDirectory = "Content")
         {
@@ -150,7 +149,6 @@ namespace FENRELIX
                 {
                     textures = null;
                 }
-                _loadedPackages[packageName] = group;
             }
             if (textures != null)
             {
@@ -169,23 +167,11 @@ namespace FENRELIX
         {
         }
 
-        public bool IsPackageLoaded(string packageName)
-        {
-            lock (_manifests)
-            {
-                return _loadedPackages.ContainsKey(packageName);
-            }
-        }
-
         /// <summary>
-        /// Forgets the package; its textures stay cached, since other packages may share them.
+        /// Nothing to drop: a package's textures stay cached, since other packages may share them.
         /// </summary>
         public void UnloadPackage(string packageName)
         {
-            lock (_manifests)
-            {
-                _loadedPackages.Remove(packageName);
-            }
         }
 
         /// <summary>

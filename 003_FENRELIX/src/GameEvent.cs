@@ -4,9 +4,9 @@ using FENRELIX.Code.Things;
 namespace FENRELIX
 {
     /// <summary>
-    /// Base of the pooled world events. The world calls Update(elapsedSeconds) each tick until it
-    /// returns DEAD and then disposes the event, which returns it to its pool. Init clears the
-    /// disposed mark when a pooled event is reused.
+    /// Base of the pooled events: whoever runs one calls Update(elapsedSeconds) each tick until it
+    /// returns DEAD and then disposes it, which returns it to its pool. Init clears the disposed
+    /// mark when a pooled event is reused.
     /// </summary>
     public abstract class GameEvent : IDisposable
     {

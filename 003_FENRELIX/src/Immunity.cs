@@ -1,11 +1,10 @@
 namespace FENRELIX
 {
 	/// <summary>
-	/// Immunity to Source (for example a damage field) for Duration more seconds.
+	/// An immunity that lasts Duration more seconds.
 	/// </summary>
 	public struct Immunity
 	{
-		public object Source;
 		public float Duration;
 	}
 }

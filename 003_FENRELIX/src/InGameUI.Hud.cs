@@ -17,7 +17,6 @@ namespace FENRELIX
 
         public static HealthUI m_healthUI;
         public static WeaponUI m_weaponUI;
-        private static AltWeaponUI s_altWeaponUI;
         private static readonly PlayerUI[] s_playerUIs = new PlayerUI[PlayerManager.MaxPlayers];
 
         public List<GUIComponentImage> Portraits { get; private set; }
@@ -26,7 +25,7 @@ namespace FENRELIX
         {
             AddUISystem(m_healthUI = new HealthUI(Vector2.Zero));
             AddUISystem(m_weaponUI = new WeaponUI(Vector2.Zero));
-            AddUISystem(s_altWeaponUI = new AltWeaponUI());
+            AddUISystem(new AltWeaponUI());
             for (int i = 0; i < s_playerUIs.Length; i++)
             {
                 var playerUI = new PlayerUI(Vector2.Zero);

@@ -72,21 +72,7 @@ namespace FENRELIX
                 float minA, maxA, minB, maxB;
                 Project(axis, a.Points, out minA, out maxA);
                 Project(axis, b.Points, out minB, out maxB);
-                if (IntervalDistance(minA, maxA, minB, maxB) > 0) result.Intersect = false;
-
-                float velocityProjection = Vector2.Dot(axis, velocity);
-                if (velocityProjection < 0) minA += velocityProjection; else maxA += velocityProjection;
-                float interval = IntervalDistance(minA, maxA, minB, maxB);
-                if (interval > 0) result.WillIntersect = false;
-                if (!result.Intersect && !result.WillIntersect) break;
-
-                interval = Math.Abs(interval);
-                if (interval < minInterval)
-                {
-                    minInterval = interval;
-                    translationAxis = axis;
-                    if (Vector2.Dot(a.Center - b.Center, translationAxis) < 0) translationAxis = -translationAxis;
-                }
+                if (!TestAxis(axis, minA, maxA, minB, maxB, velocity, a.Center - b.Center, ref result, ref minInterval, ref translationAxis)) break;
             }
             if (result.WillIntersect) result.MinimumTranslationVector = translationAxis * minInterval;
             return result;
@@ -131,25 +117,36 @@ namespace FENRELIX
                 float minA, maxA;
                 Project(axis, polygon.Points, out minA, out maxA);
                 float c = Vector2.Dot(axis, circle.Center);
-                float minB = c - circle.Radius, maxB = c + circle.Radius;
-                if (IntervalDistance(minA, maxA, minB, maxB) > 0) result.Intersect = false;
-
-                float velocityProjection = Vector2.Dot(axis, velocity);
-                if (velocityProjection < 0) minA += velocityProjection; else maxA += velocityProjection;
-                float interval = IntervalDistance(minA, maxA, minB, maxB);
-                if (interval > 0) result.WillIntersect = false;
-                if (!result.Intersect && !result.WillIntersect) break;
-
-                interval = Math.Abs(interval);
-                if (interval < minInterval)
-                {
-                    minInterval = interval;
-                    translationAxis = axis;
-                    if (Vector2.Dot(circle.Center - polygon.Center, translationAxis) < 0) translationAxis = -translationAxis;
-                }
+                if (!TestAxis(axis, minA, maxA, c - circle.Radius, c + circle.Radius, velocity, circle.Center - polygon.Center, ref result, ref minInterval, ref translationAxis)) break;
             }
             if (result.WillIntersect) result.MinimumTranslationVector = translationAxis * minInterval;
             return result;
+        }
+
+        /// <summary>
+        /// One separating axis: the first shape's span [minA, maxA] (widened by its motion) against
+        /// the second's [minB, maxB]. Clears Intersect / WillIntersect when they part, and keeps the
+        /// axis of the smallest overlap, turned to point along centerOffset (first minus second
+        /// centre). False once neither can hold, which ends the test.
+        /// </summary>
+        private static bool TestAxis(Vector2 axis, float minA, float maxA, float minB, float maxB, Vector2 velocity, Vector2 centerOffset,
+            ref PolygonCollisionResult result, ref float minInterval, ref Vector2 translationAxis)
+        {
+            if (IntervalDistance(minA, maxA, minB, maxB) > 0) result.Intersect = false;
+
+            float velocityProjection = Vector2.Dot(axis, velocity);
+            if (velocityProjection < 0) minA += velocityProjection; else maxA += velocityProjection;
+            float interval = IntervalDistance(minA, maxA, minB, maxB);
+            if (interval > 0) result.WillIntersect = false;
+            if (!result.Intersect && !result.WillIntersect) return false;
+
+            interval = Math.Abs(interval);
+            if (interval < minInterval)
+            {
+                minInterval = interval;
+                translationAxis = Vector2.Dot(centerOffset, axis) < 0 ? -axis : axis;
+            }
+            return true;
         }
 
         /// <summary>

@@ -20,8 +20,6 @@ namespace FENRELIX
 
         private readonly List<Entry> _entries = new List<Entry>();
 
-        public int Count => _entries.Count;
-
         public void Clear()
         {
             _entries.Clear();
@@ -45,11 +43,6 @@ namespace FENRELIX
         public void Add(string name, Vector2[] value)
         {
             _entries.Add(new Entry { Name = name, Value = value.Clone() });
-        }
-
-        public void Add(string name, Vector3 value)
-        {
-            _entries.Add(new Entry { Name = name, Value = value });
         }
 
         public void Add(string name, Vector4 value)
@@ -92,7 +85,6 @@ namespace FENRELIX
                     case float[] floats: parameter.SetValue(floats); break;
                     case Vector2 v2: parameter.SetValue(v2); break;
                     case Vector2[] v2s: parameter.SetValue(v2s); break;
-                    case Vector3 v3: parameter.SetValue(v3); break;
                     case Vector4 v4: parameter.SetValue(v4); break;
                 }
             }

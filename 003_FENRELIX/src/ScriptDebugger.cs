@@ -39,19 +39,6 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// The tracked variable names in report order; empty without a debugger.
-        /// </summary>
-        public static List<string> GetVariables()
-        {
-            return s_service != null ? s_service.Internal_GetVariables() : new List<string>();
-        }
-
-        public static void AddVariable(string name)
-        {
-            s_service?.Internal_AddVariable(name);
-        }
-
-        /// <summary>
         /// Asks for a fresh report of the tracked variables on the next TrackVariableChanges.
         /// </summary>
         public static void UpdateVariables()

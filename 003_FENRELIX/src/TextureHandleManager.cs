@@ -30,14 +30,6 @@ namespace FENRELIX
             return index > 0 && index < entries.Length ? entries[index] : null;
         }
 
-        /// <summary>
-        /// Entries are stored at one resolution, so the draw scale does not change the pick.
-        /// </summary>
-        public static TextureAtlasEntry Get(TextureHandle handle, float scale)
-        {
-            return Get(handle);
-        }
-
         public static bool TryFind(string name, out TextureHandle handle)
         {
             lock (s_lock)
@@ -68,14 +60,6 @@ namespace FENRELIX
                 s_entries[handle.Index] = entry;
                 s_byName[entry.Name] = handle;
                 return handle;
-            }
-        }
-
-        public static void Remove(string name)
-        {
-            lock (s_lock)
-            {
-                s_byName.Remove(name);
             }
         }
     }

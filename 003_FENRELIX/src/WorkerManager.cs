@@ -34,8 +34,6 @@ namespace FENRELIX
             }
         }
 
-        public static int WorkerCount => s_workers.Length;
-
         public static WorkHandle AddWorkerCmd(IWork work)
         {
             var handle = new WorkHandle(work);

@@ -196,11 +196,6 @@ namespace FENRELIX
             get { return s_hasBeginRequest; }
         }
 
-        public static BeginRequest PendingBeginType
-        {
-            get { return s_beginType; }
-        }
-
         /// <summary>
         /// Takes the pending request's map path, clearing the request; null when none.
         /// </summary>
@@ -363,13 +358,6 @@ namespace FENRELIX
                 {
                     if (GetActiveThing(mapThing.Id) == null && !s_inactiveMapThings.Contains(mapThing)) RemovedIds.Add(mapThing.Id);
                 }
-            }
-
-            public void save(ISaveData saveData)
-            {
-                saveData.saveString("MapName", MapName ?? string.Empty);
-                saveData.saveInt("RemovedCount", RemovedIds.Count);
-                foreach (int id in RemovedIds) saveData.saveInt("Id", id);
             }
 
             public void load(ILoadData loadData)
@@ -721,7 +709,7 @@ namespace FENRELIX
 
         /// <summary>
         /// Draws the world: terrain, then each visible group in the group manager's order (groups
-        /// it does not know last), each group's things by sort score.
+        /// it does not know last), each group's things by sort score, then the camera's overlays.
         /// </summary>
         public static void Draw(SpriteBatch spriteBatch)
         {
@@ -743,6 +731,7 @@ namespace FENRELIX
                 if (!drawn.Contains(entry.Key)) DrawList(spriteBatch, entry.Value);
             }
             AnimationManager.World.Draw(spriteBatch);
+            Camera.DrawOverlays(spriteBatch);
             DrawManager.End();
         }
 

@@ -21,16 +21,6 @@ namespace FENRELIX
             return Wrap(reader).ReadContentAsCleanString();
         }
 
-        public static SoundCue ReadContentAsSoundCue(this XmlReader reader)
-        {
-            return Wrap(reader).ReadContentAsSoundCue();
-        }
-
-        public static bool ReadBool(this XmlReader reader)
-        {
-            return Wrap(reader).ReadBool();
-        }
-
         public static Color ReadColor(this XmlReader reader, Color defaultColor = default(Color))
         {
             return Wrap(reader).ReadColor(defaultColor);
@@ -46,11 +36,6 @@ namespace FENRELIX
             return Wrap(reader).InheritFrom(data, dataList, fileName);
         }
 
-        public static T InheritFrom<T>(this XmlReader reader, T data, Dictionary<string, T> dataList, string fileName = "") where T : GameData
-        {
-            return Wrap(reader).InheritFrom(data, dataList, fileName);
-        }
-
         public static bool ClearList<T>(this XmlReader reader, T data, string fileName = "")
         {
             return Wrap(reader).ClearList(data, fileName);
@@ -61,11 +46,6 @@ namespace FENRELIX
             Wrap(reader).SetPropertyByName(data);
         }
 
-        public static object SetPropertyByName(this XmlReader reader, object data)
-        {
-            return Wrap(reader).SetPropertyByName(data);
-        }
-
         public static object SetPropertyByName(this XmlReader reader, object data, string dataName)
         {
             return Wrap(reader).SetPropertyByName(data, dataName);
@@ -74,16 +54,6 @@ namespace FENRELIX
         public static void SetAllPropertiesByName(this XmlReader reader, object data)
         {
             Wrap(reader).SetAllPropertiesByName(data);
-        }
-
-        public static void SetFieldByName<T>(this XmlReader reader, ref T data, string dataName) where T : struct
-        {
-            Wrap(reader).SetFieldByName(ref data, dataName);
-        }
-
-        public static void SetAllFieldsByName<T>(this XmlReader reader, ref T data) where T : struct
-        {
-            Wrap(reader).SetAllFieldsByName(ref data);
         }
     }
 }

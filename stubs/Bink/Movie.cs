@@ -1,5 +1,5 @@
 // Stand-in for the Bink video runtime (BinkLib.Bink.Movie): no movie can be played, so a movie
-// ends at once and reports no cache use.
+// has no frames and reports no cache use.
 namespace BinkLib.Bink
 {
     public sealed class Movie
@@ -10,11 +10,6 @@ namespace BinkLib.Bink
         }
 
         public string Name { get; private set; }
-
-        /// <summary>
-        /// Always true: there are no frames to show.
-        /// </summary>
-        public bool IsFinished => true;
 
         public static int ActiveMovieCount => 0;
 

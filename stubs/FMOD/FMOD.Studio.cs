@@ -65,13 +65,13 @@ namespace FMOD.Studio
             bank = null;
             if (!File.Exists(filename))
                 return RESULT.ERR_FILE_NOTFOUND;
-            bank = new Bank(filename);
+            bank = new Bank();
             return RESULT.OK;
         }
 
         public RESULT getEvent(string path, out EventDescription description)
         {
-            description = string.IsNullOrEmpty(path) ? null : new EventDescription(path);
+            description = string.IsNullOrEmpty(path) ? null : new EventDescription();
             return description == null ? RESULT.ERR_EVENT_NOTFOUND : RESULT.OK;
         }
 
@@ -81,32 +81,15 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT setListenerAttributes(int listener, ATTRIBUTES_3D attributes)
-        {
-            return RESULT.OK;
-        }
-
         public RESULT update()
         {
             UpdateCount++;
-            return RESULT.OK;
-        }
-
-        public RESULT release()
-        {
             return RESULT.OK;
         }
     }
 
     public class Bank
     {
-        public string Path { get; private set; }
-
-        internal Bank(string path)
-        {
-            Path = path;
-        }
-
         public RESULT getLoadingState(out LOADING_STATE state)
         {
             state = LOADING_STATE.LOADED;
@@ -121,19 +104,6 @@ namespace FMOD.Studio
 
     public class EventDescription
     {
-        private readonly string _path;
-
-        internal EventDescription(string path)
-        {
-            _path = path;
-        }
-
-        public RESULT getPath(out string path)
-        {
-            path = _path;
-            return RESULT.OK;
-        }
-
         public RESULT createInstance(out EventInstance instance)
         {
             instance = new EventInstance();
@@ -190,11 +160,6 @@ namespace FMOD.Studio
         }
 
         public RESULT setPaused(bool paused)
-        {
-            return RESULT.OK;
-        }
-
-        public RESULT stopAllEvents(STOP_MODE mode)
         {
             return RESULT.OK;
         }

@@ -24,18 +24,9 @@ namespace FMOD
         public float z;
     }
 
-    /// <summary>Native DSP state block; the stand-in keeps only the user pointers.</summary>
-    [StructLayout(LayoutKind.Sequential)]
+    /// <summary>Native DSP state block handed to the DSP callbacks; the engine reads none of it.</summary>
     public struct DSP_STATE
     {
-        public IntPtr instance;
-        public IntPtr plugindata;
-        public uint channelmask;
-        public int source_speakermode;
-        public IntPtr sidechaindata;
-        public int sidechainchannels;
-        public IntPtr functions;
-        public int systemobject;
     }
 
     [Flags]

@@ -21,11 +21,6 @@ namespace ScintillaNET
 
         public Color BackColor { get; set; }
 
-        public bool IsActive
-        {
-            get { return _label != null && _label.Visible; }
-        }
-
         /// <summary>
         /// Shows the text in a box just below the character at position until Escape, a click or
         /// the next Show.

@@ -8,7 +8,6 @@ namespace Spine
 
     public class Attachment
     {
-        public string Name { get; set; }
     }
 
     public class Slot

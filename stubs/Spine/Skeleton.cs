@@ -15,7 +15,6 @@ namespace Spine
         public float Y { get; set; }
         public float ScaleX { get; set; } = 1f;
         public float ScaleY { get; set; } = 1f;
-        public bool FlipX { get; set; }
         public bool FlipY { get; set; }
         public float R { get; set; } = 1f;
         public float G { get; set; } = 1f;

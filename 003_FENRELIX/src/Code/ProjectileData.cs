@@ -56,6 +56,7 @@ namespace FENRELIX.Code
         public int NumPenetrations { get; set; }
         public float MaxVictimZ { get; set; }
         public bool AffectsSelf { get; set; }
+        public bool AffectsEnemies { get; set; }
         public bool IgnoreArmor { get; set; }
         public bool CheckUnitImpact { get; set; }
         public bool CheckObstacleImpact { get; set; }
@@ -120,6 +121,7 @@ namespace FENRELIX.Code
             MaxVictimZ = float.MaxValue;
             CheckUnitImpact = true;
             CheckObstacleImpact = true;
+            AffectsEnemies = true;
             Speed = 500f;
             MaxSpeed = float.MaxValue;
             Range = 500f;

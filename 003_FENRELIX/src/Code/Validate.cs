@@ -16,14 +16,6 @@ namespace FENRELIX.Code
             }
         }
 
-        public static void Value(double value, string owner = "")
-        {
-            if (double.IsNaN(value) || double.IsInfinity(value))
-            {
-                AssertHandler.Report(string.Format("Invalid value {0} ({1})", value, owner), null);
-            }
-        }
-
         public static void Value(Vector2 value, string owner = "")
         {
             if (!Debug.IsValid(value))

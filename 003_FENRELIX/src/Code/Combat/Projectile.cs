@@ -78,11 +78,6 @@ namespace FENRELIX.Code.Combat
             get { return m_range * m_range; }
         }
 
-        public float Damage
-        {
-            get { return m_damage; }
-        }
-
         public virtual void Init(ProjectileData data, Weapon firedBy, Vector2 location, float angle, int fireIndex = 0)
         {
             Setup(location, null, null);
@@ -177,7 +172,7 @@ namespace FENRELIX.Code.Combat
 
         public bool ShouldAffectEnemies()
         {
-            return true;
+            return Data.AffectsEnemies;
         }
 
         /// <summary>

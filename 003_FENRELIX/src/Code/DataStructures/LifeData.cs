@@ -30,11 +30,6 @@ namespace FENRELIX.Code.DataStructures
             HealthMeterFalloffSpeed = 100f;
         }
 
-        public LifeData(LifeData original)
-        {
-            Copy(original);
-        }
-
         public void Copy(LifeData original)
         {
             GameDataReader.CopyFields(this, original);

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 using FENRELIX;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Helpers;
 
 namespace FENRELIX.Code.DataStructures
 {
@@ -126,12 +125,12 @@ namespace FENRELIX.Code.DataStructures
         [JsonIgnore]
         public MapThingGroupId Id { get { return new MapThingGroupId(-1, Name); } set { Name = value.Name; } }
 
-        // Counts the live editor fills in when it summarises the groups.
         /// <summary>
         /// How the group's things blend when drawn (a BlendMode value).
         /// </summary>
         public int BlendMode { get; set; }
 
+        // Counts the live editor fills in when it summarises the groups.
         [JsonIgnore] public int NumThings;
         [JsonIgnore] public int NumThingsSelectable;
         [JsonIgnore] public int NumThingsVisible;

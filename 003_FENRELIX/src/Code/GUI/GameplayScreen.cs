@@ -12,6 +12,7 @@ namespace FENRELIX.Code.GUI
     public class GameplayScreen : MenuScreen
     {
         private static InGameUI s_inGameUI;
+        private int _lastInputFrame = -1;
 
         public GameplayScreen(ScreenManager screenManager) : base(screenManager)
         {
@@ -61,6 +62,10 @@ namespace FENRELIX.Code.GUI
         /// </summary>
         public override void HandleInput(InputHandler input, float elapsedSeconds)
         {
+            // On the first frame after a menu kept the input, a Move still held from its click
+            // (Back, Try Again) must be released before it moves the unit.
+            bool resumed = ScreenManager.Frame != _lastInputFrame + 1;
+            _lastInputFrame = ScreenManager.Frame;
             if (!World.isInProgress()) return;
             if (LiveEditor.HandleInput(input, elapsedSeconds)) return;
             foreach (Player player in PlayerManager.Players)
@@ -68,6 +73,7 @@ namespace FENRELIX.Code.GUI
                 if (player == null) continue;
                 int index = (int)player.ControllerIndex;
                 InputHandler playerInput = index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
+                if (playerInput != null && resumed && playerInput.IsDown(Controls.Move)) player.RequireMoveRelease = true;
                 if (playerInput != null) player.HandleInput(elapsedSeconds, playerInput);
             }
         }

@@ -218,6 +218,8 @@ namespace FENRELIX.Code.GUI {
             if (!IsDoneLoading) return;
 
             Log.Info("Done with boot load");
+            // The text was read with the game data just now; the layout's text ids resolve only now.
+            ResetText();
             PlatformService.Cleanup(CleanupContext.StartupComplete);
             App.InitialLoadComplete = true;
             App.CreateGameplayScreen();
@@ -443,7 +445,7 @@ namespace FENRELIX.Code.GUI {
                 // Wait until player presses any key.
                 PressAnyKey.ShowAndEnable();
                 // While waiting for a key, this runs every frame.
-                PressAnyKey.FadeOut();
+                PressAnyKey.FadeIn();
                 PressAnyKey.DefaultFlash();
                 // Start the progress bar fade-out at the same time as the prompt, not when they press a key.
                 ProgressBar.FadeOut();

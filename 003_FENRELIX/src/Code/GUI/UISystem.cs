@@ -53,11 +53,6 @@ namespace FENRELIX.Code.GUI
             m_visible = false;
         }
 
-        public bool IsVisible
-        {
-            get { return m_visible; }
-        }
-
         /// <summary>
         /// Moves every component by the change of the system's location.
         /// </summary>

@@ -1,7 +1,7 @@
 namespace FENRELIX.Code.Helpers
 {
 	/// <summary>
-	/// Keeps the last Capacity items added; once full, Add overwrites the oldest. Index 0 is the
+	/// Keeps the last capacity items added; once full, Add overwrites the oldest. Index 0 is the
 	/// oldest item kept and Count - 1 the newest.
 	/// </summary>
 	public sealed class CircularBuffer<T>
@@ -15,8 +15,6 @@ namespace FENRELIX.Code.Helpers
 		}
 
 		public int Count { get; private set; }
-
-		public int Capacity => _items.Length;
 
 		public T this[ int index ] => _items[( _start + index ) % _items.Length];
 

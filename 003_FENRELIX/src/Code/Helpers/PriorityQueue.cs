@@ -22,8 +22,6 @@ namespace FENRELIX.Code.Helpers
 			_heap = new Entry[Math.Max( capacity, 1 )];
 		}
 
-		public int Count => _count;
-
 		public bool isEmpty()
 		{
 			return _count == 0;

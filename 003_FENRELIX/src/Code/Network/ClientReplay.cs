@@ -11,8 +11,6 @@ namespace FENRELIX.Code.Network
     /// </summary>
     public static class ClientReplay
     {
-        public const string Extension = ".clientreplay";
-
         private static byte[] s_data;
         private static int s_position;
 

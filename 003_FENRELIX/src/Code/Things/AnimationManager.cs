@@ -26,11 +26,6 @@ namespace FENRELIX.Code.Things
         public static AnimationManager World { get; private set; } = new AnimationManager();
 
         /// <summary>
-        /// The animations this pool updates and draws.
-        /// </summary>
-        public IReadOnlyList<Animation> Active => m_active;
-
-        /// <summary>
         /// Drops every animation and starts a new World pool with room for capacity animations.
         /// </summary>
         public static void Initialize(int capacity)

@@ -39,11 +39,6 @@ namespace FENRELIX.Code.Things
             return new Area(Polygon.Create(area), new Vector2(area.Center.X, area.Center.Y), owner);
         }
 
-        public static Area create(Polygon polygon, Vector2 location, object owner)
-        {
-            return new Area(polygon, location, owner);
-        }
-
         /// <summary>
         /// The data's points, or a small square around the location when the data has no shape.
         /// </summary>
@@ -99,11 +94,6 @@ namespace FENRELIX.Code.Things
         }
 
         public void scale(float scale)
-        {
-            m_polygon.Scale(Location, scale);
-        }
-
-        public void scale(Vector2 scale)
         {
             m_polygon.Scale(Location, scale);
         }

@@ -15,16 +15,5 @@ namespace FENRELIX.Code.Things
         public float ValueAddition;
         public float ValueAddition2;
         public float EmissiveLighting;
-
-        public ColorMasker(PlayerUnitData data, float emissiveLighting)
-        {
-            Hue = data.MaskHue;
-            Hue2 = data.MaskHue2;
-            SaturationAddition = data.MaskSaturationAddition;
-            SaturationAddition2 = data.MaskSaturationAddition2;
-            ValueAddition = data.MaskValueAddition;
-            ValueAddition2 = data.MaskValueAddition2;
-            EmissiveLighting = emissiveLighting;
-        }
     }
 }

@@ -29,11 +29,6 @@ namespace FENRELIX.Code.Things
             if (source != null) AddToGroup(source.getGroupNames());
         }
 
-        public float Radius
-        {
-            get { return Data.Radius; }
-        }
-
         public override Rectangle getArea()
         {
             float rx = Data.Radius * (Data.RadiusScaleX > 0 ? Data.RadiusScaleX : 1f);

@@ -29,11 +29,6 @@ namespace FENRELIX.Code.Things
             return field;
         }
 
-        public static List<DamageField> GetAll()
-        {
-            return s_fields;
-        }
-
         public override void Update(float elapsedSeconds)
         {
             s_updating.Clear();

@@ -73,11 +73,6 @@ namespace FENRELIX.Code.Things
             m_invulnerable = true;
         }
 
-        public void SetInvulnerable(bool invulnerable)
-        {
-            m_invulnerable = invulnerable;
-        }
-
         public float TakeDamage(float amount)
         {
             return TakeDamage(amount, null);

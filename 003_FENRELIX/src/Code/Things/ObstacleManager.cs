@@ -96,11 +96,6 @@ namespace FENRELIX.Code.Things
             }
         }
 
-        public static IEnumerable<Obstacle> GetAll()
-        {
-            return s_obstacles.Values;
-        }
-
         public override void Update(float elapsedSeconds)
         {
             s_updating.Clear();

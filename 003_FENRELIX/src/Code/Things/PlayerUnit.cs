@@ -62,11 +62,6 @@ namespace FENRELIX.Code.Things
             return GetName();
         }
 
-        public PlayerUnitInput Input
-        {
-            get { return m_input; }
-        }
-
         #region Player and input
 
         /// <summary>
@@ -419,6 +414,16 @@ namespace FENRELIX.Code.Things
         public void stopMoving()
         {
             StopMoving();
+        }
+
+        /// <summary>
+        /// Also drops the input's move target, so a unit that arrived or was stopped does not
+        /// keep circling the old target and takes the next click.
+        /// </summary>
+        public override void StopMoving()
+        {
+            base.StopMoving();
+            if (m_input != null) m_input.StopMoving();
         }
 
         /// <summary>

@@ -427,7 +427,9 @@ namespace FENRELIX.Code.Things
                     {
                         Owner.StopMoving();
                     }
-                    else if (input.IsDown(Controls.Move))
+                    // As in ShouldMove, a Move held since a click the player must release first (a
+                    // menu's) sets no target until it is released.
+                    else if (input.IsDown(Controls.Move) && !Owner.GetPlayer().RequireMoveRelease)
                     {
                         Vector2 cursorLocation = input.GetCursorWorldLocation();
                         // Clicks closer than MinMoveDistance are ignored, so the unit does not
@@ -438,6 +440,7 @@ namespace FENRELIX.Code.Things
                             AnimationManager.World.Create("MoveMarker", MoveTarget);
                         }
                     }
+                    if (!input.IsDown(Controls.Move)) Owner.GetPlayer().RequireMoveRelease = false;
                     if (MoveTarget != Vector2.Zero)
                     {
                         Vector2 moveTargetInput = MoveTarget - Owner.Location;

@@ -5,8 +5,7 @@ namespace FENRELIX.Code.Things
 {
     /// <summary>
     /// A player unit's planned turn: the locations it will pass through and the attacks it will
-    /// make along the way (each at an index into the locations). It is planned first and then
-    /// executed, playing the locations back in order.
+    /// make along the way (each at an index into the locations).
     /// </summary>
     public class RecordedPath
     {
@@ -52,18 +51,6 @@ namespace FENRELIX.Code.Things
             Locations.Add(start);
         }
 
-        public void AddLocation(Vector2 location)
-        {
-            if (IsPlanning) Locations.Add(location);
-        }
-
-        public void AddAttack(Attack attack)
-        {
-            if (!IsPlanning) return;
-            attack.LocationIndex = Locations.Count - 1;
-            Attacks.Add(attack);
-        }
-
         public bool IsPlanningAttack(string weaponName)
         {
             if (!IsPlanning) return false;
@@ -72,25 +59,6 @@ namespace FENRELIX.Code.Things
                 if (attack.WeaponName == weaponName) return true;
             }
             return false;
-        }
-
-        public void StartExecuting()
-        {
-            IsPlanning = false;
-            IsExecuting = Locations.Count > 0;
-            PlaybackIndex = 0;
-        }
-
-        /// <summary>
-        /// Moves playback on to the next location; execution ends after the last.
-        /// </summary>
-        public Vector2 Advance()
-        {
-            if (!IsExecuting) return Vector2.Zero;
-            Vector2 location = Locations[PlaybackIndex];
-            PlaybackIndex++;
-            if (PlaybackIndex >= Locations.Count) IsExecuting = false;
-            return location;
         }
 
         /// <summary>

@@ -18,11 +18,6 @@ namespace FENRELIX.Code.Things
             get { return ShakeOffset != null; }
         }
 
-        public Vector2 Offset
-        {
-            get { return ShakeOffset != null ? ShakeOffset.Offset : Vector2.Zero; }
-        }
-
         public override void Reset()
         {
             if (ShakeOffset != null) ShakeOffset.Dispose();

@@ -1,14 +1,13 @@
 namespace FENRELIX.Code.Things
 {
     /// <summary>
-    /// Timed restrictions on a unit: stunned (no move, no attack), rooted (no move) and disarmed
-    /// (no attack). Timers count down in Update.
+    /// Timed restrictions on a unit: stunned (no move, no attack) and rooted (no move). Timers
+    /// count down in Update.
     /// </summary>
     public sealed class StatusComponent : ThingComponent
     {
         private float m_disabledTime;
         private float m_moveDisabledTime;
-        private float m_attackDisabledTime;
 
         public StatusComponent(Unit owner) : base(owner)
         {
@@ -18,7 +17,6 @@ namespace FENRELIX.Code.Things
         {
             m_disabledTime = 0f;
             m_moveDisabledTime = 0f;
-            m_attackDisabledTime = 0f;
         }
 
         public bool IsCompletelyDisabled()
@@ -33,7 +31,7 @@ namespace FENRELIX.Code.Things
 
         public bool CanAttack
         {
-            get { return m_disabledTime <= 0f && m_attackDisabledTime <= 0f; }
+            get { return m_disabledTime <= 0f; }
         }
 
         public void disableForDuration(float duration)
@@ -46,16 +44,10 @@ namespace FENRELIX.Code.Things
             if (duration > m_moveDisabledTime) m_moveDisabledTime = duration;
         }
 
-        public void disableAttackForDuration(float duration)
-        {
-            if (duration > m_attackDisabledTime) m_attackDisabledTime = duration;
-        }
-
         public void Update(float elapsedSeconds)
         {
             if (m_disabledTime > 0f) m_disabledTime -= elapsedSeconds;
             if (m_moveDisabledTime > 0f) m_moveDisabledTime -= elapsedSeconds;
-            if (m_attackDisabledTime > 0f) m_attackDisabledTime -= elapsedSeconds;
         }
     }
 }

@@ -227,12 +227,6 @@ namespace FENRELIX.Code.Things
             return false;
         }
 
-        public ShakeComponent GetOrCreateShake()
-        {
-            if (Shake == null) AddComponent(new ShakeComponent(this));
-            return Shake;
-        }
-
         #endregion
 
         #region Identity and groups

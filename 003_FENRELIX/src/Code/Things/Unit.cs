@@ -284,18 +284,6 @@ namespace FENRELIX.Code.Things
             if (!m_remoteDetonateProjectiles.Contains(projectile)) m_remoteDetonateProjectiles.Add(projectile);
         }
 
-        /// <summary>
-        /// Sets off every charge this unit has placed for remote detonation.
-        /// </summary>
-        public void DetonateRemoteProjectiles()
-        {
-            foreach (Projectile projectile in m_remoteDetonateProjectiles)
-            {
-                if (!projectile.IsDisposed) projectile.Detonate();
-            }
-            m_remoteDetonateProjectiles.Clear();
-        }
-
         public void OnBlock()
         {
             Arsenal.fireOnBlockWeapon();
@@ -406,11 +394,6 @@ namespace FENRELIX.Code.Things
             return !m_hasDestination || Vector2.Distance(getLocation(), m_destination) <= ARRIVE_DISTANCE;
         }
 
-        public Vector2 GetDestination()
-        {
-            return m_hasDestination ? m_destination : Vector2.Zero;
-        }
-
         public void MoveInput(Vector2 destination, bool includeStopped)
         {
             MoveInput(destination, 1f, includeStopped);
@@ -451,7 +434,7 @@ namespace FENRELIX.Code.Things
             if (clearOrders && AI != null) AI.clearTarget();
         }
 
-        public void StopMoving()
+        public virtual void StopMoving()
         {
             m_hasDestination = false;
             m_hasMoveAngle = false;

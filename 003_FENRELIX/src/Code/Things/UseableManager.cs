@@ -9,11 +9,9 @@ namespace FENRELIX.Code.Things
     public static class UseableManager
     {
         private static readonly List<Thing> s_useables = new List<Thing>();
-        private static Rectangle s_mapArea;
 
         public static void Initialize(Rectangle mapArea)
         {
-            s_mapArea = mapArea;
             s_useables.Clear();
         }
 

@@ -21,13 +21,6 @@ namespace FENRELIX.Code.Things
             OwnerId = ownerId;
         }
 
-        public void AddTarget(LivingThing target)
-        {
-            if (target == null || Targets.Contains(target)) return;
-            Targets.Add(target);
-            target.BeingVacuumed = true;
-        }
-
         public override void Reset()
         {
             if (Targets == null) Targets = new List<LivingThing>();

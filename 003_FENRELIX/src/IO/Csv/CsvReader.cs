@@ -22,12 +22,6 @@ namespace FENRELIX.IO.Csv
             Headers = hasHeaders && ReadNextRecord() ? m_fields : new string[0];
         }
 
-        public int FieldCount { get { return m_fields.Length; } }
-
-        public string this[int field] { get { return m_fields[field]; } }
-
-        public string this[string header] { get { return m_fields[Array.IndexOf(Headers, header)]; } }
-
         /// <summary>
         /// Moves to the next record; false at the end of the input.
         /// </summary>

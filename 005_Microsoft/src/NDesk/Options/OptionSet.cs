@@ -48,11 +48,6 @@ namespace NDesk.Options
 			return this;
 		}
 
-		public OptionSet Add (string prototype, Action<string> action)
-		{
-			return Add (prototype, null, action);
-		}
-
 		public OptionSet Add (string prototype, string description, Action<string> action)
 		{
 			if (action == null)

@@ -527,7 +527,11 @@ namespace Game.Windows
             GLPixelFormat glFormat;
             PixelType type;
             format.GetGLFormat(out internalFormat, out glFormat, out type);
+            return CreateGLTexture(width, height, internalFormat, glFormat, type, nearest, pixels);
+        }
 
+        private static int CreateGLTexture(int width, int height, PixelInternalFormat internalFormat, GLPixelFormat glFormat, PixelType type, bool nearest, IntPtr pixels)
+        {
             GL.BindBuffer(BufferTarget.PixelUnpackBuffer, 0);
             int id = GL.GenTexture();
             GL.BindTexture(TextureTarget.Texture2D, id);
@@ -564,15 +568,7 @@ namespace Game.Windows
                     glFormat = GLPixelFormat.DepthComponent;
                     type = PixelType.UnsignedInt;
                 }
-
-                int id = GL.GenTexture();
-                GL.BindTexture(TextureTarget.Texture2D, id);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)All.Nearest);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)All.Nearest);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)TextureWrapMode.ClampToEdge);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)TextureWrapMode.ClampToEdge);
-                GL.TexImage2D(TextureTarget.Texture2D, 0, internalFormat, width, height, 0, glFormat, type, IntPtr.Zero);
-                texture.Id = id;
+                texture.Id = CreateGLTexture(width, height, internalFormat, glFormat, type, true, IntPtr.Zero);
                 OpenGLThreadHelper.TextureMemoryUsage += texture.MemoryUsage;
             });
             return texture;

@@ -117,11 +117,6 @@ namespace FENRELIX.Code.GUI.Input
             return HasKeyboardAndMouse && _keyboard.WasPressed(key);
         }
 
-        private bool WasKeyReleased(Keys key)
-        {
-            return HasKeyboardAndMouse && _keyboard.WasReleased(key);
-        }
-
         public bool IsShiftDown()
         {
             return HasKeyboardAndMouse && _keyboard.IsShiftDown();

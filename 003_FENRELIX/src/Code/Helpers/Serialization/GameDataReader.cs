@@ -115,7 +115,7 @@ namespace FENRELIX.Code.Helpers.Serialization
         /// <summary>
         /// Reads every elementName element of a file into a data definition struct keyed by its
         /// Name attribute. An entry naming a parent under the type's [InheritData] key starts from
-        /// the parent's values (parents must come first, here or in baseDefs); attributes set
+        /// the parent's values (parents must already be in defs); attributes set
         /// fields by name; child elements named after a list field, or after its [MapDataKey],
         /// add an item to that list.
         /// </summary>

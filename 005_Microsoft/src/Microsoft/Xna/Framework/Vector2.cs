@@ -118,11 +118,6 @@ namespace Microsoft.Xna.Framework
             return new Vector2(value1.X - value2.X, value1.Y - value2.Y);
         }
 
-        public static Vector2 Multiply(Vector2 value1, Vector2 value2)
-        {
-            return new Vector2(value1.X * value2.X, value1.Y * value2.Y);
-        }
-
         public static Vector2 Multiply(Vector2 value, float scaleFactor)
         {
             return new Vector2(value.X * scaleFactor, value.Y * scaleFactor);

@@ -87,11 +87,6 @@ namespace FENRELIX.Code.Things.Units.AI
             return !World.isTimePast(m_disabledUntil);
         }
 
-        public void disableForDuration(float duration)
-        {
-            m_disabledUntil = World.ElapsedTime + duration;
-        }
-
         /// <summary>
         /// Sets thing as both attack and move target and tells the unit's AI.
         /// </summary>
