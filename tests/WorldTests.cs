@@ -247,6 +247,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DelayedEventRunsOnceWhenItsWorldTimeHasPassed()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			int runs = 0;
+			World.AddDelayedGameEvent(0.5f, () => runs++);
+			Run(0.4f);
+			Assert.Equal(0, runs);
+			Run(1f);
+			Assert.Equal(1, runs);
+		}
+
+		[Fact]
 		public void WeaponWaitsOutItsCooldownAndReloadsAnEmptyClip()
 		{
 			Engine.LoadMap("Campaign");

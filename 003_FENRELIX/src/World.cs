@@ -45,12 +45,6 @@ namespace FENRELIX
             Wrap,
         }
 
-        private struct DelayedEvent
-        {
-            public float Time;
-            public Action Action;
-        }
-
         public static bool IN_EDITOR;
 
         public static readonly Dictionary<int, Thing> s_activeThings = new Dictionary<int, Thing>();
@@ -64,7 +58,7 @@ namespace FENRELIX
         private static readonly SortScoreSystem s_sortScores = new SortScoreSystem();
         private static readonly List<VisualFx> s_visualFx = new List<VisualFx>();
         private static readonly List<VisualFx> s_visualFxUpdating = new List<VisualFx>();
-        private static readonly List<DelayedEvent> s_delayedEvents = new List<DelayedEvent>();
+        private static readonly List<GameEvent> s_delayedEvents = new List<GameEvent>();
         private static readonly List<MapThing> s_inactiveMapThings = new List<MapThing>();
         private static readonly Dictionary<string, List<IRenderComponent>> s_drawLists = new Dictionary<string, List<IRenderComponent>>();
         private static Map s_map;
@@ -259,6 +253,7 @@ namespace FENRELIX
             s_sortScores.Reset();
             s_activeThings.Clear();
             s_inactiveMapThings.Clear();
+            foreach (GameEvent evt in s_delayedEvents) evt.Dispose();
             s_delayedEvents.Clear();
             ThingManager.AutoLockable.Clear();
             Terrain.reset();
@@ -585,17 +580,21 @@ namespace FENRELIX
 
         public static void AddDelayedGameEvent(float delay, Action action)
         {
-            s_delayedEvents.Add(new DelayedEvent { Time = ElapsedTime + delay, Action = action });
+            s_delayedEvents.Add(DelayedGameEvent.Create(delay, action));
         }
 
-        private static void RunDelayedEvents()
+        /// <summary>
+        /// Runs each delayed event's clock; one that has run its action is disposed back to its pool.
+        /// </summary>
+        private static void RunDelayedEvents(float elapsed)
         {
             for (int i = 0; i < s_delayedEvents.Count; i++)
             {
-                if (!isTimePast(s_delayedEvents[i].Time)) continue;
-                Action action = s_delayedEvents[i].Action;
-                s_delayedEvents.RemoveAt(i--);
-                action();
+                GameEvent evt = s_delayedEvents[i];
+                if (evt.Update(elapsed) != LifeStatus.DEAD) continue;
+                s_delayedEvents.Remove(evt);
+                i--;
+                evt.Dispose();
             }
         }
 
@@ -628,7 +627,7 @@ namespace FENRELIX
             ElapsedTime += elapsed;
             s_frame++;
 
-            RunDelayedEvents();
+            RunDelayedEvents(elapsed);
             foreach (ThingManager manager in s_managers) manager.Update(elapsed);
             UpdateVisualFx(elapsed);
             AnimationManager.World.Update(elapsed);
