@@ -17,16 +17,15 @@ namespace Editor
         /// </summary>
         public static readonly string[] Extensions = { ".png", ".jpg", ".bmp" };
 
+        /// <summary>
+        /// services and graphicsDevice are not kept: textures are made through Renderer.Instance.
+        /// </summary>
         public EditorAssetManager(IServiceProvider services, string rootDirectory, GraphicsDevice graphicsDevice, string texturePath)
             : base(rootDirectory)
         {
-            Services = services;
-            GraphicsDevice = graphicsDevice;
             TexturePath = texturePath;
         }
 
-        public IServiceProvider Services { get; private set; }
-        public GraphicsDevice GraphicsDevice { get; private set; }
         public string TexturePath { get; private set; }
 
         public override Texture2D LoadTexture(string name)

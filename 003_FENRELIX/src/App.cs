@@ -75,12 +75,11 @@ namespace FENRELIX
 
         /// <summary>
         /// assetDirectory is the package folder under Content picked for this machine (for
-        /// example Win\Packages).
+        /// example Win\Packages); it is only logged, assets load through AssetManager.
         /// </summary>
         public App(PlatformService service, string assetDirectory)
         {
             PlatformService.Service = service;
-            AssetDirectory = assetDirectory;
             s_mainThreadId = Thread.CurrentThread.ManagedThreadId;
             TargetElapsedTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
             TimeScale = 1f;
@@ -98,11 +97,6 @@ namespace FENRELIX
         public GraphicsDevice GraphicsDevice { get; private set; }
 
         public ScreenManager ScreenManager { get; private set; }
-
-        /// <summary>
-        /// The package folder under Content chosen by the program for this machine.
-        /// </summary>
-        public string AssetDirectory { get; private set; }
 
         /// <summary>
         /// The window has the input focus.

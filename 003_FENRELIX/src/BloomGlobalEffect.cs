@@ -32,6 +32,7 @@ namespace FENRELIX
 
         public override void updateFadeIn(float elapsedSeconds)
         {
+            // The bloom runs the fade-in itself: apply started LerpSettings over FadeIn.
         }
 
         public override void updateFadeOut(float elapsedSeconds)

@@ -105,7 +105,6 @@ namespace FENRELIX
         private static bool s_renderScissor;
         private static IPlatformEffect s_renderEffect;
         private static Matrix? s_renderScale;
-        private static List<LightDefinition> s_renderLights;
 
         /// <summary>
         /// renderBatch is the batch replays draw through (one on device when null).
@@ -671,13 +670,11 @@ namespace FENRELIX
 
         public static void SetAmbientLight(Vector3 ambient)
         {
-            s_renderLights = s_pendingLights;
-            s_renderBatch.SetLights(s_renderLights, ambient);
+            s_renderBatch.SetLights(s_pendingLights, ambient);
         }
 
         public static void ResetAmbientLight()
         {
-            s_renderLights = null;
             s_renderBatch.ResetLights();
         }
 

@@ -148,7 +148,8 @@ namespace FENRELIX
         {
             for (int i = items.Count - 1; i > 0; i--)
             {
-                int j = Deterministic.RandomInt(0, i);
+                // RandomInt(count) gives 0..i; RandomInt(0, i) would bind to (count, request).
+                int j = Deterministic.RandomInt(i + 1);
                 T swap = items[i];
                 items[i] = items[j];
                 items[j] = swap;

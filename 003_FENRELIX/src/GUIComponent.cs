@@ -736,11 +736,11 @@ namespace FENRELIX
             }
             else
             {
-                FadeOpacity = StepToward(FadeOpacity, FadeTarget, FadeSpeed * elapsedSeconds);
+                FadeOpacity = Functions.stepToward(FadeOpacity, FadeTarget, FadeSpeed * elapsedSeconds);
             }
 
             PrevScaleModifier = ScaleModifier;
-            ScaleModifier = StepToward(ScaleModifier, ScaleTarget, ScaleSpeed * elapsedSeconds);
+            ScaleModifier = Functions.stepToward(ScaleModifier, ScaleTarget, ScaleSpeed * elapsedSeconds);
 
             if (ColorTarget != NO_COLOR && m_color != ColorTarget)
             {
@@ -766,13 +766,6 @@ namespace FENRELIX
 
             if (WobbleDistance != 0f) m_wobbleTime += elapsedSeconds;
             m_flasher.Update(elapsedSeconds);
-        }
-
-        protected static float StepToward(float value, float target, float step)
-        {
-            if (value < target) return Math.Min(value + step, target);
-            if (value > target) return Math.Max(value - step, target);
-            return value;
         }
 
         public virtual void Draw(SpriteBatch spriteBatch)

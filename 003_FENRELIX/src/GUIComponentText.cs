@@ -282,13 +282,14 @@ namespace FENRELIX
             if (m_verticalJustification == VerticalJustification.CENTER) origin.Y = size.Y / 2f;
             else if (m_verticalJustification == VerticalJustification.BOTTOM) origin.Y = size.Y;
 
-            float opacity = getDrawColor(m_color).A / 255f;
+            Color color = getDrawColor(m_color);
+            float opacity = color.A / 255f;
             DrawManager.StringDrawable s = DrawManager.getStringDrawable();
             s.Text = new StringBuilder(text.ToString());
             s.Font = font;
             s.Location = location;
             s.Origin = origin;
-            s.Color = getDrawColor(m_color);
+            s.Color = color;
             s.Scale = getDrawScale();
             s.ScreenSpace = !m_useWorldLocation;
             s.OutlineThickness = OutlineThickness;

@@ -29,6 +29,7 @@ namespace FENRELIX
         private string m_rawText = string.Empty;
         private List<string> m_lines = new List<string>();
         private bool m_dirty = true;
+        private bool m_reRead;
         private float m_scrollOffset;
         private string m_tooltipKey;
         private LuaTable m_tooltipData;
@@ -179,8 +180,6 @@ namespace FENRELIX
             m_dirty = true;
             m_reRead = true;
         }
-
-        private bool m_reRead;
 
         public override void ResetText()
         {
@@ -415,7 +414,7 @@ namespace FENRELIX
             if (m_reRead) ReReadTextImmediately();
             if (ParamValue != ParamTarget && ParamTarget != 0f)
             {
-                ParamValue = StepToward(ParamValue, ParamTarget, Math.Max(1f, Math.Abs(ParamTarget - ParamValue) * 4f) * elapsedSeconds);
+                ParamValue = Functions.stepToward(ParamValue, ParamTarget, Math.Max(1f, Math.Abs(ParamTarget - ParamValue) * 4f) * elapsedSeconds);
                 m_dirty = true;
             }
             if (AutoScrollSpeed != 0f) ScrollDown(AutoScrollSpeed * elapsedSeconds);

@@ -103,7 +103,8 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Reads the manifest of every package named in the list manifest NAME.
+        /// Reads the package manifest NAME at start-up (the launch screen calls this for every
+        /// manifest file), as a base package that may be missing.
         /// </summary>
         public void LoadManifestList(string manifestName)
         {

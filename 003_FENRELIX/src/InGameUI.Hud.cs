@@ -21,7 +21,7 @@ namespace FENRELIX
 
         public List<GUIComponentImage> Portraits { get; private set; }
 
-        partial void CreateHud()
+        private void CreateHud()
         {
             AddUISystem(m_healthUI = new HealthUI(Vector2.Zero));
             AddUISystem(m_weaponUI = new WeaponUI(Vector2.Zero));
@@ -43,7 +43,7 @@ namespace FENRELIX
             }
         }
 
-        partial void OnHudControlSchemeChanged()
+        private void OnHudControlSchemeChanged()
         {
             m_weaponUI.onControlSchemeChanged();
         }

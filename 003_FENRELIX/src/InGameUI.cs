@@ -46,9 +46,6 @@ namespace FENRELIX
         public GUIComponentTextBox SaveText { get; private set; }
         public GUIComponentImage OffScreenTarget { get; private set; }
 
-        partial void CreateHud();
-        partial void OnHudControlSchemeChanged();
-
         public InGameUI(ScreenManager screenManager) : base(screenManager)
         {
             s_instance = this;

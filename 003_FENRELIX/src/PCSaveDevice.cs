@@ -173,6 +173,7 @@ namespace FENRELIX
 
         public void Dispose()
         {
+            // Nothing to release: every call opens and closes its own files.
         }
     }
 }

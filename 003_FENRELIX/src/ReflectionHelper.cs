@@ -22,8 +22,8 @@ namespace FENRELIX
 
         private const BindingFlags AnyMember = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-        private static ConcurrentDictionary<Tuple<Type, string>, PropertyInfo> s_properties;
-        private static ConcurrentDictionary<Tuple<Type, string>, FieldInfo> s_fields;
+        private static ConcurrentDictionary<Tuple<Type, string>, PropertyInfo> s_properties = new ConcurrentDictionary<Tuple<Type, string>, PropertyInfo>();
+        private static ConcurrentDictionary<Tuple<Type, string>, FieldInfo> s_fields = new ConcurrentDictionary<Tuple<Type, string>, FieldInfo>();
 
         /// <summary>
         /// Sets up the lookup caches with room for capacity entries each. Calling it again empties
@@ -35,18 +35,6 @@ namespace FENRELIX
             s_fields = new ConcurrentDictionary<Tuple<Type, string>, FieldInfo>(Environment.ProcessorCount, capacity);
         }
 
-        private static ConcurrentDictionary<Tuple<Type, string>, PropertyInfo> Properties
-        {
-            get
-            {
-                if (s_properties == null)
-                {
-                    Init(64);
-                }
-                return s_properties;
-            }
-        }
-
         /// <summary>
         /// The public property called name, static or instance; null when there is none.
         /// </summary>
@@ -56,7 +44,7 @@ namespace FENRELIX
             {
                 return null;
             }
-            return Properties.GetOrAdd(Tuple.Create(type, name), key =>
+            return s_properties.GetOrAdd(Tuple.Create(type, name), key =>
             {
                 try
                 {
@@ -92,10 +80,6 @@ namespace FENRELIX
         /// </summary>
         public static FieldInfo GetField(Type type, string name)
         {
-            if (s_fields == null)
-            {
-                Init(64);
-            }
             if (type == null || string.IsNullOrEmpty(name))
             {
                 return null;

@@ -1,8 +1,8 @@
 namespace FENRELIX
 {
     /// <summary>
-    /// The pool of triggered events, set up at start with the other pools. Nothing takes an event
-    /// from it.
+    /// The pool of triggered events, which the editor sets up with its other pools. Nothing takes
+    /// an event from it, so the game does not create it.
     /// </summary>
     public class TriggeredGameEvent : GameEvent
     {

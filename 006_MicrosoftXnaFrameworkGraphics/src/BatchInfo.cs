@@ -6,7 +6,5 @@ namespace Microsoft.Xna.Framework.Graphics
     public struct BatchInfo
     {
         public int VertCount;
-        public int IndexCount;
-        public int TextureID;
     }
 }

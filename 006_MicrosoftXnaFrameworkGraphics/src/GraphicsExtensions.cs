@@ -9,7 +9,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public static class GraphicsExtensions
     {
         /// <summary>
-        /// Color is 8-bit RGBA in memory order R, G, B, A (as Color packs it).
+        /// Color is 8-bit RGBA, in client memory as B, G, R, A.
         /// </summary>
         public static void GetGLFormat(this SurfaceFormat format, out PixelInternalFormat glInternalFormat, out PixelFormat glFormat, out PixelType glType)
         {

@@ -30,7 +30,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public int TextureID;
         public int Texture2ID;
-        public RenderMeshType MeshType;
         public bool ScreenSpace;
         public bool IsString;
         /// <summary>
@@ -88,10 +87,10 @@ namespace Microsoft.Xna.Framework.Graphics
             int count = verticies.Count;
             if (count < 3)
             {
-                Begin(0, 0, texture, null, RenderMeshType.Flat, screenSpace, false);
+                Begin(0, 0, texture, null, screenSpace, false);
                 return;
             }
-            Begin(count, (count - 2) * 3, texture, null, RenderMeshType.Flat, screenSpace, false);
+            Begin(count, (count - 2) * 3, texture, null, screenSpace, false);
 
             float cos = (float)Math.Cos(rotation);
             float sin = (float)Math.Sin(rotation);
@@ -190,7 +189,7 @@ namespace Microsoft.Xna.Framework.Graphics
                              Vector2 origin, Vector2 size, SpriteEffects effect, RenderMeshType meshType, bool screenSpace,
                              float parallax, Material material, bool isString, float yOffset, Texture2D texture2, Rectangle? source2Rectangle)
         {
-            Begin(4, 6, texture, texture2, meshType, screenSpace, isString);
+            Begin(4, 6, texture, texture2, screenSpace, isString);
             Array.Copy(s_quadIndices, Indices, 6);
 
             Vector4 uv = TexCoordsOf(texture, source, effect);
@@ -235,7 +234,7 @@ namespace Microsoft.Xna.Framework.Graphics
             Radius = size.Length() * 0.5f;
         }
 
-        private void Begin(int vertexCount, int indexCount, Texture2D texture, Texture2D texture2, RenderMeshType meshType, bool screenSpace, bool isString)
+        private void Begin(int vertexCount, int indexCount, Texture2D texture, Texture2D texture2, bool screenSpace, bool isString)
         {
             if (Vertices.Length < vertexCount)
                 Vertices = new VertexDefaultLit[vertexCount];
@@ -246,7 +245,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
             TextureID = texture != null ? texture.ID : 0;
             Texture2ID = texture2 != null ? texture2.ID : 0;
-            MeshType = meshType;
             ScreenSpace = screenSpace;
             IsString = isString;
             UseForZPass = false;

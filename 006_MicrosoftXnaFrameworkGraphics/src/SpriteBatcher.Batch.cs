@@ -141,7 +141,7 @@ namespace Microsoft.Xna.Framework.Graphics
             effect.SetTextures(texture, texture2);
 
             Flush(indexCount, effect, ambientLight, lightParameter, vertPtr);
-            RecordStats(stats, new BatchInfo { VertCount = vertexCount, IndexCount = indexCount, TextureID = texture });
+            RecordStats(stats, new BatchInfo { VertCount = vertexCount });
         }
 
         /// <summary>

@@ -135,15 +135,9 @@ namespace Microsoft.Xna.Framework.Graphics
             int stride = Width * Format.Size();
             byte[] data = new byte[stride * Height];
             GL.BindTexture(TextureTarget.Texture2D, _textureId);
+            // Read as GetGLFormat's client order (B, G, R, A for Color), which is how a 32bpp ARGB
+            // bitmap stores its pixels.
             GL.GetTexImage(TextureTarget.Texture2D, 0, glFormat, glType, data);
-
-            // GL gives R, G, B, A bytes; a 32bpp ARGB bitmap stores B, G, R, A.
-            for (int i = 0; i < data.Length; i += 4)
-            {
-                byte r = data[i];
-                data[i] = data[i + 2];
-                data[i + 2] = r;
-            }
 
             fixed (byte* pixels = data)
             {

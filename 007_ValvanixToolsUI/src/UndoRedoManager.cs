@@ -7,12 +7,12 @@ namespace Valvanix.ToolsUI
 	/// Undo and redo stacks of inverse actions. Push records the call that undoes a change; Undo runs
 	/// the newest one, and whatever that call pushes becomes the redo entry (Redo works the same way
 	/// back). A new Push outside Undo and Redo clears the redo stack. Pushes made while an
-	/// UndoTransaction is open are kept as one entry, run newest first.
+	/// UndoTransaction is open are kept as one entry, run newest first. Captions name the entries for
+	/// the callers' reading only; nothing shows them, so they are not kept.
 	/// </summary>
 	public class UndoRedoManager {
 
 		private abstract class Command {
-			public string Caption;
 			public abstract void Execute();
 		}
 
@@ -55,11 +55,11 @@ namespace Valvanix.ToolsUI
 
 		/// <summary>Records method( arg ) as the way back from the change just made.</summary>
 		public void Push<T>( Action<T> method, T arg, string caption ) {
-			Add( new Command<T, object> { Method = ( a, b ) => method( a ), Arg1 = arg, Caption = caption } );
+			Add( new Command<T, object> { Method = ( a, b ) => method( a ), Arg1 = arg } );
 		}
 
 		public void Push<T1, T2>( Action<T1, T2> method, T1 arg1, T2 arg2, string caption ) {
-			Add( new Command<T1, T2> { Method = method, Arg1 = arg1, Arg2 = arg2, Caption = caption } );
+			Add( new Command<T1, T2> { Method = method, Arg1 = arg1, Arg2 = arg2 } );
 		}
 
 		public void Undo() {
@@ -76,7 +76,7 @@ namespace Valvanix.ToolsUI
 		private void Run( Command command, Mode mode ) {
 			Mode previous = _mode;
 			_mode = mode;
-			BeginTransaction( command.Caption );
+			BeginTransaction();
 			try {
 				command.Execute();
 			}
@@ -86,9 +86,9 @@ namespace Valvanix.ToolsUI
 			}
 		}
 
-		internal void BeginTransaction( string caption ) {
+		internal void BeginTransaction() {
 			if ( _transactionDepth++ == 0 )
-				_transaction = new Transaction { Caption = caption };
+				_transaction = new Transaction();
 		}
 
 		internal void EndTransaction() {

@@ -3,8 +3,8 @@ using System;
 namespace Valvanix.ToolsUI
 {
 	/// <summary>
-	/// Groups every Push made on the manager until Dispose into one undo entry named by caption, for
-	/// a using block. Transactions may nest; the outermost one makes the entry.
+	/// Groups every Push made on the manager until Dispose into one undo entry, for a using block;
+	/// caption is not kept. Transactions may nest; the outermost one makes the entry.
 	/// </summary>
 	public sealed class UndoTransaction : IDisposable {
 
@@ -12,7 +12,7 @@ namespace Valvanix.ToolsUI
 
 		public UndoTransaction( UndoRedoManager manager, string caption ) {
 			_manager = manager;
-			_manager.BeginTransaction( caption );
+			_manager.BeginTransaction();
 		}
 
 		public void Dispose() {

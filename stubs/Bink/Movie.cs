@@ -1,15 +1,10 @@
 // Stand-in for the Bink video runtime (BinkLib.Bink.Movie): no movie can be played, so a movie
-// has no frames and reports no cache use.
+// has no frames and reports no cache use, and none is ever made.
 namespace BinkLib.Bink
 {
     public sealed class Movie
     {
-        public Movie(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
+        public string Name { get; }
 
         public static int ActiveMovieCount => 0;
 

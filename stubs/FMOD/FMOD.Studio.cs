@@ -18,16 +18,12 @@ namespace FMOD.Studio
     public enum LOAD_BANK_FLAGS : uint
     {
         NORMAL = 0x00000000,
-        NONBLOCKING = 0x00000001,
     }
 
     public enum LOADING_STATE : int
     {
-        UNLOADING,
-        UNLOADED,
         LOADING,
         LOADED,
-        ERROR,
     }
 
     public enum STOP_MODE : int
@@ -39,10 +35,7 @@ namespace FMOD.Studio
     public enum PLAYBACK_STATE : int
     {
         PLAYING,
-        SUSTAINING,
         STOPPED,
-        STARTING,
-        STOPPING,
     }
 
     public class System

@@ -1,6 +1,7 @@
 // Stand-in for the FMOD low-level C# wrapper (namespace FMOD): the result codes, structs, enums and
 // callback types that the engine's FMOD files (003_FENRELIX/src/FMOD) and AudioManager use. There is
-// no sound device: every call succeeds with RESULT.OK and plays nothing.
+// no sound device: every call succeeds with RESULT.OK and plays nothing. The enums that only type
+// callback parameters, which nothing here calls, have no values.
 using System;
 using System.Runtime.InteropServices;
 
@@ -10,10 +11,7 @@ namespace FMOD
     {
         OK,
         ERR_FILE_NOTFOUND,
-        ERR_INVALID_HANDLE,
-        ERR_INVALID_PARAM,
         ERR_EVENT_NOTFOUND,
-        ERR_NOT_READY,
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -29,23 +27,12 @@ namespace FMOD
     {
     }
 
-    [Flags]
     public enum MEMORY_TYPE : uint
     {
-        NORMAL = 0x00000000,
-        STREAM_FILE = 0x00000001,
-        STREAM_DECODE = 0x00000002,
-        SECONDARY = 0x00000004,
-        ALL = 0xFFFFFFFF
     }
 
-    [Flags]
     public enum DEBUG_FLAGS : uint
     {
-        NONE = 0x00000000,
-        ERROR = 0x00000001,
-        WARNING = 0x00000002,
-        LOG = 0x00000004,
     }
 
     [Flags]
@@ -56,33 +43,18 @@ namespace FMOD
 
     public enum CHANNELCONTROL_TYPE : int
     {
-        CHANNEL,
-        CHANNELGROUP,
     }
 
     public enum CHANNELCONTROL_CALLBACK_TYPE : int
     {
-        END,
-        VIRTUALVOICE,
-        SYNCPOINT,
-        OCCLUSION,
     }
 
     public enum DSP_PAN_3D_ROLLOFF_TYPE : int
     {
-        LINEARSQUARED,
-        LINEAR,
-        INVERSE,
-        INVERSETAPERED,
-        CUSTOM,
     }
 
-    [Flags]
     public enum TIMEUNIT : uint
     {
-        MS = 0x00000001,
-        PCM = 0x00000002,
-        PCMBYTES = 0x00000004,
     }
 
     public delegate RESULT DSP_PAN_SUMSURROUNDMATRIX_FUNC(ref DSP_STATE dsp_state, int sourceSpeakerMode, int targetSpeakerMode, float direction, float extent, float rotation, float lowFrequencyGain, float overallGain, int matrixHop, IntPtr matrix);

@@ -5,8 +5,6 @@ namespace ScintillaNET
     public enum SmartIndent
     {
         None,
-        CPP,
-        CPP2,
         Simple,
     }
 
@@ -27,22 +25,12 @@ namespace ScintillaNET
     {
         Plain,
         Squiggle,
-        TT,
-        Diagonal,
-        Strike,
-        Hidden,
-        Box,
-        RoundBox,
     }
 
     public enum MarkerSymbol
     {
         Circle,
-        RoundRectangle,
-        Arrow,
-        SmallRectangle,
         ShortArrow,
-        Empty,
     }
 
     public enum BindableCommand

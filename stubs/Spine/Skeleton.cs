@@ -1,15 +1,13 @@
 // Stand-in for the Spine runtime's Skeleton: position, scale, flip and tint of a skeleton with no
-// slots (its data holds none), so there is nothing to pose or draw.
+// slots (its data holds none), so there is nothing to pose or draw and the data is not kept.
 namespace Spine
 {
     public class Skeleton
     {
         public Skeleton(SkeletonData data)
         {
-            Data = data;
         }
 
-        public SkeletonData Data { get; private set; }
         public ExposedList<Slot> DrawOrder { get; } = new ExposedList<Slot>();
         public float X { get; set; }
         public float Y { get; set; }

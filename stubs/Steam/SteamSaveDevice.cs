@@ -7,13 +7,10 @@ namespace FENRELIX.Code.Platform
     public sealed class SteamSaveDevice : IPlatformSaveDevice
     {
         /// <summary>
-        /// The cloud quota in bytes the game asked for.
+        /// maxSize is the cloud quota in bytes; with nothing stored it does not matter.
         /// </summary>
-        public int MaxSize { get; private set; }
-
         public SteamSaveDevice(int maxSize)
         {
-            MaxSize = maxSize;
         }
 
         public bool Save(SaveParams saveParams, FileAction saveAction)

@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.Things;
 
@@ -48,7 +47,7 @@ namespace FENRELIX.Code.Combat
                 float wanted = Functions.GetAngle(m_location, target.getLocation());
                 float turn = Functions.arcDistanceInDirection(m_angle, wanted);
                 float step = TURN_RATE * elapsedSeconds;
-                setAngle(m_angle + (Math.Abs(turn) <= step ? turn : Math.Sign(turn) * step));
+                setAngle(m_angle + Functions.stepToward(0f, turn, step));
             }
             base.Move(elapsedSeconds);
         }

@@ -247,12 +247,11 @@ namespace FENRELIX.Code.Combat
         /// </summary>
         private LifeStatus End()
         {
-            if (Data.DamageRadius > 0f && !Detonated)
+            if (!Detonated)
             {
                 Detonate();
-                return LifeStatus.ALIVE;
+                if (Data.DamageRadius > 0f) return LifeStatus.ALIVE;
             }
-            if (!Detonated) Detonate();
             return LifeStatus.DEAD;
         }
 
@@ -378,8 +377,7 @@ namespace FENRELIX.Code.Combat
                 Camera.shake(Data.DetonateScreenShakeSpeed, 5, 0.1f, MathHelper.PiOver2, 0f);
             }
             SpawnOnDetonate(location);
-            if (Data.DamageRadius <= 0f) BlastRadius = 0f;
-            else UpdateDetonation(0f);
+            if (Data.DamageRadius > 0f) UpdateDetonation(0f);
         }
 
         private void SpawnOnDetonate(Vector2 location)

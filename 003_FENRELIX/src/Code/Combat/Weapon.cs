@@ -434,11 +434,8 @@ namespace FENRELIX.Code.Combat
         {
             WeaponData fresh = GameDataManager.getWeaponData(Data.Name);
             if (fresh == null) return;
-            SlotType slot = Data.SlotType;
             m_baseData = fresh;
-            Data = CopyData(fresh);
-            Data.SlotType = slot;
-            m_projectileData = LoadProjectileData();
+            clearUpgrades();
             m_ammo = Math.Min(m_ammo, Data.ClipSize);
         }
 
@@ -754,9 +751,7 @@ namespace FENRELIX.Code.Combat
         protected virtual void postFire(float elapsedSeconds)
         {
             if (Data.ClipSize > 0 && m_ammo <= 0) reload();
-            Charging = false;
-            m_chargeTime = 0f;
-            m_queuedOnRelease = false;
+            cancelCharge();
         }
 
         /// <summary>
@@ -793,12 +788,7 @@ namespace FENRELIX.Code.Combat
         /// </summary>
         public virtual void update(float elapsedSeconds)
         {
-            if (m_cooldownRemaining > 0f) m_cooldownRemaining -= elapsedSeconds;
-            if (m_reloadRemaining > 0f)
-            {
-                m_reloadRemaining -= elapsedSeconds;
-                if (m_reloadRemaining <= 0f) reloadInstantly();
-            }
+            updateTimers(elapsedSeconds);
             if (m_triggerPulledThisFrame)
             {
                 if (Charging) m_chargeTime += elapsedSeconds;
@@ -817,7 +807,7 @@ namespace FENRELIX.Code.Combat
             {
                 float turn = Functions.arcDistanceInDirection(m_angle, m_goalAngle);
                 float step = Owner.GetRotationSpeed() * elapsedSeconds;
-                m_angle = Functions.ClampAngle(m_angle + (Math.Abs(turn) <= step ? turn : Math.Sign(turn) * step));
+                m_angle = Functions.ClampAngle(m_angle + Functions.stepToward(0f, turn, step));
             }
         }
 
@@ -826,13 +816,18 @@ namespace FENRELIX.Code.Combat
         /// </summary>
         public void DeathUpdate(float elapsedSeconds)
         {
+            updateTimers(elapsedSeconds);
+            cancelCharge();
+        }
+
+        private void updateTimers(float elapsedSeconds)
+        {
             if (m_cooldownRemaining > 0f) m_cooldownRemaining -= elapsedSeconds;
             if (m_reloadRemaining > 0f)
             {
                 m_reloadRemaining -= elapsedSeconds;
                 if (m_reloadRemaining <= 0f) reloadInstantly();
             }
-            cancelCharge();
         }
 
         public void onEquip()

@@ -124,7 +124,7 @@ namespace FENRELIX.Code.DataStructures
         }
 
         public MapThing(GameDataType type, string name, Vector2 location, MapThingGroupId groupId, int id)
-            : this(ToThingType(type), name, location, groupId, id)
+            : this(GameData.ToThingType(type), name, location, groupId, id)
         {
         }
 
@@ -143,17 +143,6 @@ namespace FENRELIX.Code.DataStructures
             copyAttributes(original);
             Id = id;
             if (World.IN_EDITOR) setupEditorHelpers(true);
-        }
-
-        private static GameData.Type ToThingType(GameDataType type)
-        {
-            switch (type)
-            {
-                case GameDataType.Unit: return GameData.Type.UNIT;
-                case GameDataType.Obstacle: return GameData.Type.OBSTACLE;
-                case GameDataType.MapArea: return GameData.Type.MapArea;
-                default: return GameData.Type.MISC;
-            }
         }
 
         /// <summary>

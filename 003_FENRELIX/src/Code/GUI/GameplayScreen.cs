@@ -50,10 +50,18 @@ namespace FENRELIX.Code.GUI
             foreach (Player player in PlayerManager.Players)
             {
                 if (player == null) continue;
-                int index = (int)player.ControllerIndex;
-                InputHandler playerInput = index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
+                InputHandler playerInput = InputOf(player);
                 player.Update(elapsedSeconds, playerInput == null || playerInput.DoFx);
             }
+        }
+
+        /// <summary>
+        /// The input handler of the player's controller, or null when it has none.
+        /// </summary>
+        private static InputHandler InputOf(Player player)
+        {
+            int index = (int)player.ControllerIndex;
+            return index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
         }
 
         /// <summary>
@@ -71,8 +79,7 @@ namespace FENRELIX.Code.GUI
             foreach (Player player in PlayerManager.Players)
             {
                 if (player == null) continue;
-                int index = (int)player.ControllerIndex;
-                InputHandler playerInput = index >= 0 && index < PlayerManager.Inputs.Length ? PlayerManager.Inputs[index] : null;
+                InputHandler playerInput = InputOf(player);
                 if (playerInput != null && resumed && playerInput.IsDown(Controls.Move)) player.RequireMoveRelease = true;
                 if (playerInput != null) player.HandleInput(elapsedSeconds, playerInput);
             }

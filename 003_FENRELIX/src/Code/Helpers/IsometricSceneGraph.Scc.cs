@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace FENRELIX.Code.Helpers
 {
@@ -23,20 +24,8 @@ namespace FENRELIX.Code.Helpers
 				}
 			}
 
-			var ordered = new List<Entity>(scc);
-			var position = new Dictionary<Entity, int>();
-			for (var i = 0; i < ordered.Count; ++i)
-			{
-				position[ordered[i]] = i;
-			}
-			ordered.Sort((a, b) =>
-			{
-				this._sccKeys.TryGetValue(a, out var ka);
-				this._sccKeys.TryGetValue(b, out var kb);
-				var c = ka.CompareTo(kb);
-				return c != 0 ? c : position[a].CompareTo(position[b]);
-			});
-			foreach (var id in ordered)
+			// OrderBy is stable, so ties keep the component's order.
+			foreach (var id in scc.OrderBy(e => { this._sccKeys.TryGetValue(e, out var key); return key; }))
 			{
 				this.SortKeys[id] = index;
 				++index;

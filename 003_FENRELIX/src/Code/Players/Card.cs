@@ -118,9 +118,6 @@ namespace FENRELIX.Code.Players
         }
 
         /// <summary>
-        /// The weapon's icon for weapon cards, otherwise the card icon named after the card.
-        /// </summary>
-        /// <summary>
         /// Cards sort (in the hand screen) in the order they joined the deck.
         /// </summary>
         public int CompareTo(Card other)
@@ -128,6 +125,9 @@ namespace FENRELIX.Code.Players
             return other == null ? 1 : Index.CompareTo(other.Index);
         }
 
+        /// <summary>
+        /// The weapon's icon for weapon cards, otherwise the card icon named after the card.
+        /// </summary>
         public string GetIconName()
         {
             WeaponData weaponData = GameDataManager.getWeaponData(Name);

@@ -20,23 +20,25 @@ namespace FENRELIX.Code.Things
         private Polygon m_polygon;
 
         public Vector2 Location { get; private set; }
-        public object Owner { get; private set; }
 
-        private Area(Polygon polygon, Vector2 location, object owner)
+        private Area(Polygon polygon, Vector2 location)
         {
             m_polygon = polygon;
             Location = location;
-            Owner = owner;
         }
 
+        /// <summary>
+        /// The shape for a thing's data at location. The owner callers pass is not kept: nothing
+        /// asks a shape for it.
+        /// </summary>
         public static Area create(Vector2 location, ThingData data, object owner, float angle)
         {
-            return new Area(Polygon.Create(location, GetPoints(data), angle), location, owner);
+            return new Area(Polygon.Create(location, GetPoints(data), angle), location);
         }
 
         public static Area create(Rectangle area, object owner)
         {
-            return new Area(Polygon.Create(area), new Vector2(area.Center.X, area.Center.Y), owner);
+            return new Area(Polygon.Create(area), new Vector2(area.Center.X, area.Center.Y));
         }
 
         /// <summary>

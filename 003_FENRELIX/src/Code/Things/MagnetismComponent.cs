@@ -12,7 +12,6 @@ namespace FENRELIX.Code.Things
         public float Strength { get; set; }
         public float Range { get; set; }
         public bool RequireHit { get; set; }
-        public bool PlayersOnly { get; set; }
         public Unit Target { get; private set; }
         public bool Trailing { get; private set; }
 
@@ -44,7 +43,6 @@ namespace FENRELIX.Code.Things
         public bool CanTarget(Unit unit)
         {
             if (unit == null || !unit.isAlive() || unit == Owner) return false;
-            if (PlayersOnly && !unit.IsPlayerControlled()) return false;
             return Functions.distanceSqrd(Owner, unit) <= Functions.sqr(CalcMaxDistance(unit));
         }
 

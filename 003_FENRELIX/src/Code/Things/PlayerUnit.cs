@@ -335,15 +335,6 @@ namespace FENRELIX.Code.Things
 
         #region Ball
 
-        public Thing GetAttachedBall()
-        {
-            foreach (Thing thing in GetAttachedThings())
-            {
-                if (Ball.IsBall(thing)) return thing;
-            }
-            return null;
-        }
-
         /// <summary>
         /// Starts a pass of the ball from a point and height to this unit, lasting PassTime.
         /// </summary>

@@ -773,7 +773,7 @@ namespace FENRELIX.Code.Things
             if (m_animation == null) return;
             if (m_desaturated) color = Functions.desaturateColor(color, 1f);
             SyncAnimation(m_animation);
-            m_animation.SetColor(color, null);
+            m_animation.SetColor(color, m_flasher);
             m_animation.PrepDraw();
             foreach (Animation anim in m_frontAnims)
             {

@@ -64,7 +64,6 @@ namespace FENRELIX.Code.Things
         public int LastTakeOffFrame { get; set; }
         public Vector2 TetherLocation { get; set; }
         public Weapon TriggerLockedWeapon { get; set; }
-        public bool RemoveCollisionWhileAnimating { get; set; }
 
         public Unit(UnitData data, Vector2 location, MapThing mapThing)
             : base(location, data.ThingData, data.LifeData, mapThing)
@@ -169,14 +168,16 @@ namespace FENRELIX.Code.Things
 
         public bool IsBallAttached
         {
-            get
+            get { return GetAttachedBall() != null; }
+        }
+
+        public Thing GetAttachedBall()
+        {
+            foreach (Thing thing in GetAttachedThings())
             {
-                foreach (Thing thing in GetAttachedThings())
-                {
-                    if (Ball.IsBall(thing)) return true;
-                }
-                return false;
+                if (Ball.IsBall(thing)) return thing;
             }
+            return null;
         }
 
         /// <summary>
@@ -221,6 +222,9 @@ namespace FENRELIX.Code.Things
             return Functions.shift(getLocation(), weapon.getAngle(), weapon.Data.BarrelLength);
         }
 
+        /// <summary>
+        /// No animation data names markers, so every marker is the point above the unit's head.
+        /// </summary>
         public Vector2 GetMarkerLocation(string marker)
         {
             return CalcOverheadLocation(0.5f);
@@ -797,7 +801,7 @@ namespace FENRELIX.Code.Things
 
         public bool DoesAnimationRemoveCollision()
         {
-            return RemoveCollisionWhileAnimating && m_animation != null;
+            return m_animation != null && m_animation.Data != null && m_animation.Data.OwnerHasNoCollision;
         }
 
         public bool HasAttached(string name)

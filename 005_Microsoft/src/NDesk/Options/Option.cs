@@ -5,7 +5,7 @@ namespace NDesk.Options
 	/// <summary>
 	/// One command-line option. The prototype lists its names separated by '|'; a trailing '='
 	/// means it takes a value, ':' an optional value, and nothing a plain switch ("l|lang=",
-	/// "reset").
+	/// "reset"). The description is help text that nothing shows, so it is not kept.
 	/// </summary>
 	public abstract class Option
 	{
@@ -15,8 +15,6 @@ namespace NDesk.Options
 		{
 			if (string.IsNullOrEmpty (prototype))
 				throw new ArgumentException ("Empty option prototype.", "prototype");
-			Prototype = prototype;
-			Description = description;
 			string list = prototype;
 			char last = prototype [prototype.Length - 1];
 			if (last == '=' || last == ':') {
@@ -29,8 +27,6 @@ namespace NDesk.Options
 					throw new ArgumentException ("Empty option name in prototype: " + prototype, "prototype");
 		}
 
-		public string Prototype { get; private set; }
-		public string Description { get; private set; }
 		public OptionValueType OptionValueType { get; private set; }
 
 		internal string[] Names {
@@ -49,10 +45,5 @@ namespace NDesk.Options
 		}
 
 		protected abstract void OnParseComplete (OptionContext c);
-
-		public override string ToString ()
-		{
-			return Prototype;
-		}
 	}
 }

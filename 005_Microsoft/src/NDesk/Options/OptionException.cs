@@ -8,12 +8,9 @@ namespace NDesk.Options
 	[Serializable]
 	public class OptionException : Exception
 	{
-		public OptionException (string message, string optionName)
+		public OptionException (string message)
 			: base (message)
 		{
-			OptionName = optionName;
 		}
-
-		public string OptionName { get; private set; }
 	}
 }

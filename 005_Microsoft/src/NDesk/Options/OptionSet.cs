@@ -29,30 +29,12 @@ namespace NDesk.Options
 				byName [name] = item;
 		}
 
-		protected override void RemoveItem (int index)
-		{
-			foreach (string name in this [index].Names)
-				byName.Remove (name);
-			base.RemoveItem (index);
-		}
-
-		protected override void ClearItems ()
-		{
-			byName.Clear ();
-			base.ClearItems ();
-		}
-
-		public new OptionSet Add (Option option)
-		{
-			base.Add (option);
-			return this;
-		}
-
 		public OptionSet Add (string prototype, string description, Action<string> action)
 		{
 			if (action == null)
 				throw new ArgumentNullException ("action");
-			return Add (new ActionOption (prototype, description, action));
+			Add (new ActionOption (prototype, description, action));
+			return this;
 		}
 
 		sealed class ActionOption : Option
@@ -73,12 +55,10 @@ namespace NDesk.Options
 
 		public List<string> Parse (IEnumerable<string> arguments)
 		{
-			var c = new OptionContext (this);
+			var c = new OptionContext ();
 			var unprocessed = new List<string> ();
 			bool allUnprocessed = false;
-			c.OptionIndex = -1;
 			foreach (string argument in arguments) {
-				++c.OptionIndex;
 				if (allUnprocessed) {
 					unprocessed.Add (argument);
 					continue;
@@ -97,7 +77,7 @@ namespace NDesk.Options
 					unprocessed.Add (argument);
 			}
 			if (c.Option != null)
-				throw new OptionException ("Missing required value for option '" + c.OptionName + "'.", c.OptionName);
+				throw new OptionException ("Missing required value for option '" + c.OptionName + "'.");
 			return unprocessed;
 		}
 

@@ -339,7 +339,15 @@ namespace Game.Windows
 
                 var sdlservice = new SDL2_Service(windowHandle);
                 // Mouse.SetPosition gives backbuffer pixels; SDL warps in window pixels.
-                Mouse.SetPositionHandler = (x, y) => { int w, h; SDL.SDL_GetWindowSize(windowHandle, out w, out h); if (OpenGLHelper.Backbuffer.Width > 0 && OpenGLHelper.Backbuffer.Height > 0) SDL.SDL_WarpMouseInWindow(windowHandle, x * w / OpenGLHelper.Backbuffer.Width, y * h / OpenGLHelper.Backbuffer.Height); };
+                Mouse.SetPositionHandler = (x, y) =>
+                {
+                    int w, h;
+                    SDL.SDL_GetWindowSize(windowHandle, out w, out h);
+                    if (OpenGLHelper.Backbuffer.Width > 0 && OpenGLHelper.Backbuffer.Height > 0)
+                    {
+                        SDL.SDL_WarpMouseInWindow(windowHandle, x * w / OpenGLHelper.Backbuffer.Width, y * h / OpenGLHelper.Backbuffer.Height);
+                    }
+                };
 
                 // In MacOS when creating a context we cannot have the window already shown or it will not return a valid gl context
                 var glContext = SDL.SDL_GL_CreateContext(windowHandle);

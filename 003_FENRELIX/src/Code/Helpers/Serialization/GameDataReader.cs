@@ -144,7 +144,10 @@ namespace FENRELIX.Code.Helpers.Serialization
                                 Log.Error(message);
                                 throw new ArgumentException(message);
                             }
-                            current = CloneLists(current);
+                            // Copying the entry onto itself gives its lists new lists of the same items.
+                            object copy = current;
+                            CopyFields(copy, copy);
+                            current = (T)copy;
                         }
                         while (reader.MoveToNextAttribute())
                         {
@@ -219,20 +222,6 @@ namespace FENRELIX.Code.Helpers.Serialization
                 if (field.Name == elementName || (key != null && key.Key == elementName)) return field;
             }
             return null;
-        }
-
-        private static T CloneLists<T>(T def) where T : struct
-        {
-            object boxed = def;
-            foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                object value = field.GetValue(boxed);
-                if (value is IList && field.FieldType.IsGenericType)
-                {
-                    field.SetValue(boxed, Activator.CreateInstance(field.FieldType, value));
-                }
-            }
-            return (T)boxed;
         }
     }
 }

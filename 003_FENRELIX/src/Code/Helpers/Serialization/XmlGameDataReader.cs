@@ -24,8 +24,6 @@ namespace FENRELIX.Code.Helpers.Serialization
             m_fileName = fileName;
         }
 
-        public XmlReader Reader { get { return m_reader; } }
-
         public GameDataNodeType NodeType
         {
             get
