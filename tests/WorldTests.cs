@@ -7,6 +7,7 @@ using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
+using FENRELIX.Rendering;
 using Game.Windows;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -16,7 +17,7 @@ namespace Tests
 {
 	/// <summary>
 	/// The engine as the program starts it, without a window or GL: the game's file service, an
-	/// App with its screen manager, light and fluid grids (what App.Initialize makes after the
+	/// App with its screen manager, light and fluid grids, bloom (what App.Initialize makes after the
 	/// device-bound assets), textures as plain objects, the shipped Content's game data.
 	/// </summary>
 	internal static class Engine
@@ -38,6 +39,7 @@ namespace Tests
 			typeof(App).GetProperty(nameof(App.ScreenManager)).SetValue(app, new ScreenManager(app));
 			typeof(App).GetField("_lightSystem", Private).SetValue(app, new LightSystem());
 			typeof(App).GetField("_fluidGrid", Private).SetValue(app, new FluidGridComponent());
+			typeof(App).GetField("_bloom", Private).SetValue(app, new BloomComponent(null));
 			GameDataManager.ReadGameData();
 			// A new game's progress and players (App.Initialize makes the players).
 			ProgressManager.Reset();
@@ -257,6 +259,25 @@ namespace Tests
 			Assert.Equal(0, runs);
 			Run(1f);
 			Assert.Equal(1, runs);
+		}
+
+		[Fact]
+		public void RequestedMapLoadsThroughTheLaunchScreenAndBegins()
+		{
+			Engine.LoadMap("Menus");
+			World.start();
+			World.RequestBegin(Map.getFullName("Between"), World.BeginRequest.NORMAL);
+			ScreenManager screens = App.GetScreenManager();
+			// Each frame as the gameplay screen runs it: the world, then the screens over it.
+			for (int frame = 0; frame < 600 && !World.isInProgress(); frame++)
+			{
+				World.Update(1 / 60f);
+				screens.Update(1 / 60f);
+				System.Threading.Thread.Sleep(5);
+			}
+			Assert.True(World.isInProgress());
+			Assert.Equal("Between", World.getMap().getName());
+			Assert.Equal("Menus", World.getMap().PreviousMapName);
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Code;
@@ -72,6 +73,9 @@ namespace FENRELIX
         private static string s_beginMapName;
         private static BeginRequest s_beginType;
         private static bool s_hasBeginRequest;
+        private static bool s_beginSaveOnLoad;
+        private static bool s_beginRemoveScreens;
+        private static bool s_beginResetProgress;
 
         public static float ElapsedTime { get; private set; }
         public static float SpeedModifier { get; set; }
@@ -176,13 +180,16 @@ namespace FENRELIX
 
         /// <summary>
         /// Asks for a map to (re)start at the next opportunity: NORMAL and WITHLOAD load it through
-        /// the loading screen, NOLOAD restarts the current map from its data.
+        /// the launch screen (LoadRequestedMap), NOLOAD restarts the current map from its data.
         /// </summary>
         public static void RequestBegin(string mapPath, BeginRequest type, bool saveOnLoad = false, bool removeScreens = false, bool resetProgress = false)
         {
             s_beginMapName = mapPath;
             s_beginType = type;
             s_hasBeginRequest = true;
+            s_beginSaveOnLoad = saveOnLoad;
+            s_beginRemoveScreens = removeScreens;
+            s_beginResetProgress = resetProgress;
         }
 
         public static bool HasBeginRequest
@@ -198,6 +205,21 @@ namespace FENRELIX
             if (!s_hasBeginRequest) return null;
             s_hasBeginRequest = false;
             return s_beginMapName;
+        }
+
+        /// <summary>
+        /// Takes a NORMAL or WITHLOAD request in game: the menus go first if it asked, then a new
+        /// game's progress if it asked, and the launch screen loads the map (saving once loaded
+        /// if it asked); the world begins when that screen exits.
+        /// </summary>
+        private static void LoadRequestedMap()
+        {
+            ScreenManager screenManager = App.GetScreenManager();
+            if (s_beginRemoveScreens) screenManager.removeAllNonGameplayScreens(true);
+            if (s_beginResetProgress) ProgressManager.Reset();
+            Code.GUI.LaunchScreen.s_saveOnLoad = s_beginSaveOnLoad;
+            string mapName = Path.GetFileNameWithoutExtension(StealBeginRequest());
+            screenManager.AddScreen(Code.GUI.LaunchScreen.CreateMapLoad(screenManager, mapName));
         }
 
         #endregion
@@ -227,7 +249,7 @@ namespace FENRELIX
             TextVisualFx.initPool();
             FlasherFactory.init();
             GridManager.initPools();
-            OffsetHelper.initPool(); TransitionHelper.initPool(); DelayedGameEvent.initPool(); TriggeredGameEvent.initPool(); PersistentGameEvent.InitPool(); UpdateGameEvent.InitPool();
+            OffsetHelper.initPool(); TransitionHelper.initPool(); DelayedGameEvent.initPool(); PersistentGameEvent.InitPool(); UpdateGameEvent.InitPool();
         }
 
         public static void Reset()
@@ -237,7 +259,8 @@ namespace FENRELIX
 
         /// <summary>
         /// Empties the world: every manager, system, effect and delayed event, the active things
-        /// and the sort data. With full, the clock and frame count restart as well.
+        /// and the sort data. With full, the clock and frame count restart as well, and the map
+        /// resets its grids, backdrop and camera effects for the next map's load.
         /// </summary>
         public static void Reset(bool full)
         {
@@ -266,6 +289,7 @@ namespace FENRELIX
                 ElapsedTime = 0f;
                 s_frame = 0;
                 SpeedModifier = 1f;
+                getMap().Reset();
             }
         }
 
@@ -606,7 +630,7 @@ namespace FENRELIX
         /// One world frame while running: advances the clock (scaled by SpeedModifier), runs due
         /// delayed events, every manager, the visual effects, the component systems, the sort
         /// scores and range activation, then moves the camera. A NOLOAD begin request restarts
-        /// the map here.
+        /// the map here; any other hands the map to the launch screen.
         /// </summary>
         public static void Update(float elapsedSeconds)
         {
@@ -619,6 +643,11 @@ namespace FENRELIX
                 PostLoad(data);
                 BeginWorld();
                 start();
+            }
+            else if (s_hasBeginRequest && s_beginType != BeginRequest.NOLOAD)
+            {
+                LoadRequestedMap();
+                return;
             }
             if (!s_running) return;
             if (s_paused && !s_stepFrame) return;

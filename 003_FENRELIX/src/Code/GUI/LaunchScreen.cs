@@ -106,6 +106,19 @@ namespace FENRELIX.Code.GUI {
             return ls;
         }
 
+        /// <summary>
+        /// The loading of a map asked for in game (World.RequestBegin): the same map load as at
+        /// boot, with no boot load before it.
+        /// </summary>
+        public static LaunchScreen CreateMapLoad(ScreenManager screenManager, string mapName) {
+            World.DisablePreDrawThread();
+            screenManager.CanProcessErrors = false;
+            var ls = new LaunchScreen(screenManager);
+            ls._launchState = State.FirstLoad;
+            ls.MapLoad(mapName);
+            return ls;
+        }
+
         public LaunchScreen(ScreenManager screenManager) : base(screenManager) {
             Log.Info("new LaunchScreen");
             start = PlatformService.GetWallClockTime();
