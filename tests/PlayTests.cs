@@ -51,17 +51,18 @@ namespace Tests
 		public void DeckDrawsPlaysAndDiscardsByItsRulesAndShufflesBySeed()
 		{
 			string[] created = { "Snipe", "Orb", "Tracker", "Heal", "Summon" };
-			Func<string[]> library = () =>
+			Func<int, string[]> library = seed =>
 			{
-				Deterministic.RandomSeed(7);
+				Deterministic.RandomSeed(seed);
 				PlayerManager.getPlayer().Deck = new Deck(PlayerManager.getPlayer());
 				foreach (string name in created) Deck.createCard(name, Card.CardType.WEAPON, 2, 0, 0);
 				return Names(Deck.Library);
 			};
-			string[] shuffled = library();
+			string[] shuffled = library(7);
 			Assert.Equal(created.OrderBy(n => n), shuffled.OrderBy(n => n));
 			Assert.NotEqual(created, shuffled);
-			Assert.Equal(shuffled, library());
+			Assert.NotEqual(shuffled, library(1000));
+			Assert.Equal(shuffled, library(7));
 
 			Deck.ForceNextDraw("Heal", Card.CardType.WEAPON);
 			Assert.Equal("Heal", Deck.DrawCard().Name);
