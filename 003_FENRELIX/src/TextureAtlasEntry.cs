@@ -48,7 +48,9 @@ namespace FENRELIX
             {
                 o.X = rect.Width - o.X;
             }
-            if ((effects & SpriteEffects.FlipVertically) != 0)
+            // A render target is stored upside down in GL: its vertical flip only rights the
+            // image and does not move the quad.
+            if ((effects & SpriteEffects.FlipVertically) != 0 && !(Texture is RenderTarget2D))
             {
                 o.Y = rect.Height - o.Y;
             }

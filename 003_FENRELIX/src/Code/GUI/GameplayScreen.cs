@@ -1,6 +1,7 @@
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace FENRELIX.Code.GUI
 {
@@ -13,6 +14,7 @@ namespace FENRELIX.Code.GUI
     {
         private static InGameUI s_inGameUI;
         private int _lastInputFrame = -1;
+        private TextureHandle _scene = TextureHandle.NULL;
 
         public GameplayScreen(ScreenManager screenManager) : base(screenManager)
         {
@@ -85,9 +87,28 @@ namespace FENRELIX.Code.GUI
             }
         }
 
+        /// <summary>
+        /// The world is drawn into a target of the back buffer's size and copied to the back
+        /// buffer; the menus above get that target as the scene behind them (BackgroundTexture).
+        /// </summary>
         public override void Draw(float elapsedSeconds)
         {
-            if (World.isInProgress()) World.Draw(ScreenManager.SpriteBatch);
+            if (!World.isInProgress())
+            {
+                ScreenManager.BackgroundTexture = TextureHandle.NULL;
+                return;
+            }
+            Viewport viewport = DrawManager.GetViewport();
+            if (_scene.IsNull || _scene.Width != viewport.Width || _scene.Height != viewport.Height)
+                _scene = AssetManager.CreateRenderTexture("GameplayScene", viewport.Width, viewport.Height, SurfaceFormat.Color);
+            DrawManager.SetRenderTarget(_scene.Texture as RenderTarget2D);
+            DrawManager.Clear(Color.Black);
+            World.Draw(ScreenManager.SpriteBatch);
+            DrawManager.SetRenderTarget(null);
+            DrawManager.Begin(ScreenManager.SpriteBatch, BlendState.Opaque);
+            DrawManager.DrawRectangle(ScreenManager.SpriteBatch, _scene, new RectangleF(0, 0, viewport.Width, viewport.Height), Color.White, 0f, Vector2.Zero, FullscreenSpriteEffect);
+            DrawManager.End();
+            ScreenManager.BackgroundTexture = _scene;
         }
     }
 }

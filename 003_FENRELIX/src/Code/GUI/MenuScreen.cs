@@ -851,9 +851,12 @@ namespace FENRELIX.Code.GUI
             return m_location - m_size / 2f;
         }
 
+        /// <summary>
+        /// Render targets come out upside down in GL, so the full-screen scene is drawn flipped.
+        /// </summary>
         public SpriteEffects FullscreenSpriteEffect
         {
-            get { return SpriteEffects.None; }
+            get { return SpriteEffects.FlipVertically; }
         }
 
         /// <summary>
