@@ -51,6 +51,7 @@ namespace FENRELIX
 
         private const float SaveSpinnerSeconds = 1.5f;
 
+        private readonly string _assetDirectory;
         private static bool s_inUpdate;
         private static bool s_inDraw;
         private static int s_mainThreadId;
@@ -75,10 +76,11 @@ namespace FENRELIX
 
         /// <summary>
         /// assetDirectory is the package folder under Content picked for this machine (for
-        /// example Win\Packages); it is only logged, assets load through AssetManager.
+        /// example Win\Packages); the asset manager reads the packages from there.
         /// </summary>
         public App(PlatformService service, string assetDirectory)
         {
+            _assetDirectory = assetDirectory;
             PlatformService.Service = service;
             s_mainThreadId = Thread.CurrentThread.ManagedThreadId;
             TargetElapsedTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
@@ -162,7 +164,7 @@ namespace FENRELIX
         {
             Log.Info("App.Initialize");
             TextureHandleManager.Init(16384);
-            AssetManager.Initialize(new GameAssetManager("Content"));
+            AssetManager.Initialize(new GameAssetManager("Content", _assetDirectory));
             Fonts.Init(Localization.Lang);
             SpriteBatchBase.GlobalDefaultEffect = AssetManager.GetEffect("Default");
             SpriteBatchBase.GlobalDefaultStringEffect = AssetManager.GetEffect("Text");

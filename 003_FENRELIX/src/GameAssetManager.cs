@@ -10,7 +10,8 @@ namespace FENRELIX
     /// <summary>
     /// Loads assets from loose files under RootDirectory: textures from Textures/NAME.png (or .jpg),
     /// effects from Shaders/NAME.vert and NAME.frag. A package is a list of texture names in
-    /// Packages/NAME.pkg_manifest (a JSON array); loading a package loads those textures up front.
+    /// NAME.pkg_manifest (a JSON array) in the package folder (the one the game picked for this
+    /// machine, e.g. Win/Packages); loading a package loads those textures up front.
     /// </summary>
     public class GameAssetManager
     {
@@ -25,14 +26,17 @@ namespace FENRELIX
 
         private readonly Dictionary<string, List<string>> _manifests = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
-        public GameAssetManager(string rootDirectory = "Content")
+        private readonly string _packageDirectory;
+
+        public GameAssetManager(string rootDirectory = "Content", string packageDirectory = "Packages")
         {
             RootDirectory = rootDirectory;
+            _packageDirectory = packageDirectory;
         }
 
         public string RootDirectory { get; private set; }
 
-        public string PackageRoot => Path.Combine(RootDirectory, "Packages");
+        public string PackageRoot => Path.Combine(RootDirectory, _packageDirectory);
 
         /// <summary>
         /// A file path under the root for a game path written with either slash.
