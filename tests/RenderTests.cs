@@ -216,6 +216,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WorldEffectsRunOnTheEntitySystemsAndEndWithTheirEntity()
+		{
+			Directory.SetCurrentDirectory(NetworkTests.Root());
+			PlatformFile.Initialize(new WindowsFile());
+			GameDataManager.ReadGameData();
+			AnimationManager.Initialize(16);
+			Animation spark = AnimationManager.World.Create("HitSpark", Vector2.Zero);
+			Entity entity = spark.Entity;
+			Assert.True(EntityManager.IsAliveStatic(entity));
+			// A 0.15 s effect: the systems count its time and fraction, the cache hands them back.
+			AnimationManager.World.Update(0.1f);
+			Assert.Equal(0.05f, spark.TimeRemaining, 3);
+			Assert.Equal(2f / 3f, spark.Fraction, 3);
+			AnimationManager.World.Update(0.1f);
+			Assert.False(EntityManager.IsAliveStatic(entity));
+		}
+
+		[Fact]
 		public void AnimationsDrawByLayerThenHeightOnScreen()
 		{
 			Directory.SetCurrentDirectory(NetworkTests.Root());

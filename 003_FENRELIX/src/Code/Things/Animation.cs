@@ -58,6 +58,10 @@ namespace FENRELIX.Code.Things
         private float m_vfxTimer, m_vfxDistance, m_ghostTimer;
         private Vector2? m_prevVfxLocation;
         private int m_vfxCount;
+        private float m_timeModifierFraction;
+        // What the entity's systems compute instead of UpdateInternal: frames at PlaySpeed, frames
+        // from the fraction, height with upward velocity and gravity, movement along the heading.
+        private bool m_framesFromPlaySpeed, m_framesFromFraction, m_zFromEntity, m_speedFromEntity;
         private readonly List<KeyValuePair<float, Drawable>> m_ghosts = new List<KeyValuePair<float, Drawable>>();
 
         /// <summary>
@@ -97,7 +101,11 @@ namespace FENRELIX.Code.Things
         /// <summary>
         /// 1 follows the world's slow motion, 0 ignores it.
         /// </summary>
-        public float TimeModifierFraction { get; set; }
+        public float TimeModifierFraction
+        {
+            get { return m_timeModifierFraction; }
+            set { m_timeModifierFraction = value; WriteTimeModifier(); }
+        }
         public float RotationZ { get { return m_rotationZ; } set { m_rotationZ = value; } }
         public UpdateFlags UpdateResult { get; protected set; }
         public bool UseScreenLocation { get; set; }
@@ -122,10 +130,9 @@ namespace FENRELIX.Code.Things
             {
                 if (m_fraction < 0f)
                 {
-                    float f = m_duration > 0f ? MathHelper.Clamp(1f - m_timeRemaining / m_duration, 0f, 1f) : 0f;
-                    m_fraction = Data != null && D.SmoothStep ? MathHelper.SmoothStep(0f, 1f, f) : f;
+                    m_fraction = m_duration > 0f ? MathHelper.Clamp(1f - m_timeRemaining / m_duration, 0f, 1f) : 0f;
                 }
-                return m_fraction;
+                return Data != null && D.SmoothStep ? MathHelper.SmoothStep(0f, 1f, m_fraction) : m_fraction;
             }
             set { m_fraction = value; }
         }
@@ -151,6 +158,7 @@ namespace FENRELIX.Code.Things
                 int count = Math.Abs(m_endFrame - m_startFrame) + 1;
                 advanceToFraction(Math.Abs(value - m_startFrame) / (float)count);
                 FractionalFrame = value;
+                WriteTimes();
             }
         }
 
@@ -163,6 +171,7 @@ namespace FENRELIX.Code.Things
         {
             Data = null;
             ChildAnimation = null;
+            EntityOwner?.DestroyEntity(Entity);
             Entity = Entity.Null;
             OwnBody.Reset();
             BaseZLocation = BrightnessAdd = 0f;
@@ -207,6 +216,7 @@ namespace FENRELIX.Code.Things
             m_prevVfxLocation = null;
             m_vfxCount = 0;
             m_ghosts.Clear();
+            m_framesFromPlaySpeed = m_framesFromFraction = m_zFromEntity = m_speedFromEntity = false;
         }
 
         public virtual void Init(AnimationData data, Vector2 location, float angle, bool suppressSounds = false)
@@ -398,9 +408,22 @@ namespace FENRELIX.Code.Things
             }
             elapsedSeconds = ScaleTime(elapsedSeconds);
             UpdateResult = UpdateResult.Set(Post);
-            m_timeRemaining -= elapsedSeconds * PlaySpeedMultiplier;
-            m_fraction = -1f;
-            UpdateAdvancement(elapsedSeconds);
+            if (Entity == Entity.Null)
+            {
+                // Without an entity the animation keeps its own time; with one the systems count
+                // it down and the cache systems hand it back.
+                m_timeRemaining -= elapsedSeconds * PlaySpeedMultiplier;
+                m_fraction = -1f;
+            }
+            if (m_framesFromPlaySpeed || m_framesFromFraction)
+            {
+                m_age += elapsedSeconds * PlaySpeedMultiplier;
+                if (m_framesFromPlaySpeed) WrapFrame();
+            }
+            else
+            {
+                UpdateAdvancement(elapsedSeconds);
+            }
             m_sourceRectangle = GetSourceRectangle();
             UpdateScale(elapsedSeconds);
             UpdateRotation(elapsedSeconds);
@@ -528,15 +551,18 @@ namespace FENRELIX.Code.Things
         /// </summary>
         protected void UpdateTranslation(float elapsedSeconds)
         {
-            if (m_velocity != 0f)
+            if (!m_speedFromEntity)
             {
-                ShiftLocation(Functions.CalcUnitVector(GetAngle()) * m_velocity * elapsedSeconds);
+                if (m_velocity != 0f)
+                {
+                    ShiftLocation(Functions.CalcUnitVector(GetAngle()) * m_velocity * elapsedSeconds);
+                }
+                m_velocity += D.Acceleration * elapsedSeconds;
             }
-            m_velocity += D.Acceleration * elapsedSeconds;
-            if (m_upwardVelocity != 0f || D.Gravity != 0f)
+            if (!m_zFromEntity && (m_upwardVelocity != 0f || D.Gravity != 0f))
             {
                 float oldZ = BaseZLocation;
-                BaseZLocation += m_upwardVelocity * elapsedSeconds;
+                SetZLocation(BaseZLocation + m_upwardVelocity * elapsedSeconds);
                 m_upwardVelocity -= D.Gravity * elapsedSeconds;
                 if (D.DieOnTouchdown && oldZ > 0f && BaseZLocation <= 0f) Cancel();
             }
@@ -645,6 +671,7 @@ namespace FENRELIX.Code.Things
             m_timeRemaining = m_timeRemaining + m_duration > 0f ? m_timeRemaining + m_duration : m_duration;
             m_fraction = -1f;
             m_vfxCount = 0;
+            WriteTimes();
         }
 
         /// <summary>
@@ -670,6 +697,7 @@ namespace FENRELIX.Code.Things
                 setStartTimes();
                 m_timeRemaining = m_duration;
                 m_age = 0f;
+                WriteTimes();
             }
         }
 
@@ -691,6 +719,7 @@ namespace FENRELIX.Code.Things
             m_timeRemaining = m_duration * (1f - other.Fraction);
             m_fraction = -1f;
             UpdateAdvancement(0f);
+            WriteTimes();
         }
 
         public void advanceToFraction(float fraction)
@@ -698,6 +727,7 @@ namespace FENRELIX.Code.Things
             m_timeRemaining = m_duration * (1f - MathHelper.Clamp(fraction, 0f, 1f));
             m_fraction = -1f;
             UpdateAdvancement(0f);
+            WriteTimes();
         }
 
         public bool IsOnLastFrame() => m_frame == (PlayBackwards ? m_startFrame : m_endFrame);
@@ -732,7 +762,122 @@ namespace FENRELIX.Code.Things
             StopShaking();
             m_ghosts.Clear();
             m_attachedTo = null;
+            EntityOwner?.DestroyEntity(Entity);
+            Entity = Entity.Null;
             IsDisposed = true;
+        }
+
+        #endregion
+
+        #region Entity
+
+        private EntityManager EntityOwner => EntityManager.IsAliveStatic(Entity) ? EntityManager.GetManager(Entity) : null;
+
+        /// <summary>
+        /// Gives the animation (and its child animations) an entity in manager holding the
+        /// components the systems read: handle, times, height, and as the data asks the frame
+        /// advance, play direction, slides, time modifier, upward velocity and gravity, speed.
+        /// From then on the systems compute these and the cache systems copy them back.
+        /// </summary>
+        internal void CreateEntity(EntityManager manager)
+        {
+            if (ChildAnimation != null && ChildAnimation.GetType() == typeof(Animation)) ChildAnimation.CreateEntity(manager);
+            ref readonly var d = ref D;
+            int dir = m_endFrame >= m_startFrame ? 1 : -1;
+            m_framesFromPlaySpeed = (d.LoopFramesOnly || m_duration <= 0f) && m_fps > 0f;
+            m_framesFromFraction = !m_framesFromPlaySpeed && m_duration > 0f && !d.PingPong && !d.SmoothStep && (Data.Slides == null || Data.Slides.Count == 0);
+            m_zFromEntity = (m_upwardVelocity != 0f || d.Gravity != 0f) && ChildrenHaveEntities();
+            m_speedFromEntity = m_velocity != 0f || d.Acceleration != 0f;
+            var types = new List<ComponentType> { typeof(AnimHandle), typeof(FENRELIX.TimeRemaining), typeof(ZLocation) };
+            if (m_duration > 0f) types.AddRange(new ComponentType[] { typeof(Duration), typeof(AnimFraction) });
+            if (m_timeModifierFraction < 1f) types.AddRange(new ComponentType[] { typeof(FENRELIX.TimeModifierFraction), typeof(ModifiedTime) });
+            if (m_framesFromPlaySpeed || m_framesFromFraction) types.AddRange(new ComponentType[] { typeof(AnimFrame), typeof(FENRELIX.PlayBackwards) });
+            if (m_framesFromPlaySpeed) types.AddRange(new ComponentType[] { typeof(DataPlaySpeed), typeof(FENRELIX.PlaySpeedMultiplier) });
+            if (Data.Slides != null && Data.Slides.Count > 0) types.Add(typeof(SlideFrame));
+            if (m_zFromEntity) types.AddRange(new ComponentType[] { typeof(UpwardVelocity), typeof(Gravity) });
+            if (m_speedFromEntity) types.AddRange(new ComponentType[] { typeof(Speed), typeof(Acceleration) });
+            Entity = manager.CreateEntity(types.ToArray());
+            manager.SetComponentData(Entity, Handle);
+            manager.SetComponentData(Entity, new ZLocation { Value = BaseZLocation });
+            if (m_duration > 0f) manager.SetComponentData(Entity, new AnimFraction { Value = MathHelper.Clamp(1f - m_timeRemaining / m_duration, 0f, 1f) });
+            if (m_framesFromPlaySpeed || m_framesFromFraction)
+            {
+                // From the fraction the frame runs from StartFrame to one past EndFrame, as
+                // UpdateAdvancement counts it.
+                manager.SetComponentData(Entity, new AnimFrame { FractionalFrame = m_fractionalFrame, StartFrame = m_startFrame, EndFrame = m_framesFromFraction ? m_endFrame + dir : m_endFrame });
+                manager.SetComponentData(Entity, new FENRELIX.PlayBackwards { Value = PlayBackwards });
+            }
+            if (m_framesFromPlaySpeed) manager.SetComponentData(Entity, new FENRELIX.PlaySpeedMultiplier { Value = PlaySpeedMultiplier });
+            if (Data.Slides != null && Data.Slides.Count > 0) manager.SetComponentData(Entity, new SlideFrame { Current = m_frame, Count = Data.FrameCount });
+            if (m_zFromEntity)
+            {
+                manager.SetComponentData(Entity, new UpwardVelocity { Value = m_upwardVelocity });
+                manager.SetComponentData(Entity, new Gravity { Value = d.Gravity });
+            }
+            if (m_speedFromEntity)
+            {
+                manager.SetComponentData(Entity, new Speed { Value = m_velocity });
+                manager.SetComponentData(Entity, new Acceleration { Value = d.Acceleration });
+            }
+            WriteTimeModifier();
+            WriteTimes();
+        }
+
+        /// <summary>
+        /// UpwardVelocitySystem raises the whole child chain with the animation, so every child
+        /// needs an entity for the height to move there.
+        /// </summary>
+        private bool ChildrenHaveEntities()
+        {
+            for (Animation child = ChildAnimation; child != null; child = child.ChildAnimation)
+            {
+                if (!EntityManager.IsAliveStatic(child.Entity)) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Hands the times and frame set here (start, loop, restart, jumps) to the entity.
+        /// </summary>
+        private void WriteTimes()
+        {
+            EntityManager manager = EntityOwner;
+            if (manager == null) return;
+            manager.SetComponentData(Entity, new FENRELIX.TimeRemaining { Value = m_timeRemaining });
+            if (manager.HasComponent(Entity, typeof(Duration))) manager.SetComponentData(Entity, new Duration { Value = m_duration });
+            if (m_framesFromPlaySpeed)
+            {
+                manager.SetComponentData(Entity, new DataPlaySpeed { Value = m_endFrame >= m_startFrame ? m_fps : -m_fps });
+                AnimFrame frame = manager.GetComponentData<AnimFrame>(Entity);
+                frame.FractionalFrame = m_fractionalFrame;
+                manager.SetComponentData(Entity, frame);
+            }
+        }
+
+        /// <summary>
+        /// A fraction below 1 lets the entity's time follow less of the world's slow motion.
+        /// </summary>
+        private void WriteTimeModifier()
+        {
+            EntityManager manager = EntityOwner;
+            if (manager == null || (m_timeModifierFraction >= 1f && !manager.HasComponent(Entity, typeof(FENRELIX.TimeModifierFraction)))) return;
+            manager.SetComponentData(Entity, new FENRELIX.TimeModifierFraction { Value = Math.Min(m_timeModifierFraction, 1f) });
+            if (!manager.HasComponent(Entity, typeof(ModifiedTime))) manager.SetComponentData(Entity, new ModifiedTime());
+        }
+
+        /// <summary>
+        /// PlaySpeedUpdateSystem counts frames on without end; looping frames go round between
+        /// StartFrame and EndFrame.
+        /// </summary>
+        private void WrapFrame()
+        {
+            int count = Math.Abs(m_endFrame - m_startFrame) + 1;
+            int dir = m_endFrame >= m_startFrame ? 1 : -1;
+            float frame = (m_fractionalFrame - m_startFrame) * dir;
+            if (frame >= 0f && frame < count) return;
+            frame = (frame % count + count) % count;
+            FractionalFrame = m_startFrame + dir * Math.Min(frame, count - 0.001f);
+            WriteTimes();
         }
 
         #endregion
@@ -756,6 +901,7 @@ namespace FENRELIX.Code.Things
         public void SetZLocation(float z, bool includeChild = false)
         {
             BaseZLocation = z;
+            EntityOwner?.SetComponentData(Entity, new ZLocation { Value = z });
             if (includeChild && ChildAnimation != null) ChildAnimation.SetZLocation(z, true);
         }
 

@@ -11,7 +11,9 @@ namespace FENRELIX.Code.Things
     /// the slot index and the slot's generation, so a handle to a released one finds nothing) and
     /// released ones are kept for reuse. A pool instance owns the animations it Creates and
     /// updates and draws them until they end (World is the game world's); CreateCustom makes one
-    /// its caller updates, draws and hands back with ReleaseCustom.
+    /// its caller updates, draws and hands back with ReleaseCustom. The World pool owns an
+    /// EntityManager and its SystemsManager: each animation it Creates (and that one's children)
+    /// gets an entity, which the systems run over at the start of the pool's Update.
     /// </summary>
     public sealed class AnimationManager
     {
@@ -22,8 +24,29 @@ namespace FENRELIX.Code.Things
         private static readonly Dictionary<Type, Stack<Animation>> s_unused = new Dictionary<Type, Stack<Animation>>();
 
         private readonly List<Animation> m_active = new List<Animation>();
+        private readonly EntityManager m_entities;
+        private readonly SystemsManager m_systems;
 
-        public static AnimationManager World { get; private set; } = new AnimationManager();
+        public static AnimationManager World { get; private set; } = NewWorld();
+
+        public AnimationManager()
+        {
+        }
+
+        private AnimationManager(EntityManager entities)
+        {
+            m_entities = entities;
+            m_systems = new SystemsManager(entities);
+        }
+
+        /// <summary>
+        /// A pool with its own entities and systems; the component types are registered first.
+        /// </summary>
+        private static AnimationManager NewWorld()
+        {
+            ComponentManager.Initialize();
+            return new AnimationManager(new EntityManager());
+        }
 
         /// <summary>
         /// Drops every animation and starts a new World pool with room for capacity animations.
@@ -39,7 +62,8 @@ namespace FENRELIX.Code.Things
                 s_slots.Add(null);
                 s_generations.Add(0);
                 s_slots.Capacity = Math.Max(s_slots.Capacity, capacity + 1);
-                World = new AnimationManager();
+                World.m_entities?.Dispose();
+                World = NewWorld();
             }
         }
 
@@ -116,10 +140,12 @@ namespace FENRELIX.Code.Things
         }
 
         /// <summary>
-        /// Updates every animation of the pool, releasing those that ended.
+        /// Runs the systems over the pool's entities, updates every animation of the pool,
+        /// releasing those that ended, then runs the post-update systems.
         /// </summary>
         public void Update(float elapsedSeconds)
         {
+            m_systems?.RunSystems(elapsedSeconds);
             for (int i = 0; i < m_active.Count; i++)
             {
                 Animation anim = m_active[i];
@@ -129,6 +155,7 @@ namespace FENRELIX.Code.Things
                     ReleaseCustom(anim);
                 }
             }
+            m_systems?.RunPostUpdateSystems();
         }
 
         /// <summary>
@@ -189,6 +216,7 @@ namespace FENRELIX.Code.Things
             else
             {
                 init(anim, data);
+                if (!allowTexturePath && pool.m_entities != null && anim.GetType() == typeof(Animation)) anim.CreateEntity(pool.m_entities);
             }
             return anim;
         }
