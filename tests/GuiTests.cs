@@ -103,20 +103,20 @@ namespace Tests
 			Assert.True(pause.LanguageButton.Selected);
 			Assert.False(pause.ResumeButton.Selected);
 			Press(Keys.Enter);
-			var language = _manager.GetScreens().OfType<LanguageScreen>().Single();
+			var language = Assert.IsType<LanguageScreen>(_manager.GetTopMenuScreen(false));
 
 			// Gamepad: B leaves the language menu (its fade ends in a quarter second).
 			Run(0.5f);
 			Press(Buttons.B);
 			Assert.True(language.IsExiting);
 			Run(0.5f);
-			Assert.DoesNotContain(language, _manager.GetScreens());
+			Assert.False(_manager.HasScreen(typeof(LanguageScreen)));
 
 			// The pad's d-pad moves the pause menu on to Display and A opens the display settings.
 			Press(Buttons.DPadDown);
 			Assert.True(pause.DisplayButton.Selected);
 			Press(Buttons.A);
-			var settings = _manager.GetScreens().OfType<GraphicsSettingsScreen>().Single();
+			var settings = Assert.IsType<GraphicsSettingsScreen>(_manager.GetTopMenuScreen(false));
 			Run(0.5f);
 
 			// Vertical sync is the second visible option; right turns it off and the game applies it.
@@ -133,7 +133,7 @@ namespace Tests
 			// Escape resumes the game.
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Empty(_manager.GetScreens());
+			Assert.Null(_manager.GetTopMenuScreen(true));
 		}
 
 		[Fact]
@@ -142,7 +142,7 @@ namespace Tests
 			Assert.Null(_manager.AddScreen("NoSuchScreen", null, null));
 
 			var keyMapping = Assert.IsType<KeyMappingScreen>(_manager.AddScreen("KeyMappingScreen", null, null));
-			Assert.Contains(keyMapping, _manager.GetScreens());
+			Assert.Same(keyMapping, _manager.GetTopMenuScreen(false));
 			Run(0.5f);
 
 			// A click on the back button: the mouse is in window pixels, the GUI in native 1920x1080.
@@ -153,7 +153,7 @@ namespace Tests
 			_manager.Update(1 / 60f);
 			Assert.True(keyMapping.IsExiting);
 			Run(0.5f);
-			Assert.DoesNotContain(keyMapping, _manager.GetScreens());
+			Assert.False(_manager.HasScreen(typeof(KeyMappingScreen)));
 			Mouse.State = new MouseState();
 
 			// A message screen takes its text from its layout when opened by name; Space closes it.
@@ -164,7 +164,7 @@ namespace Tests
 			Press(Keys.Space);
 			Assert.True(notes.IsExiting);
 			Run(0.5f);
-			Assert.Empty(_manager.GetScreens());
+			Assert.Null(_manager.GetTopMenuScreen(true));
 		}
 
 		[Fact]

@@ -200,11 +200,6 @@ namespace FENRELIX
             if (m_screens.Remove(screen)) screen.OnRemoved();
         }
 
-        public MenuScreen[] GetScreens()
-        {
-            return m_screens.ToArray();
-        }
-
         public bool HasScreen(Type type)
         {
             foreach (MenuScreen screen in m_screens)
