@@ -303,6 +303,8 @@ namespace FENRELIX
             EnsureSystems();
             Map map = getMap();
             if (map.Data != mapData) map.Load(mapData);
+            // A restart of the loaded map (NOLOAD) puts back the backdrop that the map's reset cleared.
+            else map.Background.Load(mapData);
             s_groupManager.Init(mapData.ThingGroups, mapData.Imposters);
             Terrain.load(mapData);
             foreach (MapThing mapThing in mapData.getAllThings())
