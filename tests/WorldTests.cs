@@ -281,6 +281,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RestartedMapComesBackWholeWithItsBackdrop()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			int things = World.s_activeThings.Count;
+			Enemy(Player().getLocation() + new Vector2(300, 0));
+			Assert.Equal(things + 1, World.s_activeThings.Count);
+			// The death screen's Try Again: the world resets, and its next frame begins the map again.
+			FENRELIX.Code.Players.Player.RestartMap();
+			World.Update(1 / 60f);
+			Assert.True(World.isInProgress());
+			Assert.Equal(things, World.s_activeThings.Count);
+			Assert.Equal(World.getMap().Data.BackdropColor, World.getMap().Background.BackdropColor);
+		}
+
+		[Fact]
 		public void WeaponWaitsOutItsCooldownAndReloadsAnEmptyClip()
 		{
 			Engine.LoadMap("Campaign");
