@@ -1,3 +1,5 @@
+// Part of the stand-ins for the web services the bug reporter calls (Basecamp, SparkPost, Jira): the
+// loopback HTTP server that each of them runs on 127.0.0.1 in place of the service's own host.
 using System;
 using System.IO;
 using System.Net;

@@ -159,7 +159,8 @@ namespace FENRELIX
         case Result.Report:
           break;
         case Result.Exit:
-          System.Environment.Exit(-1);
+          // Ends the game as Program.Main does: Environment.Exit waits on the render thread under Mono.
+          System.Diagnostics.Process.GetCurrentProcess().Kill();
           break;
       }
 
