@@ -339,10 +339,12 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Every cue name the data uses, sorted.
+        /// Every cue name the data uses, sorted: the fixed cues of AudioCues and those of the game
+        /// data read so far.
         /// </summary>
         public static List<string> GetAllCueNames()
         {
+            GC.KeepAlive(AudioCues.Data);
             return SoundCueManager.GetCueNames();
         }
 

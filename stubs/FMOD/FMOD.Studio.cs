@@ -2,6 +2,7 @@
 // EventInstance and Bus calls AudioManager makes. There is no sound device: banks load when their
 // file exists, events can be created for any path, and every call returns RESULT.OK and plays
 // nothing. A started event lasts no time: it reports PLAYING until the next System.update().
+// Each getEvent and start writes a line with the event's path to the trace log (the game's log).
 using System;
 using System.IO;
 
@@ -64,7 +65,8 @@ namespace FMOD.Studio
 
         public RESULT getEvent(string path, out EventDescription description)
         {
-            description = string.IsNullOrEmpty(path) ? null : new EventDescription();
+            global::System.Diagnostics.Trace.WriteLine("FMOD getEvent " + path);
+            description = string.IsNullOrEmpty(path) ? null : new EventDescription { Path = path };
             return description == null ? RESULT.ERR_EVENT_NOTFOUND : RESULT.OK;
         }
 
@@ -97,9 +99,11 @@ namespace FMOD.Studio
 
     public class EventDescription
     {
+        internal string Path;
+
         public RESULT createInstance(out EventInstance instance)
         {
-            instance = new EventInstance();
+            instance = new EventInstance { Path = Path };
             return RESULT.OK;
         }
     }
@@ -108,9 +112,11 @@ namespace FMOD.Studio
     {
         private PLAYBACK_STATE _state = PLAYBACK_STATE.STOPPED;
         private int _startedAt = -1;
+        internal string Path;
 
         public RESULT start()
         {
+            global::System.Diagnostics.Trace.WriteLine("FMOD start " + Path);
             _state = PLAYBACK_STATE.PLAYING;
             _startedAt = System.UpdateCount;
             return RESULT.OK;

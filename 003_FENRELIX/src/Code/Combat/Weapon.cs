@@ -619,6 +619,15 @@ namespace FENRELIX.Code.Combat
         }
 
         /// <summary>
+        /// Stops the fire sound kept from the first shot, so the next shot keeps its own.
+        /// </summary>
+        private void stopFireSound()
+        {
+            AudioManager.StopCue(m_fireSound);
+            m_fireSound = 0;
+        }
+
+        /// <summary>
         /// A fresh press of the control during the perfect window holds the charge at full, so
         /// the release gets the perfect-charge bonus.
         /// </summary>
@@ -838,16 +847,19 @@ namespace FENRELIX.Code.Combat
         public void onUnequip()
         {
             cancelCharge();
+            stopFireSound();
         }
 
         public void onDropped()
         {
             cancelCharge();
+            stopFireSound();
         }
 
         public void OnOwnerDeath()
         {
             cancelCharge();
+            stopFireSound();
             m_target.clear();
         }
 

@@ -59,6 +59,9 @@ namespace FENRELIX.Code.Things
         private Vector2? m_prevVfxLocation;
         private int m_vfxCount;
         private float m_timeModifierFraction;
+        // The data's Sound: the id AudioManager gave it, and whether it is still to start.
+        private int m_soundId;
+        private bool m_soundPending;
         // What the entity's systems compute instead of UpdateInternal: frames at PlaySpeed, frames
         // from the fraction, height with upward velocity and gravity, movement along the heading.
         private bool m_framesFromPlaySpeed, m_framesFromFraction, m_zFromEntity, m_speedFromEntity;
@@ -319,6 +322,8 @@ namespace FENRELIX.Code.Things
             {
                 (m_pool ?? AnimationManager.World).Create(d.CreateAnimation, GetLocation(), GetAngle());
             }
+            m_soundPending = d.Sound != null;
+            UpdateSound();
         }
 
         /// <summary>
@@ -382,6 +387,7 @@ namespace FENRELIX.Code.Things
         public LifeStatus Update(float elapsedSeconds)
         {
             UpdateInternal(elapsedSeconds);
+            UpdateSound();
             LifeStatus status = PostUpdate(elapsedSeconds);
             if (status == LifeStatus.DEAD && !m_canceled && Data != null && !string.IsNullOrEmpty(D.CreateAnimationOnEnd))
             {
@@ -656,6 +662,27 @@ namespace FENRELIX.Code.Things
             m_ghosts.Add(new KeyValuePair<float, Drawable>(0f, ghost));
         }
 
+        /// <summary>
+        /// Starts the data's Sound once the frame reaches SoundAllowedAfterFrame; a suppressed
+        /// animation stays silent unless its data has AllowSoundsSuppressed.
+        /// </summary>
+        private void UpdateSound()
+        {
+            if (!m_soundPending || m_frame < D.SoundAllowedAfterFrame) return;
+            m_soundPending = false;
+            if (!SuppressSounds || D.AllowSoundsSuppressed) m_soundId = AudioManager.PlayCue3D(D.Sound, m_attachedTo);
+        }
+
+        /// <summary>
+        /// Stops the sound this animation started (letting it fade out when the data says so).
+        /// </summary>
+        private void StopSound()
+        {
+            if (m_soundId != 0) AudioManager.StopCue(m_soundId, Data != null ? D.StopSoundOnFinishFade : 0f);
+            m_soundId = 0;
+            m_soundPending = false;
+        }
+
         public virtual bool IsFinished()
         {
             if (m_canceled) return true;
@@ -676,11 +703,18 @@ namespace FENRELIX.Code.Things
 
         /// <summary>
         /// Each run after the first flashes (FlashSpeed blinks per second; once with
-        /// FlashExpireAfterCycle).
+        /// FlashExpireAfterCycle) and, with ReplaySoundOnLoop, plays the sound again.
         /// </summary>
         protected virtual void OnLoop()
         {
             if (D.FlashSpeed > 0f && m_flasher == null) StartFlashing();
+            if (D.UnsuppressSoundsOnLoop) SuppressSounds = false;
+            if (D.ReplaySoundOnLoop)
+            {
+                StopSound();
+                m_soundPending = D.Sound != null;
+                UpdateSound();
+            }
         }
 
         private void StartFlashing()
@@ -760,6 +794,7 @@ namespace FENRELIX.Code.Things
             }
             StopFlashing();
             StopShaking();
+            StopSound();
             m_ghosts.Clear();
             m_attachedTo = null;
             EntityOwner?.DestroyEntity(Entity);
