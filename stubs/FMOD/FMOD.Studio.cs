@@ -2,7 +2,8 @@
 // EventInstance and Bus calls AudioManager makes. There is no sound device: banks load when their
 // file exists, events can be created for any path, and every call returns RESULT.OK and plays
 // nothing. A started event lasts no time: it reports PLAYING until the next System.update().
-// Each getEvent and start writes a line with the event's path to the trace log (the game's log).
+// Each getEvent, start and stop of a still playing event writes a line with the event's path to
+// the trace log (the game's log).
 using System;
 using System.IO;
 
@@ -124,6 +125,8 @@ namespace FMOD.Studio
 
         public RESULT stop(STOP_MODE mode)
         {
+            if (_state == PLAYBACK_STATE.PLAYING && _startedAt == System.UpdateCount)
+                global::System.Diagnostics.Trace.WriteLine("FMOD stop " + Path);
             _state = PLAYBACK_STATE.STOPPED;
             return RESULT.OK;
         }
