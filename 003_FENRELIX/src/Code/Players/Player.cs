@@ -233,6 +233,7 @@ namespace FENRELIX.Code.Players {
 
 			this.RequireMoveRelease = false;
 			this.StableRandomUseableThing = null;
+			this.FocusMode = FocusPhase.NONE;
 		}	//	OnWorldReset
 
 		//	----------------------------------------------------------------------------

@@ -26,6 +26,8 @@ namespace FENRELIX.Code.Things
         private Vector2 m_passFrom;
         private float m_passFromZ;
         private float m_passElapsed;
+        private int m_attacksPlayed;
+        private bool m_focusWalking;
 
         public bool IsPassing { get; set; }
         public bool ForceInput { get; set; }
@@ -423,23 +425,105 @@ namespace FENRELIX.Code.Things
         public void setHudClick()
         {
             m_input.Reset();
+            Player player = GetPlayer();
+            if (player != null) player.RequireMoveRelease = true;
         }
 
         /// <summary>
-        /// Turns planning focus on (recording a path from here) or off.
+        /// The focus cycle's button: with no focus, starts planning a path from here (NONE to
+        /// PLANNING); while planning, plays the plan back (PLANNING to EXECUTING), or drops it
+        /// when it is empty or cancel is set (back to NONE).
         /// </summary>
-        public void toggleFocus(bool on)
+        public void toggleFocus(bool cancel)
         {
-            if (on) Path.StartPlanning(getLocation());
-            else Path.Clear();
+            Player player = GetPlayer();
+            if (player == null) return;
+            if (player.FocusMode == Player.FocusPhase.NONE)
+            {
+                StopMoving();
+                Path.StartPlanning(getLocation());
+                player.FocusMode = Player.FocusPhase.PLANNING;
+            }
+            else if (player.FocusMode == Player.FocusPhase.PLANNING && (cancel || !Path.hasAnyPath()))
+            {
+                foreach (RecordedPath.Attack attack in Path.Attacks) Stamina += attack.UndoStamina;
+                Path.Clear();
+                player.FocusMode = Player.FocusPhase.NONE;
+            }
+            else if (player.FocusMode == Player.FocusPhase.PLANNING)
+            {
+                Path.StartExecuting();
+                FocusPlaybackIndex = 0;
+                m_attacksPlayed = 0;
+                m_focusWalking = false;
+                player.FocusMode = Player.FocusPhase.EXECUTING;
+            }
         }
 
         /// <summary>
-        /// Drops the last planned attack, or the last planned location when there is none.
+        /// Plans an attack with the weapon at target from the last planned location; it spends
+        /// the weapon's stamina cost, which an undo gives back.
+        /// </summary>
+        public void PlanAttack(Weapon weapon, Vector2 target, LivingThing targetThing)
+        {
+            int index = Path.Locations.Count - 1;
+            Vector2 from = Path.Locations[index];
+            float cost = weapon.Data.StaminaCost;
+            Stamina -= cost;
+            Path.Attacks.Add(new RecordedPath.Attack { WeaponName = weapon.getName(), LocationIndex = index, UndoStamina = cost, CurrentLocation = from,
+                TargetLocation = target, TargetThing = targetThing, Angle = Functions.GetAngle(from, target), NumProjectiles = weapon.Data.NumProjectiles });
+        }
+
+        /// <summary>
+        /// Drops the last planned attack (giving back its stamina), or the last planned location
+        /// when there is none.
         /// </summary>
         public void undoPartialBehaviorRecord()
         {
+            int attacks = Path.Attacks.Count;
+            RecordedPath.Attack last = attacks > 0 ? Path.Attacks[attacks - 1] : null;
             Path.UndoLast();
+            if (Path.Attacks.Count < attacks) Stamina += last.UndoStamina;
+        }
+
+        /// <summary>
+        /// One frame of the plan's playback: the attacks planned at the location reached fire in
+        /// turn (each waits for its weapon), then the unit walks to the next location. After the
+        /// last one the player recovers (EXECUTING to RECOVERING).
+        /// </summary>
+        private void UpdateFocusPlayback()
+        {
+            if (m_focusWalking)
+            {
+                if (!IsAtDestination() && IsMoving) return;
+                m_focusWalking = false;
+                Path.AdvancePlayback();
+                FocusPlaybackIndex = Path.PlaybackIndex;
+            }
+            while (m_attacksPlayed < Path.Attacks.Count && Path.Attacks[m_attacksPlayed].LocationIndex <= Path.PlaybackIndex)
+            {
+                RecordedPath.Attack attack = Path.Attacks[m_attacksPlayed];
+                Weapon weapon = GetWeapon(attack.WeaponName);
+                if (weapon != null && (weapon.isCoolingDown() || weapon.isReloading() || Arsenal.GetFirstWeaponQueued() != null)) return;
+                if (weapon != null)
+                {
+                    SetGoalAngle(attack.Angle);
+                    weapon.setTarget(attack.TargetLocation);
+                    Arsenal.QueueWeaponFire(weapon, true, attack.Angle);
+                }
+                m_attacksPlayed++;
+            }
+            if (Path.PlaybackIndex < Path.Locations.Count - 1)
+            {
+                MoveInput(Path.Locations[Path.PlaybackIndex + 1], 1f, true);
+                m_focusWalking = true;
+            }
+            else if (Arsenal.GetFirstWeaponQueued() == null)
+            {
+                Path.Clear();
+                Player player = GetPlayer();
+                if (player != null && player.FocusMode == Player.FocusPhase.EXECUTING) player.FocusMode = Player.FocusPhase.RECOVERING;
+            }
         }
 
         public void scaleInDecal(float duration)
@@ -462,6 +546,8 @@ namespace FENRELIX.Code.Things
         {
             base.OnLifeDepleted(source);
             Player player = GetPlayer();
+            if (player != null && (Path.IsPlanning || Path.IsExecuting)) player.FocusMode = Player.FocusPhase.NONE;
+            Path.Clear();
             if (player == null || player.GetNumLivingUnits() > 0) return;
             var screen = new GUI.DeathScreen(App.GetScreenManager());
             screen.ContinueWithoutLimiters.OnActivated = Player.RestartMap;
@@ -472,6 +558,14 @@ namespace FENRELIX.Code.Things
         public override LifeStatus UpdateSelf(float elapsedSeconds)
         {
             LifeStatus status = base.UpdateSelf(elapsedSeconds);
+            Player focusPlayer = GetPlayer();
+            if (Path.IsExecuting && isAlive()) UpdateFocusPlayback();
+            else if (focusPlayer != null && focusPlayer.FocusMode == Player.FocusPhase.RECOVERING && focusPlayer.ActiveUnit == this && !UnitManager.IsAnyoneExecuting())
+            {
+                // Recovered: the stamina spent on the plan is back.
+                Stamina = Data.MaxStamina;
+                focusPlayer.FocusMode = Player.FocusPhase.NONE;
+            }
             CosmeticAngle = getAngle();
             if (m_thingData != null && !string.IsNullOrEmpty(m_thingData.FidgetGraphic) && World.isTimePast(m_nextFidgetTime) && !IsMoving)
             {

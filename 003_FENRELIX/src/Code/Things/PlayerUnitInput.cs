@@ -143,6 +143,18 @@ namespace FENRELIX.Code.Things
                 return;
             }
 
+            // A planned turn: while planning, clicks and weapon presses go into the unit's path;
+            // while it plays back, the unit takes no orders.
+            if (Owner.Path.IsExecuting)
+            {
+                return;
+            }
+            if (Owner.Path.IsPlanning)
+            {
+                PlanInput(player, input);
+                return;
+            }
+
             HandleUseAndWeaponInput(input);
 
             // While a weapon is trigger-locked, only the lock is updated and the rally point is
@@ -212,6 +224,30 @@ namespace FENRELIX.Code.Things
             if (moveVector != Vector2.Zero && !MoveTargetSetByScript)
             {
                 ScriptManager.OnPlayerMoved();
+            }
+        }
+
+        /// <summary>
+        /// While planning: a Move click adds a location to the path (not a click held from the
+        /// HUD), a weapon's press plans an attack at the cursor from the last location.
+        /// </summary>
+        private void PlanInput(Code.Players.Player player, InputHandler input)
+        {
+            UpdateAttackTarget(player, input);
+            Vector2 target = input.GetCursorWorldLocation();
+            if (input.WasPressed(Controls.Move) && !player.RequireMoveRelease)
+            {
+                Owner.Path.Locations.Add(target);
+                AnimationManager.World.Create("MoveMarker", target);
+            }
+            if (!input.IsDown(Controls.Move)) player.RequireMoveRelease = false;
+            for (int slot = 0; slot < 4; slot++)
+            {
+                Weapon weapon = Owner.Arsenal.getEquippedWeapon(slot);
+                if (weapon != null && weapon.Control != null && input.WasPressed(weapon.Control) && GUI.WeaponUI.canFire(player, weapon))
+                {
+                    Owner.PlanAttack(weapon, target, LastMouseoverTarget);
+                }
             }
         }
 

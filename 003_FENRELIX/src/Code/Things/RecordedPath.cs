@@ -51,6 +51,24 @@ namespace FENRELIX.Code.Things
             Locations.Add(start);
         }
 
+        /// <summary>
+        /// Ends planning and plays the path back from its first location.
+        /// </summary>
+        public void StartExecuting()
+        {
+            IsPlanning = false;
+            IsExecuting = true;
+            PlaybackIndex = 0;
+        }
+
+        /// <summary>
+        /// The unit has reached the next location of its playback.
+        /// </summary>
+        public void AdvancePlayback()
+        {
+            PlaybackIndex++;
+        }
+
         public bool IsPlanningAttack(string weaponName)
         {
             if (!IsPlanning) return false;

@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using FENRELIX;
+using FENRELIX.Code.GUI;
+using FENRELIX.Code.Players;
+using FENRELIX.Code.Things;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	/// <summary>
+	/// The player's planned turn (focus) on the Campaign map, played through the gameplay screen
+	/// and its HUD with the mouse and keyboard, and the shrine's upgrades and limiters.
+	/// </summary>
+	[Collection("Engine statics")]
+	public class FocusTests : IDisposable
+	{
+		private readonly ScreenManager _manager;
+
+		public FocusTests()
+		{
+			Engine.Start();
+			_manager = App.GetScreenManager();
+			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
+		}
+
+		public void Dispose()
+		{
+			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
+			Engine.Stop();
+		}
+
+		/// <summary>
+		/// A frame with the left button down at a GUI point (native 1920x1080), then one released.
+		/// </summary>
+		private void Click(Vector2 gui)
+		{
+			Vector2 window = gui * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)window.X, (int)window.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Mouse.State = new MouseState((int)window.X, (int)window.Y, 0, true, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Mouse.State = new MouseState((int)window.X, (int)window.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+		}
+
+		private void ClickWorld(Vector2 world)
+		{
+			Click(Functions.worldToScreenLocation(world));
+		}
+
+		private void Run(float seconds, Func<bool> until = null)
+		{
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) _manager.Update(1 / 60f);
+		}
+
+		[Fact]
+		public void PlannedMovesAndAttackPlayBackThenTheFocusReturnsToNone()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			World.BeginWorld();
+			_manager.AddScreen(new GameplayScreen(_manager));
+			Run(0.5f);
+			Player player = PlayerManager.getPlayer();
+			PlayerUnit unit = player.getUnit();
+			WeaponUI hud = InGameUI.m_weaponUI;
+			Vector2 start = unit.getLocation();
+
+			Click(hud.PlanningButton.getLocation());
+			Assert.Equal(Player.FocusPhase.PLANNING, player.FocusMode);
+			Assert.Equal(new[] { start }, unit.Path.Locations);
+
+			Vector2 first = start + new Vector2(0, 120), second = start + new Vector2(120, 120);
+			ClickWorld(first);
+			ClickWorld(second);
+			ClickWorld(start + new Vector2(300, 0));
+			Click(hud.UndoButton.getLocation());
+			Keyboard.Keys.Add(Keys.J);
+			Run(1 / 60f);
+			Keyboard.Keys.Clear();
+			Run(1 / 60f);
+			Assert.Equal(start, unit.getLocation());
+			Assert.Equal(3, unit.Path.Locations.Count);
+			Assert.Equal(second, unit.Path.Locations[2]);
+			RecordedPath.Attack attack = unit.Path.Attacks.Single();
+			Assert.Equal("Sidearm", attack.WeaponName);
+			Assert.Equal(2, attack.LocationIndex);
+
+			int fired = unit.GetPrimaryWeapon().getLastFireFrame();
+			Click(hud.ExecuteButton.getLocation());
+			Assert.Equal(Player.FocusPhase.EXECUTING, player.FocusMode);
+			Run(5, () => player.FocusMode == Player.FocusPhase.NONE);
+			Assert.Equal(Player.FocusPhase.NONE, player.FocusMode);
+			Assert.True(Vector2.Distance(unit.getLocation(), second) < 20, "stopped at " + unit.getLocation());
+			Assert.NotEqual(fired, unit.GetPrimaryWeapon().getLastFireFrame());
+			Assert.False(unit.Path.hasAnyPath());
+		}
+	}
+}
