@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using FENRELIX;
+using FENRELIX.Code.Combat;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
@@ -8,6 +9,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
+using CounterSet = FENRELIX.ProgressManager.CounterSet;
+using FlagSet = FENRELIX.ProgressManager.FlagSet;
 
 namespace Tests
 {
@@ -100,6 +103,44 @@ namespace Tests
 			Assert.True(Vector2.Distance(unit.getLocation(), second) < 20, "stopped at " + unit.getLocation());
 			Assert.NotEqual(fired, unit.GetPrimaryWeapon().getLastFireFrame());
 			Assert.False(unit.Path.hasAnyPath());
+		}
+	
+		/// <summary>
+		/// Leaving the shrine applies each limiter that is on once and takes off one that was
+		/// switched off, leaving the player's card upgrades.
+		/// </summary>
+		[Fact]
+		public void LeavingTheShrineAppliesALimiterOnceAndRemovesOnlyIt()
+		{
+			Engine.LoadMap("Campaign");
+			Weapon sidearm = PlayerManager.getPlayer().getUnit().getEquippedWeapon(0);
+			sidearm.applyUpgrade("Might");
+			Weapon claw = UnitManager.GetAll().First(u => u.GetName() == "1_BaseAttacker").GetPrimaryWeapon();
+			ProgressManager.setCounter(CounterSet.UPGRADE_RANKS, "Limiter_Overclock", 1);
+			new EnemyUpgradeScreen(_manager, null).exit();
+			new EnemyUpgradeScreen(_manager, null).exit();
+			Assert.Equal(1.2f * 0.7f, claw.Data.Cooldown, 4);
+
+			ProgressManager.setCounter(CounterSet.UPGRADE_RANKS, "Limiter_Overclock", 0);
+			new EnemyUpgradeScreen(_manager, null).exit();
+			Assert.Equal(1.2f, claw.Data.Cooldown, 4);
+			Assert.Equal(15f, sidearm.ProjectileData.Damage);
+		}
+
+		/// <summary>
+		/// A click on an unlocked limiter in the shrine switches it on.
+		/// </summary>
+		[Fact]
+		public void ClickedLimiterSwitchesOn()
+		{
+			Engine.LoadMap("Campaign");
+			ProgressManager.setFlag(FlagSet.LIMITERS_UNLOCKED, "Limiter_Overclock", false);
+			_manager.AddScreen(new EnemyUpgradeScreen(_manager, null));
+			Run(0.5f);
+			// The first click closes the shrine's opening info panel.
+			Click(new Vector2(320, 286));
+			Click(new Vector2(320, 286));
+			Assert.Equal(1, ProgressManager.getCounterValue(CounterSet.UPGRADE_RANKS, "Limiter_Overclock"));
 		}
 	}
 }

@@ -855,7 +855,7 @@ namespace FENRELIX.Code.GUI
                 ActiveLine.FadeTarget = 0;
 
 
-                slot(Name, IconName);
+                slot(ItemName, IconName);
             }
 
             public override void Update(float elapsedSeconds)

@@ -46,6 +46,7 @@ namespace FENRELIX.Code.Things
         private float m_barrelAngle;
         private bool m_barrelAimed;
         private bool? m_wasPlayerControlled;
+        private readonly List<string> m_appliedUpgrades = new List<string>();
 
         public UnitData Data { get; private set; }
         public UnitAI AI { get; private set; }
@@ -186,6 +187,8 @@ namespace FENRELIX.Code.Things
         /// </summary>
         public void applyUpgrade(string upgradeName, int rank)
         {
+            if (m_appliedUpgrades.Contains(upgradeName)) return;
+            m_appliedUpgrades.Add(upgradeName);
             Arsenal.upgradeWeapons(upgradeName);
             UpgradeData upgrade = Data.getUpgradeData(upgradeName);
             if (upgrade == null || upgrade.Ranks == null || upgrade.Ranks.Count == 0 || AI == null) return;
@@ -200,12 +203,19 @@ namespace FENRELIX.Code.Things
         }
 
         /// <summary>
-        /// Takes the named upgrade off the weapons again.
+        /// Takes the named upgrade, if applied, off the weapons again: each weapon that has it
+        /// goes back to its base data with the unit's other applied upgrades; other weapons keep
+        /// theirs.
         /// </summary>
         public void RemoveUpgrade(string upgradeName)
         {
-            Arsenal.ClearUpgrades(upgradeName);
-            foreach (Weapon weapon in Arsenal.getWeapons()) weapon.clearUpgrades();
+            if (!m_appliedUpgrades.Remove(upgradeName)) return;
+            foreach (Weapon weapon in Arsenal.getWeapons())
+            {
+                if (weapon.getUpgradeData(upgradeName) == null) continue;
+                weapon.clearUpgrades();
+                foreach (string name in m_appliedUpgrades) weapon.applyUpgrade(name);
+            }
         }
 
         public float GetDamageOutputMultiplier()
