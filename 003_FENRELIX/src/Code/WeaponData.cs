@@ -34,6 +34,9 @@ namespace FENRELIX.Code
         public string Projectile { get; set; }
         [Package(GameDataType.Projectile)]
         public List<string> RandomProjectile { get; set; }
+        /// <summary>Weapons that come with this one into its slot, and leave with it.</summary>
+        [Package(GameDataType.Weapon)]
+        public List<string> BundledWeapons { get; set; }
         public int NumProjectiles { get; set; }
         public float ProjectileInterval { get; set; }
         public float ProjectileSpacing { get; set; }
@@ -174,6 +177,7 @@ namespace FENRELIX.Code
             FiringArc = 360f;
             MaxFireZ = float.MaxValue;
             RandomProjectile = new List<string>();
+            BundledWeapons = new List<string>();
             CanFireWithAttached = true;
             CanFireWithoutAttached = true;
             CanPullTriggerWithAutoLock = true;

@@ -35,7 +35,6 @@ namespace FENRELIX.Code.Combat
             Critical,
         }
 
-        private static readonly List<string> s_noBundledWeapons = new List<string>();
 
         protected float m_angle;
         protected float m_goalAngle;
@@ -204,7 +203,7 @@ namespace FENRELIX.Code.Combat
 
         public List<string> getBundledWeapons()
         {
-            return s_noBundledWeapons;
+            return Data.BundledWeapons;
         }
 
         #region Projectile data and ranges
