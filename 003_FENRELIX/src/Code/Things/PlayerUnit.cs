@@ -548,7 +548,8 @@ namespace FENRELIX.Code.Things
             Player player = GetPlayer();
             if (player != null && (Path.IsPlanning || Path.IsExecuting)) player.FocusMode = Player.FocusPhase.NONE;
             Path.Clear();
-            if (player == null || player.GetNumLivingUnits() > 0) return;
+            // Units dying together open one death screen.
+            if (player == null || player.GetNumLivingUnits() > 0 || App.GetScreenManager().HasScreen(typeof(GUI.DeathScreen))) return;
             var screen = new GUI.DeathScreen(App.GetScreenManager());
             screen.ContinueWithoutLimiters.OnActivated = Player.RestartMap;
             screen.ContinueWithLimiters.OnActivated = Player.RestartMap;
