@@ -60,7 +60,9 @@ namespace FENRELIX.Code.GUI {
             // replaces the zero set there.
             var ls = new LaunchScreen(screenManager) {
                 TransitionOnTime = TimeSpan.FromSeconds(0.00),
-                TransitionOffTime = TimeSpan.FromSeconds(0.25)
+                TransitionOffTime = TimeSpan.FromSeconds(0.25),
+                // The start screen rises while this one fades; pressing start reads the profile's controls.
+                OnExit = () => screenManager.AddScreen(new ControllerStartScreen(screenManager))
             };
 
             // Boot load
