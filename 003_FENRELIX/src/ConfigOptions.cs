@@ -23,6 +23,9 @@ namespace FENRELIX
         // Names set from a config file or the command line, so automatic settings leave them be.
         private static readonly HashSet<string> s_explicit = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>Names the player's profile set (SetProfileOption); the config files leave them be.</summary>
+        internal static readonly HashSet<string> ProfileOptionNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         #region Start-up and files
 
         /// <summary>Config file name without extension; the host name unless --config says otherwise.</summary>
@@ -294,6 +297,16 @@ namespace FENRELIX
             s_explicit.Add(property.Name);
         }
 
+        /// <summary>
+        /// Sets an option from the player's profile, which is read before the config files: they
+        /// leave it be, and the command line still overrides it.
+        /// </summary>
+        internal static void SetProfileOption(string name, string value)
+        {
+            TrySetOption(name, value, "profile");
+            ProfileOptionNames.Add(name);
+        }
+
         private static void TrySetOption(string name, string value, string source)
         {
             try
@@ -337,7 +350,9 @@ namespace FENRELIX
                 {
                     value = value.Substring(1, value.Length - 2);
                 }
-                TrySetOption(line.Substring(0, equals).Trim(), value, string.Format("{0}({1})", path, lineNumber));
+                string name = line.Substring(0, equals).Trim();
+                if (!ProfileOptionNames.Contains(name))
+                    TrySetOption(name, value, string.Format("{0}({1})", path, lineNumber));
             }
         }
     }

@@ -8,8 +8,9 @@ namespace FENRELIX
 {
     /// <summary>
     /// The active player profile and the save devices. A profile is a small JSON file named after
-    /// the profile ("Profile1") on the local save device, holding the profile's language; its
-    /// progress is saved beside it as "Profile1.sav" by ProgressManager.
+    /// the profile ("Profile1") on the local save device, holding the profile's language and
+    /// settings (ProfileOptions); its progress is saved beside it as "Profile1.sav" by
+    /// ProgressManager.
     /// </summary>
     public static class ProfileManager
     {
@@ -33,6 +34,12 @@ namespace FENRELIX
             public bool TitanMode;
         }
 
+        /// <summary>
+        /// The config options a saved profile keeps beside its language: what the display
+        /// settings screen and the Lua debug toggles change before they save the profile.
+        /// </summary>
+        private static readonly string[] ProfileOptions = { "FullScreen", "Vsync", "DebugOverlayFilterEdit", "LuaBreakpointEdit" };
+
         public static string ActiveProfile { get; private set; }
 
         /// <summary>
@@ -53,6 +60,7 @@ namespace FENRELIX
         {
             ActiveProfile = null;
             ActiveSaveFilePath = null;
+            ConfigOptions.ProfileOptionNames.Clear();
         }
 
         /// <summary>
@@ -64,7 +72,9 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Makes the default profile active and reads it. A missing profile is created (NotFound);
+        /// Makes the default profile active and reads it: its values become config options that the
+        /// config files read after it leave be. A missing profile is created with its name only
+        /// (NotFound), so the config's settings stand until the player saves some;
         /// an unreadable one stays active with its defaults and returns Corrupt, so the caller can
         /// report it.
         /// </summary>
@@ -75,25 +85,28 @@ namespace FENRELIX
             if (device == null)
                 return LoadResult.NotLoaded;
 
-            string language = null;
+            JObject profile = null;
             LoadResult result = device.Load(ProfileContainer, null, ActiveProfile, stream =>
             {
                 using (var reader = new StreamReader(stream, Encoding.UTF8))
                 {
-                    JObject profile = JObject.Parse(reader.ReadToEnd());
-                    language = (string)profile["Language"];
+                    profile = JObject.Parse(reader.ReadToEnd());
                 }
             });
 
             switch (result)
             {
                 case LoadResult.Loaded:
-                    if (!string.IsNullOrEmpty(language))
-                        Localization.SetLang(language);
+                    foreach (JProperty option in profile.Properties())
+                    {
+                        if (option.Name != "Name")
+                            ConfigOptions.SetProfileOption(option.Name, (string)option.Value);
+                    }
+                    Localization.SetLang(ConfigOptions.Language);
                     Log.Info("Loaded profile {0}", ActiveProfile);
                     break;
                 case LoadResult.NotFound:
-                    saveProfile(ActiveProfile);
+                    writeProfile(ActiveProfile, new JObject(new JProperty("Name", ActiveProfile)), false);
                     break;
                 case LoadResult.Corrupt:
                     Log.Error("Profile {0} is corrupt", ActiveProfile);
@@ -103,9 +116,17 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Writes the profile (its name and language) to the local save device.
+        /// Writes the profile (its name, language and ProfileOptions) to the local save device.
         /// </summary>
         public static bool saveProfile(string profileName, bool showSaveSpinner = false)
+        {
+            var profile = new JObject(new JProperty("Name", profileName), new JProperty("Language", Localization.Lang));
+            foreach (string option in ProfileOptions)
+                profile[option] = JToken.FromObject(typeof(ConfigOptions).GetProperty(option).GetValue(null, null));
+            return writeProfile(profileName, profile, showSaveSpinner);
+        }
+
+        private static bool writeProfile(string profileName, JObject profile, bool showSaveSpinner)
         {
             IPlatformSaveDevice device = LocalSaveDevice;
             if (device == null || string.IsNullOrEmpty(profileName))
@@ -113,7 +134,6 @@ namespace FENRELIX
             if (showSaveSpinner)
                 App.ShowSaveSpinner();
 
-            var profile = new JObject(new JProperty("Name", profileName), new JProperty("Language", Localization.Lang));
             byte[] bytes = Encoding.UTF8.GetBytes(profile.ToString());
             var saveParams = new SaveParams { Container = ProfileContainer, FileName = profileName, Title = ProfileBaseName };
             return device.Save(saveParams, stream => stream.Write(bytes, 0, bytes.Length));
