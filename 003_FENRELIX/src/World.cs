@@ -182,7 +182,7 @@ namespace FENRELIX
         /// Asks for a map to (re)start at the next opportunity: NORMAL and WITHLOAD load it through
         /// the launch screen (LoadRequestedMap), NOLOAD restarts the current map from its data.
         /// </summary>
-        public static void RequestBegin(string mapPath, BeginRequest type, bool saveOnLoad = false, bool removeScreens = false, bool resetProgress = false)
+        public static void RequestBegin(string mapPath, BeginRequest type, bool saveOnLoad = true, bool removeScreens = false, bool resetProgress = false)
         {
             s_beginMapName = mapPath;
             s_beginType = type;
