@@ -331,8 +331,25 @@ namespace FENRELIX
             var dialog = new ExitConfirmDialog(this, prompt);
             dialog.Title = GameDataManager.GetDisplayName(error.ErrorCode);
             dialog.CancelButton.HideAndDisable();
+            if (error.SaveDevice != null) dialog.OnConfirmButton = () => RestoreBackup(error);
             m_errorDialog = dialog;
             AddScreen(dialog);
+        }
+
+        /// <summary>
+        /// Confirm on a damaged save: its backup goes back in its place and is loaded (a profile
+        /// is read again). With no usable backup the damaged file goes and the new game stands.
+        /// </summary>
+        private static void RestoreBackup(ErrorInfo error)
+        {
+            Code.Platform.RestoreResult result = ProgressManager.RestoreBackupAsync(error.Container, null, error.FileName, error.SaveDevice);
+            Log.Info("Restore of {0}: {1}", error.FileName, result);
+            if (result != Code.Platform.RestoreResult.Restored)
+                error.SaveDevice.Delete(error.Container, null, error.FileName);
+            else if (error.Container == ProfileManager.ProfileContainer)
+                ProfileManager.LoadDefault();
+            else
+                ScriptManager.StartDevLoad(error.SaveDevice.FilePath(error.Container, null, error.FileName));
         }
 
         #endregion
