@@ -1,0 +1,207 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FENRELIX;
+using FENRELIX.Code.GUI;
+using FENRELIX.Code.GUI.Input;
+using FENRELIX.Code.Platform;
+using FENRELIX.Code.Players;
+using FENRELIX.Code.Things;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	/// <summary>
+	/// What a player chooses is kept from one start to the next: the profile (language, display
+	/// settings), key mappings and progress, in a user data folder of the test's own.
+	/// </summary>
+	[Collection("Engine statics")]
+	public class ProfileTests : IDisposable
+	{
+		readonly string _userData = Path.Combine(Path.GetTempPath(), "ProfileTests" + Guid.NewGuid().ToString("N"));
+		readonly ScreenManager _manager;
+		readonly object[] _options;
+		readonly TimeSpan _minTime;
+		static readonly PropertyInfo[] Options = typeof(ConfigOptions).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.CanWrite).ToArray();
+
+		public ProfileTests()
+		{
+			Engine.Start();
+			_manager = App.GetScreenManager();
+			// The packages folder Program.Main picks for a renderer with BC7.
+			AssetManager.Initialize(new GameAssetManager("Content", Path.Combine("Win", "Packages")));
+			_options = Options.Select(p => p.GetValue(null)).ToArray();
+			Keyboard.Keys.Clear();
+			// The first start as Program.Main makes it: the save device in the user data folder, then the profile.
+			PlatformService.LocalSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = _userData, KeepBackUps = true };
+			PlatformService.DevSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = Path.Combine("Content", "Saves") };
+			_minTime = ProgressManager.MinTimeBetweenSaves;
+			ProgressManager.MinTimeBetweenSaves = TimeSpan.Zero;
+			ProfileManager.Initialize();
+			ProfileManager.LoadDefault();
+		}
+
+		public void Dispose()
+		{
+			Keyboard.Keys.Clear();
+			Controls.RestoreDefaults();
+			ScriptManager.StopUpdates();
+			PlatformService.LocalSaveDevice = null;
+			PlatformService.DevSaveDevice = null;
+			ProgressManager.MinTimeBetweenSaves = _minTime;
+			ProfileManager.Initialize();
+			for (int i = 0; i < Options.Length; i++) Options[i].SetValue(null, _options[i]);
+			if (Localization.Lang != "en")
+			{
+				Localization.SetLang("en");
+				GameDataManager.ReadTextData();
+			}
+			if (Directory.Exists(_userData)) Directory.Delete(_userData, true);
+			Engine.Stop();
+		}
+
+		void Run(float seconds)
+		{
+			for (float t = 0; t < seconds; t += 1 / 60f) _manager.Update(1 / 60f);
+		}
+
+		void Press(Keys key)
+		{
+			Keyboard.Keys.Add(key);
+			_manager.Update(1 / 60f);
+			Keyboard.Keys.Clear();
+			_manager.Update(1 / 60f);
+		}
+
+		/// <summary>
+		/// The next start as Program.Main runs it: the profile, then the config files.
+		/// </summary>
+		static void Restart()
+		{
+			ProfileManager.Initialize();
+			ProfileManager.LoadDefault();
+			ConfigOptions.SetConfigOptions(null);
+		}
+
+		/// <summary>
+		/// Frames (the gameplay screen runs the world and the players) until done, as the loads
+		/// run on workers.
+		/// </summary>
+		void RunUntil(Func<bool> done)
+		{
+			for (int frame = 0; frame < 3000 && !done(); frame++)
+			{
+				_manager.Update(1 / 60f);
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.True(done());
+		}
+
+		/// <summary>
+		/// The launch screen App.Initialize opens, until the start screen it hands on to is up.
+		/// </summary>
+		void Launch()
+		{
+			_manager.AddScreen(LaunchScreen.Create(_manager));
+			RunUntil(() => _manager.HasScreen(typeof(ControllerStartScreen)));
+			Run(0.5f);
+		}
+
+		[Fact]
+		public void LanguageChosenInItsScreenWinsOverTheConfigAfterARestart()
+		{
+			_manager.AddScreen(new LanguageScreen(_manager, ProfileManager.ActiveProfile));
+			Run(0.5f);
+			// English, French, Italian, German: Enter chooses it; leaving saves the profile.
+			for (int i = 0; i < Array.IndexOf(LanguageScreen.LanguageValues, "de"); i++) Press(Keys.Down);
+			Press(Keys.Enter);
+			Press(Keys.Escape);
+			Run(0.5f);
+
+			// A new process starts in English; Content/Config/Default.cfg says Language = en.
+			Localization.SetLang("en");
+			ConfigOptions.Language = null;
+			Restart();
+			Assert.Equal("de", Localization.Lang);
+		}
+
+		[Fact]
+		public void DisplaySettingSavedInItsScreenWinsOverTheConfigAfterARestart()
+		{
+			_manager.AddScreen(new GraphicsSettingsScreen(_manager, ProfileManager.ActiveProfile));
+			Run(0.5f);
+			// Vertical sync is the second option: right turns it off, Escape keeps it and saves.
+			Press(Keys.Down);
+			Press(Keys.Right);
+			Press(Keys.Escape);
+			Run(0.5f);
+
+			ConfigOptions.Vsync = true;
+			Restart();
+			Assert.False(ConfigOptions.Vsync);
+		}
+
+		[Fact]
+		public void RemappedKeySurvivesARestart()
+		{
+			_manager.AddScreen(new KeyMappingScreen(_manager, null));
+			Run(0.5f);
+			KeyMappingScreen.ControlToRemap = Controls.Taunt;
+			Press(Keys.P);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.False(_manager.HasScreen(typeof(KeyMappingScreen)));
+
+			// The next start has the default bindings until its start screen reads the profile's.
+			Controls.RestoreDefaults();
+			Assert.DoesNotContain(Keys.P, Controls.Taunt.OrKeys);
+			Launch();
+			Press(Keys.Enter);
+			Run(0.5f);
+			Assert.False(_manager.HasScreen(typeof(GameStartScreen)));
+			Assert.Equal(new[] { Keys.P }, Controls.Taunt.OrKeys.ToArray());
+		}
+
+		[Fact]
+		public void DoorsMapChangeWritesTheSave()
+		{
+			// A new game begun on the Menus map (its first save is there), then its door is walked to.
+			Engine.LoadMap("Menus");
+			World.BeginWorld();
+			World.start();
+			Thing door = World.s_activeThings.Values.First(t => t.MapThing != null && t.MapThing.Name == "Sign_LoadBetween");
+			PlayerManager.GetFirstPlayerUnit().SetLocation(door.getLocation());
+			App.CreateGameplayScreen();
+			RunUntil(() => World.isInProgress() && World.getMap().getName() == "Between");
+
+			string file = Path.ChangeExtension(ProfileManager.ActiveProfile, ProgressManager.SaveExtension);
+			Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, file, out ILoadData data, out IPlatformSaveDevice device));
+			ProgressManager.Restore(data);
+			Assert.Equal("Between", Path.GetFileNameWithoutExtension(World.StealBeginRequest()));
+		}
+
+		[Fact]
+		public void ConfirmOnTheDamagedSaveDialogLeavesALoadableSave()
+		{
+			// Two saves: the second keeps the first as its backup; then the save is damaged.
+			Engine.LoadMap("Campaign");
+			ProgressManager.save(ProfileManager.ActiveProfile);
+			ProgressManager.save(ProfileManager.ActiveProfile);
+			string path = ProfileManager.ActiveSaveFilePath;
+			byte[] bytes = File.ReadAllBytes(path);
+			bytes[bytes.Length / 2] ^= 0xFF;
+			File.WriteAllBytes(path, bytes);
+			ProfileManager.ActiveSaveFilePath = null;
+
+			// The next start finds it damaged and says so; Confirm puts the backup back.
+			Launch();
+			var dialog = Assert.IsType<ExitConfirmDialog>(_manager.GetTopMenuScreen(false));
+			Assert.Equal(GameDataManager.GetDisplayName("SaveErrorCorrupt"), dialog.Title);
+			Press(Keys.Enter);
+			Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, Path.GetFileName(path), out ILoadData data, out IPlatformSaveDevice device));
+		}
+	}
+}
