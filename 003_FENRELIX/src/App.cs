@@ -254,7 +254,9 @@ namespace FENRELIX
 
         /// <summary>
         /// Hands the local player's controls, cursor and stick to the network client, which sends
-        /// them to the server.
+        /// them to the server. The server's second player plays the partner of the first player
+        /// unit, so the local player takes it; a click-to-move goes as the stick toward the unit's
+        /// move target, the way the unit's own mouse movement steers.
         /// </summary>
         private static void SetNetworkInput(InputHandler input)
         {
@@ -270,6 +272,17 @@ namespace FENRELIX
             }
             state.CursorLocation = input.GetCursorLocation();
             state.LeftStickLocation = input.GetLeftStickLocation();
+            Player local = PlayerManager.GetPlayer();
+            Code.Things.PlayerUnit original = Code.Things.UnitManager.getOriginalPlayerUnit();
+            if (local != null && original != null && original.Partner != null && local.ActiveUnit == original)
+                local.ControlUnit(original.Partner);
+            Code.Things.PlayerUnit unit = local != null ? local.ActiveUnit : null;
+            if (input.UsingMouse && unit != null && unit.GetMoveTarget() != Vector2.Zero && unit.GetMoveTarget() != unit.Location)
+            {
+                Vector2 toTarget = unit.GetMoveTarget() - unit.Location;
+                toTarget.Y = -toTarget.Y;
+                state.LeftStickLocation = Vector2.Normalize(toTarget);
+            }
             state.UsingDirectControl = input.UsingDirectControl;
             state.UsingMouse = input.UsingMouse;
             Code.Network.Client.Input = state;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Text;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Things;
@@ -11,7 +12,7 @@ namespace FENRELIX.Code.Network
     /// Connect, then ReadyToLoad, LoadingMap while the map the server names loads, and MapLoaded,
     /// each step resent every ResendInterval until the server answers. Once Active it sends Input
     /// as a ServerInput message every InputInterval and applies the events of each ClientSnapshot
-    /// in order, each once.
+    /// in order, each once, then its units' and ball's states.
     /// </summary>
     public static class Client
     {
@@ -169,6 +170,70 @@ namespace FENRELIX.Code.Network
                 s_lastEvent = number;
                 Apply( new Event { EventType = (EventType)eventType, UserId = userId, UsedId = usedId } );
             }
+
+            bool allUnits, hasBall;
+            int unitCount;
+            if ( !msg.ReadBool( out allUnits ) || !msg.Read7BitInt( out unitCount ) )
+                return;
+            var listed = new HashSet<int>();
+            for ( int i = 0; i < unitCount; ++i )
+            {
+                UnitState unit = new UnitState();
+                if ( !unit.Read( ref msg ) )
+                    return;
+                listed.Add( unit.Id );
+                Apply( unit );
+            }
+            // A unit missing from a full list is gone on the server: it dies here too.
+            if ( allUnits )
+            {
+                foreach ( Unit unit in UnitManager.GetAll().ToArray() )
+                {
+                    if ( !listed.Contains( unit.Id ) && unit.isAlive() )
+                        unit.Life.TakeDamage( unit.Life.Health );
+                }
+            }
+            BallState ball = new BallState();
+            if ( msg.ReadBool( out hasBall ) && hasBall && ball.Read( ref msg ) )
+                Apply( ball );
+        }
+
+        /// <summary>
+        /// Puts a unit where the server has it, with its angle, stamina and health (whole points).
+        /// </summary>
+        static void Apply( UnitState state )
+        {
+            Unit unit = UnitManager.Get( state.Id );
+            if ( unit == null || !unit.isAlive() )
+                return;
+            unit.SetLocation( state.Location );
+            unit.setAngle( state.Angle );
+            PlayerUnit playerUnit = unit as PlayerUnit;
+            if ( playerUnit != null )
+                playerUnit.Stamina = state.Stamina;
+            float lost = unit.Life.Health - state.Health;
+            if ( lost >= 1f )
+                unit.Life.TakeDamage( lost );
+            else if ( lost <= -1f )
+                unit.Life.Heal( -lost );
+        }
+
+        /// <summary>
+        /// Puts the ball where the server has it, on the carrier the server has it on.
+        /// </summary>
+        static void Apply( BallState state )
+        {
+            Thing ball = World.GetActiveThing( state.Id );
+            if ( ball == null )
+                return;
+            Thing carrier = state.AttachedTo >= 0 ? World.GetActiveThing( state.AttachedTo ) : null;
+            if ( carrier == null )
+                ball.Detach();
+            else if ( carrier != ball.AttachedTo )
+                ball.AttachTo( carrier, state.Location - carrier.getLocation() );
+            ball.SetLocation( state.Location );
+            ball.ShiftZLocation( state.ZLocation - ball.getZLocation() );
+            ball.setAngle( state.Angle );
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using FENRELIX.Code.Platform;
+using FENRELIX.Code.Things;
 
 namespace FENRELIX.Code.Network
 {
@@ -9,8 +10,9 @@ namespace FENRELIX.Code.Network
     /// The authoritative side of network play. A client joins through the out-of-band handshake
     /// (Connect, ReadyToLoad, LoadingMap, MapLoaded, each answered by ConnectResponse, LoadMap or
     /// ClientInfo); once Active it sends ServerInput messages and gets a ClientSnapshot every
-    /// SnapshotInterval with the server time and the events added since its last acknowledged
-    /// snapshot, so an event is resent until a snapshot holding it is acknowledged.
+    /// SnapshotInterval with the server time, the events added since its last acknowledged
+    /// snapshot (so an event is resent until a snapshot holding it is acknowledged), and the
+    /// state of every unit and of the ball.
     /// </summary>
     public static class Server
     {
@@ -19,6 +21,8 @@ namespace FENRELIX.Code.Network
         public const float Timeout = 15f;
         public const int MaxMessageSize = 1400;
         const int MaxEventsPerSnapshot = 64;
+        /// <summary>The most a UnitState and a BallState take in a message.</summary>
+        const int MaxUnitStateSize = 22, MaxBallStateSize = 25;
 
         class RemoteClient
         {
@@ -97,11 +101,21 @@ namespace FENRELIX.Code.Network
                 if ( client.Connection.Id == clientId && client.State == ServerClientState.Active )
                 {
                     input = client.Input;
+                    // Its presses and releases are for the first frame that drives the player.
+                    client.Input.HasBeenApplied = true;
                     return true;
                 }
             }
             input = default( InputState );
             return false;
+        }
+
+        /// <summary>
+        /// The id of the index-th client to join (from 0), or 0 when fewer have joined.
+        /// </summary>
+        public static int GetClientId( int index )
+        {
+            return index >= 0 && index < s_clients.Count ? s_clients[index].Connection.Id : 0;
         }
 
         /// <summary>
@@ -214,6 +228,33 @@ namespace FENRELIX.Code.Network
                 msg.Write7BitInt( e.Event.UserId );
                 msg.Write7BitInt( e.Event.UsedId );
                 lastSent = e.Number;
+            }
+
+            // The units as many as fit (a flag tells whether all did), then the ball if there is one.
+            List<Unit> units = UnitManager.GetAll();
+            int unitCount = Math.Min( units.Count, ( msg.Capacity - msg.Size - MaxBallStateSize - 8 ) / MaxUnitStateSize );
+            msg.WriteBool( unitCount == units.Count );
+            msg.Write7BitInt( unitCount );
+            for ( int i = 0; i < unitCount; ++i )
+            {
+                Unit unit = units[i];
+                PlayerUnit playerUnit = unit as PlayerUnit;
+                new UnitState
+                {
+                    Id = unit.Id, Location = unit.getLocation(), Angle = unit.getAngle(),
+                    Stamina = playerUnit != null ? playerUnit.Stamina : 0f,
+                    Health = (byte)Math.Min( 255.0, Math.Ceiling( unit.Life.Health ) ),
+                }.Write( ref msg );
+            }
+            Thing ball = Ball.Get();
+            msg.WriteBool( ball != null );
+            if ( ball != null )
+            {
+                new BallState
+                {
+                    Id = ball.Id, Location = ball.getLocation(), ZLocation = ball.getZLocation(), Angle = ball.getAngle(),
+                    AttachedTo = ball.AttachedTo != null ? ball.AttachedTo.Id : -1,
+                }.Write( ref msg );
             }
 
             client.SentEvent[client.Connection.OutgoingSequence & ConnectionInfo.PacketMask] = lastSent;

@@ -533,6 +533,10 @@ namespace FENRELIX.Code.Players {
 
 		public void HandleInput( float elapsedSeconds, InputHandler input ) {
 
+			if( Server.IsServer == true && this.Index > 0 ) {
+				this.ApplyNetworkInput( input );
+			}
+
 			// The AI creates its inputs into the same handler before the handler is read below.
 			// The AI step is skipped on the frame pause is pressed so the pause is handled alone.
 			if( this.ShouldUsePlayerAI() == true ) {
@@ -772,6 +776,36 @@ namespace FENRELIX.Code.Players {
 				}
 			}
 		} //	HandleInput
+
+		//	----------------------------------------------------------------------------
+
+		/// <summary>
+		/// On a server the players after the first are played by the clients in the order they
+		/// joined: the client's newest input goes on this player's input handler, and the player
+		/// takes the partner of the first player unit while no one controls it.
+		/// </summary>
+		private void ApplyNetworkInput( InputHandler input ) {
+			InputState state;
+			if( Server.TryGetInput( Server.GetClientId( this.Index - 1 ), out state ) == false ) {
+				return;
+			}
+
+			PlayerUnit original = UnitManager.getOriginalPlayerUnit();
+			if( this.ActiveUnit == null && original != null && original.Partner != null && original.Partner.IsPlayerControlled() == false ) {
+				this.SetActiveUnit( original.Partner );
+			}
+
+			for( int i = 0; state.ControlStates != null && i < state.ControlStates.Length && i < Controls.Count; ++i ) {
+				// An input already applied keeps only what is held.
+				RemappableControlState control = state.HasBeenApplied ? state.ControlStates[i] & RemappableControlState.IsDown : state.ControlStates[i];
+				if( control != RemappableControlState.None ) {
+					input.OverrideControlState( Controls.Scheme[i], control );
+				}
+			}
+
+			GamePadThumbSticks thumbSticks = new GamePadThumbSticks( state.LeftStickLocation, Vector2.Zero );
+			input.OverrideGamePadState( new GamePadState( thumbSticks, new GamePadTriggers( 0.0f, 0.0f ), new GamePadButtons( default( Buttons ) ), default( GamePadDPad ) ) );
+		}	//	ApplyNetworkInput
 
 		//	----------------------------------------------------------------------------
 

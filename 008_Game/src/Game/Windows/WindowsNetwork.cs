@@ -43,6 +43,9 @@ namespace Game.Windows
     {
         private int _incomingBytesPerSecond;
         private int _outgoingBytesPerSecond;
+        private int _incomingBytes;
+        private int _outgoingBytes;
+        private int _rateStart = Environment.TickCount;
         
         public Socket Socket;
         public int Port;
@@ -134,6 +137,16 @@ namespace Game.Windows
         /// </summary>
         protected override void Internal_Update()
         {
+            // Once a second the bytes counted over it become the rates.
+            int elapsed = Environment.TickCount - _rateStart;
+            if (elapsed >= 1000)
+            {
+                IncomingBytesPerSecond = (int)(_incomingBytes * 1000L / elapsed);
+                OutgoingBytesPerSecond = (int)(_outgoingBytes * 1000L / elapsed);
+                _incomingBytes = _outgoingBytes = 0;
+                _rateStart += elapsed;
+            }
+
             if (Socket == null)
                 return;
             
@@ -164,6 +177,7 @@ namespace Game.Windows
                     };
 
                     NetworkManager.QueueMessage(message);
+                    _incomingBytes += received;
 
                     // Subtracting each datagram's length lets the loop stop once the bytes counted
                     // at the start have been consumed.
@@ -208,6 +222,7 @@ namespace Game.Windows
             if (Socket == null)
                 return;
 
+            _outgoingBytes += message.Size;
             try
             {
                 // A message addressed to this socket's own endpoint is copied and queued directly

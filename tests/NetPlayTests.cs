@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using FENRELIX;
+using FENRELIX.Code.GUI;
+using FENRELIX.Code.Network;
+using FENRELIX.Code.Platform;
+using FENRELIX.Code.Players;
+using FENRELIX.Code.Things;
+using Game.Windows;
+using Microsoft.Xna.Framework;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	[Collection("Engine statics")]
+	public class NetPlayTests : IDisposable
+	{
+		readonly WindowsNetwork _server, _client;
+		readonly string _localAddress = ConfigOptions.LocalAddress;
+
+		public NetPlayTests()
+		{
+			Engine.Start();
+			ConfigOptions.LocalAddress = "127.0.0.1";
+			_server = new WindowsNetwork();
+			_server.Start(0);
+			_client = new WindowsNetwork();
+			_client.Start(0);
+		}
+
+		public void Dispose()
+		{
+			Server.Stop();
+			Client.Reset();
+			Client.Input = default(InputState);
+			PlatformNetwork.Service = null;
+			ConfigOptions.LocalAddress = _localAddress;
+			_server.Stop();
+			_client.Stop();
+			Engine.Stop();
+		}
+
+		static void Frame(WindowsNetwork net, Action side)
+		{
+			PlatformNetwork.Service = net;
+			PlatformNetwork.Update();
+			NetworkManager.Update();
+			side();
+		}
+
+		/// <summary>
+		/// Both games share this process's world: the client's frames only handle its network,
+		/// the server's run the network and the screens (the world and the players).
+		/// </summary>
+		void RunUntil(string what, Func<bool> done, bool serverFrames = true)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.ElapsedMilliseconds < 5000, "timed out waiting for " + what);
+				Frame(_client, Client.Update);
+				if (serverFrames) Frame(_server, () => { Server.Update(); App.GetScreenManager().Update(1 / 60f); });
+				Thread.Sleep(5);
+			}
+		}
+
+		[Fact]
+		public void ClientsMoveInputMovesItsUnitOnTheServerAndTheSnapshotMovesItOnTheClient()
+		{
+			Engine.LoadMap("Campaign");
+			World.BeginWorld();
+			World.start();
+			ScreenManager screens = App.GetScreenManager();
+			screens.AddScreen(new GameplayScreen(screens));
+			PlatformNetwork.Service = _server;
+			Server.Start("Campaign");
+			PlatformNetwork.Service = _client;
+			Client.Connect(new WindowsNetworkAddress { EndPoint = _server.Socket.LocalEndPoint }, new int[0]);
+			RunUntil("the client to join", () => Client.State == ClientState.Active);
+
+			// The stick held right: the server's second player takes the partner and walks it.
+			PlayerUnit partner = UnitManager.getOriginalPlayerUnit().Partner;
+			Vector2 start = partner.getLocation();
+			Client.Input = new InputState { LeftStickLocation = new Vector2(1, 0) };
+			RunUntil("the partner to move", () => partner.getLocation().X > start.X + 100);
+			Assert.Same(partner, PlayerManager.GetPlayer(1).ActiveUnit);
+			Client.Input = default(InputState);
+			RunUntil("the partner to stop", () => partner.GetPreviousSpeed() == 0f);
+
+			// A snapshot sent now puts the unit, seen where it started, where the server has it.
+			Vector2 moved = partner.getLocation();
+			Thread.Sleep(60);
+			Frame(_server, Server.Update);
+			partner.SetLocation(start);
+			RunUntil("the snapshot", () => partner.getLocation() == moved, false);
+		}
+	}
+}
