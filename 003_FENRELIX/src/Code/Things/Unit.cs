@@ -316,6 +316,8 @@ namespace FENRELIX.Code.Things
 
         public override float TakeHit(float damage, Unit source, float angle)
         {
+            // A network client's units lose health only by the server's snapshots.
+            if (Network.Client.State == Network.ClientState.Active) damage = 0f;
             float lost = base.TakeHit(damage, source, angle);
             if (source != null && AI != null)
             {
