@@ -796,9 +796,9 @@ namespace FENRELIX.Code.Players {
 			}
 
 			for( int i = 0; state.ControlStates != null && i < state.ControlStates.Length && i < Controls.Count; ++i ) {
-				// An input already applied keeps only what is held.
+				// An input already applied keeps only what is held; a client's pause stays its own.
 				RemappableControlState control = state.HasBeenApplied ? state.ControlStates[i] & RemappableControlState.IsDown : state.ControlStates[i];
-				if( control != RemappableControlState.None ) {
+				if( control != RemappableControlState.None && Controls.Scheme[i] != Controls.Pause ) {
 					input.OverrideControlState( Controls.Scheme[i], control );
 				}
 			}
