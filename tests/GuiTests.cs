@@ -133,7 +133,7 @@ namespace Tests
 			// Escape resumes the game.
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
@@ -164,7 +164,7 @@ namespace Tests
 			Press(Keys.Space);
 			Assert.True(notes.IsExiting);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]

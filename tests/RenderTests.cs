@@ -21,7 +21,7 @@ namespace Tests
 	{
 		/// <summary>
 		/// An IPlatformRenderer with no device: textures are plain Texture2D objects (an image
-		/// stream gives one of the image's size), other calls do nothing.
+		/// stream gives one of the image's size), effects are left unbuilt, other calls do nothing.
 		/// </summary>
 		private sealed class NoDeviceRenderer : RealProxy
 		{
@@ -43,11 +43,33 @@ namespace Tests
 				{
 					ret = new Texture2D((int)call.Args[0], (int)call.Args[1], (SurfaceFormat)call.Args[2]) { Id = ++s_nextId };
 				}
+				else if (method.Name == "CreateEffect")
+				{
+					// Unbuilt, with the shaders' uniforms as parameters that take their values and do nothing.
+					var effect = new OpenGLEffect();
+					string code = System.Text.Encoding.UTF8.GetString((byte[])call.Args[0]);
+					foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(code, @"uniform\s+\w+\s+(\w+)\s*(?:\[\s*(\d+)\s*\])?"))
+						effect.Parameters[m.Groups[1].Value] = (IPlatformEffectParameter)new NoDeviceParameter(m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0).GetTransparentProxy();
+					ret = effect;
+				}
 				else if (method.ReturnType.IsValueType && method.ReturnType != typeof(void))
 				{
 					ret = Activator.CreateInstance(method.ReturnType);
 				}
 				return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		private sealed class NoDeviceParameter : RealProxy
+		{
+			private readonly int _arrayCount;
+
+			public NoDeviceParameter(int arrayCount) : base(typeof(IPlatformEffectParameter)) { _arrayCount = arrayCount; }
+
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				return new ReturnMessage(call.MethodName == "get_ArrayCount" ? (object)_arrayCount : null, null, 0, call.LogicalCallContext, call);
 			}
 		}
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
+using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
@@ -16,9 +17,9 @@ using Assert = Xunit.Assert;
 namespace Tests
 {
 	/// <summary>
-	/// The engine as the program starts it, without a window or GL: the game's file service, an
-	/// App with its screen manager, light and fluid grids, bloom (what App.Initialize makes after the
-	/// device-bound assets), textures as plain objects, the shipped Content's game data.
+	/// The engine as Program.Main starts it, without a window or GL (textures are plain objects):
+	/// the game's file service, an App on the game's platform service with its device, then
+	/// App.Initialize and the launch screen's boot load of a new game (--reset) to its end.
 	/// </summary>
 	internal static class Engine
 	{
@@ -31,20 +32,28 @@ namespace Tests
 			PlatformFile.Initialize(new WindowsFile());
 			s_renderer = Renderer.Instance;
 			Renderer.Instance = RenderTests.NoDevice();
-			var app = new App(new SDL2_Service(IntPtr.Zero), "Content");
+			s_players = PlayerManager.Players;
+			App.CommandLineReset = true;
+			var app = new App(new SDL2_Service(IntPtr.Zero), Path.Combine("Win", "Packages"));
 			App.Instance = app;
 			app.CreateDevice(1024, 576, false);
-			AssetManager.Initialize(new GameAssetManager("Content"));
-			const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-			typeof(App).GetProperty(nameof(App.ScreenManager)).SetValue(app, new ScreenManager(app));
-			typeof(App).GetField("_lightSystem", Private).SetValue(app, new LightSystem());
-			typeof(App).GetField("_fluidGrid", Private).SetValue(app, new FluidGridComponent());
-			typeof(App).GetField("_bloom", Private).SetValue(app, new BloomComponent(null));
-			GameDataManager.ReadGameData();
-			// A new game's progress and players (App.Initialize makes the players).
+			app.Initialize();
+			for (int frame = 0; frame < 6000 && !Launched(app); frame++)
+			{
+				app.ScreenManager.Update(1 / 60f);
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(Launched(app), "the launch screen did not finish");
+			// Each test then begins from a new game's world, progress, scripts and players.
+			World.Reset();
 			ProgressManager.Reset();
-			s_players = PlayerManager.Players;
+			ScriptManager.Reset();
 			PlayerManager.init();
+		}
+
+		static bool Launched(App app)
+		{
+			return App.InitialLoadComplete && app.ScreenManager.HasScreen(typeof(GameplayScreen)) && !app.ScreenManager.HasScreen(typeof(LaunchScreen));
 		}
 
 		/// <summary>
@@ -69,6 +78,8 @@ namespace Tests
 			World.Reset();
 			typeof(PlayerManager).GetProperty(nameof(PlayerManager.Players)).SetValue(null, s_players);
 			App.Instance = null;
+			App.CommandLineReset = false;
+			App.InitialLoadComplete = false;
 			AssetManager.Initialize(null);
 			Renderer.Instance = s_renderer;
 		}
