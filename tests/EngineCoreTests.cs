@@ -175,22 +175,15 @@ namespace Tests
 				Directory.SetCurrentDirectory(dir);
 				App.CommandLineReset = false;
 
-				// The option set of Game.Windows.Program.Main.
-				string configFileName = "host";
-				var optionSet = new ConfigOptionsSet();
-				optionSet.Add("config=", "Set the config file name", c => configFileName = c);
-				optionSet.Add("reset", "Reset everything clean", r => App.CommandLineReset = r != null);
-				optionSet.AddAltOption("x", "X", false);
-				optionSet.AddAltOption("y", "Y", false);
-				optionSet.AddAltOption("windowed", "FullScreen", true);
-				optionSet.AddAltOption("deadzone", "DeadZone", false);
-				optionSet.AddAltOption("isomovement", "IsometricMovement", false);
-				optionSet.AddAltOption("orthomovement", "IsometricMovement", true);
-				optionSet.AddAltOption("log", "DebugLog", false);
+				// Game.Windows.Program.Main's option set.
+				string configFileName = "host", content = null;
+				var optionSet = (ConfigOptionsSet)typeof(Game.Windows.Program).GetMethod("CreateOptionSet", BindingFlags.NonPublic | BindingFlags.Static)
+					.Invoke(null, new object[] { (Action<string>)(c => content = c), (Action<string>)(c => configFileName = c), (Action)(() => { }), (Action)(() => { }) });
 				Assert.Throws<ArgumentException>(() => optionSet.AddAltOption("z", "NoSuchOption", false));
 
-				var optionArgs = optionSet.Parse(new[] { "--config", "Rig", "-windowed", "--x=800", "/reset", "-isomovement", "-orthomovement-", "MasterVolume=0.5", "stray" });
+				var optionArgs = optionSet.Parse(new[] { "-c", dir, "--config", "Rig", "-windowed", "--x=800", "/reset", "-isomovement", "-orthomovement-", "MasterVolume=0.5", "stray" });
 				Assert.Equal(new[] { "MasterVolume=0.5", "stray" }, optionArgs);
+				Assert.Equal(dir, content);
 				Assert.Equal("Rig", configFileName);
 				Assert.True(App.CommandLineReset);
 				Assert.False(ConfigOptions.FullScreen);

@@ -83,6 +83,33 @@ namespace Game.Windows
             }
         }
 
+        /// <summary>
+        /// The command line's options; the content folder, the config name and the debug switches
+        /// go to Main's setters, the rest to App and ConfigOptions.
+        /// </summary>
+        private static ConfigOptionsSet CreateOptionSet(Action<string> setContent, Action<string> setConfig, Action waitForDebugger, Action skipzpass)
+        {
+            var optionSet = new ConfigOptionsSet();
+            optionSet.Add("l|lang=", "Set the game's language", l => { Localization.SetLang(l); });
+            optionSet.Add("c|content=", "Directory to look for content in", setContent);
+            optionSet.Add("config=", "Set the config file name", setConfig);
+            optionSet.Add("reset", "Don't try to load the save game.  Reset everything clean", r => App.CommandLineReset = r != null);
+            optionSet.Add("waitfordebugger", "", (b) => waitForDebugger());
+            optionSet.Add("skipzpass", "", (b) => skipzpass());
+            optionSet.Add("UserDataPath=", "User data path override", (u) => SDL2_Service.UserDataPathOverride = u);
+            optionSet.AddAltOption("x", "X", false);
+            optionSet.AddAltOption("y", "Y", false);
+            optionSet.AddAltOption("windowed", "FullScreen", true);
+            optionSet.AddAltOption("noborder", "NoBorder", false);
+            optionSet.AddAltOption("nofixedstep", "NoFixedStep", false);
+            optionSet.AddAltOption("deadzone", "DeadZone", false);
+            optionSet.AddAltOption("isomovement", "IsometricMovement", false);
+            optionSet.AddAltOption("orthomovement", "IsometricMovement", true);
+            optionSet.AddAltOption("kiosk", "KioskMode", false);
+            optionSet.AddAltOption("log", "DebugLog", false);
+            return optionSet;
+        }
+
         [STAThread]
         private static void Main(string[] args)
         {
@@ -101,24 +128,7 @@ namespace Game.Windows
 
             IntPtr windowHandle = IntPtr.Zero;
 
-            var optionSet = new ConfigOptionsSet();
-            optionSet.Add("l|lang=", "Set the game's language", l => { Localization.SetLang(l); });
-            optionSet.Add("c|content=", "Directory to look for content in", c => currentDirectory = c);
-            optionSet.Add("config=", "Set the config file name", c => configFileName = c);
-            optionSet.Add("reset", "Don't try to load the save game.  Reset everything clean", r => App.CommandLineReset = r != null);
-            optionSet.Add("waitfordebugger", "", (b) => waitForDebugger = true);
-            optionSet.Add("skipzpass", "", (b) => skipzpass = true);
-            optionSet.Add("UserDataPath=", "User data path override", (u) => SDL2_Service.UserDataPathOverride = u);
-            optionSet.AddAltOption("x", "X", false);
-            optionSet.AddAltOption("y", "Y", false);
-            optionSet.AddAltOption("windowed", "FullScreen", true);
-            optionSet.AddAltOption("noborder", "NoBorder", false);
-            optionSet.AddAltOption("nofixedstep", "NoFixedStep", false);
-            optionSet.AddAltOption("deadzone", "DeadZone", false);
-            optionSet.AddAltOption("isomovement", "IsometricMovement", false);
-            optionSet.AddAltOption("orthomovement", "IsometricMovement", true);
-            optionSet.AddAltOption("kiosk", "KioskMode", false);
-            optionSet.AddAltOption("log", "DebugLog", false);
+            var optionSet = CreateOptionSet(c => currentDirectory = c, c => configFileName = c, () => waitForDebugger = true, () => skipzpass = true);
             var optionArgs = optionSet.Parse(args);
 
             // Set after parsing so the content option takes effect. The default is two levels
