@@ -195,8 +195,8 @@ namespace Tests
 			ProgressManager.MinTimeBetweenSaves = TimeSpan.Zero;
 			try
 			{
-				// Without Steam there is no cloud device, so the result is NOSAVE; the local file is written.
-				ProgressManager.save(ProfileManager.ActiveProfile);
+				// Without Steam there is no cloud device: the local file alone is written, and the save succeeds.
+				Assert.Equal(FENRELIX.SaveResult.SUCCESS, ProgressManager.save(ProfileManager.ActiveProfile));
 				string file = Path.ChangeExtension(ProfileManager.ActiveProfile, ProgressManager.SaveExtension);
 				Assert.Equal(Path.Combine(_saves, file), ProfileManager.ActiveSaveFilePath);
 				Func<string> progress = () => string.Join(" ", Enum.GetValues(typeof(FlagSet)).Cast<FlagSet>()
@@ -204,6 +204,9 @@ namespace Tests
 					.Concat(Enum.GetValues(typeof(CounterSet)).Cast<CounterSet>().Select(c => c + ":" + string.Join(",",
 						(ProgressManager.getCounterSet(c) ?? new Dictionary<string, ProgressManager.Counter>()).OrderBy(n => n.Key).Select(n => n.Key + "=" + n.Value.Value + "@" + n.Value.LastTimeChanged)))));
 				string saved = progress();
+				Func<string> deck = () => string.Join(" ", new[] { Deck.Library, Deck.Hand, Deck.Store }.Select(pile => string.Join(",", Names(pile).OrderBy(n => n))));
+				string savedDeck = deck();
+				Assert.NotEqual("  ", savedDeck);
 
 				// The next start: a new game's state, then the launch screen's load.
 				ProgressManager.Reset();
@@ -212,6 +215,7 @@ namespace Tests
 				World.Reset();
 				Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, file, out ILoadData data, out IPlatformSaveDevice device));
 				ProgressManager.Restore(data);
+				Assert.Equal(savedDeck, deck());
 				Assert.Equal("Campaign", Path.GetFileNameWithoutExtension(World.StealBeginRequest()));
 				StartMap("Campaign");
 				Assert.Equal(saved, progress());

@@ -43,8 +43,9 @@ namespace FENRELIX
         /// <summary>
         /// Writes always stamp MaxSaveVersion. Reads gate optional fields on the stored version:
         /// NextOpponent from 5, the two season counts from 2, TitanMode from 7, the random seeds
-        /// from 6, old world states up to 3, and active things up to 2. Load and LoadAsync report
-        /// anything outside MinSaveVersion..MaxSaveVersion as Corrupt.
+        /// from 6, old world states up to 3, active things up to 2, and the first player's deck
+        /// from 8. Load and LoadAsync report anything outside MinSaveVersion..MaxSaveVersion as
+        /// Corrupt.
         /// </summary>
         public const int MaxSaveVersion = 8;
         public const int MinSaveVersion = 1;
