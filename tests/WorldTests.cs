@@ -11,6 +11,7 @@ using FENRELIX.Code.Things;
 using FENRELIX.Rendering;
 using Game.Windows;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -305,6 +306,35 @@ namespace Tests
 			Assert.True(World.isInProgress());
 			Assert.Equal(things, World.s_activeThings.Count);
 			Assert.Equal(World.getMap().Data.BackdropColor, World.getMap().Background.BackdropColor);
+		}
+
+		[Fact]
+		public void F5TogglesTheLiveEditorInAGameWithDebugKeys()
+		{
+			bool keysEnabled = ConfigOptions.DebugKeysEnabled;
+			Engine.LoadMap("Menus");
+			World.start();
+			try
+			{
+				ConfigOptions.DebugKeysEnabled = true;
+				Action f5 = () =>
+				{
+					Keyboard.Keys.Add(Keys.F5);
+					App.Instance.UpdateAndDraw(1 / 60f);
+					Keyboard.Keys.Clear();
+					App.Instance.UpdateAndDraw(1 / 60f);
+				};
+				f5();
+				Assert.True(ConfigOptions.EditingMode);
+				f5();
+				Assert.False(ConfigOptions.EditingMode);
+			}
+			finally
+			{
+				Keyboard.Keys.Clear();
+				ConfigOptions.EditingMode = false;
+				ConfigOptions.DebugKeysEnabled = keysEnabled;
+			}
 		}
 
 		[Fact]
