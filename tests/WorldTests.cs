@@ -309,6 +309,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LosingThePlayersLastUnitOpensTheDeathScreenWhoseButtonRestartsTheMap()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			ScreenManager screens = App.GetScreenManager();
+			PlayerUnit player = Player();
+			player.Partner.Life.TakeDamage(1000, null);
+			Run(0.1f);
+			Assert.False(screens.HasNonGameplayScreen());
+			player.Life.TakeDamage(1000, null);
+			Run(0.1f);
+			MenuScreen death = screens.GetTopMenuScreen(false);
+			Assert.Equal("DeathScreen", death?.GetType().Name);
+
+			// A click on its first button: the world restarts the map on its next frame.
+			for (float t = 0; t < 0.5f; t += 1 / 60f) screens.Update(1 / 60f);
+			var tryAgain = (GUIComponentButton)death.GetType().GetProperty("ContinueWithoutLimiters").GetValue(death);
+			Vector2 at = tryAgain.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			screens.Update(1 / 60f);
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, true, false, false, false, false);
+			screens.Update(1 / 60f);
+			Mouse.State = new MouseState();
+			Assert.False(screens.HasNonGameplayScreen());
+			World.Update(1 / 60f);
+			Assert.True(Player().isAlive());
+			Assert.NotSame(player, Player());
+		}
+
+		[Fact]
 		public void F5TogglesTheLiveEditorInAGameWithDebugKeys()
 		{
 			bool keysEnabled = ConfigOptions.DebugKeysEnabled;
