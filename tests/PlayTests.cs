@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using FENRELIX;
 using FENRELIX.Code.Combat;
+using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
 using CounterSet = FENRELIX.ProgressManager.CounterSet;
@@ -133,6 +135,51 @@ namespace Tests
 			ScriptManager.Load(ScriptManager.ScriptsFile(map));
 			Engine.LoadMap(map);
 			World.BeginWorld();
+		}
+
+		/// <summary>
+		/// Frames of the game: the world, then the screens over it.
+		/// </summary>
+		static void Run(float seconds, Func<bool> until = null)
+		{
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f)
+			{
+				World.Update(1 / 60f);
+				App.GetScreenManager().Update(1 / 60f);
+			}
+		}
+
+		static void Press(Keys key)
+		{
+			Keyboard.Keys.Add(key);
+			Run(1 / 60f);
+			Keyboard.Keys.Clear();
+			Run(1 / 60f);
+		}
+
+		[Fact]
+		public void HandKeyOpensTheHandOverTheGame()
+		{
+			StartMap("Campaign");
+			World.start();
+			Press(Keys.H);
+			Assert.IsType<HandScreen>(App.GetScreenManager().GetTopMenuScreen(false));
+		}
+
+		[Fact]
+		public void StoreSignOpensTheStoreWhereTheChosenCardIsBought()
+		{
+			StartMap("Campaign");
+			ScreenManager screens = App.GetScreenManager();
+			PlayerManager.GetFirstPlayerUnit().SetLocation(new Vector2(1024, 1200));
+			Run(2, () => screens.HasScreen(typeof(CardBuyScreen)));
+			var store = Assert.IsType<CardBuyScreen>(screens.GetTopMenuScreen(false));
+			Assert.Equal(new[] { "Tracker", "Orb", "Limiter_Keepaway" }, store.CardPane.getItems().Cast<InventoryComponent>().Select(i => i.ItemName));
+			Run(1);
+			string chosen = ((InventoryComponent)store.CardPane.getSelected()).ItemName;
+			store.ConfirmButton.activate();
+			Assert.DoesNotContain(chosen, Names(Deck.Store));
+			Assert.Contains(chosen, Names(Deck.Library));
 		}
 
 		static string Logged(Action action)
