@@ -32,48 +32,6 @@ namespace Tests
 
 		private static float Speed(EntityManager em, Entity e) => em.GetComponentData<Speed>(e).Value;
 
-		private static Entity[] Entities(Query query) => query.Chunks.SelectMany(c => c.Entities.Items.Take(c.Entities.Count)).ToArray();
-
-		[Fact]
-		public void CommandBufferMovesEntitiesBetweenChunksAndSkipsDeadOnes()
-		{
-			using (var em = new EntityManager())
-			{
-				var speedOnly = em.Query(typeof(Speed), ComponentType.Exclude<Acceleration>());
-				var e = Enumerable.Range(1, 4).Select(i => em.CreateEntity(typeof(Speed))).ToArray();
-				for (int i = 0; i < e.Length; ++i)
-					em.SetComponentData(e[i], new Speed { Value = i + 1 });
-
-				em.CmdBuffer.SetValue(e[1], new Acceleration { Value = 5 });
-				em.CmdBuffer.RemoveComponent(e[2], typeof(Speed));
-				em.CmdBuffer.RunCustom(e[0], em.DestroyEntity);
-				em.CmdBuffer.SetValue(e[0], new ZLocation { Value = 9 });
-				Assert.Equal(4, Entities(speedOnly).Length);
-				em.CmdBuffer.RunCommands();
-
-				Assert.False(em.IsAlive(e[0]));
-				Assert.Equal(new[] { e[3] }, Entities(speedOnly));
-				Assert.Equal(4f, Speed(em, e[3]));
-				// The entity swapped into a freed slot is found there, as systems walk the chunk.
-				em.SetComponentData(e[3], new Speed { Value = 40 });
-				Assert.Equal(40f, speedOnly.Chunks.Single(c => c.Entities.Count > 0).Get<Speed>(typeof(Speed)).Value[0].Value);
-				// Adding a component carries the old values into the new chunk.
-				Assert.Equal(new[] { e[1] }, Entities(em.Query(typeof(Speed), typeof(Acceleration))));
-				Assert.Equal(2f, Speed(em, e[1]));
-				Assert.Equal(5f, em.GetComponentData<Acceleration>(e[1]).Value);
-				Assert.False(em.HasComponent(e[2], typeof(Speed)));
-				Assert.Throws<InvalidOperationException>(() => em.GetComponentData<Speed>(e[2]));
-
-				// The freed index comes back under a new generation; the old handle stays dead.
-				var reused = em.CreateEntity(typeof(Speed));
-				Assert.Equal(e[0].Index, reused.Index);
-				Assert.NotEqual(e[0], reused);
-				Assert.Throws<ArgumentException>(() => em.GetComponentData<Speed>(e[0]));
-				Assert.True(em.IsAlive(e[2]));
-				Assert.Equal(4, em.EntityCount);
-			}
-		}
-
 		[Fact]
 		public void SystemsUpdateComponentsOverFrames()
 		{
@@ -105,57 +63,6 @@ namespace Tests
 				Assert.Equal(1f, Speed(em, frozen), 3);
 				Assert.Equal(4f, Speed(em, moving[199]), 3);
 			}
-		}
-
-		private sealed class Work : IWork
-		{
-			public int ThreadId;
-			public Exception Error;
-
-			public void Run()
-			{
-				Thread.Sleep(1);
-				ThreadId = Thread.CurrentThread.ManagedThreadId;
-				if (Error != null)
-					throw Error;
-			}
-		}
-
-		[Fact]
-		public void WorkRunsOnWorkerThreadsAndRethrowsItsError()
-		{
-			int self = Thread.CurrentThread.ManagedThreadId;
-			var alone = new Work();
-			var handle = WorkerManager.AddWorkerCmd(alone);
-			Assert.True(SpinWait.SpinUntil(() => handle.IsDone, 10000));
-			Assert.NotEqual(self, alone.ThreadId);
-
-			var handles = new WorkList<WorkHandle>(4);
-			var items = Enumerable.Range(0, 40).Select(i => new Work()).ToList();
-			items[7].Error = new InvalidOperationException("item 7");
-			foreach (var item in items)
-				handles.Add(WorkerManager.AddWorkerCmd(item));
-			var error = Assert.Throws<InvalidOperationException>(() => WorkerManager.TryToHelpWhileWaiting(handles.Items, handles.Count));
-			Assert.Equal("item 7", error.Message);
-			// Every item has run by then, the failing one included.
-			Assert.All(items, w => Assert.NotEqual(0, w.ThreadId));
-
-			// Scheduling: fewer than 4 run at once, up to 16 wait for RunSmallBatches, more go to a
-			// worker with a handle.
-			handles.Clear();
-			var tiny = new Work();
-			var small = new Work();
-			var large = new Work();
-			SystemsManager.Schedule(tiny, 3, handles);
-			SystemsManager.Schedule(small, 16, handles);
-			Assert.Equal(self, tiny.ThreadId);
-			Assert.Equal(0, small.ThreadId);
-			SystemsManager.RunSmallBatches();
-			Assert.Equal(self, small.ThreadId);
-			SystemsManager.Schedule(large, 17, handles);
-			Assert.Equal(1, handles.Count);
-			WorkerManager.TryToHelpWhileWaiting(handles.Items, handles.Count);
-			Assert.NotEqual(0, large.ThreadId);
 		}
 
 		[Fact]

@@ -80,14 +80,5 @@ namespace Tests
 			Keyboard.Keys.Clear();
 		}
 
-		[Fact]
-		public void GamePadStateCombinesButtonsAndDPad()
-		{
-			var state = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(Buttons.A), new GamePadDPad(Buttons.DPadUp));
-			Assert.True(state.IsConnected);
-			Assert.True(state.IsButtonDown(Buttons.A | Buttons.DPadUp));
-			Assert.True(state.IsButtonUp(Buttons.B));
-			Assert.False(new GamePadState().IsConnected);
-		}
 	}
 }

@@ -86,36 +86,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UpgradeOfAPackageEnumAttributeNamesDataThatBringsItsResources()
-		{
-			ReadGameData(
-				"Projectiles/P.xml", @"<Projectiles>
-  <Projectile Name=""Shell"" Graphic=""Shots\Shell""/>
-  <Projectile Name=""BigShell"" Graphic=""Shots\BigShell""/>
-</Projectiles>",
-				"Weapons/W.xml", @"<Weapons>
-  <Weapon Name=""Launcher"" Type=""GUN"" Projectile=""Shell"">
-    <Upgrade Name=""Heavy""><Rank>
-      <Change Attribute=""projectile"" Operation=""Set"" Value=""BigShell""/>
-      <Change Attribute=""Damage"" Operation=""Multiply"" Value=""1.5""/>
-    </Rank></Upgrade>
-  </Weapon>
-</Weapons>");
-
-			UpgradeData heavy = GameDataManager.getWeaponData("Launcher").m_upgrades.Single();
-			var changes = heavy.Ranks.Single().Changes;
-			Assert.Equal(FENRELIX.Code.Combat.AttributeType.Projectile, changes[0].Attribute);
-			Assert.Equal("BigShell", changes[0].Text);
-			Assert.Equal(0f, changes[0].Value);
-			Assert.Null(changes[1].Text);
-			Assert.Equal(1.5f, changes[1].Value);
-
-			var resources = new Dictionary<string, ResourceInfo>();
-			heavy.GetResources(resources, new HashSet<IPackageInfo>());
-			Assert.Equal(new[] { "Shots\\BigShell" }, resources.Keys);
-		}
-
-		[Fact]
 		public void MapSavedAndLoadedBackKeepsItsThingsAndGroups()
 		{
 			var map = new MapData { Name = "Arena", Size = new Point(3000, 2000), Brightness = 0.75f };

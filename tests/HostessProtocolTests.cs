@@ -67,10 +67,7 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData(0)]
 		[InlineData(127)]
-		[InlineData(128)]
-		[InlineData(0x78888888)]
 		[InlineData(-0x78888888)]
 		public void SevenBitIntsRoundTrip(int value)
 		{

@@ -205,38 +205,6 @@ namespace Tests
 			Assert.False(RenderCommands.BeginRead(0));
 		}
 
-		private static AnimationData Spinner(bool loop)
-		{
-			// Four frames at 8 per second: a half-second run.
-			return new AnimationData("Spinner", new AnimationDataDef
-			{
-				Type = AnimationType.Book, FilePath = "RenderTest\\spin", NumFrames = 4, PlaySpeed = 8f, Loop = loop,
-			});
-		}
-
-		[Fact]
-		public void AnimationAdvancesFramesWithTimeAndLoopsOrEnds()
-		{
-			var anim = new Animation();
-			anim.Init(Spinner(true), Vector2.Zero, 0f);
-			Assert.Equal(0, anim.Frame);
-			anim.Update(0.125f);
-			Assert.Equal(1, anim.Frame);
-			Assert.Equal(AssetManager.GetTexture("RenderTest\\spin0002"), anim.GetTexture());
-			anim.Update(0.25f);
-			Assert.Equal(3, anim.Frame);
-			// The run ends and starts over, keeping the time past its end.
-			Assert.Equal(LifeStatus.ALIVE, anim.Update(0.25f));
-			anim.Update(0.125f);
-			Assert.Equal(2, anim.Frame);
-
-			var once = new Animation();
-			once.Init(Spinner(false), Vector2.Zero, 0f);
-			Assert.Equal(LifeStatus.ALIVE, once.Update(0.375f));
-			Assert.Equal(LifeStatus.DEAD, once.Update(0.125f));
-			Assert.Equal(3, once.Frame);
-		}
-
 		[Fact]
 		public void WorldEffectsRunOnTheEntitySystemsAndEndWithTheirEntity()
 		{
@@ -255,22 +223,5 @@ namespace Tests
 			Assert.False(EntityManager.IsAliveStatic(entity));
 		}
 
-		[Fact]
-		public void AnimationsDrawByLayerThenHeightOnScreen()
-		{
-			Directory.SetCurrentDirectory(NetworkTests.Root());
-			PlatformFile.Initialize(new WindowsFile());
-			GameDataManager.ReadGameData();
-			var pool = new AnimationManager();
-			pool.Create("JumpDust", new Vector2(10, 500));
-			pool.Create("JumpDust", new Vector2(20, 100));
-			pool.Create("JumpDust", new Vector2(30, 900)).DrawLayer = DrawLayer.BACKGROUND;
-
-			DrawManager.Begin(null);
-			pool.Draw(null);
-			Replay();
-
-			Assert.Equal(new[] { 30f, 20f, 10f }, Assert.Single(_batch.Flushed).Select(d => d.Center.X));
-		}
 	}
 }

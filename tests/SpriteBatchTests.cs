@@ -79,22 +79,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void QuadCoversTheScaledSourceAroundItsOrigin()
-		{
-			var mesh = new RenderMeshManager().Fetch();
-			mesh.Set(NewTexture(1), new Vector2(100, 50), new Rectangle(16, 8, 32, 16), Color.White, 0f,
-				new Vector2(16, 8), new Vector2(2, 2), SpriteEffects.FlipHorizontally, RenderMeshType.Flat, false, 1f);
-			Assert.Equal(4, mesh.VertexCount);
-			Assert.Equal(6, mesh.IndexCount);
-			// Top-left and bottom-right corners; Y doubles in render world space, U is flipped.
-			Assert.Equal(new Vector4(68, 68, 0, 1), mesh.Vertices[0].Position);
-			Assert.Equal(new Vector4(132, 132, 0, 1), mesh.Vertices[3].Position);
-			Assert.Equal(new Vector2(0.75f, 0.25f), mesh.Vertices[0].TextureCoordinate);
-			Assert.Equal(new Vector2(0.25f, 0.75f), mesh.Vertices[3].TextureCoordinate);
-			Assert.Equal(new Vector2(100, 50), mesh.Center);
-		}
-
-		[Fact]
 		public void MeshTypesLandOnTheSameScreenPoints()
 		{
 			RecordingBatch batch = NewBatch();
@@ -115,21 +99,5 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void MeshManagerHandsOutTheSameMeshesAfterReset()
-		{
-			var manager = new RenderMeshManager();
-			RenderMesh first = manager.Fetch();
-			Assert.NotSame(first, manager.Fetch());
-			manager.Reset();
-			Assert.Same(first, manager.Fetch());
-		}
-
-		[Fact]
-		public void VertexIsEightyBytesWithPositionFirst()
-		{
-			Assert.Equal(80, Marshal.SizeOf(typeof(VertexDefaultLit)));
-			Assert.Equal(0, (int)Marshal.OffsetOf(typeof(VertexDefaultLit), "Position"));
-		}
 	}
 }

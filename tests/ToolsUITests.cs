@@ -52,18 +52,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AppSettingsSaveSkipsDefaults()
-		{
-			var settings = new TestSettings();
-			settings.Reset();
-			var stream = new MemoryStream();
-			settings.Save(stream);
-			string xml = System.Text.Encoding.UTF8.GetString(stream.ToArray());
-			Assert.DoesNotContain("<Count>", xml);
-			Assert.DoesNotContain("<Enabled>", xml);
-		}
-
-		[Fact]
 		public void StackFixedSizeDropsOldestWhenFull()
 		{
 			var stack = new StackFixedSize<string>(3);

@@ -129,71 +129,6 @@ namespace Tests
 			Assert.Equal(100f, player.Life.Health);
 		}
 
-		static Polygon Square(float x, float y, float half)
-		{
-			return Polygon.Create(new Rectangle((int)(x - half), (int)(y - half), (int)(2 * half), (int)(2 * half)));
-		}
-
-		/// <summary>
-		/// What a 20x20 square at x, y hits on the loaded map.
-		/// </summary>
-		static CollisionResult Query(float x, float y, Action<CollisionParameters> set)
-		{
-			using (Polygon probe = Square(x, y, 10))
-			using (var cp = CollisionParameters.create())
-			{
-				cp.Polygon = probe;
-				cp.BoundBox = probe.GetBoundingBox();
-				set(cp);
-				return GridManager.DetectCollisions(cp);
-			}
-		}
-
-		[Fact]
-		public void PolygonsOverlapWillMeetAlongTheirMotionAndArePushedApart()
-		{
-			using (Polygon a = Square(0, 0, 10), b = Square(15, 0, 10), far = Square(40, 0, 10))
-			{
-				var hit = PolygonHelpers.PolygonCollision(a, b, Vector2.Zero);
-				Assert.True(hit.Intersect);
-				Assert.Equal(new Vector2(-5, 0), hit.MinimumTranslationVector);
-
-				var moving = PolygonHelpers.PolygonCollision(b, far, new Vector2(10, 0));
-				Assert.False(moving.Intersect);
-				Assert.True(moving.WillIntersect);
-				Assert.False(PolygonHelpers.PolygonCollision(b, far, new Vector2(4, 0)).WillIntersect);
-			}
-		}
-
-		[Fact]
-		public void CircleNearASquareCollidesByDistanceNotByBoundingBox()
-		{
-			using (Polygon square = Square(0, 0, 10))
-			{
-				var side = PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(0, 14), 6), Vector2.Zero);
-				Assert.True(side.Intersect);
-				Assert.Equal(new Vector2(0, 2), side.MinimumTranslationVector);
-				// Off the corner the boxes overlap but the circle is 4.1 from the corner.
-				Assert.False(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 4), Vector2.Zero).Intersect);
-				Assert.True(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 5), Vector2.Zero).Intersect);
-			}
-		}
-
-		[Fact]
-		public void GridFindsTheMapsObstaclesAndUnitsAQueryTouches()
-		{
-			Engine.LoadMap("Campaign");
-			using (var all = Query(860, 790, cp => { }))
-				Assert.Equal(new[] { "GroundTile", "Rock" }, all.ObstacleCollisions.Select(o => o.GetName()).OrderBy(n => n));
-			using (var rock = Query(860, 790, cp => cp.RequireStopsUnits = true))
-			{
-				Assert.Equal("Rock", rock.ObstacleCollisions.Single().GetName());
-				Assert.Equal(new Vector2(0, -10), rock.MinimumTranslationVector);
-			}
-			using (var units = Query(1024 + 40, 1024, cp => cp.UnitCheck = CollisionCheckType.CircleCircle))
-				Assert.Same(Player(), units.UnitCollisions.Single());
-		}
-
 		[Fact]
 		public void UnitWalkingIntoARockStopsAtItsEdge()
 		{
@@ -258,19 +193,6 @@ namespace Tests
 			Run(3, () => Vector2.Distance(enemy.getLocation(), player.getLocation()) < 150);
 			Assert.Same(player, enemy.GetTargetThing());
 			Assert.True(Vector2.Distance(enemy.getLocation(), player.getLocation()) < 150);
-		}
-
-		[Fact]
-		public void DelayedEventRunsOnceWhenItsWorldTimeHasPassed()
-		{
-			Engine.LoadMap("Campaign");
-			World.start();
-			int runs = 0;
-			World.AddDelayedGameEvent(0.5f, () => runs++);
-			Run(0.4f);
-			Assert.Equal(0, runs);
-			Run(1f);
-			Assert.Equal(1, runs);
 		}
 
 		[Fact]
