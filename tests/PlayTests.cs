@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using FENRELIX;
 using FENRELIX.Code.Combat;
+using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
 using CounterSet = FENRELIX.ProgressManager.CounterSet;
@@ -135,6 +137,51 @@ namespace Tests
 			World.BeginWorld();
 		}
 
+		/// <summary>
+		/// Frames of the game: the world, then the screens over it.
+		/// </summary>
+		static void Run(float seconds, Func<bool> until = null)
+		{
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f)
+			{
+				World.Update(1 / 60f);
+				App.GetScreenManager().Update(1 / 60f);
+			}
+		}
+
+		static void Press(Keys key)
+		{
+			Keyboard.Keys.Add(key);
+			Run(1 / 60f);
+			Keyboard.Keys.Clear();
+			Run(1 / 60f);
+		}
+
+		[Fact]
+		public void HandKeyOpensTheHandOverTheGame()
+		{
+			StartMap("Campaign");
+			World.start();
+			Press(Keys.H);
+			Assert.IsType<HandScreen>(App.GetScreenManager().GetTopMenuScreen(false));
+		}
+
+		[Fact]
+		public void StoreSignOpensTheStoreWhereTheChosenCardIsBought()
+		{
+			StartMap("Campaign");
+			ScreenManager screens = App.GetScreenManager();
+			PlayerManager.GetFirstPlayerUnit().SetLocation(new Vector2(1024, 1200));
+			Run(2, () => screens.HasScreen(typeof(CardBuyScreen)));
+			var store = Assert.IsType<CardBuyScreen>(screens.GetTopMenuScreen(false));
+			Assert.Equal(new[] { "Tracker", "Orb", "Limiter_Keepaway" }, store.CardPane.getItems().Cast<InventoryComponent>().Select(i => i.ItemName));
+			Run(1);
+			string chosen = ((InventoryComponent)store.CardPane.getSelected()).ItemName;
+			store.ConfirmButton.activate();
+			Assert.DoesNotContain(chosen, Names(Deck.Store));
+			Assert.Contains(chosen, Names(Deck.Library));
+		}
+
 		static string Logged(Action action)
 		{
 			var log = new StringWriter();
@@ -195,8 +242,8 @@ namespace Tests
 			ProgressManager.MinTimeBetweenSaves = TimeSpan.Zero;
 			try
 			{
-				// Without Steam there is no cloud device, so the result is NOSAVE; the local file is written.
-				ProgressManager.save(ProfileManager.ActiveProfile);
+				// Without Steam there is no cloud device: the local file alone is written, and the save succeeds.
+				Assert.Equal(FENRELIX.SaveResult.SUCCESS, ProgressManager.save(ProfileManager.ActiveProfile));
 				string file = Path.ChangeExtension(ProfileManager.ActiveProfile, ProgressManager.SaveExtension);
 				Assert.Equal(Path.Combine(_saves, file), ProfileManager.ActiveSaveFilePath);
 				Func<string> progress = () => string.Join(" ", Enum.GetValues(typeof(FlagSet)).Cast<FlagSet>()
@@ -204,6 +251,9 @@ namespace Tests
 					.Concat(Enum.GetValues(typeof(CounterSet)).Cast<CounterSet>().Select(c => c + ":" + string.Join(",",
 						(ProgressManager.getCounterSet(c) ?? new Dictionary<string, ProgressManager.Counter>()).OrderBy(n => n.Key).Select(n => n.Key + "=" + n.Value.Value + "@" + n.Value.LastTimeChanged)))));
 				string saved = progress();
+				Func<string> deck = () => string.Join(" ", new[] { Deck.Library, Deck.Hand, Deck.Store }.Select(pile => string.Join(",", Names(pile).OrderBy(n => n))));
+				string savedDeck = deck();
+				Assert.NotEqual("  ", savedDeck);
 
 				// The next start: a new game's state, then the launch screen's load.
 				ProgressManager.Reset();
@@ -212,6 +262,7 @@ namespace Tests
 				World.Reset();
 				Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, file, out ILoadData data, out IPlatformSaveDevice device));
 				ProgressManager.Restore(data);
+				Assert.Equal(savedDeck, deck());
 				Assert.Equal("Campaign", Path.GetFileNameWithoutExtension(World.StealBeginRequest()));
 				StartMap("Campaign");
 				Assert.Equal(saved, progress());

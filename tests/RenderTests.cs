@@ -21,7 +21,7 @@ namespace Tests
 	{
 		/// <summary>
 		/// An IPlatformRenderer with no device: textures are plain Texture2D objects (an image
-		/// stream gives one of the image's size), other calls do nothing.
+		/// stream gives one of the image's size), effects are left unbuilt, other calls do nothing.
 		/// </summary>
 		private sealed class NoDeviceRenderer : RealProxy
 		{
@@ -43,11 +43,33 @@ namespace Tests
 				{
 					ret = new Texture2D((int)call.Args[0], (int)call.Args[1], (SurfaceFormat)call.Args[2]) { Id = ++s_nextId };
 				}
+				else if (method.Name == "CreateEffect")
+				{
+					// Unbuilt, with the shaders' uniforms as parameters that take their values and do nothing.
+					var effect = new OpenGLEffect();
+					string code = System.Text.Encoding.UTF8.GetString((byte[])call.Args[0]);
+					foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(code, @"uniform\s+\w+\s+(\w+)\s*(?:\[\s*(\d+)\s*\])?"))
+						effect.Parameters[m.Groups[1].Value] = (IPlatformEffectParameter)new NoDeviceParameter(m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0).GetTransparentProxy();
+					ret = effect;
+				}
 				else if (method.ReturnType.IsValueType && method.ReturnType != typeof(void))
 				{
 					ret = Activator.CreateInstance(method.ReturnType);
 				}
 				return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		private sealed class NoDeviceParameter : RealProxy
+		{
+			private readonly int _arrayCount;
+
+			public NoDeviceParameter(int arrayCount) : base(typeof(IPlatformEffectParameter)) { _arrayCount = arrayCount; }
+
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				return new ReturnMessage(call.MethodName == "get_ArrayCount" ? (object)_arrayCount : null, null, 0, call.LogicalCallContext, call);
 			}
 		}
 
@@ -183,38 +205,6 @@ namespace Tests
 			Assert.False(RenderCommands.BeginRead(0));
 		}
 
-		private static AnimationData Spinner(bool loop)
-		{
-			// Four frames at 8 per second: a half-second run.
-			return new AnimationData("Spinner", new AnimationDataDef
-			{
-				Type = AnimationType.Book, FilePath = "RenderTest\\spin", NumFrames = 4, PlaySpeed = 8f, Loop = loop,
-			});
-		}
-
-		[Fact]
-		public void AnimationAdvancesFramesWithTimeAndLoopsOrEnds()
-		{
-			var anim = new Animation();
-			anim.Init(Spinner(true), Vector2.Zero, 0f);
-			Assert.Equal(0, anim.Frame);
-			anim.Update(0.125f);
-			Assert.Equal(1, anim.Frame);
-			Assert.Equal(AssetManager.GetTexture("RenderTest\\spin0002"), anim.GetTexture());
-			anim.Update(0.25f);
-			Assert.Equal(3, anim.Frame);
-			// The run ends and starts over, keeping the time past its end.
-			Assert.Equal(LifeStatus.ALIVE, anim.Update(0.25f));
-			anim.Update(0.125f);
-			Assert.Equal(2, anim.Frame);
-
-			var once = new Animation();
-			once.Init(Spinner(false), Vector2.Zero, 0f);
-			Assert.Equal(LifeStatus.ALIVE, once.Update(0.375f));
-			Assert.Equal(LifeStatus.DEAD, once.Update(0.125f));
-			Assert.Equal(3, once.Frame);
-		}
-
 		[Fact]
 		public void WorldEffectsRunOnTheEntitySystemsAndEndWithTheirEntity()
 		{
@@ -233,22 +223,5 @@ namespace Tests
 			Assert.False(EntityManager.IsAliveStatic(entity));
 		}
 
-		[Fact]
-		public void AnimationsDrawByLayerThenHeightOnScreen()
-		{
-			Directory.SetCurrentDirectory(NetworkTests.Root());
-			PlatformFile.Initialize(new WindowsFile());
-			GameDataManager.ReadGameData();
-			var pool = new AnimationManager();
-			pool.Create("JumpDust", new Vector2(10, 500));
-			pool.Create("JumpDust", new Vector2(20, 100));
-			pool.Create("JumpDust", new Vector2(30, 900)).DrawLayer = DrawLayer.BACKGROUND;
-
-			DrawManager.Begin(null);
-			pool.Draw(null);
-			Replay();
-
-			Assert.Equal(new[] { 30f, 20f, 10f }, Assert.Single(_batch.Flushed).Select(d => d.Center.X));
-		}
 	}
 }

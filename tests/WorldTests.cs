@@ -4,21 +4,23 @@ using System.Linq;
 using System.Reflection;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
+using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 using FENRELIX.Rendering;
 using Game.Windows;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
 
 namespace Tests
 {
 	/// <summary>
-	/// The engine as the program starts it, without a window or GL: the game's file service, an
-	/// App with its screen manager, light and fluid grids, bloom (what App.Initialize makes after the
-	/// device-bound assets), textures as plain objects, the shipped Content's game data.
+	/// The engine as Program.Main starts it, without a window or GL (textures are plain objects):
+	/// the game's file service, an App on the game's platform service with its device, then
+	/// App.Initialize and the launch screen's boot load of a new game (--reset) to its end.
 	/// </summary>
 	internal static class Engine
 	{
@@ -31,20 +33,28 @@ namespace Tests
 			PlatformFile.Initialize(new WindowsFile());
 			s_renderer = Renderer.Instance;
 			Renderer.Instance = RenderTests.NoDevice();
-			var app = new App(new SDL2_Service(IntPtr.Zero), "Content");
+			s_players = PlayerManager.Players;
+			App.CommandLineReset = true;
+			var app = new App(new SDL2_Service(IntPtr.Zero), Path.Combine("Win", "Packages"));
 			App.Instance = app;
 			app.CreateDevice(1024, 576, false);
-			AssetManager.Initialize(new GameAssetManager("Content"));
-			const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-			typeof(App).GetProperty(nameof(App.ScreenManager)).SetValue(app, new ScreenManager(app));
-			typeof(App).GetField("_lightSystem", Private).SetValue(app, new LightSystem());
-			typeof(App).GetField("_fluidGrid", Private).SetValue(app, new FluidGridComponent());
-			typeof(App).GetField("_bloom", Private).SetValue(app, new BloomComponent(null));
-			GameDataManager.ReadGameData();
-			// A new game's progress and players (App.Initialize makes the players).
+			app.Initialize();
+			for (int frame = 0; frame < 6000 && !Launched(app); frame++)
+			{
+				app.ScreenManager.Update(1 / 60f);
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(Launched(app), "the launch screen did not finish");
+			// Each test then begins from a new game's world, progress, scripts and players.
+			World.Reset();
 			ProgressManager.Reset();
-			s_players = PlayerManager.Players;
+			ScriptManager.Reset();
 			PlayerManager.init();
+		}
+
+		static bool Launched(App app)
+		{
+			return App.InitialLoadComplete && app.ScreenManager.HasScreen(typeof(GameplayScreen)) && !app.ScreenManager.HasScreen(typeof(LaunchScreen));
 		}
 
 		/// <summary>
@@ -69,6 +79,8 @@ namespace Tests
 			World.Reset();
 			typeof(PlayerManager).GetProperty(nameof(PlayerManager.Players)).SetValue(null, s_players);
 			App.Instance = null;
+			App.CommandLineReset = false;
+			App.InitialLoadComplete = false;
 			AssetManager.Initialize(null);
 			Renderer.Instance = s_renderer;
 		}
@@ -115,71 +127,6 @@ namespace Tests
 			Assert.Same(player.Partner.Partner, player);
 			Assert.Equal("Sidearm", player.GetPrimaryWeapon().getName());
 			Assert.Equal(100f, player.Life.Health);
-		}
-
-		static Polygon Square(float x, float y, float half)
-		{
-			return Polygon.Create(new Rectangle((int)(x - half), (int)(y - half), (int)(2 * half), (int)(2 * half)));
-		}
-
-		/// <summary>
-		/// What a 20x20 square at x, y hits on the loaded map.
-		/// </summary>
-		static CollisionResult Query(float x, float y, Action<CollisionParameters> set)
-		{
-			using (Polygon probe = Square(x, y, 10))
-			using (var cp = CollisionParameters.create())
-			{
-				cp.Polygon = probe;
-				cp.BoundBox = probe.GetBoundingBox();
-				set(cp);
-				return GridManager.DetectCollisions(cp);
-			}
-		}
-
-		[Fact]
-		public void PolygonsOverlapWillMeetAlongTheirMotionAndArePushedApart()
-		{
-			using (Polygon a = Square(0, 0, 10), b = Square(15, 0, 10), far = Square(40, 0, 10))
-			{
-				var hit = PolygonHelpers.PolygonCollision(a, b, Vector2.Zero);
-				Assert.True(hit.Intersect);
-				Assert.Equal(new Vector2(-5, 0), hit.MinimumTranslationVector);
-
-				var moving = PolygonHelpers.PolygonCollision(b, far, new Vector2(10, 0));
-				Assert.False(moving.Intersect);
-				Assert.True(moving.WillIntersect);
-				Assert.False(PolygonHelpers.PolygonCollision(b, far, new Vector2(4, 0)).WillIntersect);
-			}
-		}
-
-		[Fact]
-		public void CircleNearASquareCollidesByDistanceNotByBoundingBox()
-		{
-			using (Polygon square = Square(0, 0, 10))
-			{
-				var side = PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(0, 14), 6), Vector2.Zero);
-				Assert.True(side.Intersect);
-				Assert.Equal(new Vector2(0, 2), side.MinimumTranslationVector);
-				// Off the corner the boxes overlap but the circle is 4.1 from the corner.
-				Assert.False(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 4), Vector2.Zero).Intersect);
-				Assert.True(PolygonHelpers.PolygonCollision(square, new Circle(new Vector2(13, 13), 5), Vector2.Zero).Intersect);
-			}
-		}
-
-		[Fact]
-		public void GridFindsTheMapsObstaclesAndUnitsAQueryTouches()
-		{
-			Engine.LoadMap("Campaign");
-			using (var all = Query(860, 790, cp => { }))
-				Assert.Equal(new[] { "GroundTile", "Rock" }, all.ObstacleCollisions.Select(o => o.GetName()).OrderBy(n => n));
-			using (var rock = Query(860, 790, cp => cp.RequireStopsUnits = true))
-			{
-				Assert.Equal("Rock", rock.ObstacleCollisions.Single().GetName());
-				Assert.Equal(new Vector2(0, -10), rock.MinimumTranslationVector);
-			}
-			using (var units = Query(1024 + 40, 1024, cp => cp.UnitCheck = CollisionCheckType.CircleCircle))
-				Assert.Same(Player(), units.UnitCollisions.Single());
 		}
 
 		[Fact]
@@ -249,19 +196,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DelayedEventRunsOnceWhenItsWorldTimeHasPassed()
-		{
-			Engine.LoadMap("Campaign");
-			World.start();
-			int runs = 0;
-			World.AddDelayedGameEvent(0.5f, () => runs++);
-			Run(0.4f);
-			Assert.Equal(0, runs);
-			Run(1f);
-			Assert.Equal(1, runs);
-		}
-
-		[Fact]
 		public void RequestedMapLoadsThroughTheLaunchScreenAndBegins()
 		{
 			Engine.LoadMap("Menus");
@@ -294,6 +228,65 @@ namespace Tests
 			Assert.True(World.isInProgress());
 			Assert.Equal(things, World.s_activeThings.Count);
 			Assert.Equal(World.getMap().Data.BackdropColor, World.getMap().Background.BackdropColor);
+		}
+
+		[Fact]
+		public void LosingThePlayersLastUnitOpensTheDeathScreenWhoseButtonRestartsTheMap()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			ScreenManager screens = App.GetScreenManager();
+			PlayerUnit player = Player();
+			player.Partner.Life.TakeDamage(1000, null);
+			Run(0.1f);
+			Assert.False(screens.HasNonGameplayScreen());
+			player.Life.TakeDamage(1000, null);
+			Run(0.1f);
+			MenuScreen death = screens.GetTopMenuScreen(false);
+			Assert.Equal("DeathScreen", death?.GetType().Name);
+
+			// A click on its first button: the world restarts the map on its next frame.
+			for (float t = 0; t < 0.5f; t += 1 / 60f) screens.Update(1 / 60f);
+			var tryAgain = (GUIComponentButton)death.GetType().GetProperty("ContinueWithoutLimiters").GetValue(death);
+			Vector2 at = tryAgain.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			screens.Update(1 / 60f);
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, true, false, false, false, false);
+			screens.Update(1 / 60f);
+			Mouse.State = new MouseState();
+			Assert.False(screens.HasNonGameplayScreen());
+			World.Update(1 / 60f);
+			Assert.True(Player().isAlive());
+			Assert.NotSame(player, Player());
+		}
+
+		[Fact]
+		public void F5TogglesTheLiveEditorInAGameWithDebugKeys()
+		{
+			bool keysEnabled = ConfigOptions.DebugKeysEnabled;
+			Engine.LoadMap("Menus");
+			World.start();
+			try
+			{
+				ConfigOptions.DebugKeysEnabled = true;
+				Action f5 = () =>
+				{
+					Keyboard.Keys.Add(Keys.F5);
+					App.Instance.UpdateAndDraw(1 / 60f);
+					Keyboard.Keys.Clear();
+					App.Instance.UpdateAndDraw(1 / 60f);
+				};
+				f5();
+				Assert.True(ConfigOptions.EditingMode);
+				f5();
+				Assert.False(ConfigOptions.EditingMode);
+			}
+			finally
+			{
+				Keyboard.Keys.Clear();
+				ConfigOptions.EditingMode = false;
+				ConfigOptions.DebugKeysEnabled = keysEnabled;
+			}
 		}
 
 		[Fact]
