@@ -343,6 +343,7 @@ namespace FENRELIX
         public static ObstacleData getObstacleData(string name) { return Get(GameDataType.Obstacle, name) as ObstacleData; }
         public static ObstacleData GetObstacleData(string name) { return getObstacleData(name); }
         public static List<ObstacleData> getObstacleData() { return GetAll<ObstacleData>(GameDataType.Obstacle); }
+        public static List<ConversationData> getConversationData() { return GetAll<ConversationData>(GameDataType.Conversation); }
         public static WeaponData getWeaponData(string name) { return Get(GameDataType.Weapon, name) as WeaponData; }
         public static ProjectileData GetProjectileData(string name) { return Get(GameDataType.Projectile, name) as ProjectileData; }
         public static AnimationData getAnimationData(string name) { return Get(GameDataType.Animation, name) as AnimationData; }

@@ -38,3 +38,8 @@ GuideBook[7].Entries = {
 NodeData = { { Location = "Campaign", QuestMenuOptions = { "Campaign" } } }
 currentNodeId = 1
 League = { { TeamNextMatchVenue = "Campaign", AscensionMatchesPlayed = 0 } }
+
+-- The terminal (TerminalScreen): a question (a text id) and its choices (text ids, up to four);
+-- the terminal shows each choice's id_Result text once it is made and keeps its index in
+-- TerminalChoice.
+Terminal = { Question = "Terminal_Question", Choices = { "Terminal_ChoiceA", "Terminal_ChoiceB" } }

@@ -115,6 +115,7 @@ namespace FENRELIX.Code.GUI
             if (ItemPane.getSelected() is InventoryComponent component2)
             {
                 component2.onSelected(null);
+                ActiveItemDescription.SetText(GameDataManager.GetDescription(component2.ItemName));
             }
         }
 

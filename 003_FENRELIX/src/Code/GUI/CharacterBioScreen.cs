@@ -42,6 +42,7 @@ namespace FENRELIX.Code.GUI
             base.Init(screenManager, styleXML);
             // Shared components are created before this screen's own so they are added first.
             CreateSharedComponents();
+            CancelButton = createCancelButton(this);
 
             addComponent(BioHeader = new GUIComponentTextBox());
             addComponent(ActiveDescription = new GUIComponentTextBox());

@@ -72,6 +72,13 @@ namespace FENRELIX.Code.GUI
         /// </summary>
         private int _prevLine = -1;
 
+        /// <summary>
+        /// The conversation played (the first in Content/Game/Conversations) and the index of its
+        /// line shown; the confirm button shows the next line and closes the screen after the last.
+        /// </summary>
+        public ConversationData Conversation { get; private set; }
+        private int _line;
+
         public DialogueScreen()
         {
             // Because the cutscene will block all input, we don't want anything under us responding to any of that input either
@@ -154,7 +161,10 @@ namespace FENRELIX.Code.GUI
 
             setupInfoPanel();
 
-            // Layout file is named by styleXML, so this screen needs a style name passed in.
+            // Layout file is named by styleXML; a null or empty style name falls back to the
+            // default DialogueScreen file.
+            if (string.IsNullOrEmpty(styleXML))
+                styleXML = "DialogueScreen";
             Load("Content\\Game\\GUI\\" + styleXML + ".xml");
 
             // Default move targets are set after Load so they use the positions read from the XML.
@@ -165,6 +175,22 @@ namespace FENRELIX.Code.GUI
 
             NamePlateBack.SetDefaultMoveTarget();
             NamePlate.SetDefaultMoveTarget();
+
+            Conversation = GameDataManager.getConversationData().Find(c => c.m_lines.Count > 0);
+            if (Conversation != null)
+            {
+                LeftCharacter.setAnimation(Conversation.LeftGraphic);
+                RightCharacter.setAnimation(Conversation.RightGraphic);
+                NamePlate.ShowDisplayName(Conversation.Title);
+                DialogueBox.ShowDisplayName(Conversation.m_lines[0].Text);
+            }
+            ConfirmButton.OnActivated = () =>
+            {
+                if (Conversation != null && ++_line < Conversation.m_lines.Count)
+                    DialogueBox.ShowDisplayName(Conversation.m_lines[_line].Text);
+                else
+                    ExitScreen();
+            };
         }
 
         public override void Update(float elapsedSeconds, bool otherScreenHasFocus, bool coveredByOtherScreen)

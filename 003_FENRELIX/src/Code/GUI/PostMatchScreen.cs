@@ -55,6 +55,8 @@ namespace FENRELIX.Code.GUI
             CreateBack(1f);
 
             CreateBackground(null);
+            TitleText = createTitleText(this);
+            CancelButton = createCancelButton(this);
 
             // Components are added before Load, so they already exist when the style file is read.
             addComponent(Character1 = new GUIComponentAnimation());

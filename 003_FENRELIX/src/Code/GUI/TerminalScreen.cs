@@ -2,6 +2,7 @@ using FENRELIX.Code.GUI;
 using FENRELIX.Code.Helpers;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
+using NLua;
 
 namespace FENRELIX.Code.GUI
 {
@@ -118,6 +119,26 @@ namespace FENRELIX.Code.GUI
 
             // With auto-scroll off, the news body moves only through HandleInput.
             TextNewsBody.AutoScrollSpeed = 0;
+
+            // The script's terminal (Main.lua's Terminal): its question over a choice button for each
+            // of its Choices; the choice made is kept in TerminalChoice and its result shown.
+            LuaTable terminal = ScriptManager.LuaInterface["Terminal"] as LuaTable;
+            LuaTable choices = terminal != null ? terminal["Choices"] as LuaTable : null;
+            GUIComponentButton[] choiceButtons = { TextChoiceA, TextChoiceB, TextChoiceC, TextChoiceD };
+            for (int i = 0; choices != null && i < choiceButtons.Length && i < choices.Values.Count; i++)
+            {
+                int choice = i + 1;
+                string choiceId = choices[choice].ToString();
+                TextChoiceHeader.ShowDisplayName(terminal["Question"].ToString());
+                choiceButtons[i].setText(GameDataManager.GetDisplayName(choiceId));
+                choiceButtons[i].Owner = this;
+                choiceButtons[i].show();
+                choiceButtons[i].OnActivated = () =>
+                {
+                    ScriptManager.LuaInterface["TerminalChoice"] = choice;
+                    TextChoiceResult.ShowDisplayName(choiceId + "_Result");
+                };
+            }
 
             // start the arrows flashing
             UpArrow.DefaultFlash();

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using FENRELIX;
+using FENRELIX.Code.GUI;
+using FENRELIX.Code.GUI.Input;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	/// <summary>
+	/// The screens between matches, opened as their callers open them on the App's screen manager
+	/// and run a frame at a time.
+	/// </summary>
+	[Collection("Engine statics")]
+	public class ScreenTests : IDisposable
+	{
+		private readonly ScreenManager _manager;
+
+		public ScreenTests()
+		{
+			Engine.Start();
+			_manager = App.GetScreenManager();
+			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
+		}
+
+		public void Dispose()
+		{
+			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
+			Engine.Stop();
+		}
+
+		private void Press(params Keys[] keys)
+		{
+			Keyboard.Keys.AddRange(keys);
+			_manager.Update(1 / 60f);
+			Keyboard.Keys.Clear();
+			_manager.Update(1 / 60f);
+		}
+
+		private void Run(float seconds)
+		{
+			for (float t = 0; t < seconds; t += 1 / 60f) _manager.Update(1 / 60f);
+		}
+
+		[Fact]
+		public void CalendarShowsTheSelectedDaysDescription()
+		{
+			var calendar = Assert.IsType<CalendarScreen>(_manager.AddScreen("CalendarScreen", null, null));
+			Run(0.5f);
+			Assert.Equal("Arrival at the proving grounds.", calendar.ActiveItemDescription.RawText);
+			Assert.True(calendar.ActiveItemDescription.IsPhysicallyVisible());
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Null(_manager.GetTopMenuScreen(true));
+		}
+
+		[Fact]
+		public void GuideBooksSimpleViewListsTheChaptersEntriesAndGoesBack()
+		{
+			var book = Assert.IsType<GuideBookScreen>(_manager.AddScreen("GuideBookScreen", null, null));
+			Run(0.5f);
+			book.SimpleView.activate();
+			var simple = Assert.IsType<GuideBookSimpleScreen>(_manager.GetTopMenuScreen(false));
+			Assert.Equal("Chapter", simple.TitleText.RawText);
+			Assert.StartsWith("1. The Guide: Notes on the fights to come.", simple.EntryList.RawText);
+			Run(0.5f);
+			_manager.Draw(1 / 60f);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Same(book, _manager.GetTopMenuScreen(false));
+		}
+
+		[Fact]
+		public void CharacterBioClosesWithItsBackButton()
+		{
+			var bio = Assert.IsType<CharacterBioScreen>(_manager.AddScreen("CharacterBioScreen", null, null));
+			Run(0.5f);
+			Assert.Equal("Biography", bio.TitleText.RawText);
+			Assert.True(bio.CancelButton.isUseable());
+			_manager.Draw(1 / 60f);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Null(_manager.GetTopMenuScreen(true));
+		}
+
+		[Fact]
+		public void DialoguePlaysAConversationThroughAndCloses()
+		{
+			var dialogue = _manager.AddScreen("DialogueScreen", null, null);
+			Assert.Equal("DialogueScreen", dialogue.GetType().Name);
+			var box = (GUIComponentTextBox)dialogue.GetType().GetProperty("DialogueBox").GetValue(dialogue);
+			Assert.Equal(new Vector2(300, 780), box.getLocation());
+			Assert.Equal("We made it to the proving grounds.", box.RawText);
+			Run(0.5f);
+			_manager.Draw(1 / 60f);
+			Press(Keys.Enter);
+			Assert.Equal("Then let the fights begin.", box.RawText);
+			Press(Keys.Enter);
+			Assert.True(dialogue.IsExiting);
+			Run(0.5f);
+			Assert.Null(_manager.GetTopMenuScreen(true));
+		}
+
+		[Fact]
+		public void PostMatchShowsItsLayoutAndCloses()
+		{
+			var results = _manager.AddScreen("PostMatchScreen", null, null);
+			Assert.Equal("Match Over", results.TitleText.RawText);
+			var player = (GUIComponentAnimation)results.GetType().GetProperty("Character1").GetValue(results);
+			Assert.Equal("PlayerUnit", player.Data.Graphic);
+			Run(0.5f);
+			_manager.Draw(1 / 60f);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Null(_manager.GetTopMenuScreen(true));
+		}
+
+		[Fact]
+		public void TerminalOffersTheScriptsChoicesAndKeepsTheOneMade()
+		{
+			var terminal = _manager.AddScreen("TerminalScreen", null, null);
+			Func<string, GUIComponent> part = name => (GUIComponent)terminal.GetType().GetProperty(name).GetValue(terminal);
+			var north = (GUIComponentButton)part("TextChoiceA");
+			Assert.Equal("The north road", north.TextBox.RawText);
+			Assert.True(north.IsVisible);
+			Run(0.5f);
+			_manager.Draw(1 / 60f);
+			Press(Keys.Enter);
+			Assert.Equal(1L, Convert.ToInt64(ScriptManager.LuaInterface["TerminalChoice"]));
+			Assert.Equal("North it is.", ((GUIComponentText)part("TextChoiceResult")).RawText);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Null(_manager.GetTopMenuScreen(true));
+		}
+	}
+}
