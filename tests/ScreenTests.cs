@@ -137,5 +137,42 @@ namespace Tests
 			Run(0.5f);
 			Assert.Null(_manager.GetTopMenuScreen(true));
 		}
+
+		[Fact]
+		public void TheHandOnBetweenHoldsThePlayersCardsAndInspectOpensTheInspectScreen()
+		{
+			ScriptManager.Load(ScriptManager.ScriptsFile("Between"));
+			Engine.LoadMap("Between");
+			World.BeginWorld();
+			World.start();
+			var deck = FENRELIX.Code.Players.PlayerManager.getPlayer().Deck;
+			Assert.Equal(6, deck.GetAllCards().Count);
+
+			_manager.AddScreen(new GameplayScreen(_manager));
+			Run(0.5f);
+			Press(Keys.H);
+			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
+			Run(3f);
+			Assert.True(hand.YButton.isUseable());
+			// The first input shows the hand's info panel and Enter closes it; the cards are then laid
+			// out, the mouse over one selects it and I (the Inspect button's key) inspects it.
+			Press(Keys.Down);
+			Run(0.5f);
+			Assert.Equal("Put cards from your hand into the slots to arm your unit.", hand.InfoText.RawText);
+			Press(Keys.Enter);
+			Run(0.5f);
+			var card = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
+				.OfType<HandScreen.CardSlot>().First(c => c.Card != null && c.IsVisible);
+			Vector2 at = card.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Press(Keys.I);
+			var inspect = Assert.IsType<InspectScreen>(_manager.GetTopMenuScreen(false));
+			Assert.Equal(card.Card.Name, inspect.ItemName);
+			Run(0.5f);
+			Press(Keys.Escape);
+			Run(0.5f);
+			Assert.Same(hand, _manager.GetTopMenuScreen(false));
+		}
 	}
 }
