@@ -68,7 +68,6 @@ namespace Tests
 			Engine.LoadMap("Campaign");
 			World.start();
 			World.BeginWorld();
-			_manager.AddScreen(new GameplayScreen(_manager));
 			Run(0.5f);
 			Player player = PlayerManager.getPlayer();
 			PlayerUnit unit = player.getUnit();

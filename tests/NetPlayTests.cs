@@ -73,7 +73,6 @@ namespace Tests
 			World.BeginWorld();
 			World.start();
 			ScreenManager screens = App.GetScreenManager();
-			screens.AddScreen(new GameplayScreen(screens));
 			PlatformNetwork.Service = _server;
 			Server.Start("Campaign");
 			PlatformNetwork.Service = _client;

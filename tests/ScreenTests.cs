@@ -148,7 +148,6 @@ namespace Tests
 			var deck = FENRELIX.Code.Players.PlayerManager.getPlayer().Deck;
 			Assert.Equal(6, deck.GetAllCards().Count);
 
-			_manager.AddScreen(new GameplayScreen(_manager));
 			Run(0.5f);
 			Press(Keys.H);
 			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));

@@ -45,6 +45,14 @@ namespace Tests
 				System.Threading.Thread.Sleep(1);
 			}
 			Assert.True(Launched(app), "the launch screen did not finish");
+			// The "Press Start" screen the launch hands on to, passed with a key as a player does.
+			for (int frame = 0; frame < 600 && (app.ScreenManager.HasScreen(typeof(ControllerStartScreen)) || app.ScreenManager.HasScreen(typeof(GameStartScreen))); frame++)
+			{
+				if (frame % 2 == 0) Keyboard.Keys.Add(Keys.Enter); else Keyboard.Keys.Clear();
+				app.ScreenManager.Update(1 / 60f);
+			}
+			Keyboard.Keys.Clear();
+			Assert.False(app.ScreenManager.HasScreen(typeof(ControllerStartScreen)), "the start screen did not pass");
 			// Each test then begins from a new game's world, progress, scripts and players.
 			World.Reset();
 			ProgressManager.Reset();
