@@ -56,7 +56,7 @@ namespace Tests
 			Assert.True(calendar.ActiveItemDescription.IsPhysicallyVisible());
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
@@ -85,7 +85,7 @@ namespace Tests
 			_manager.Draw(1 / 60f);
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
@@ -103,7 +103,7 @@ namespace Tests
 			Press(Keys.Enter);
 			Assert.True(dialogue.IsExiting);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
@@ -117,7 +117,7 @@ namespace Tests
 			_manager.Draw(1 / 60f);
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
@@ -135,7 +135,7 @@ namespace Tests
 			Assert.Equal("North it is.", ((GUIComponentText)part("TextChoiceResult")).RawText);
 			Press(Keys.Escape);
 			Run(0.5f);
-			Assert.Null(_manager.GetTopMenuScreen(true));
+			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
 		[Fact]
