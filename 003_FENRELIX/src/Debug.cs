@@ -117,7 +117,7 @@ namespace FENRELIX
                 keys = new Dictionary<Keys, DebugAction>();
                 keyMap[modifier] = keys;
             }
-            keys[key] = new DebugAction(Wrap(callback, resetsZTesting), id, from, allowRepeat);
+            keys[key] = new DebugAction(Wrap(callback, resetsZTesting), id ?? callback?.Method.Name, from, allowRepeat);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace FENRELIX
                 buttons = new Dictionary<MouseButtons, DebugAction>();
                 s_debugMouseButtons[modifier] = buttons;
             }
-            buttons[button] = new DebugAction(Wrap(callback, resetsZTesting), id, from, false, requiredConfigOption);
+            buttons[button] = new DebugAction(Wrap(callback, resetsZTesting), id ?? callback?.Method.Name, from, false, requiredConfigOption);
         }
 
         public static void UnregisterDebugKey(KeyModifier modifier, Keys key)

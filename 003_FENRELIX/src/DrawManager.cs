@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -5,6 +6,7 @@ using FENRELIX.Code.Platform;
 using FENRELIX.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Valvanix.DataDef.AnimationDataDef;
 
 namespace FENRELIX
 {
@@ -297,14 +299,80 @@ namespace FENRELIX
             }
             else
             {
-                command.Mesh.Set(entry.Texture, new Vector3(drawable.Location, drawable.LocationZ), source, drawable.Color,
+                command.Mesh.Set(entry.Texture, new Vector3(drawable.Location, drawable.LocationZ), source, ShiftHsv(drawable.Color, drawable.Hsv),
                     drawable.Rotation, origin, scale, drawable.SpriteEffect, drawable.MeshType, drawable.ScreenSpace,
-                    drawable.Parallax, drawable.Material, false, drawable.YOffset, texture2, null);
+                    drawable.Parallax, drawable.Material, false, drawable.YOffset, texture2, null, GetPostRotateTransform(ref drawable));
+            }
+            if (drawable.Ambient >= 0f)
+            {
+                // The drawable's ambient overrides its material's.
+                for (int i = 0; i < command.Mesh.VertexCount; i++) command.Mesh.Vertices[i].Material.X = drawable.Ambient;
             }
             RenderCommands.Record(command);
             if (renderParams != null && s_openBegin != null)
             {
                 RestartBatch(restoreEffect, restoreParams);
+            }
+        }
+
+        /// <summary>
+        /// The screen transform after rotation, rows (X, Y) and (Z, W): the turn about the vertical
+        /// axis (RotationZ narrows the width by its cosine), the isometric skew (edges along the
+        /// isometric X or Y axis, slope 1/2), the squash and stretch (SquashStretchScale along
+        /// SquashStretchAngle, its inverse across) and PostRotateScaleVector; null when none applies.
+        /// </summary>
+        public static Vector4? GetPostRotateTransform(ref Drawable drawable)
+        {
+            float a = (float)Math.Cos(drawable.RotationZ), b = 0f, c = 0f, d = 1f;
+            if (drawable.IsometricSkew != IsometricSkewType.None)
+            {
+                c = drawable.IsometricSkew == IsometricSkewType.X ? 0.5f * a : -0.5f * a;
+            }
+            float s = drawable.SquashStretchScale;
+            if (s > 0f && s != 1f)
+            {
+                float cos = (float)Math.Cos(drawable.SquashStretchAngle), sin = (float)Math.Sin(drawable.SquashStretchAngle);
+                float along = s - 1f / s;
+                float m11 = 1f / s + along * cos * cos, m12 = along * cos * sin, m22 = 1f / s + along * sin * sin;
+                float na = m11 * a + m12 * c, nb = m11 * b + m12 * d, nc = m12 * a + m22 * c, nd = m12 * b + m22 * d;
+                a = na; b = nb; c = nc; d = nd;
+            }
+            Vector2 post = drawable.PostRotateScaleVector;
+            a *= post.X; b *= post.X; c *= post.Y; d *= post.Y;
+            if (a == 1f && b == 0f && c == 0f && d == 1f)
+            {
+                return null;
+            }
+            return new Vector4(a, b, c, d);
+        }
+
+        /// <summary>
+        /// The colour with hue turned by hsv.X (a fraction of a full turn) and hsv.Y, hsv.Z added
+        /// to its saturation and value (clamped to 0..1); alpha is kept.
+        /// </summary>
+        public static Color ShiftHsv(Color color, Vector3 hsv)
+        {
+            if (hsv == Vector3.Zero)
+            {
+                return color;
+            }
+            float r = color.R / 255f, g = color.G / 255f, bl = color.B / 255f;
+            float max = Math.Max(r, Math.Max(g, bl)), min = Math.Min(r, Math.Min(g, bl)), delta = max - min;
+            float h = delta == 0f ? 0f : max == r ? ((g - bl) / delta) / 6f : max == g ? ((bl - r) / delta + 2f) / 6f : ((r - g) / delta + 4f) / 6f;
+            h = (h + hsv.X) % 1f;
+            if (h < 0f) h += 1f;
+            float sat = MathHelper.Clamp((max == 0f ? 0f : delta / max) + hsv.Y, 0f, 1f);
+            float val = MathHelper.Clamp(max + hsv.Z, 0f, 1f);
+            float hh = h * 6f, f = hh - (float)Math.Floor(hh);
+            float p = val * (1f - sat), q = val * (1f - sat * f), t = val * (1f - sat * (1f - f));
+            switch ((int)hh % 6)
+            {
+                case 0: return new Color(val, t, p, color.A / 255f);
+                case 1: return new Color(q, val, p, color.A / 255f);
+                case 2: return new Color(p, val, t, color.A / 255f);
+                case 3: return new Color(p, q, val, color.A / 255f);
+                case 4: return new Color(t, p, val, color.A / 255f);
+                default: return new Color(val, p, q, color.A / 255f);
             }
         }
 

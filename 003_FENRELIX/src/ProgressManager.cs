@@ -1268,6 +1268,10 @@ namespace FENRELIX
                     }
                     World.RequestBegin(Map.getFullName(currentMap), beginType);
                     s_currentLoadData = loadData;
+                    // A developer load that resets the room (WipeProgressAndRestartCurrentMap)
+                    // restores the globals only, so the map starts over.
+                    s_globalsOnly = ConfigOptions.ResetRoomData;
+                    ConfigOptions.ResetRoomData = false;
                 }
             }
             else

@@ -47,6 +47,15 @@ namespace FENRELIX
         }
 
         /// <summary>
+        /// Tracks a script variable, once; the scripts call it when they define a global.
+        /// </summary>
+        public static void AddVariable(string name)
+        {
+            if (s_service != null && !s_service.Internal_GetVariables().Contains(name))
+                s_service.Internal_AddVariable(name);
+        }
+
+        /// <summary>
         /// Sends the requested report from this Lua state; called once per script update.
         /// </summary>
         public static void TrackVariableChanges(Lua lua)

@@ -77,6 +77,14 @@ end
 function _stopScripts() threads = {} end
 function _markBuiltins() for k in pairs(_G) do builtins[k] = true end end
 
+-- Globals the scripts define from here on (the ones Save keeps) are handed to the script debugger.
+function _trackVariables()
+    setmetatable(_G, { __newindex = function(t, k, v)
+        rawset(t, k, v)
+        if type(k) == 'string' and not builtins[k] and k:sub(1, 1) ~= '_' then _addVariable(k) end
+    end })
+end
+
 local function ser(v, seen)
     local tv = type(v)
     if tv == 'number' then return string.format('%q', v)
@@ -199,6 +207,7 @@ end
             s_lua.DoString(Runtime, "runtime");
             RegisterFunctions(s_lua);
             s_lua.GetFunction("_markBuiltins").Call();
+            s_lua.GetFunction("_trackVariables").Call();
             string main = Path.Combine(RootPath, "Main.lua");
             if (File.Exists(main))
             {
@@ -237,6 +246,7 @@ end
                 }
             }
             lua.RegisterFunction("_bytesToString", typeof(ScriptManager).GetMethod("BytesToString"));
+            lua.RegisterFunction("_addVariable", typeof(ScriptDebugger).GetMethod("AddVariable"));
         }
 
         /// <summary>

@@ -306,6 +306,7 @@ namespace FENRELIX
             // A restart of the loaded map (NOLOAD) puts back the backdrop that the map's reset cleared.
             else map.Background.Load(mapData);
             s_groupManager.Init(mapData.ThingGroups, mapData.Imposters);
+            LiveEditor.RecordThingGroups(mapData.ThingGroups);
             Terrain.load(mapData);
             foreach (MapThing mapThing in mapData.getAllThings())
             {
@@ -753,7 +754,14 @@ namespace FENRELIX
             foreach (MapThingGroup group in s_groupManager.Groups)
             {
                 List<IRenderComponent> list;
-                if (group.Visible && s_drawLists.TryGetValue(group.Name, out list)) DrawList(spriteBatch, list);
+                if (group.Visible && s_drawLists.TryGetValue(group.Name, out list))
+                {
+                    // A group with another blend mode (set by the live editor tool) gets a batch of its own.
+                    BlendState blend = group.BlendMode > 0 && group.BlendMode < s_groupBlendStates.Length ? s_groupBlendStates[group.BlendMode] : null;
+                    if (blend != null) DrawManager.Begin(spriteBatch, blend, useResolutionScale: true);
+                    DrawList(spriteBatch, list);
+                    if (blend != null) DrawManager.Begin(spriteBatch, BlendState.AlphaBlend, useResolutionScale: true);
+                }
                 drawn.Add(group.Name);
             }
             foreach (KeyValuePair<string, List<IRenderComponent>> entry in s_drawLists)
@@ -764,6 +772,16 @@ namespace FENRELIX
             Camera.DrawOverlays(spriteBatch);
             DrawManager.End();
         }
+
+        /// <summary>
+        /// The blend of each MapThingGroup.BlendMode: 0 alpha blend, 1 additive, 2 multiplicative.
+        /// </summary>
+        private static readonly BlendState[] s_groupBlendStates =
+        {
+            BlendState.AlphaBlend,
+            new BlendState { ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.One },
+            RenderingStates.Multiplicative2x,
+        };
 
         private static void DrawList(SpriteBatch spriteBatch, List<IRenderComponent> list)
         {

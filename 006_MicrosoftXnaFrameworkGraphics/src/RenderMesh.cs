@@ -47,11 +47,11 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Set(Texture2D texture, Vector3 position, Rectangle? sourceRectangle, Color color,
                         float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect,
                         RenderMeshType meshType, bool screenSpace, float parallax, Material material = null, bool isString = false, float yOffset = 0,
-                        Texture2D texture2 = null, Rectangle? source2Rectangle = null)
+                        Texture2D texture2 = null, Rectangle? source2Rectangle = null, Vector4? postRotate = null)
         {
             Rectangle source = SourceOf(texture, sourceRectangle);
             Vector2 size = new Vector2(source.Width * scale.X, source.Height * scale.Y);
-            SetQuad(texture, position, source, color, rotation, origin * scale, size, effect, meshType, screenSpace, parallax, material, isString, yOffset, texture2, source2Rectangle);
+            SetQuad(texture, position, source, color, rotation, origin * scale, size, effect, meshType, screenSpace, parallax, material, isString, yOffset, texture2, source2Rectangle, postRotate);
         }
 
         public void Set(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color,
@@ -74,7 +74,7 @@ namespace Microsoft.Xna.Framework.Graphics
             Vector2 originScale = new Vector2(
                 source.Width != 0 ? size.X / source.Width : 1f,
                 source.Height != 0 ? size.Y / source.Height : 1f);
-            SetQuad(texture, new Vector3(destinationRectangle.X, destinationRectangle.Y, 0f), source, color, rotation, origin * originScale, size, effect, meshType, screenSpace, parallax, material, false, yOffset, null, null);
+            SetQuad(texture, new Vector3(destinationRectangle.X, destinationRectangle.Y, 0f), source, color, rotation, origin * originScale, size, effect, meshType, screenSpace, parallax, material, false, yOffset, null, null, null);
         }
 
         /// <summary>
@@ -183,11 +183,13 @@ namespace Microsoft.Xna.Framework.Graphics
         /// position is where origin (already scaled, in pixels) lands; size is the drawn size.
         /// yOffset moves the point the mesh takes its depth from yOffset pixels down the screen
         /// without moving the image: the anchor goes down by yOffset on the ground and up by as
-        /// much in height.
+        /// much in height. postRotate (X, Y the first row, Z, W the second) turns the rotated
+        /// corner offsets on screen, e.g. to squash or skew the sprite.
         /// </summary>
         private void SetQuad(Texture2D texture, Vector3 position, Rectangle source, Color color, float rotation,
                              Vector2 origin, Vector2 size, SpriteEffects effect, RenderMeshType meshType, bool screenSpace,
-                             float parallax, Material material, bool isString, float yOffset, Texture2D texture2, Rectangle? source2Rectangle)
+                             float parallax, Material material, bool isString, float yOffset, Texture2D texture2, Rectangle? source2Rectangle,
+                             Vector4? postRotate)
         {
             Begin(4, 6, texture, texture2, screenSpace, isString);
             Array.Copy(s_quadIndices, Indices, 6);
@@ -212,6 +214,13 @@ namespace Microsoft.Xna.Framework.Graphics
                 // Turned about the origin point, clockwise on screen for a positive rotation.
                 float dx = lx * cos - ly * sin;
                 float dy = lx * sin + ly * cos;
+                if (postRotate.HasValue)
+                {
+                    Vector4 m = postRotate.Value;
+                    float tx = m.X * dx + m.Y * dy;
+                    dy = m.Z * dx + m.W * dy;
+                    dx = tx;
+                }
                 Vector3 p = anchor + OffsetOf(meshType, dx, dy);
 
                 Vertices[i] = new VertexDefaultLit

@@ -60,6 +60,7 @@ namespace FENRELIX.Code.DataStructures
             Visible = group.Visible;
             ParentGroup = group.ParentGroup;
             DrawWithParent = group.DrawWithParent;
+            BlendMode = group.BlendMode;
             ChildGroups.Clear();
             ChildGroups.AddRange(group.ChildGroups);
         }
@@ -130,13 +131,14 @@ namespace FENRELIX.Code.DataStructures
         /// </summary>
         public int BlendMode { get; set; }
 
-        // Counts the live editor fills in when it summarises the groups.
-        [JsonIgnore] public int NumThings;
-        [JsonIgnore] public int NumThingsSelectable;
-        [JsonIgnore] public int NumThingsVisible;
-        [JsonIgnore] public int NumThingsFrozen;
-        [JsonIgnore] public int NumSelectedAsLogic;
-        [JsonIgnore] public int NumSelectedAsDraw;
+        // Counts the live editor fills in when it sends the groups to its tool (a save writes them
+        // as zero).
+        public int NumThings;
+        public int NumThingsSelectable;
+        public int NumThingsVisible;
+        public int NumThingsFrozen;
+        public int NumSelectedAsLogic;
+        public int NumSelectedAsDraw;
 
         public void add(MapThing thing) { Add(thing); }
         public void remove(MapThing thing) { Remove(thing); }

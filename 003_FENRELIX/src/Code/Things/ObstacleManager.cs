@@ -112,6 +112,8 @@ namespace FENRELIX.Code.Things
             foreach (Obstacle obstacle in s_obstacles.Values)
             {
                 if (obstacle.isVisible() && (obstacle.getMapThing() == null || !obstacle.getMapThing().drawWithTerrain())) World.AddToDrawList(obstacle, drawLists);
+                // An obstacle's light (ThingData.Light) draws in its group, even when the obstacle itself is not seen.
+                if (obstacle.Light != null) World.AddToDrawList(obstacle.Light, drawLists);
             }
         }
 

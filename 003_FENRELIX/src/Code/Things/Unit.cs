@@ -364,7 +364,8 @@ namespace FENRELIX.Code.Things
 
         public float GetMaxSpeed()
         {
-            return MaxSpeed * SpeedModifier;
+            // The debug god mode's speed multiplier applies to the players' units.
+            return MaxSpeed * SpeedModifier * (this is PlayerUnit ? ConfigOptions.SpeedMultiplier : 1f);
         }
 
         public float GetSpeed()
@@ -563,7 +564,7 @@ namespace FENRELIX.Code.Things
         public void MoveWithCollision(Vector2 shift)
         {
             SetLocation(getLocation() + shift);
-            if (Geometry == null) return;
+            if (Geometry == null || (this is PlayerUnit && ConfigOptions.SkipCollisionCheck)) return;
             bool collideWithObstacles = Data.CollideWithObstacles || !Data.CollideWithUnits;
             if (collideWithObstacles)
             {
