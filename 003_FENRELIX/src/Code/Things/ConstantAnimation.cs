@@ -213,6 +213,8 @@ namespace FENRELIX.Code.Things
 			m_drawable.ScreenSpace = UseScreenLocation;
 			m_drawable.Parallax = UseScreenLocation ? 1 : GetParallaxAmount();
 			m_drawable.Color = GetDrawColor();
+			m_drawable.Hsv = GetHsv();
+			m_drawable.Ambient = OwnBody.Ambient;
 			var flasher = GetDrawFlasher();
             
 			// Only one shader can apply, picked in this priority order: color mask, dissolve,

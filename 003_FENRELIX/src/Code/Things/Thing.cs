@@ -587,6 +587,11 @@ namespace FENRELIX.Code.Things
             anim.setAngle(getAngle());
             anim.SetScale(Body.Scale * Body.ScaleModifier);
             anim.SetParallax(Parallax, false);
+            // The tint, ambient and squash the thing's body holds (from its map thing) draw with it.
+            anim.OwnBody.Hsv = Body.Hsv;
+            anim.OwnBody.SetAmbient(Body.Ambient);
+            anim.OwnBody.SetSquashStretchAngle(Body.SquashStretchAngle);
+            anim.OwnBody.SetSquashStretchScale(Body.SquashStretchScale);
         }
 
         #endregion
