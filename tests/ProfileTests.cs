@@ -101,10 +101,12 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The launch screen App.Initialize opens, until the start screen it hands on to is up.
+		/// The launch screen App.Initialize opens, until the start screen it hands on to is up;
+		/// a start without --reset, so it loads the save.
 		/// </summary>
 		void Launch()
 		{
+			App.CommandLineReset = false;
 			_manager.AddScreen(LaunchScreen.Create(_manager));
 			RunUntil(() => _manager.HasScreen(typeof(ControllerStartScreen)));
 			Run(0.5f);
