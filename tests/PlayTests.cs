@@ -127,7 +127,8 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// A map's start as the launch screen and World.BeginWorld run it.
+		/// A map's start as the launch screen runs it: the load, then on its exit World.BeginWorld
+		/// and World.start.
 		/// </summary>
 		static void StartMap(string map)
 		{
@@ -135,6 +136,7 @@ namespace Tests
 			ScriptManager.Load(ScriptManager.ScriptsFile(map));
 			Engine.LoadMap(map);
 			World.BeginWorld();
+			World.start();
 		}
 
 		/// <summary>
