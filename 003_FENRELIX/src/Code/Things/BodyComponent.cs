@@ -136,7 +136,7 @@ namespace FENRELIX.Code.Things
         /// collected here because removing from the HashSet while enumerating it throws
         /// InvalidOperationException.
         /// </summary>
-        private static List<TransitionHelper> s_toRemove = new List<TransitionHelper>();
+        private static readonly Predicate<TransitionHelper> s_isDone = helper => helper.IsDone();
         /// <summary>
         /// A finished transition leaves the active set but stays in its field, so its final value
         /// is still returned by the matching modifier.
@@ -146,16 +146,9 @@ namespace FENRELIX.Code.Things
             foreach (TransitionHelper helper in _activeTransitions)
             {
                 helper.Update(elapsedSeconds);
-                if (helper.IsDone())
-                {
-                    s_toRemove.Add(helper);
-                }
             }
-            foreach (TransitionHelper helper in s_toRemove)
-            {
-                _activeTransitions.Remove(helper);
-            }
-            s_toRemove.Clear();
+            // Bodies are updated on the load workers too, so the finished ones go without a shared list.
+            _activeTransitions.RemoveWhere(s_isDone);
         }
         /// <summary>
         /// Only affects transitions still in the active set. Finished ones keep their final value.
