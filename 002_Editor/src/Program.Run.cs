@@ -7,8 +7,8 @@ namespace Editor
     {
         /// <summary>
         /// Runs the editor from the current directory, which holds Content/: textures are read
-        /// from Content/Textures and the log goes to EditorLog.txt there. Returns when the main
-        /// window closes.
+        /// from Content/Textures and the log goes to EditorLog.txt there. Ends the process when the
+        /// main window closes.
         /// </summary>
         static void Run(string[] args)
         {
@@ -24,6 +24,10 @@ namespace Editor
             Application.SetCompatibleTextRenderingDefault(false);
             m_editor = new EditorMain(Path.Combine(WorkingDirectory, "EditorLog.txt"));
             Application.Run(m_editor);
+            // Ends the process as the game's Program.Main does: under Mono the runtime's shutdown
+            // waits on graphics resources' finalizers, which wait for the GL (UI) thread that no
+            // longer runs.
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Editor
             if (Debugger.IsAttached)
                 throw e.Exception;
             HandleException(e.Exception);
-            Environment.Exit(1);
+            Process.GetCurrentProcess().Kill();
         }
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
@@ -42,11 +42,11 @@ namespace Editor
 
             HandleException(e.ExceptionObject as Exception);
 
-            // Exit runs on a separate thread that is joined, so the process ends only after the
-            // dialog has closed.
+            // The process is ended on a separate thread that is joined, so it ends only after the
+            // dialog has closed (as at the end of Run: Environment.Exit waits on the GL thread).
             Thread t = new Thread(delegate()
             {
-                Environment.Exit(1);
+                Process.GetCurrentProcess().Kill();
             });
             t.Start();
             t.Join();
