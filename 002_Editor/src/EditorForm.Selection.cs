@@ -274,6 +274,7 @@ namespace Editor
 					var loc = EditorMVC.ModelViewerControl.m_thingOnCursorLocation;
 					var thing = MapEditor.addThing(m_thingToBuildType, m_thingToBuildName, loc);
 					UndoManager.registerThingPlaced(thing);
+					populateThingGroups();
 					return;
 				}
 			}
@@ -894,6 +895,7 @@ namespace Editor
 
 		public void onThingDeleted()
 		{
+			populateThingGroups();
 			renderView.Invalidate();
 		}
 

@@ -132,6 +132,7 @@ namespace Editor
                         {
                             UndoManager.registerThingPlaced(m_hosedThings);
                             m_hosedThings = new List<MapThing>();
+                            populateThingGroups();
                         }
                         m_hosing = false;
                     }

@@ -78,6 +78,17 @@ namespace Editor
             groupNameTextBox.Clear();
         }
 
+        /// <summary>
+        /// Double-clicking a group's name selects its things.
+        /// </summary>
+        private void groupsGrid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex >= 0 && e.ColumnIndex == 0)
+            {
+                selectGroupThings(MapEditor.getGroup((string)groupsGrid.Rows[e.RowIndex].Cells[0].Value));
+            }
+        }
+
         private void selectGroupThings(MapThingGroup group)
         {
             SelectionManager.clear();

@@ -158,6 +158,7 @@ namespace Editor
             this.selectableAllButton = new System.Windows.Forms.Button();
             this.hideAllButton = new System.Windows.Forms.Button();
             this.addGroupButton = new System.Windows.Forms.Button();
+            this.selectGroupButton = new System.Windows.Forms.Button();
             this.showAllButton = new System.Windows.Forms.Button();
             this.groupNameTextBox = new System.Windows.Forms.TextBox();
             this._drawAreaToggle = new System.Windows.Forms.CheckBox();
@@ -1511,6 +1512,7 @@ namespace Editor
             this.splitContainer1.Panel2.Controls.Add(this.selectableAllButton);
             this.splitContainer1.Panel2.Controls.Add(this.hideAllButton);
             this.splitContainer1.Panel2.Controls.Add(this.addGroupButton);
+            this.splitContainer1.Panel2.Controls.Add(this.selectGroupButton);
             this.splitContainer1.Panel2.Controls.Add(this.showAllButton);
             this.splitContainer1.Panel2.Controls.Add(this.groupNameTextBox);
             this.splitContainer1.Size = new System.Drawing.Size(227, 692);
@@ -1534,8 +1536,20 @@ namespace Editor
             | System.Windows.Forms.AnchorStyles.Right)));
             this.groupsGrid.Location = new System.Drawing.Point(3, 28);
             this.groupsGrid.Name = "groupsGrid";
-            this.groupsGrid.Size = new System.Drawing.Size(217, 210);
+            this.groupsGrid.Size = new System.Drawing.Size(217, 181);
             this.groupsGrid.TabIndex = 109;
+            this.groupsGrid.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.groupsGrid_CellDoubleClick);
+            // 
+            // selectGroupButton
+            // 
+            this.selectGroupButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.selectGroupButton.Location = new System.Drawing.Point(3, 215);
+            this.selectGroupButton.Name = "selectGroupButton";
+            this.selectGroupButton.Size = new System.Drawing.Size(75, 23);
+            this.selectGroupButton.TabIndex = 108;
+            this.selectGroupButton.Text = "Select";
+            this.selectGroupButton.UseVisualStyleBackColor = true;
+            this.selectGroupButton.Click += new System.EventHandler(this.selectGroupButton_Click);
             // 
             // mapsBox
             // 

@@ -653,6 +653,7 @@ namespace Editor
         private System.Windows.Forms.ToolStripMenuItem mapsToolStripMenuItem;
         private System.Windows.Forms.GroupBox mapsBox;
         private System.Windows.Forms.Button addGroupButton;
+        private System.Windows.Forms.Button selectGroupButton;
         private System.Windows.Forms.TextBox groupNameTextBox;
         private System.Windows.Forms.CheckBox toggleMapSelectable;
         private System.Windows.Forms.CheckBox toggleMapVisible;

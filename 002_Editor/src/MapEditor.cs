@@ -907,11 +907,11 @@ namespace Editor
             {
                 return;
             }
-            Program.getEditor().onThingDeleted();
             UndoManager.registerThingDeletion(selected);
             deleteThings(selected);
             SelectionManager.delete();
             markUnsaved();
+            Program.getEditor().onThingDeleted();
         }
 
         public static void SelectAndCenter(int id)
@@ -1307,6 +1307,9 @@ namespace Editor
             // Clear unwanted data
             data.TerrainLayerData.Clear();
             data.TerrainLayerData.AddRange(WorldData.TerrainLayerData);
+            // The Spawn Editor's list is the world's spawn points.
+            data.SpawnPointData.Clear();
+            data.SpawnPointData.AddRange(SpawnEditor.getSpawnPointData());
             data.ThingGroups.Clear();
             foreach(MapThingGroup group in WorldData.ThingGroups)
             {
@@ -1564,6 +1567,14 @@ namespace Editor
                     if (worldData.TerrainLayerData.Find(t => t.Name == layerData.Name) == null)
                     {
                         worldData.TerrainLayerData.Add(layerData);
+                    }
+                }
+                // Spawn points likewise, by name; SetMapData hands them to the Spawn Editor.
+                foreach (SpawnPointData spawnData in data2.SpawnPointData)
+                {
+                    if (worldData.SpawnPointData.Find(s => s.Name == spawnData.Name) == null)
+                    {
+                        worldData.SpawnPointData.Add(spawnData);
                     }
                 }
             }
@@ -2634,7 +2645,8 @@ namespace Editor
             // Fix thing group issues.
             //     1. MapThings with less than one group name.
             //     2. MapThings with more than one group name.
-            List<MapThing> things = getAllThings();
+            // A copy: getAllThings rewrites the list it returns on every call.
+            List<MapThing> things = getAllThings().ToList();
             foreach (MapThing thing in things)
             {
                 int groupCount = thing.GroupNames.Count;

@@ -743,7 +743,8 @@ namespace Editor {
             }
             // The active script is checked from the live editor text, so unsaved edits count.
             // MakeActive always creates the editor for the active block, so scintilla is set here.
-            importedLines[m_activeBlock.Id] = m_activeBlock.scintilla.Lines.Cast<Line>().Select( l => l.Text ).ToArray();
+            // Line texts end with their line end, which AppendLine below adds again.
+            importedLines[m_activeBlock.Id] = m_activeBlock.scintilla.Lines.Cast<Line>().Select( l => l.Text.TrimEnd( '\r', '\n' ) ).ToArray();
             importOrder.Add( m_activeBlock.Id );
             // parse all script lines combined by trigger
             var scriptsByTrigger = new Dictionary<Script.Trigger, List<ScriptErrorCheckInfo>>();

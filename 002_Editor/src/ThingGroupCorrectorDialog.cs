@@ -63,6 +63,7 @@ namespace Editor
             {
                 kept.add(_thing);
             }
+            _thing.GroupNames.Clear();
             _thing.setGroupName(keep);
             MapEditor.markUnsaved();
             DialogResult = DialogResult.OK;

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Editor;
+using FENRELIX;
+using FENRELIX.Code.DataStructures;
+using Microsoft.Xna.Framework;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+	/// <summary>
+	/// The level editor's map jobs through MapEditor, on a copy of the shipped Campaign map, over
+	/// the engine as the tests start it (game data, textures as plain objects).
+	/// </summary>
+	[Collection("Engine statics")]
+	public class EditorTests : IDisposable
+	{
+		readonly string _dir = Path.Combine(Path.GetTempPath(), "EditorTests-" + Guid.NewGuid().ToString("N"));
+		readonly string _map;
+
+		public EditorTests()
+		{
+			Engine.Start();
+			World.IN_EDITOR = true;
+			Directory.CreateDirectory(_dir);
+			foreach (string file in Directory.GetFiles(MapData.getDefaultMapPath(), "Campaign.*"))
+			{
+				File.Copy(file, Path.Combine(_dir, Path.GetFileName(file)));
+			}
+			_map = Path.Combine(_dir, "Campaign" + MapData.MapExtension);
+		}
+
+		public void Dispose()
+		{
+			World.IN_EDITOR = false;
+			Engine.Stop();
+			Directory.Delete(_dir, true);
+		}
+
+		/// <summary>
+		/// A MapEditor as the editor's main window makes it, with its view settings in the test folder.
+		/// </summary>
+		MapEditor NewEditor()
+		{
+			var map = new Map(new MapData(), new MapBackground(), Vector2.Zero, new Rectangle(0, 0, 1024, 576));
+			var editor = new MapEditor(map, null);
+			editor.LoadMapSettings(Path.Combine(_dir, "camera.txt"));
+			return editor;
+		}
+
+		MapEditor Open()
+		{
+			MapEditor editor = NewEditor();
+			editor.Load(_map);
+			return editor;
+		}
+
+		[Fact]
+		public void A_moved_thing_is_in_the_saved_thing_file()
+		{
+			MapEditor editor = Open();
+			MapThing player = MapEditor.getAllThings().Single(t => t.Name == "_PlayerUnit");
+			player.setLocation(player.Location.X + 300, player.Location.Y);
+
+			Assert.Equal(MapData.SaveStatus.Saved, editor.Save(_map, editor.EditorData[0]));
+
+			var saved = MapData.LoadThingText(MapData.Serializer, Path.ChangeExtension(_map, MapData.ThingExtension));
+			Assert.Equal(27, saved.Count);
+			Assert.Equal(new Vector2(1324, 1024), saved.Single(t => t.Name == "_PlayerUnit").Location);
+		}
+
+		[Fact]
+		public void A_spawn_point_added_in_the_spawn_editor_survives_save_and_reopen()
+		{
+			MapEditor editor = Open();
+			Assert.NotNull(SpawnEditor.getSpawnPointData("EnemySpawn"));
+			SpawnEditor.addSpawnPointData(new SpawnPointData("NorthGate"));
+
+			editor.Save(_map, editor.EditorData[0]);
+			Open();
+
+			Assert.Equal(new[] { "EnemySpawn", "NorthGate" }, SpawnEditor.getSpawnPointData().Select(s => s.Name));
+			Assert.Equal(2, SpawnEditor.getSpawnPointData("EnemySpawn").SpawnWaves[0].m_spawns[0].Num);
+		}
+
+		[Fact]
+		public void A_map_with_a_thing_in_two_groups_opens_after_the_group_fix()
+		{
+			string things = Path.ChangeExtension(_map, MapData.ThingExtension);
+			string text = File.ReadAllText(things);
+			int first = text.IndexOf("\"Units\"");
+			File.WriteAllText(things, text.Substring(0, first) + "\"Units\", \"Obstacles\"" + text.Substring(first + "\"Units\"".Length));
+
+			// While the group corrector is up, the editor's hover preview asks for the selectable
+			// things; then OK keeps the thing in its first group.
+			MapEditor editor = NewEditor();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				var dialog = Application.OpenForms.OfType<ThingGroupCorrectorDialog>().FirstOrDefault();
+				if (dialog != null)
+				{
+					editor.getSelectableThings();
+					((Button)dialog.AcceptButton).PerformClick();
+				}
+			};
+			timer.Start();
+			try
+			{
+				editor.Load(_map);
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+
+			Assert.Equal(27, MapEditor.getAllThings().Count);
+			MapThing player = MapEditor.getThing(1);
+			Assert.Equal(new[] { "Units" }, player.GroupNames);
+			Assert.DoesNotContain(player, MapEditor.getGroup("Obstacles").getThings());
+		}
+	}
+}
