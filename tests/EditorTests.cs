@@ -59,7 +59,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void A_moved_thing_is_in_the_saved_thing_file()
+		public void AMovedThingIsInTheSavedThingFile()
 		{
 			MapEditor editor = Open();
 			MapThing player = MapEditor.getAllThings().Single(t => t.Name == "_PlayerUnit");
@@ -73,7 +73,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void A_spawn_point_added_in_the_spawn_editor_survives_save_and_reopen()
+		public void ASpawnPointAddedInTheSpawnEditorSurvivesSaveAndReopen()
 		{
 			MapEditor editor = Open();
 			Assert.NotNull(SpawnEditor.getSpawnPointData("EnemySpawn"));
@@ -87,7 +87,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void A_map_with_a_thing_in_two_groups_opens_after_the_group_fix()
+		public void AMapWithAThingInTwoGroupsOpensAfterTheGroupFix()
 		{
 			string things = Path.ChangeExtension(_map, MapData.ThingExtension);
 			string text = File.ReadAllText(things);
