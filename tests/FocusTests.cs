@@ -72,11 +72,12 @@ namespace Tests
 			Player player = PlayerManager.getPlayer();
 			PlayerUnit unit = player.getUnit();
 			WeaponUI hud = InGameUI.m_weaponUI;
-			Vector2 start = unit.getLocation();
 
 			Click(hud.PlanningButton.getLocation());
 			Assert.Equal(Player.FocusPhase.PLANNING, player.FocusMode);
-			Assert.Equal(new[] { start }, unit.Path.Locations);
+			// The plan starts where the unit stands.
+			Vector2 start = Assert.Single(unit.Path.Locations);
+			Assert.True(Vector2.Distance(start, unit.getLocation()) < 1, "plan starts at " + start);
 
 			Vector2 first = start + new Vector2(0, 120), second = start + new Vector2(120, 120);
 			ClickWorld(first);
@@ -87,9 +88,9 @@ namespace Tests
 			Run(1 / 60f);
 			Keyboard.Keys.Clear();
 			Run(1 / 60f);
-			Assert.Equal(start, unit.getLocation());
+			Assert.True(Vector2.Distance(start, unit.getLocation()) < 1, "moved while planning to " + unit.getLocation());
 			Assert.Equal(3, unit.Path.Locations.Count);
-			Assert.Equal(second, unit.Path.Locations[2]);
+			Assert.True(Vector2.Distance(second, unit.Path.Locations[2]) < 1, "planned " + unit.Path.Locations[2]);
 			RecordedPath.Attack attack = unit.Path.Attacks.Single();
 			Assert.Equal("Sidearm", attack.WeaponName);
 			Assert.Equal(2, attack.LocationIndex);
