@@ -35,7 +35,6 @@ namespace FENRELIX.Code.Combat
             Critical,
         }
 
-
         protected float m_angle;
         protected float m_goalAngle;
         protected Target m_target = new Target();

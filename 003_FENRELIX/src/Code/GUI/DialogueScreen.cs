@@ -73,8 +73,9 @@ namespace FENRELIX.Code.GUI
         private int _prevLine = -1;
 
         /// <summary>
-        /// The conversation played (the first in Content/Game/Conversations) and the index of its
-        /// line shown; the confirm button shows the next line and closes the screen after the last.
+        /// The conversation played (the first with lines in Content/Game/Conversations) and the
+        /// index of its line shown; the confirm button shows the next line and closes the screen
+        /// after the last.
         /// </summary>
         public ConversationData Conversation { get; private set; }
         private int _line;

@@ -649,7 +649,7 @@ namespace FENRELIX.Code.GUI {
 
 		public override void Draw(SpriteBatch spriteBatch) {
 			// As in Update: a player without a unit (the second player nobody plays) has nothing to show.
-			if(m_player == null || m_player.ActiveUnit == null) {
+			if(m_player.ActiveUnit == null) {
 				return;
 			}
 			// The rally point is kept out of the normal component pass. drawDecals draws it

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Text;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Things;
@@ -292,8 +291,9 @@ namespace FENRELIX.Code.Network
             NextStep( ClientState.Loading );
             SendStep( Protocol.OobMessageType.LoadingMap );
             s_attempt.NextSendTime = Time + ResendInterval;
+            // The server's map is no progress of the client's own: its load does not save.
             if ( !IsMapLoaded( map ) )
-                World.RequestBegin( FENRELIX.Map.getFullName( map ), World.BeginRequest.WITHLOAD );
+                World.RequestBegin( FENRELIX.Map.getFullName( map ), World.BeginRequest.WITHLOAD, false );
         }
 
         public static void HandleClientInfo( NetworkMessage msg )

@@ -132,9 +132,8 @@ namespace FENRELIX.Code.Things
         }
 
         /// <summary>
-        /// Shared by every body and emptied at the end of each Update. Finished helpers are
-        /// collected here because removing from the HashSet while enumerating it throws
-        /// InvalidOperationException.
+        /// Picks the finished helpers, which Update removes after its loop because removing from
+        /// the HashSet while enumerating it throws InvalidOperationException.
         /// </summary>
         private static readonly Predicate<TransitionHelper> s_isDone = helper => helper.IsDone();
         /// <summary>
