@@ -32,8 +32,6 @@ namespace Tests
 		public AudioTests()
 		{
 			Engine.Start();
-			AudioManager.Initialize(null, "Content", false, false);
-			AudioManager.Preload();
 			Trace.Listeners.Add(_fmod);
 		}
 

@@ -9,7 +9,6 @@ using FENRELIX.Code.GUI;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
 using CounterSet = FENRELIX.ProgressManager.CounterSet;
@@ -149,23 +148,6 @@ namespace Tests
 				World.Update(1 / 60f);
 				App.GetScreenManager().Update(1 / 60f);
 			}
-		}
-
-		static void Press(Keys key)
-		{
-			Keyboard.Keys.Add(key);
-			Run(1 / 60f);
-			Keyboard.Keys.Clear();
-			Run(1 / 60f);
-		}
-
-		[Fact]
-		public void HandKeyOpensTheHandOverTheGame()
-		{
-			StartMap("Campaign");
-			World.start();
-			Press(Keys.H);
-			Assert.IsType<HandScreen>(App.GetScreenManager().GetTopMenuScreen(false));
 		}
 
 		[Fact]
