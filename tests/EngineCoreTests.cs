@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using FENRELIX;
-using FENRELIX.Code.Helpers;
 using Xunit;
 using Assert = Xunit.Assert;
 

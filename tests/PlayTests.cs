@@ -139,15 +139,11 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Frames of the game: the world, then the screens over it.
+		/// Frames of the game: the screens, whose gameplay screen runs the world.
 		/// </summary>
 		static void Run(float seconds, Func<bool> until = null)
 		{
-			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f)
-			{
-				World.Update(1 / 60f);
-				App.GetScreenManager().Update(1 / 60f);
-			}
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) App.GetScreenManager().Update(1 / 60f);
 		}
 
 		[Fact]
