@@ -31,8 +31,6 @@ namespace Tests
 		{
 			Engine.Start();
 			_manager = App.GetScreenManager();
-			// The packages folder Program.Main picks for a renderer with BC7.
-			AssetManager.Initialize(new GameAssetManager("Content", Path.Combine("Win", "Packages")));
 			_options = Options.Select(p => p.GetValue(null)).ToArray();
 			Keyboard.Keys.Clear();
 			// The first start as Program.Main makes it: the save device in the user data folder, then the profile.
@@ -176,7 +174,6 @@ namespace Tests
 			World.start();
 			Thing door = World.s_activeThings.Values.First(t => t.MapThing != null && t.MapThing.Name == "Sign_LoadBetween");
 			PlayerManager.GetFirstPlayerUnit().SetLocation(door.getLocation());
-			App.CreateGameplayScreen();
 			RunUntil(() => World.isInProgress() && World.getMap().getName() == "Between");
 
 			string file = Path.ChangeExtension(ProfileManager.ActiveProfile, ProgressManager.SaveExtension);
