@@ -20,6 +20,7 @@ namespace FENRELIX.Code.GUI
 		private GUIComponentImage m_textPanel;
 
 		private int m_eventCount;
+		private bool m_stoppedWorld;
 
 		/// <summary>
 		/// The panels start below the 1080-high screen and rise into view.
@@ -151,6 +152,12 @@ namespace FENRELIX.Code.GUI
 		public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 		{
 			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen); 
+			// The world begun behind this screen waits for start, as it does behind the pause screen.
+			if (!IsExiting && World.isRunning())
+			{
+				World.stop();
+				m_stoppedWorld = true;
+			}
 
 
 
@@ -252,6 +259,7 @@ namespace FENRELIX.Code.GUI
 			}
 
 			ScreenManager.CheckSignOut = true;
+			if (m_stoppedWorld) World.resume();
 			
 			GameStartScreen gameStart = new GameStartScreen(this.ScreenManager);
 			ScreenManager.AddScreen(gameStart);
