@@ -20,6 +20,16 @@ function CalcXpBonusMultiplier()
     return multiplier
 end
 
+-- The player's starting deck (Campaign gives it with its store; Between when the save has not had it).
+function AddStarterDeck()
+    AddCard{ Name = "Snipe", Type = "WEAPON", Cost = 2 }
+    AddCard{ Name = "ClusterbombGP", Type = "WEAPON", Cost = 2 }
+    AddCard{ Name = "Heal", Type = "WEAPON", Cost = 1 }
+    AddCard{ Name = "Might", Type = "WEAPON_UPGRADE", Cost = 1 }
+    AddCard{ Name = "Hook", Type = "WEAPON_UPGRADE", Cost = 1 }
+    AddCard{ Name = "Bomb", Type = "WEAPON_UPGRADE", Cost = 1 }
+end
+
 -- The guide book (GuideBookScreen): ten chapters of entries, each entry a text id (TextA, TextB:
 -- its pages) and whether it is unlocked and read. Chapter 7 is the calendar (CalendarScreen): its
 -- entries with Data are the days listed, newest first, named by their Text id.
