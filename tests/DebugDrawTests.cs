@@ -49,13 +49,11 @@ namespace Tests
 				File.Copy(Map.getFullName("Menus"), path);
 				File.Copy(Path.ChangeExtension(Map.getFullName("Menus"), MapData.ThingExtension), Path.ChangeExtension(path, MapData.ThingExtension));
 				Engine.LoadMap(name);
-				// The tool's SetBlendMode: the live group changes and the editor keeps a copy.
-				MapThingGroup obstacles = World.GroupManager.Get("Obstacles");
-				obstacles.BlendMode = 1;
-				LiveEditor.UpdateThingGroup(obstacles);
 				World.getMap().Data.Name = name;
-				LiveEditor.MarkUnsaved();
-				LiveEditor.SaveLiveEdits();
+				// The tool's SetBlendMode and Save, read as the live editor F5 turns on reads them.
+				LiveEditor.ToggleEditingMode();
+				LiveEditorServer.ReadClientMessage("SetBlendMode 1 [1:Obstacles]");
+				LiveEditorServer.ReadClientMessage("Save");
 
 				MapData saved = MapData.LoadMapText(MapData.Serializer, path);
 				Assert.Equal(new[] { "Terrain", "Obstacles", "Units" }, saved.ThingGroups.Select(g => g.Name));
@@ -65,6 +63,7 @@ namespace Tests
 			{
 				File.Delete(path);
 				File.Delete(Path.ChangeExtension(path, MapData.ThingExtension));
+				if (ConfigOptions.EditingMode) LiveEditor.ToggleEditingMode();
 				Engine.Stop();
 			}
 		}

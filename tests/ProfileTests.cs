@@ -8,6 +8,7 @@ using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Platform;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
+using Game.Windows;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -25,6 +26,7 @@ namespace Tests
 		readonly ScreenManager _manager;
 		readonly object[] _options;
 		readonly TimeSpan _minTime;
+		readonly string _userDataOverride = SDL2_Service.UserDataPathOverride;
 		static readonly PropertyInfo[] Options = typeof(ConfigOptions).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.CanWrite).ToArray();
 
 		public ProfileTests()
@@ -33,13 +35,11 @@ namespace Tests
 			_manager = App.GetScreenManager();
 			_options = Options.Select(p => p.GetValue(null)).ToArray();
 			Keyboard.Keys.Clear();
-			// The first start as Program.Main makes it: the save device in the user data folder, then the profile.
-			PlatformService.LocalSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = _userData, KeepBackUps = true };
-			PlatformService.DevSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = Path.Combine("Content", "Saves") };
 			_minTime = ProgressManager.MinTimeBetweenSaves;
 			ProgressManager.MinTimeBetweenSaves = TimeSpan.Zero;
-			ProfileManager.Initialize();
-			ProfileManager.LoadDefault();
+			// The first start as Program.Main makes it, with --UserDataPath set to the test's folder.
+			SDL2_Service.UserDataPathOverride = _userData;
+			Restart();
 		}
 
 		public void Dispose()
@@ -49,6 +49,8 @@ namespace Tests
 			ScriptManager.StopUpdates();
 			PlatformService.LocalSaveDevice = null;
 			PlatformService.DevSaveDevice = null;
+			PlatformService.RemoteSaveDevice = null;
+			SDL2_Service.UserDataPathOverride = _userDataOverride;
 			ProgressManager.MinTimeBetweenSaves = _minTime;
 			ProfileManager.Initialize();
 			for (int i = 0; i < Options.Length; i++) Options[i].SetValue(null, _options[i]);
@@ -75,13 +77,11 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The next start as Program.Main runs it: the profile, then the config files.
+		/// A start as Program.Main runs it: the save devices, the profile, then the config files.
 		/// </summary>
 		static void Restart()
 		{
-			ProfileManager.Initialize();
-			ProfileManager.LoadDefault();
-			ConfigOptions.SetConfigOptions(null);
+			typeof(Program).GetMethod("LoadProfileAndConfig", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 		}
 
 		/// <summary>

@@ -110,6 +110,48 @@ namespace Game.Windows
             return optionSet;
         }
 
+        /// <summary>
+        /// The save devices, the profile on them and then the config files and the command line
+        /// over them, as each start makes them; returns how the profile loaded.
+        /// </summary>
+        private static LoadResult LoadProfileAndConfig(string configFileName)
+        {
+            PlatformService.LocalSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = SDL2_Service.UserDataPath(), KeepBackUps = true };
+            // Remote save storage is given a 6 MB size.
+            PlatformService.RemoteSaveDevice = new SteamSaveDevice(6 * 1024 * 1024);
+
+            // Profile loading needs the save devices above and must come before the config
+            // reload.
+            ProfileManager.Initialize();
+            var profileLoadResult = ProfileManager.LoadDefault();
+
+            // The user data path is now set up so we can reload our config
+            ConfigOptions.SetConfigOptions(configFileName);
+            // The command line is parsed again after the file config loads, so command-line
+            // options override file values.
+            ConfigOptions.ParseCommandLineOptions();
+
+            var saveDir = Path.Combine("Content", "Saves");
+            if (!String.IsNullOrEmpty(ConfigOptions.DevSavePath))
+            {
+                saveDir = ConfigOptions.DevSavePath;
+            }
+            PlatformService.DevSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = saveDir };
+            return profileLoadResult;
+        }
+
+        /// <summary>
+        /// The reporters App.ReportBug offers: Basecamp, with the build number in each report.
+        /// </summary>
+        private static IBugReporter[] CreateBugReporters(Valvanix.BasecampBugReporter.Basecamp bcore)
+        {
+            return new IBugReporter[]
+            {
+                new BasecampReporter(bcore, "BugTemplate.txt",ConfigOptions.DefaultTodoList, ConfigOptions.DefaultAssignee,
+                    new Dictionary<string,string>() { { "<BuildNumber>", BuildNumber.GetBuildString() } })
+            };
+        }
+
         [STAThread]
         private static void Main(string[] args)
         {
@@ -178,27 +220,7 @@ namespace Game.Windows
                 SteamWrapper.SteamWrapper_InitStats(1, 1);
                 Console.WriteLine("Steam initialized");
 
-                PlatformService.LocalSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = SDL2_Service.UserDataPath(), KeepBackUps = true };
-                // Remote save storage is given a 6 MB size.
-                PlatformService.RemoteSaveDevice = new SteamSaveDevice(6 * 1024 * 1024);
-
-                // Profile loading needs the save devices above and must come before the config
-                // reload.
-                ProfileManager.Initialize();
-                var profileLoadResult = ProfileManager.LoadDefault();
-
-                // The user data path is now set up so we can reload our config
-                ConfigOptions.SetConfigOptions(configFileName);
-                // The command line is parsed again after the file config loads, so command-line
-                // options override file values.
-                ConfigOptions.ParseCommandLineOptions();
-
-                var saveDir = Path.Combine("Content", "Saves");
-                if (!String.IsNullOrEmpty(ConfigOptions.DevSavePath))
-                {
-                    saveDir = ConfigOptions.DevSavePath;
-                }
-                PlatformService.DevSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = saveDir };
+                var profileLoadResult = LoadProfileAndConfig(configFileName);
 
                 Log.Init(ConfigOptions.DebugLog, FileMode.Create, ConfigOptions.OutputWindowLogging);
                 FENRELIX.Log.Info("{0} {1}", BuildNumber.GetBuildString(), "11-01-2017");
@@ -408,11 +430,7 @@ namespace Game.Windows
                 SDL.SDL_SysWMinfo wmInfo = new SDL.SDL_SysWMinfo();
                 SDL.SDL_GetWindowWMInfo(windowHandle, ref wmInfo);
 
-                bugReportService = new IBugReporter[]
-                {
-                    new BasecampReporter(bcore, "BugTemplate.txt",ConfigOptions.DefaultTodoList, ConfigOptions.DefaultAssignee,
-                        new Dictionary<string,string>() { { "<BuildNumber>", BuildNumber.GetBuildString() } })
-                };
+                bugReportService = CreateBugReporters(bcore);
 
                 //Setup Script Debugging
                 ScriptDebugger.Initialize(new WindowsScriptDebugger());
