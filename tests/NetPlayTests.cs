@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using FENRELIX;
 using FENRELIX.Code.GUI;
@@ -42,12 +43,15 @@ namespace Tests
 			Engine.Stop();
 		}
 
-		static void Frame(WindowsNetwork net, Action side)
+		/// <summary>
+		/// One game's frame of network play as Program's loop and the App's update run it, with no
+		/// local player input: the test sets the client's input itself.
+		/// </summary>
+		static void Frame(WindowsNetwork net)
 		{
 			PlatformNetwork.Service = net;
 			PlatformNetwork.Update();
-			NetworkManager.Update();
-			side();
+			typeof(App).GetMethod("UpdateNetwork", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 		}
 
 		/// <summary>
@@ -60,8 +64,12 @@ namespace Tests
 			while (!done())
 			{
 				Assert.True(clock.ElapsedMilliseconds < 5000, "timed out waiting for " + what);
-				Frame(_client, Client.Update);
-				if (serverFrames) Frame(_server, () => { Server.Update(); App.GetScreenManager().Update(1 / 60f); });
+				Frame(_client);
+				if (serverFrames)
+				{
+					Frame(_server);
+					App.GetScreenManager().Update(1 / 60f);
+				}
 				Thread.Sleep(5);
 			}
 		}
@@ -91,7 +99,7 @@ namespace Tests
 			// A snapshot sent now puts the unit, seen where it started, where the server has it.
 			Vector2 moved = partner.getLocation();
 			Thread.Sleep(60);
-			Frame(_server, Server.Update);
+			Frame(_server);
 			partner.SetLocation(start);
 			RunUntil("the snapshot", () => partner.getLocation() == moved, false);
 		}

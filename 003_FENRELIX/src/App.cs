@@ -233,11 +233,7 @@ namespace FENRELIX
             s_inUpdate = true;
             Stats.Update();
             InputHandler input = PlayerManager.Inputs[0];
-            Code.Network.NetworkManager.Update();
-            Code.Network.Server.Update();
-            if (input != null && Code.Network.Client.State == Code.Network.ClientState.Active)
-                SetNetworkInput(input);
-            Code.Network.Client.Update();
+            UpdateNetwork(input);
             ScreenManager.Update(elapsed);
             if (input != null)
             {
@@ -250,6 +246,19 @@ namespace FENRELIX
             CursorManager.LogicUpdate(elapsed);
             _bloom.Update(elapsed);
             ExitUpdate(true);
+        }
+
+        /// <summary>
+        /// The frame's network play: the messages received, the server, then the client with the
+        /// local player's input, if there is one.
+        /// </summary>
+        private static void UpdateNetwork(InputHandler input)
+        {
+            Code.Network.NetworkManager.Update();
+            Code.Network.Server.Update();
+            if (input != null && Code.Network.Client.State == Code.Network.ClientState.Active)
+                SetNetworkInput(input);
+            Code.Network.Client.Update();
         }
 
         /// <summary>
