@@ -1204,8 +1204,19 @@ namespace FENRELIX.Code.GUI {
 	    	PassiveIcon.FadeTarget = 0f;
 	    }
 
-		// Not in main state, let the transition finish.
+		// Not in main state, let the transition finish. On the sword's last frame the intro ends
+		// (here, as the screen manager runs HandleInput only on frames with input), the hand is
+		// laid out and auto-draw begins. The shrine hint is shown only when the initial info
+		// panel has already been shown before.
 		if (_finishIntroAnim) {
+			if (BackgroundSword.Anim.IsOnLastFrame()) {
+				_nextAutoDraw = 0f;
+				_nextHandSetup = 0f;
+				if (!displayInfoPanelOnce(GameDataManager.getDisplayName("HandScreen_Info_Initial")) && ProgressManager.hasFlag(ProgressManager.FlagSet.FLAGS, ProgressManager.SHRINE_UNLOCKED)) {
+					displayInfoPanelOnce(GameDataManager.getDisplayName("HandScreen_Info_Shrine"));
+				}
+				_finishIntroAnim = false;
+			}
 			return ;
 		}
 
@@ -1577,18 +1588,8 @@ namespace FENRELIX.Code.GUI {
 			m_affordableSelection.Card.needsSlot();
 		}
 		
-		// While the intro plays, no input is handled. On the sword's last frame the intro ends,
-		// the hand is laid out and auto-draw begins. The shrine hint is shown only when the
-		// initial info panel has already been shown before.
+		// While the intro plays (Update ends it), no input is handled.
 		if (_finishIntroAnim) {
-			if (BackgroundSword.Anim.IsOnLastFrame()) {
-				_nextAutoDraw = 0f;
-				_nextHandSetup = 0f;
-				if (!displayInfoPanelOnce(GameDataManager.getDisplayName("HandScreen_Info_Initial")) && ProgressManager.hasFlag(ProgressManager.FlagSet.FLAGS, ProgressManager.SHRINE_UNLOCKED)) {
-					displayInfoPanelOnce(GameDataManager.getDisplayName("HandScreen_Info_Shrine"));
-				}
-				_finishIntroAnim = false;
-			}
 			return ;
 		} else if (_finishExitAnim) {
 			if (BackgroundSword.Anim.IsOnLastFrame()) {
