@@ -153,15 +153,16 @@ namespace Tests
 			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
 			Run(3f);
 			Assert.True(hand.YButton.isUseable());
-			// The first input shows the hand's info panel and Enter closes it; the cards are then laid
-			// out, the mouse over one selects it and I (the Inspect button's key) inspects it.
-			Press(Keys.Down);
-			Run(0.5f);
+			// With no further input the opening ends and shows the hand's info panel; Enter closes it,
+			// the six cards are laid out, the mouse over one selects it and I (the Inspect button's
+			// key) inspects it.
 			Assert.Equal("Put cards from your hand into the slots to arm your unit.", hand.InfoText.RawText);
 			Press(Keys.Enter);
 			Run(0.5f);
-			var card = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
-				.OfType<HandScreen.CardSlot>().First(c => c.Card != null && c.IsVisible);
+			var cards = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
+				.OfType<HandScreen.CardSlot>().Where(c => c.Card != null && c.IsVisible).ToList();
+			Assert.Equal(6, cards.Count);
+			var card = cards[0];
 			Vector2 at = card.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
 			_manager.Update(1 / 60f);
