@@ -174,5 +174,42 @@ namespace Tests
 			Run(0.5f);
 			Assert.Same(hand, _manager.GetTopMenuScreen(false));
 		}
+
+		[Fact]
+		public void EnterOnAHandCardPlaysItIntoItsSlot()
+		{
+			ScriptManager.Load(ScriptManager.ScriptsFile("Between"));
+			Engine.LoadMap("Between");
+			World.BeginWorld();
+			World.start();
+			var deck = FENRELIX.Code.Players.PlayerManager.getPlayer().Deck;
+			Run(0.5f);
+			Press(Keys.H);
+			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
+			Run(3f);
+			Press(Keys.Enter);
+			Run(0.5f);
+			var card = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
+				.OfType<HandScreen.CardSlot>().First(c => c.Card != null && c.IsVisible && c.Card.Name == "Snipe");
+			var snipe = card.Card;
+			Vector2 at = card.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+			// One Enter on the card under the mouse opens the slot dialog; after its hint, a click on
+			// its Place button puts the card in the first slot.
+			Press(Keys.Enter);
+			var dialog = Assert.IsType<HandScreenSlotDialog>(_manager.GetTopMenuScreen(false));
+			Run(1f);
+			Press(Keys.Enter);
+			Run(0.5f);
+			at = dialog.ConfirmButton.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, true, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
+			Run(0.5f);
+			Assert.Equal(new[] { snipe }, deck.Active[0]);
+		}
 	}
 }

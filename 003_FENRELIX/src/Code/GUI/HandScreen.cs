@@ -1571,6 +1571,14 @@ namespace FENRELIX.Code.GUI {
     	}
     }
 
+	// A button under the mouse (Play, Discard, Inspect) acts on the selected card, so it does not
+	// take the selection from it.
+	protected override void selectComponent(GUIComponent componentToSelect) {
+		if (!(componentToSelect is GUIComponentButton && m_selectedComponent is CardSlot)) {
+			base.selectComponent(componentToSelect);
+		}
+	}
+
 	override
 	protected void updateMouseOver(Vector2 cursorLocation) {
 		if (s_isDragging || s_slotDragging >= 0) {

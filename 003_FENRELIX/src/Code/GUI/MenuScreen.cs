@@ -612,7 +612,9 @@ namespace FENRELIX.Code.GUI
                 GUIComponent target = input.WasSelectClicked() ? m_mouseOverComponent : m_selectedComponent;
                 if (target != null && target.isSelectable())
                 {
-                    target.onClicked((PlayerIndex)Math.Min((int)input.ControllerIndex, (int)PlayerIndex.Four));
+                    // Only a mouse click is a click (RequireDoubleClick); Enter or A activates at once.
+                    if (input.WasSelectClicked() || !target.RequireDoubleClick) target.onClicked((PlayerIndex)Math.Min((int)input.ControllerIndex, (int)PlayerIndex.Four));
+                    else target.activate();
                     _somethingActivated = true;
                     return;
                 }
