@@ -31,6 +31,9 @@ namespace Tests
 		{
 			Keyboard.Keys.Clear();
 			Mouse.State = new MouseState();
+			// The hints shown once (the hand's, its slot dialog's) show again in the next test.
+			ProgressManager.Reset();
+			((System.Collections.Generic.HashSet<string>)typeof(MenuScreen).GetField("s_shownInfoPanels", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 			Engine.Stop();
 		}
 
