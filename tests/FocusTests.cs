@@ -27,14 +27,10 @@ namespace Tests
 		{
 			Engine.Start();
 			_manager = App.GetScreenManager();
-			Keyboard.Keys.Clear();
-			Mouse.State = new MouseState();
 		}
 
 		public void Dispose()
 		{
-			Keyboard.Keys.Clear();
-			Mouse.State = new MouseState();
 			Engine.Stop();
 		}
 
@@ -57,10 +53,6 @@ namespace Tests
 			Click(Functions.worldToScreenLocation(world));
 		}
 
-		private void Run(float seconds, Func<bool> until = null)
-		{
-			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) _manager.Update(1 / 60f);
-		}
 
 		[Fact]
 		public void PlannedMovesAndAttackPlayBackThenTheFocusReturnsToNone()
@@ -68,7 +60,7 @@ namespace Tests
 			Engine.LoadMap("Campaign");
 			World.start();
 			World.BeginWorld();
-			Run(0.5f);
+			Engine.Run(0.5f);
 			Player player = PlayerManager.getPlayer();
 			PlayerUnit unit = player.getUnit();
 			WeaponUI hud = InGameUI.m_weaponUI;
@@ -85,9 +77,9 @@ namespace Tests
 			ClickWorld(start + new Vector2(300, 0));
 			Click(hud.UndoButton.getLocation());
 			Keyboard.Keys.Add(Keys.J);
-			Run(1 / 60f);
+			Engine.Run(1 / 60f);
 			Keyboard.Keys.Clear();
-			Run(1 / 60f);
+			Engine.Run(1 / 60f);
 			Assert.True(Vector2.Distance(start, unit.getLocation()) < 1, "moved while planning to " + unit.getLocation());
 			Assert.Equal(3, unit.Path.Locations.Count);
 			Assert.True(Vector2.Distance(second, unit.Path.Locations[2]) < 1, "planned " + unit.Path.Locations[2]);
@@ -98,7 +90,7 @@ namespace Tests
 			int fired = unit.GetPrimaryWeapon().getLastFireFrame();
 			Click(hud.ExecuteButton.getLocation());
 			Assert.Equal(Player.FocusPhase.EXECUTING, player.FocusMode);
-			Run(5, () => player.FocusMode == Player.FocusPhase.NONE);
+			Engine.Run(5, () => player.FocusMode == Player.FocusPhase.NONE);
 			Assert.Equal(Player.FocusPhase.NONE, player.FocusMode);
 			Assert.True(Vector2.Distance(unit.getLocation(), second) < 20, "stopped at " + unit.getLocation());
 			Assert.NotEqual(fired, unit.GetPrimaryWeapon().getLastFireFrame());
@@ -136,7 +128,7 @@ namespace Tests
 			Engine.LoadMap("Campaign");
 			ProgressManager.setFlag(FlagSet.LIMITERS_UNLOCKED, "Limiter_Overclock", false);
 			_manager.AddScreen(new EnemyUpgradeScreen(_manager, null));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			// The first click closes the shrine's opening info panel.
 			Click(new Vector2(320, 286));
 			Click(new Vector2(320, 286));

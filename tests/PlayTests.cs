@@ -138,24 +138,16 @@ namespace Tests
 			World.start();
 		}
 
-		/// <summary>
-		/// Frames of the game: the screens, whose gameplay screen runs the world.
-		/// </summary>
-		static void Run(float seconds, Func<bool> until = null)
-		{
-			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) App.GetScreenManager().Update(1 / 60f);
-		}
-
 		[Fact]
 		public void StoreSignOpensTheStoreWhereTheChosenCardIsBought()
 		{
 			StartMap("Campaign");
 			ScreenManager screens = App.GetScreenManager();
 			PlayerManager.GetFirstPlayerUnit().SetLocation(new Vector2(1024, 1200));
-			Run(2, () => screens.HasScreen(typeof(CardBuyScreen)));
+			Engine.Run(2, () => screens.HasScreen(typeof(CardBuyScreen)));
 			var store = Assert.IsType<CardBuyScreen>(screens.GetTopMenuScreen(false));
 			Assert.Equal(new[] { "Tracker", "Orb", "Limiter_Keepaway" }, store.CardPane.getItems().Cast<InventoryComponent>().Select(i => i.ItemName));
-			Run(1);
+			Engine.Run(1);
 			string chosen = ((InventoryComponent)store.CardPane.getSelected()).ItemName;
 			store.ConfirmButton.activate();
 			Assert.DoesNotContain(chosen, Names(Deck.Store));

@@ -63,19 +63,6 @@ namespace Tests
 			Engine.Stop();
 		}
 
-		void Run(float seconds)
-		{
-			for (float t = 0; t < seconds; t += 1 / 60f) _manager.Update(1 / 60f);
-		}
-
-		void Press(Keys key)
-		{
-			Keyboard.Keys.Add(key);
-			_manager.Update(1 / 60f);
-			Keyboard.Keys.Clear();
-			_manager.Update(1 / 60f);
-		}
-
 		/// <summary>
 		/// A start as Program.Main runs it: the save devices, the profile, then the config files.
 		/// </summary>
@@ -107,19 +94,19 @@ namespace Tests
 			App.CommandLineReset = false;
 			_manager.AddScreen(LaunchScreen.Create(_manager));
 			RunUntil(() => _manager.HasScreen(typeof(ControllerStartScreen)));
-			Run(0.5f);
+			Engine.Run(0.5f);
 		}
 
 		[Fact]
 		public void LanguageChosenInItsScreenWinsOverTheConfigAfterARestart()
 		{
 			_manager.AddScreen(new LanguageScreen(_manager, ProfileManager.ActiveProfile));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			// English, French, Italian, German: Enter chooses it; leaving saves the profile.
-			for (int i = 0; i < Array.IndexOf(LanguageScreen.LanguageValues, "de"); i++) Press(Keys.Down);
-			Press(Keys.Enter);
-			Press(Keys.Escape);
-			Run(0.5f);
+			for (int i = 0; i < Array.IndexOf(LanguageScreen.LanguageValues, "de"); i++) Engine.Press(Keys.Down);
+			Engine.Press(Keys.Enter);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 
 			// A new process starts in English; Content/Config/Default.cfg says Language = en.
 			Localization.SetLang("en");
@@ -132,12 +119,12 @@ namespace Tests
 		public void DisplaySettingSavedInItsScreenWinsOverTheConfigAfterARestart()
 		{
 			_manager.AddScreen(new GraphicsSettingsScreen(_manager, ProfileManager.ActiveProfile));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			// Vertical sync is the second option: right turns it off, Escape keeps it and saves.
-			Press(Keys.Down);
-			Press(Keys.Right);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Down);
+			Engine.Press(Keys.Right);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 
 			ConfigOptions.Vsync = true;
 			Restart();
@@ -148,19 +135,19 @@ namespace Tests
 		public void RemappedKeySurvivesARestart()
 		{
 			_manager.AddScreen(new KeyMappingScreen(_manager, null));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			KeyMappingScreen.ControlToRemap = Controls.Taunt;
-			Press(Keys.P);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.P);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasScreen(typeof(KeyMappingScreen)));
 
 			// The next start has the default bindings until its start screen reads the profile's.
 			Controls.RestoreDefaults();
 			Assert.DoesNotContain(Keys.P, Controls.Taunt.OrKeys);
 			Launch();
-			Press(Keys.Enter);
-			Run(0.5f);
+			Engine.Press(Keys.Enter);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasScreen(typeof(GameStartScreen)));
 			Assert.Equal(new[] { Keys.P }, Controls.Taunt.OrKeys.ToArray());
 		}
@@ -199,7 +186,7 @@ namespace Tests
 			Launch();
 			var dialog = Assert.IsType<ExitConfirmDialog>(_manager.GetTopMenuScreen(false));
 			Assert.Equal(GameDataManager.GetDisplayName("SaveErrorCorrupt"), dialog.Title);
-			Press(Keys.Enter);
+			Engine.Press(Keys.Enter);
 			Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, Path.GetFileName(path), out ILoadData data, out IPlatformSaveDevice device));
 		}
 	}

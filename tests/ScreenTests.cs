@@ -23,42 +23,25 @@ namespace Tests
 		{
 			Engine.Start();
 			_manager = App.GetScreenManager();
-			Keyboard.Keys.Clear();
-			Mouse.State = new MouseState();
 		}
 
 		public void Dispose()
 		{
-			Keyboard.Keys.Clear();
-			Mouse.State = new MouseState();
 			// The hints shown once (the hand's, its slot dialog's) show again in the next test.
 			ProgressManager.Reset();
 			((System.Collections.Generic.HashSet<string>)typeof(MenuScreen).GetField("s_shownInfoPanels", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 			Engine.Stop();
 		}
 
-		private void Press(params Keys[] keys)
-		{
-			Keyboard.Keys.AddRange(keys);
-			_manager.Update(1 / 60f);
-			Keyboard.Keys.Clear();
-			_manager.Update(1 / 60f);
-		}
-
-		private void Run(float seconds)
-		{
-			for (float t = 0; t < seconds; t += 1 / 60f) _manager.Update(1 / 60f);
-		}
-
 		[Fact]
 		public void CalendarShowsTheSelectedDaysDescription()
 		{
 			var calendar = Assert.IsType<CalendarScreen>(_manager.AddScreen("CalendarScreen", null, null));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			Assert.Equal("Arrival at the proving grounds.", calendar.ActiveItemDescription.RawText);
 			Assert.True(calendar.ActiveItemDescription.IsPhysicallyVisible());
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
@@ -66,15 +49,15 @@ namespace Tests
 		public void GuideBooksSimpleViewListsTheChaptersEntriesAndGoesBack()
 		{
 			var book = Assert.IsType<GuideBookScreen>(_manager.AddScreen("GuideBookScreen", null, null));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			book.SimpleView.activate();
 			var simple = Assert.IsType<GuideBookSimpleScreen>(_manager.GetTopMenuScreen(false));
 			Assert.Equal("Chapter", simple.TitleText.RawText);
 			Assert.StartsWith("1. The Guide: Notes on the fights to come.", simple.EntryList.RawText);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			_manager.Draw(1 / 60f);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.Same(book, _manager.GetTopMenuScreen(false));
 		}
 
@@ -82,12 +65,12 @@ namespace Tests
 		public void CharacterBioClosesWithItsBackButton()
 		{
 			var bio = Assert.IsType<CharacterBioScreen>(_manager.AddScreen("CharacterBioScreen", null, null));
-			Run(0.5f);
+			Engine.Run(0.5f);
 			Assert.Equal("Biography", bio.TitleText.RawText);
 			Assert.True(bio.CancelButton.isUseable());
 			_manager.Draw(1 / 60f);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
@@ -99,13 +82,13 @@ namespace Tests
 			var box = (GUIComponentTextBox)dialogue.GetType().GetProperty("DialogueBox").GetValue(dialogue);
 			Assert.Equal(new Vector2(300, 780), box.getLocation());
 			Assert.Equal("We made it to the proving grounds.", box.RawText);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			_manager.Draw(1 / 60f);
-			Press(Keys.Enter);
+			Engine.Press(Keys.Enter);
 			Assert.Equal("Then let the fights begin.", box.RawText);
-			Press(Keys.Enter);
+			Engine.Press(Keys.Enter);
 			Assert.True(dialogue.IsExiting);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
@@ -116,10 +99,10 @@ namespace Tests
 			Assert.Equal("Match Over", results.TitleText.RawText);
 			var player = (GUIComponentAnimation)results.GetType().GetProperty("Character1").GetValue(results);
 			Assert.Equal("PlayerUnit", player.Data.Graphic);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			_manager.Draw(1 / 60f);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
@@ -131,13 +114,13 @@ namespace Tests
 			var north = (GUIComponentButton)part("TextChoiceA");
 			Assert.Equal("The north road", north.TextBox.RawText);
 			Assert.True(north.IsVisible);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			_manager.Draw(1 / 60f);
-			Press(Keys.Enter);
+			Engine.Press(Keys.Enter);
 			Assert.Equal(1L, Convert.ToInt64(ScriptManager.LuaInterface["TerminalChoice"]));
 			Assert.Equal("North it is.", ((GUIComponentText)part("TextChoiceResult")).RawText);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.False(_manager.HasNonGameplayScreen());
 		}
 
@@ -151,17 +134,17 @@ namespace Tests
 			var deck = FENRELIX.Code.Players.PlayerManager.getPlayer().Deck;
 			Assert.Equal(6, deck.GetAllCards().Count);
 
-			Run(0.5f);
-			Press(Keys.H);
+			Engine.Run(0.5f);
+			Engine.Press(Keys.H);
 			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
-			Run(3f);
+			Engine.Run(3f);
 			Assert.True(hand.YButton.isUseable());
 			// With no further input the opening ends and shows the hand's info panel; Enter closes it,
 			// the six cards are laid out, the mouse over one selects it and I (the Inspect button's
 			// key) inspects it.
 			Assert.Equal("Put cards from your hand into the slots to arm your unit.", hand.InfoText.RawText);
-			Press(Keys.Enter);
-			Run(0.5f);
+			Engine.Press(Keys.Enter);
+			Engine.Run(0.5f);
 			var cards = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
 				.OfType<HandScreen.CardSlot>().Where(c => c.Card != null && c.IsVisible).ToList();
 			Assert.Equal(6, cards.Count);
@@ -169,12 +152,12 @@ namespace Tests
 			Vector2 at = card.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
 			_manager.Update(1 / 60f);
-			Press(Keys.I);
+			Engine.Press(Keys.I);
 			var inspect = Assert.IsType<InspectScreen>(_manager.GetTopMenuScreen(false));
 			Assert.Equal(card.Card.Name, inspect.ItemName);
-			Run(0.5f);
-			Press(Keys.Escape);
-			Run(0.5f);
+			Engine.Run(0.5f);
+			Engine.Press(Keys.Escape);
+			Engine.Run(0.5f);
 			Assert.Same(hand, _manager.GetTopMenuScreen(false));
 		}
 
@@ -186,12 +169,12 @@ namespace Tests
 			World.BeginWorld();
 			World.start();
 			var deck = FENRELIX.Code.Players.PlayerManager.getPlayer().Deck;
-			Run(0.5f);
-			Press(Keys.H);
+			Engine.Run(0.5f);
+			Engine.Press(Keys.H);
 			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
-			Run(3f);
-			Press(Keys.Enter);
-			Run(0.5f);
+			Engine.Run(3f);
+			Engine.Press(Keys.Enter);
+			Engine.Run(0.5f);
 			var card = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
 				.OfType<HandScreen.CardSlot>().First(c => c.Card != null && c.IsVisible && c.Card.Name == "Snipe");
 			var snipe = card.Card;
@@ -200,18 +183,18 @@ namespace Tests
 			_manager.Update(1 / 60f);
 			// One Enter on the card under the mouse opens the slot dialog; after its hint, a click on
 			// its Place button puts the card in the first slot.
-			Press(Keys.Enter);
+			Engine.Press(Keys.Enter);
 			var dialog = Assert.IsType<HandScreenSlotDialog>(_manager.GetTopMenuScreen(false));
-			Run(1f);
-			Press(Keys.Enter);
-			Run(0.5f);
+			Engine.Run(1f);
+			Engine.Press(Keys.Enter);
+			Engine.Run(0.5f);
 			at = dialog.ConfirmButton.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
 			_manager.Update(1 / 60f);
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, true, false, false, false, false);
 			_manager.Update(1 / 60f);
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);
-			Run(0.5f);
+			Engine.Run(0.5f);
 			Assert.Equal(new[] { snipe }, deck.Active[0]);
 		}
 	}

@@ -51,6 +51,7 @@ namespace Tests
 				app.ScreenManager.Update(1 / 60f);
 			}
 			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
 			Assert.False(app.ScreenManager.HasScreen(typeof(ControllerStartScreen)), "the start screen did not pass");
 			// Each test then begins from a new game's world, progress, scripts and players.
 			World.Reset();
@@ -81,8 +82,29 @@ namespace Tests
 			World.PostLoad(data);
 		}
 
+		/// <summary>
+		/// Frames of the game (the screens, whose gameplay screen runs the world) until done.
+		/// </summary>
+		public static void Run(float seconds, Func<bool> until = null)
+		{
+			for (float t = 0; t < seconds && (until == null || !until()); t += 1 / 60f) App.GetScreenManager().Update(1 / 60f);
+		}
+
+		/// <summary>
+		/// One frame with these keys down, then one with none (the release).
+		/// </summary>
+		public static void Press(params Keys[] keys)
+		{
+			Keyboard.Keys.AddRange(keys);
+			App.GetScreenManager().Update(1 / 60f);
+			Keyboard.Keys.Clear();
+			App.GetScreenManager().Update(1 / 60f);
+		}
+
 		public static void Stop()
 		{
+			Keyboard.Keys.Clear();
+			Mouse.State = new MouseState();
 			World.Reset();
 			typeof(PlayerManager).GetProperty(nameof(PlayerManager.Players)).SetValue(null, s_players);
 			App.Instance = null;
