@@ -125,11 +125,11 @@ namespace FENRELIX.Code.GUI
             LuaTable terminal = ScriptManager.LuaInterface["Terminal"] as LuaTable;
             LuaTable choices = terminal != null ? terminal["Choices"] as LuaTable : null;
             GUIComponentButton[] choiceButtons = { TextChoiceA, TextChoiceB, TextChoiceC, TextChoiceD };
+            if (choices != null) TextChoiceHeader.ShowDisplayName(terminal["Question"].ToString());
             for (int i = 0; choices != null && i < choiceButtons.Length && i < choices.Values.Count; i++)
             {
                 int choice = i + 1;
                 string choiceId = choices[choice].ToString();
-                TextChoiceHeader.ShowDisplayName(terminal["Question"].ToString());
                 choiceButtons[i].setText(GameDataManager.GetDisplayName(choiceId));
                 choiceButtons[i].Owner = this;
                 choiceButtons[i].show();
