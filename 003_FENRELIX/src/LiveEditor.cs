@@ -4095,11 +4095,7 @@ namespace FENRELIX
             thing.InitTallness();
             thing.Body.SetColor(thing.m_thingData.Color);
             thing.Body.MultiplyColor(thing.MapThing.Color);
-            thing.Body.Hsv = new Vector3(thing.m_thingData.Hue, thing.m_thingData.Saturation, thing.m_thingData.Value) + thing.MapThing.Hsv;
-            // A negative ambient on the map thing means use the data default.
-            thing.Body.SetAmbient(thing.MapThing.Ambient >= 0f ? thing.MapThing.Ambient : thing.m_thingData.Ambient);
-            thing.Body.SetSquashStretchAngle(MathHelper.ToRadians(thing.MapThing.SkewAngle));
-            thing.Body.SetSquashStretchScale(thing.MapThing.SkewScale);
+            thing.SetBodyLookFromMapThing();
 
             // Set Angle (complex for unit because the angle is stored in combat object)
             float completeAngle = thing.m_thingData.StartAngle + MathHelper.ToRadians(thing.MapThing.Angle);

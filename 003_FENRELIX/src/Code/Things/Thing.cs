@@ -168,12 +168,7 @@ namespace FENRELIX.Code.Things
                 Body.SetSpriteEffects(flips);
                 if (m_mapThing.Material != null) Material = m_mapThing.Material;
                 DrawLayer = m_mapThing.DrawLayer;
-                // As the live editor syncs them: HSV adds to the data's, a negative ambient keeps
-                // the data's, and the skew is the squash and stretch.
-                Body.Hsv = (m_thingData != null ? new Vector3(m_thingData.Hue, m_thingData.Saturation, m_thingData.Value) : Vector3.Zero) + m_mapThing.Hsv;
-                Body.SetAmbient(m_mapThing.Ambient >= 0f || m_thingData == null ? m_mapThing.Ambient : m_thingData.Ambient);
-                Body.SetSquashStretchAngle(MathHelper.ToRadians(m_mapThing.SkewAngle));
-                Body.SetSquashStretchScale(m_mapThing.SkewScale);
+                SetBodyLookFromMapThing();
             }
             Body.SetScale(scale);
             Body.SetAngle(angle);
@@ -436,6 +431,18 @@ namespace FENRELIX.Code.Things
         public void setupColor(Color color)
         {
             Body.SetColor(color);
+        }
+
+        /// <summary>
+        /// The map thing's tint, ambient and skew on the body: HSV adds to the data's, a negative
+        /// ambient keeps the data's, and the skew is the squash and stretch.
+        /// </summary>
+        public void SetBodyLookFromMapThing()
+        {
+            Body.Hsv = (m_thingData != null ? new Vector3(m_thingData.Hue, m_thingData.Saturation, m_thingData.Value) : Vector3.Zero) + m_mapThing.Hsv;
+            Body.SetAmbient(m_mapThing.Ambient >= 0f || m_thingData == null ? m_mapThing.Ambient : m_thingData.Ambient);
+            Body.SetSquashStretchAngle(MathHelper.ToRadians(m_mapThing.SkewAngle));
+            Body.SetSquashStretchScale(m_mapThing.SkewScale);
         }
 
         public void desaturate()
