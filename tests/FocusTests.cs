@@ -96,6 +96,34 @@ namespace Tests
 			Assert.NotEqual(fired, unit.GetPrimaryWeapon().getLastFireFrame());
 			Assert.False(unit.Path.hasAnyPath());
 		}
+
+		/// <summary>
+		/// A planned attack fires along the angle it was planned with, not along the walk to the
+		/// next place nor the unit's facing.
+		/// </summary>
+		[Fact]
+		public void PlannedAttackFiresWhereItWasAimed()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			World.BeginWorld();
+			Engine.Run(0.5f);
+			PlayerUnit unit = PlayerManager.getPlayer().getUnit();
+			WeaponUI hud = InGameUI.m_weaponUI;
+			Click(hud.PlanningButton.getLocation());
+			Vector2 start = unit.getLocation();
+			// A shot at the start aimed where Undo left the cursor (down and right), then a walk left.
+			ClickWorld(start + new Vector2(-300, 0));
+			Click(hud.UndoButton.getLocation());
+			Engine.Press(Keys.J);
+			ClickWorld(start + new Vector2(-300, 0));
+			float planned = unit.Path.Attacks.Single().Angle;
+
+			Click(hud.ExecuteButton.getLocation());
+			Weapon sidearm = unit.GetPrimaryWeapon();
+			Engine.Run(2, () => ProjectileManager.GetProjectileFromWeapon(sidearm) != null);
+			Assert.Equal(planned, ProjectileManager.GetProjectileFromWeapon(sidearm).getAngle(), 2);
+		}
 	
 		/// <summary>
 		/// Leaving the shrine applies each limiter that is on once and takes off one that was

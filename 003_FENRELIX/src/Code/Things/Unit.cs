@@ -520,7 +520,9 @@ namespace FENRELIX.Code.Things
             float turn = Math.Abs(diff) <= step ? diff : Math.Sign(diff) * step;
             setAngle(getAngle() + turn);
             Arsenal.onOwnerRotate(turn);
-            if (!m_barrelAimed) Arsenal.setAngle(getAngle());
+            // The weapons follow the facing unless they were aimed this frame: by a barrel aim, or
+            // by a queued shot's own angle.
+            if (!m_barrelAimed && Arsenal.GetFirstWeaponQueued() == null) Arsenal.setAngle(getAngle());
             LastRotationFrame = World.getFrame();
         }
 

@@ -11,11 +11,12 @@ namespace FENRELIX.Code.Things.Units
         }
 
         /// <summary>
-        /// Queues a weapon to fire at its current aim.
+        /// Queues a weapon to fire along the angle its owner turns to: the player's input sets
+        /// that goal angle to where it aims just before it queues the weapon.
         /// </summary>
         public Combat.Weapon QueueWeaponFire(Combat.Weapon weapon)
         {
-            return QueueWeaponFire(weapon, false, 0f);
+            return QueueWeaponFire(weapon, true, m_owner.GetGoalAngle());
         }
     }
 }
