@@ -124,6 +124,25 @@ namespace Tests
 			Engine.Run(2, () => ProjectileManager.GetProjectileFromWeapon(sidearm) != null);
 			Assert.Equal(planned, ProjectileManager.GetProjectileFromWeapon(sidearm).getAngle(), 2);
 		}
+
+		/// <summary>
+		/// While planning, a click on a HUD button that is shown but disabled (Execute on an
+		/// empty plan) plans no move.
+		/// </summary>
+		[Fact]
+		public void ClickOnADisabledHudButtonPlansNoMove()
+		{
+			Engine.LoadMap("Campaign");
+			World.start();
+			World.BeginWorld();
+			Engine.Run(0.5f);
+			Player player = PlayerManager.getPlayer();
+			WeaponUI hud = InGameUI.m_weaponUI;
+			Click(hud.PlanningButton.getLocation());
+			Click(hud.ExecuteButton.getLocation());
+			Assert.Single(player.getUnit().Path.Locations);
+			Assert.Equal(Player.FocusPhase.PLANNING, player.FocusMode);
+		}
 	
 		/// <summary>
 		/// Leaving the shrine applies each limiter that is on once and takes off one that was

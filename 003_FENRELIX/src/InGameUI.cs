@@ -191,7 +191,8 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Clicks on the HUD systems, the first that takes it wins.
+        /// Clicks on the HUD systems, the first that takes it wins; a click the HUD took is no
+        /// move order in the world.
         /// </summary>
         public override void HandleInput(InputHandler input)
         {
@@ -204,7 +205,9 @@ namespace FENRELIX
             }
             foreach (UISystem system in m_uiSystems)
             {
-                if (system.handleInput(input)) return;
+                if (!system.handleInput(input)) continue;
+                if (player != null) player.RequireMoveRelease = true;
+                return;
             }
         }
 

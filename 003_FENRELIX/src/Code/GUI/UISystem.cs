@@ -76,7 +76,8 @@ namespace FENRELIX.Code.GUI
         }
 
         /// <summary>
-        /// A click on one of the system's components activates it; true when one took it.
+        /// A click on one of the system's components activates it; true when one took it. A shown
+        /// button that is disabled takes the click too, without doing anything.
         /// </summary>
         public virtual bool handleInput(InputHandler input)
         {
@@ -84,11 +85,13 @@ namespace FENRELIX.Code.GUI
             for (int i = m_components.Count - 1; i >= 0; i--)
             {
                 GUIComponent component = m_components[i];
-                if (component.isSelectable() && component.getArea().Contains(input.GetCursorLocation()))
+                if (!component.getArea().Contains(input.GetCursorLocation())) continue;
+                if (component.isSelectable())
                 {
                     component.onClicked((PlayerIndex)(int)input.ControllerIndex);
                     return true;
                 }
+                if (component is GUIComponentButton && component.IsVisible && component.FadeTarget > 0f) return true;
             }
             return false;
         }
