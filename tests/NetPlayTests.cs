@@ -74,18 +74,25 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void ClientsMoveInputMovesItsUnitOnTheServerAndTheSnapshotMovesItOnTheClient()
+		/// <summary>
+		/// The server starts on Campaign and the client joins it.
+		/// </summary>
+		void StartAndJoin()
 		{
 			Engine.LoadMap("Campaign");
 			World.BeginWorld();
 			World.start();
-			ScreenManager screens = App.GetScreenManager();
 			PlatformNetwork.Service = _server;
 			Server.Start("Campaign");
 			PlatformNetwork.Service = _client;
 			Client.Connect(new WindowsNetworkAddress { EndPoint = _server.Socket.LocalEndPoint }, new int[0]);
 			RunUntil("the client to join", () => Client.State == ClientState.Active);
+		}
+
+		[Fact]
+		public void ClientsMoveInputMovesItsUnitOnTheServerAndTheSnapshotMovesItOnTheClient()
+		{
+			StartAndJoin();
 
 			// The stick held right: the server's second player takes the partner and walks it.
 			PlayerUnit partner = UnitManager.getOriginalPlayerUnit().Partner;
@@ -102,6 +109,26 @@ namespace Tests
 			Frame(_server);
 			partner.SetLocation(start);
 			RunUntil("the snapshot", () => partner.getLocation() == moved, false);
+		}
+
+		/// <summary>
+		/// A snapshot's angle stays on the client: its unit does not turn back to the angle it
+		/// was turning to there.
+		/// </summary>
+		[Fact]
+		public void SnapshotsAngleStaysOnTheClient()
+		{
+			StartAndJoin();
+
+			PlayerUnit unit = UnitManager.getOriginalPlayerUnit();
+			unit.SetCompleteAngle(2f);
+			Thread.Sleep(60);
+			Frame(_server);
+			// The client had the unit turning to another angle.
+			unit.SetCompleteAngle(-1f);
+			RunUntil("the snapshot", () => Math.Abs(unit.getAngle() - 2f) < 0.01f, false);
+			Engine.Run(0.5f);
+			Assert.Equal(2f, unit.getAngle(), 2);
 		}
 	}
 }

@@ -206,7 +206,7 @@ namespace FENRELIX.Code.Network
             if ( unit == null || !unit.isAlive() )
                 return;
             unit.SetLocation( state.Location );
-            unit.setAngle( state.Angle );
+            unit.SetCompleteAngle( state.Angle );
             PlayerUnit playerUnit = unit as PlayerUnit;
             if ( playerUnit != null )
                 playerUnit.Stamina = state.Stamina;
