@@ -58,6 +58,10 @@ namespace Tests
 				MapData saved = MapData.LoadMapText(MapData.Serializer, path);
 				Assert.Equal(new[] { "Terrain", "Obstacles", "Units" }, saved.ThingGroups.Select(g => g.Name));
 				Assert.Equal(new[] { 0, 1, 0 }, saved.ThingGroups.Select(g => g.BlendMode));
+				// A restart after the save builds the map with its groups again.
+				DebugFunctions.RestartWorld(true);
+				World.Update(1 / 60f);
+				Assert.Equal("Obstacles", World.GroupManager.Groups[1].Name);
 			}
 			finally
 			{

@@ -538,7 +538,8 @@ namespace FENRELIX
 
         /// <summary>
         /// Writes the thing file and then the map file. The pristine groups are attached only for
-        /// the map write and detached afterwards, so the live map data never keeps them.
+        /// the map write, and the loaded map's groups are put back afterwards, so the live map
+        /// data never keeps them and a restart still builds its groups.
         /// </summary>
         static private void DoMapSave(string filePath = null, string extraExtension = null, bool markSaved = true)
         {
@@ -546,6 +547,7 @@ namespace FENRELIX
             List<MapThing> allMapThings = World.GroupManager.GetAllThings();
             mapData.SaveThingText(MapData.Serializer, allMapThings, filePath, extraExtension);
 
+            List<MapThingGroup> loadedGroups = mapData.ThingGroups;
             mapData.ThingGroups = PristineMapThingGroups;
             foreach (MapThingGroup group in mapData.ThingGroups)
             {
@@ -558,7 +560,7 @@ namespace FENRELIX
             }
 
             mapData.SaveMapText(MapData.Serializer, filePath, extraExtension);
-            mapData.ThingGroups = null;
+            mapData.ThingGroups = loadedGroups;
 
             if (markSaved)
             {
@@ -4312,8 +4314,8 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Sends the pristine groups with fresh counts of things and selections, then detaches them
-        /// again as in DoMapSave.
+        /// Sends the pristine groups with fresh counts of things and selections, then puts the
+        /// loaded map's groups back as in DoMapSave.
         /// </summary>
         static private void SendMapData()
         {
@@ -4321,6 +4323,7 @@ namespace FENRELIX
 
             LiveEditorServer.SendData("MapName " + mapData.Name);
 
+            List<MapThingGroup> loadedGroups = mapData.ThingGroups;
             mapData.ThingGroups = PristineMapThingGroups;    // We have more up-to-date group information here
             List<MapThing> allMapThings = World.GroupManager.GetAllThings();
             foreach (MapThingGroup group in mapData.ThingGroups)
@@ -4363,7 +4366,7 @@ namespace FENRELIX
                 LiveEditorServer.SendData(textBuilder.ToString());
             }
 
-            mapData.ThingGroups = null;
+            mapData.ThingGroups = loadedGroups;
         }
 
         /// <summary>
