@@ -175,21 +175,12 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Types text into the open console, one key a frame, and presses Enter.
+		/// Types text and Enter, one key a time: press holds the keys for a frame, then none.
 		/// </summary>
-		private static void Type(InputHandler input, string text)
+		internal static void Type(string text, Action<Keys[]> press)
 		{
 			foreach (char c in text + "\n")
-			{
-				Keyboard.Keys.Clear();
-				if (char.IsUpper(c)) Keyboard.Keys.Add(Keys.LeftShift);
-				Keyboard.Keys.Add(c == '\n' ? Keys.Enter : (Keys)char.ToUpperInvariant(c));
-				input.Update();
-				DebugOverlay.Update(input, 0.016f);
-				Keyboard.Keys.Clear();
-				input.Update();
-				DebugOverlay.Update(input, 0.016f);
-			}
+				press(char.IsUpper(c) ? new[] { Keys.LeftShift, (Keys)c } : new[] { c == '\n' ? Keys.Enter : c == '.' ? Keys.OemPeriod : (Keys)char.ToUpperInvariant(c) });
 		}
 
 		[Fact]
@@ -204,13 +195,23 @@ namespace Tests
 				var input = new InputHandler(ControllerIndex.One);
 				Press(input, null, Keys.LeftControl, Keys.OemTilde);
 				Assert.Equal(DebugOverlay.Category.Console, ConfigOptions.DebugDisplay);
+				Action<Keys[]> press = keys =>
+				{
+					foreach (Keys[] down in new[] { keys, new Keys[0] })
+					{
+						Keyboard.Keys.Clear();
+						Keyboard.Keys.AddRange(down);
+						input.Update();
+						DebugOverlay.Update(input, 0.016f);
+					}
+				};
 
-				Type(input, "ToggleExtents");
+				Type("ToggleExtents", press);
 				Assert.Equal(!extents, ConfigOptions.DrawExtents);
-				Type(input, "ListenPort 27123");
+				Type("ListenPort 27123", press);
 				Assert.Equal(27123, ConfigOptions.ListenPort);
 				// Not an action, function or option: echoed back.
-				Type(input, "NoSuchCommand 5");
+				Type("NoSuchCommand 5", press);
 				string[] lines = DebugOverlay.GetLines(DebugOverlay.Category.Console);
 				Assert.Equal(new[] { "ListenPort = 27123", "NoSuchCommand 5" }, lines.Skip(lines.Length - 2));
 			}

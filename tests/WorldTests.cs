@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI;
@@ -99,6 +100,19 @@ namespace Tests
 			App.GetScreenManager().Update(1 / 60f);
 			Keyboard.Keys.Clear();
 			App.GetScreenManager().Update(1 / 60f);
+		}
+
+		/// <summary>
+		/// As Press, through the App's frame update (the screens, then the debug keys or the
+		/// console) without its drawing, which needs a device.
+		/// </summary>
+		public static void PressInApp(params Keys[] keys)
+		{
+			var update = typeof(App).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(float) }, null);
+			Keyboard.Keys.AddRange(keys);
+			update.Invoke(App.Instance, new object[] { 1 / 60f });
+			Keyboard.Keys.Clear();
+			update.Invoke(App.Instance, new object[] { 1 / 60f });
 		}
 
 		public static void Stop()
@@ -298,22 +312,42 @@ namespace Tests
 			try
 			{
 				ConfigOptions.DebugKeysEnabled = true;
-				Action f5 = () =>
-				{
-					Keyboard.Keys.Add(Keys.F5);
-					App.Instance.UpdateAndDraw(1 / 60f);
-					Keyboard.Keys.Clear();
-					App.Instance.UpdateAndDraw(1 / 60f);
-				};
-				f5();
+				Engine.PressInApp(Keys.F5);
 				Assert.True(ConfigOptions.EditingMode);
-				f5();
+				Engine.PressInApp(Keys.F5);
 				Assert.False(ConfigOptions.EditingMode);
 			}
 			finally
 			{
 				Keyboard.Keys.Clear();
 				ConfigOptions.EditingMode = false;
+				ConfigOptions.DebugKeysEnabled = keysEnabled;
+			}
+		}
+
+		[Fact]
+		public void KeysTypedInTheOpenConsoleGoToItAlone()
+		{
+			bool keysEnabled = ConfigOptions.DebugKeysEnabled;
+			ScriptManager.Load(ScriptManager.ScriptsFile("Between"));
+			Engine.LoadMap("Between");
+			World.BeginWorld();
+			World.start();
+			try
+			{
+				ConfigOptions.DebugKeysEnabled = true;
+				Engine.PressInApp(Keys.LeftControl, Keys.OemTilde);
+				// With the console closed, H opens the hand and P pauses the world.
+				NetworkTests.Type("help", Engine.PressInApp);
+				Assert.Equal("help", DebugOverlay.GetLines(DebugOverlay.Category.Console).Last());
+				Assert.False(App.GetScreenManager().HasNonGameplayScreen());
+				Assert.False(World.isPaused());
+				Engine.PressInApp(Keys.LeftControl, Keys.OemTilde);
+				Assert.Equal(DebugOverlay.Category.None, ConfigOptions.DebugDisplay);
+			}
+			finally
+			{
+				ConfigOptions.DebugDisplay = DebugOverlay.Category.None;
 				ConfigOptions.DebugKeysEnabled = keysEnabled;
 			}
 		}

@@ -237,8 +237,12 @@ namespace FENRELIX
             ScreenManager.Update(elapsed);
             if (input != null)
             {
-                Debug.HandleDebugKeys(input, elapsed);
-                DebugOverlay.Update(input, elapsed);
+                // While the console is open it alone takes the keys (Ctrl+` in it closes it), and
+                // the screens handle no input (ScreenManager.Update).
+                if (ConfigOptions.DebugDisplay == DebugOverlay.Category.Console)
+                    DebugOverlay.Update(input, elapsed);
+                else
+                    Debug.HandleDebugKeys(input, elapsed);
             }
             ScriptManager.Update(elapsed);
             AudioManager.StaticUpdate();

@@ -12,10 +12,16 @@ namespace FENRELIX
 
         /// <summary>
         /// Types this frame's key presses into the console. A held key repeats after RepeatDelay,
-        /// then every RepeatInterval; _repeatTimer holds how long each key has been down.
+        /// then every RepeatInterval; _repeatTimer holds how long each key has been down. The
+        /// console's debug key (Ctrl+`) closes it, as the debug keys are not read while it is open.
         /// </summary>
         public void Update(InputHandler input, float elapsedSeconds)
         {
+            if (input.IsCtrlDown() && input.WasKeyPressed(Keys.OemTilde))
+            {
+                ToggleDebugConsole();
+                return;
+            }
             bool shift = input.IsShiftDown();
             foreach (Keys key in s_keys)
             {

@@ -382,7 +382,8 @@ namespace FENRELIX
                 if (!m_screens.Contains(screen)) continue;
                 screen.Update(gameTime, otherScreenHasFocus, false);
                 if (screen.IsExiting || (screen.ScreenState != ScreenState.TransitionOn && screen.ScreenState != ScreenState.Active)) continue;
-                if (!otherScreenHasFocus)
+                // While the debug console is open, its keys are for it alone.
+                if (!otherScreenHasFocus && ConfigOptions.DebugDisplay != DebugOverlay.Category.Console)
                 {
                     InputHandler input = InputFor(screen);
                     if (IsGameplay(screen) || input.WasAnyInputGiven() || input.ForceSelectPressFrames > 0)
