@@ -44,8 +44,9 @@ namespace Tests
 		[Fact]
 		public void AnimationPlaysItsDataSoundAndStopsItWhenItEnds()
 		{
-			// The marker a move click leaves; its data names /SFX/World/MoveMarker and it lasts 0.4 s.
-			Animation marker = AnimationManager.World.Create("MoveMarker", new Vector2(100, 100));
+			// The marker a planned move's click leaves; its data names /SFX/World/MoveMarker and it
+			// lasts 0.4 s.
+			Animation marker = AnimationManager.World.Create("PlannedMoveMarker", new Vector2(100, 100));
 			Assert.Equal(new[] { "FMOD getEvent /SFX/World/MoveMarker", "FMOD start /SFX/World/MoveMarker" }, _fmod.Lines);
 			AnimationManager.World.Update(0.2f);
 			Assert.Equal(2, _fmod.Lines.Count);

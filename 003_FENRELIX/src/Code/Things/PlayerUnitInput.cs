@@ -229,7 +229,8 @@ namespace FENRELIX.Code.Things
 
         /// <summary>
         /// While planning: a Move click adds a location to the path (not a click held from the
-        /// HUD), a weapon's press plans an attack at the cursor from the last location.
+        /// HUD) and leaves the planned-move marker, whose sound plays once a click; a weapon's
+        /// press plans an attack at the cursor from the last location.
         /// </summary>
         private void PlanInput(Code.Players.Player player, InputHandler input)
         {
@@ -238,7 +239,7 @@ namespace FENRELIX.Code.Things
             if (input.WasPressed(Controls.Move) && !player.RequireMoveRelease)
             {
                 Owner.Path.Locations.Add(target);
-                AnimationManager.World.Create("MoveMarker", target);
+                AnimationManager.World.Create("PlannedMoveMarker", target);
             }
             if (!input.IsDown(Controls.Move)) player.RequireMoveRelease = false;
             for (int slot = 0; slot < 4; slot++)
