@@ -112,13 +112,7 @@ namespace FENRELIX.Code.Combat
                 AudioManager.PlayCue3D(Data.ClipStartSound, Owner);
             }
 
-            int sound = AudioManager.PlayCue3D(Data.FireSound, Owner);
-
-            // Keeps only the first fire sound handle, so later shots do not overwrite it.
-            if (m_fireSound == 0)
-            {
-                m_fireSound = sound;
-            }
+            m_fireSound = AudioManager.PlayCue3D(Data.FireSound, Owner);
             AudioManager.PlayCue3D(Data.FireSound2, Owner);
 
             // The owner is destroyed before the ring is spawned, yet fire still reads its location

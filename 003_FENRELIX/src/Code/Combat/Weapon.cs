@@ -609,7 +609,19 @@ namespace FENRELIX.Code.Combat
             return m_chargeTime >= Data.ChargeTime && m_chargeTime <= Data.ChargeTime * (1f + Data.PerfectChargeFraction);
         }
 
+        /// <summary>
+        /// Drops the charge and stops the current shot's fire sound.
+        /// </summary>
         public void cancelCharge()
+        {
+            endCharge();
+            stopFireSound();
+        }
+
+        /// <summary>
+        /// The charge ends with a shot (or a release short of one); the shot's sound plays on.
+        /// </summary>
+        private void endCharge()
         {
             Charging = false;
             m_chargeTime = 0f;
@@ -617,7 +629,7 @@ namespace FENRELIX.Code.Combat
         }
 
         /// <summary>
-        /// Stops the fire sound kept from the first shot, so the next shot keeps its own.
+        /// Stops the fire sound of the current (last) shot.
         /// </summary>
         private void stopFireSound()
         {
@@ -726,8 +738,7 @@ namespace FENRELIX.Code.Combat
             applySelfEffects();
             _fireFx = AnimationManager.World.Create(Data.FireFx, Owner, Owner.getLocation(), m_angle);
             AnimationManager.World.Create(Data.FireFxB, Owner, Owner.getLocation(), m_angle);
-            int sound = AudioManager.PlayCue3D(Data.FireSound, Owner);
-            if (m_fireSound == 0) m_fireSound = sound;
+            m_fireSound = AudioManager.PlayCue3D(Data.FireSound, Owner);
             AudioManager.PlayCue3D(Data.FireSound2, Owner);
             if (isClipFull() && Data.ClipSize > 1)
             {
@@ -758,7 +769,7 @@ namespace FENRELIX.Code.Combat
         protected virtual void postFire(float elapsedSeconds)
         {
             if (Data.ClipSize > 0 && m_ammo <= 0) reload();
-            cancelCharge();
+            endCharge();
         }
 
         /// <summary>
@@ -805,7 +816,7 @@ namespace FENRELIX.Code.Combat
                 if (m_queuedOnRelease)
                 {
                     if (getFractionCharged() >= Data.MinChargeToFire) TryFire(m_releaseLocation, elapsedSeconds);
-                    cancelCharge();
+                    endCharge();
                 }
                 m_framesTriggerHeld = 0;
             }
@@ -845,19 +856,16 @@ namespace FENRELIX.Code.Combat
         public void onUnequip()
         {
             cancelCharge();
-            stopFireSound();
         }
 
         public void onDropped()
         {
             cancelCharge();
-            stopFireSound();
         }
 
         public void OnOwnerDeath()
         {
             cancelCharge();
-            stopFireSound();
             m_target.clear();
         }
 

@@ -964,8 +964,9 @@ public class AttackAIOnSight : AttackAI
                 if (!CanStartAttack(unit, target))
                 {
                     // A charge is cancelled whenever a new attack may not start, so partial
-                    // charges are not kept.
-                    weapon.cancelCharge();
+                    // charges are not kept. Only a charge under way is cancelled here and below,
+                    // so the last shot's sound plays on between attacks.
+                    if (weapon.Charging) weapon.cancelCharge();
                     return;
                 }
 
@@ -1018,13 +1019,13 @@ public class AttackAIOnSight : AttackAI
 
                 if (unit.CanAttack(targetThing, Unit.CheckMovement.Yes, 1.0f) == false)
                 {
-                    weapon.cancelCharge();
+                    if (weapon.Charging) weapon.cancelCharge();
                     return;
                 }
             
                 if (Data.RequiresLoS && unit.hasLineOfSight(targetThing) == false)
                 {
-                    weapon.cancelCharge();
+                    if (weapon.Charging) weapon.cancelCharge();
                     return;
                 }
 
@@ -1034,7 +1035,7 @@ public class AttackAIOnSight : AttackAI
                     Vector2 overheadLoc = unit.CalcOverheadLocation(1.5f);
                     if (!Camera.GetArea().Contains(overheadLoc))
                     {
-                        weapon.cancelCharge();
+                        if (weapon.Charging) weapon.cancelCharge();
                         return;
                     }
                 }
