@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml;
+using FENRELIX.Code.DataStructures;
+using FENRELIX.Code.Platform;
 using FENRELIX.Code.Things;
 using FMOD;
 using FMOD.Studio;
@@ -339,12 +344,38 @@ namespace FENRELIX
         }
 
         /// <summary>
-        /// Every cue name the data uses, sorted: the fixed cues of AudioCues and those of the game
-        /// data read so far.
+        /// Every cue name the data uses, sorted: the fixed cues of AudioCues, those of the game
+        /// data read so far, the sound properties of the GUI layouts and the names that the map
+        /// and Lua scripts give their PlaySound and PlayMusic actions.
         /// </summary>
         public static List<string> GetAllCueNames()
         {
             GC.KeepAlive(AudioCues.Data);
+            foreach (string file in PlatformFile.DirectoryGetFiles(Path.Combine(GameDataManager.GameDirectory, "GUI"), "*.xml"))
+            {
+                using (XmlTextReader reader = PlatformFile.CreateXmlTextReader(file))
+                {
+                    while (reader.Read())
+                    {
+                        while (reader.MoveToNextAttribute())
+                        {
+                            PropertyInfo property = typeof(GUIComponentData).GetProperty(reader.Name) ?? typeof(Code.GUI.MenuScreenData).GetProperty(reader.Name);
+                            if (property != null && property.PropertyType == typeof(SoundCue))
+                                SoundCueManager.GetSoundCue(reader.Value);
+                        }
+                    }
+                }
+            }
+            var scripts = new List<string>(Directory.GetFiles(MapData.getDefaultMapPath(), "*.scripts"));
+            scripts.AddRange(Directory.GetFiles(ScriptManager.RootPath, "*", SearchOption.AllDirectories));
+            foreach (string file in scripts)
+            {
+                foreach (Match action in Regex.Matches(File.ReadAllText(file), @"Play(?:Sound|Music)\s*\(?\s*\{[^}]*"))
+                {
+                    foreach (Match name in Regex.Matches(action.Value, "\"([^\"]+)\""))
+                        SoundCueManager.GetSoundCue(name.Groups[1].Value);
+                }
+            }
             return SoundCueManager.GetCueNames();
         }
 
