@@ -62,11 +62,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void CharacterBioClosesWithItsBackButton()
+		public void CharacterBioShowsTheFirstCharacterAndClosesWithItsBackButton()
 		{
 			var bio = Assert.IsType<CharacterBioScreen>(_manager.AddScreen("CharacterBioScreen", null, null));
 			Engine.Run(0.5f);
-			Assert.Equal("Biography", bio.TitleText.RawText);
+			Assert.Equal("Vanguard", bio.TitleText.RawText);
+			Assert.Equal("First into every fight.", bio.ActiveDescription.RawText);
+			Assert.Equal("Sent ahead to hold the line.", bio.Backstory.RawText);
 			Assert.True(bio.CancelButton.isUseable());
 			_manager.Draw(1 / 60f);
 			Engine.Press(Keys.Escape);

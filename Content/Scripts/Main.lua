@@ -49,6 +49,11 @@ NodeData = { { Location = "Campaign", QuestMenuOptions = { "Campaign" } } }
 currentNodeId = 1
 League = { { TeamNextMatchVenue = "Campaign", AscensionMatchesPlayed = 0 } }
 
+-- The characters of the roster (RosterScreen; the character bio screen shows the first): each
+-- one's FirstName is a text id; the bio screen reads Roster_CharacterBio and
+-- Roster_CharacterBio_Backstory with the character as Char.
+Roster = { { FirstName = "_PlayerUnit" }, { FirstName = "_PartnerUnit" } }
+
 -- The terminal (TerminalScreen): a question (a text id) and its choices (text ids, up to four);
 -- the terminal shows each choice's id_Result text once it is made and keeps its index in
 -- TerminalChoice.

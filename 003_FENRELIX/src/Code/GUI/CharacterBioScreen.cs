@@ -43,6 +43,7 @@ namespace FENRELIX.Code.GUI
             // Shared components are created before this screen's own so they are added first.
             CreateSharedComponents();
             CancelButton = createCancelButton(this);
+            RosterScreen.Fill();
 
             addComponent(BioHeader = new GUIComponentTextBox());
             addComponent(ActiveDescription = new GUIComponentTextBox());
