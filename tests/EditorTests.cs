@@ -58,6 +58,26 @@ namespace Tests
 			return editor;
 		}
 
+		/// <summary>
+		/// Opens the map while a timer answers the dialogs the group fix shows.
+		/// </summary>
+		MapEditor OpenAnswering(Action<MapEditor> answer)
+		{
+			MapEditor editor = NewEditor();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => answer(editor);
+			timer.Start();
+			try
+			{
+				editor.Load(_map);
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			return editor;
+		}
+
 		[Fact]
 		public void AMovedThingIsInTheSavedThingFile()
 		{
@@ -96,9 +116,7 @@ namespace Tests
 
 			// While the group corrector is up, the editor's hover preview asks for the selectable
 			// things; then OK keeps the thing in its first group.
-			MapEditor editor = NewEditor();
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += (s, e) =>
+			OpenAnswering(editor =>
 			{
 				var dialog = Application.OpenForms.OfType<ThingGroupCorrectorDialog>().FirstOrDefault();
 				if (dialog != null)
@@ -106,21 +124,38 @@ namespace Tests
 					editor.getSelectableThings();
 					((Button)dialog.AcceptButton).PerformClick();
 				}
-			};
-			timer.Start();
-			try
-			{
-				editor.Load(_map);
-			}
-			finally
-			{
-				timer.Dispose();
-			}
+			});
 
 			Assert.Equal(27, MapEditor.getAllThings().Count);
 			MapThing player = MapEditor.getThing(1);
 			Assert.Equal(new[] { "Units" }, player.GroupNames);
 			Assert.DoesNotContain(player, MapEditor.getGroup("Obstacles").getThings());
+		}
+
+		[Fact]
+		public void AThingWithNoGroupIsKeptInTheDefaultGroupAndSaved()
+		{
+			string things = Path.ChangeExtension(_map, MapData.ThingExtension);
+			string text = File.ReadAllText(things);
+			int crate = text.IndexOf("\"Obstacles\"", text.IndexOf("\"Id\": 9,"));
+			File.WriteAllText(things, text.Substring(0, crate) + text.Substring(crate + "\"Obstacles\"".Length));
+
+			// While the "Missing Group" message is up, the hover preview asks for the selectable
+			// things; then the message closes.
+			MapEditor editor = OpenAnswering(e =>
+			{
+				Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Missing Group");
+				if (message != null)
+				{
+					e.getSelectableThings();
+					message.Close();
+				}
+			});
+			editor.Save(_map, editor.EditorData[0]);
+
+			var saved = MapData.LoadThingText(MapData.Serializer, things);
+			Assert.Equal(27, saved.Count);
+			Assert.Equal(new[] { "Default" }, saved.Single(t => t.Id == 9).GroupNames);
 		}
 	}
 }

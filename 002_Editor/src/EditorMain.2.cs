@@ -838,6 +838,8 @@ namespace Editor
                 CurrentMapPath = Path.GetFullPath(Path.GetDirectoryName(fullFileName));
                 this.mapNameLabel.Text = filename;
                 populateMapValues();
+                // The groups as the group fix in Load left them.
+                populateThingGroups();
                 Settings.Default.LastOpenedMap = fullFileName;
                 Settings.Default.Save();
 

@@ -2654,6 +2654,7 @@ namespace Editor
                 {
                     SelectAndCenter(thing.Id);
                     thing.setGroupName(DefaultGroupName);
+                    addGroup(DefaultGroupName).add(thing);
                     Dialog.Info(thing.Id + " Missing Group Name, setting to Default", "Missing Group");
                 }
                 else if (groupCount > 1)
