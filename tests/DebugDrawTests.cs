@@ -58,6 +58,10 @@ namespace Tests
 				MapData saved = MapData.LoadMapText(MapData.Serializer, path);
 				Assert.Equal(new[] { "Terrain", "Obstacles", "Units" }, saved.ThingGroups.Select(g => g.Name));
 				Assert.Equal(new[] { 0, 1, 0 }, saved.ThingGroups.Select(g => g.BlendMode));
+				// F5 before the save's thumbnail is taken gives the game its view back.
+				LiveEditor.ToggleEditingMode();
+				Assert.Equal(1f, Camera.Zoom);
+				Assert.True(ConfigOptions.ShowUIAnimations);
 			}
 			finally
 			{

@@ -137,6 +137,7 @@ namespace Tests
 		public void LiveEditorMoveToTheCursorIsUndoneAndRedoneByItsKeys()
 		{
 			bool inEditor = World.IN_EDITOR;
+			var input = new InputHandler(ControllerIndex.One);
 			try
 			{
 				// Game data from the shipped Content and an empty editor map to put a rock in.
@@ -149,7 +150,6 @@ namespace Tests
 				World.getMap().Load(new MapData { Name = "EditMap" });
 				Thing rock = World.CreateThing(new MapThing(GameDataType.Obstacle, "Rock", new Vector2(300, 400), "Obstacles", 41), false, true);
 				LiveEditor.Select(rock);
-				var input = new InputHandler(ControllerIndex.One);
 				CursorManager.GetActiveCursor().Location = new Vector2(900, 700);
 
 				Press(input, LiveEditor.DebugKeyMap, Keys.G);
@@ -169,6 +169,7 @@ namespace Tests
 			{
 				Keyboard.Keys.Clear();
 				LiveEditor.ClearSelection(false);
+				CursorManager.Cursors.Remove(input.Cursor);
 				World.Reset();
 				World.IN_EDITOR = inEditor;
 			}
@@ -197,11 +198,11 @@ namespace Tests
 		{
 			bool keysEnabled = ConfigOptions.DebugKeysEnabled, extents = ConfigOptions.DrawExtents;
 			int port = ConfigOptions.ListenPort;
+			var input = new InputHandler(ControllerIndex.One);
 			try
 			{
 				ConfigOptions.DebugKeysEnabled = true;
 				DebugFunctions.RegisterKeys();
-				var input = new InputHandler(ControllerIndex.One);
 				Press(input, null, Keys.LeftControl, Keys.OemTilde);
 				Assert.Equal(DebugOverlay.Category.Console, ConfigOptions.DebugDisplay);
 
@@ -221,6 +222,7 @@ namespace Tests
 				ConfigOptions.DebugKeysEnabled = keysEnabled;
 				ConfigOptions.DrawExtents = extents;
 				ConfigOptions.ListenPort = port;
+				CursorManager.Cursors.Remove(input.Cursor);
 			}
 		}
 

@@ -147,6 +147,8 @@ namespace FENRELIX
         {
             IsFullScreen = isFullScreen;
             Resolution.Init(width, height, 1920, 1080, isFullScreen);
+            // The world is seen on the virtual screen, the one the cursor and the GUI use.
+            Camera.setSize(Resolution.VirtualWidth, Resolution.VirtualHeight);
             GraphicsDevice = new GraphicsDevice(new PresentationParameters
             {
                 BackBufferWidth = width,

@@ -218,6 +218,9 @@ namespace FENRELIX
             return location;
         }
 
+        /// <summary>
+        /// A new map starts with the camera free, unzoomed and without screen effects.
+        /// </summary>
         public static void OnMapReset()
         {
             s_tether = null;
@@ -230,6 +233,7 @@ namespace FENRELIX
             s_flashRemaining = 0f;
             s_fading = false;
             s_moveDuration = 0f;
+            Zoom = 1f;
         }
 
         #endregion

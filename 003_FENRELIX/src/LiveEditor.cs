@@ -296,6 +296,9 @@ namespace FENRELIX
             RulerStartPoint = Vector2.Zero;
             BlockPropertyUndoPoints = false;
             UnsavedChanges = false;
+            // Leaving while a save's capture is pending ends it, so the game gets its view back.
+            if (SaveTimer > 0f || ThumbnailTimer > 0f)
+                EndThumbnailCapture();
 
             LiveEditorServer.Reset();
             ActionHistory.Clear();
@@ -679,6 +682,21 @@ namespace FENRELIX
         }
 
         /// <summary>
+        /// Gives back the view and the displays PrepCreateThumbnail took for the capture.
+        /// </summary>
+        static private void EndThumbnailCapture()
+        {
+            SaveTimer = 0f;
+            ThumbnailTimer = 0f;
+            ConfigOptions.ShowUIAnimations = true;
+            ConfigOptions.PerfDashWarnings = _preThumbnailPerfDashWarnings;
+            ConfigOptions.DebugMessages = _preThumbnailDebugMessages;
+            ConfigOptions.DebugDraw = _preThumbnailDebugDraw;
+            Camera.moveTo(_preThumbnailCameraLocation);
+            Camera.setZoom(_preThumbnailCameraZoom);
+        }
+
+        /// <summary>
         /// Invalidates the cached texture first, so an in-game view of the thumbnail reloads the
         /// new file. The cache key has no extension, so it is taken before .png is added.
         /// </summary>
@@ -871,12 +889,7 @@ namespace FENRELIX
                 ThumbnailTimer -= elapsedSeconds;
                 if (ThumbnailTimer <= 0)
                 {
-                    ConfigOptions.ShowUIAnimations = true;
-                    ConfigOptions.PerfDashWarnings = _preThumbnailPerfDashWarnings;
-                    ConfigOptions.DebugMessages = _preThumbnailDebugMessages;
-                    ConfigOptions.DebugDraw = _preThumbnailDebugDraw;
-                    Camera.moveTo(_preThumbnailCameraLocation);
-                    Camera.setZoom(_preThumbnailCameraZoom);
+                    EndThumbnailCapture();
                 }
                 return true;
             }
