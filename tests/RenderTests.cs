@@ -10,6 +10,8 @@ using FENRELIX.Code.Things;
 using Game.Windows;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using OpenTK.Graphics.OpenGL;
+using SDL2;
 using Valvanix.DataDef.AnimationDataDef;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -221,6 +223,63 @@ namespace Tests
 			Assert.Equal(2f / 3f, spark.Fraction, 3);
 			AnimationManager.World.Update(0.1f);
 			Assert.False(EntityManager.IsAliveStatic(entity));
+		}
+
+		[Fact]
+		public void GroundOfALoadedMapDrawsAsItsTextureInItsTint()
+		{
+			// The game's GL renderer on a hidden SDL window's context, current on this thread.
+			SDL.SDL_Init(SDL.SDL_INIT_VIDEO);
+			IntPtr window = SDL.SDL_CreateWindow("RenderTests", 0, 0, 1024, 576, SDL.SDL_WindowFlags.SDL_WINDOW_OPENGL | SDL.SDL_WindowFlags.SDL_WINDOW_HIDDEN);
+			IntPtr context = SDL.SDL_GL_CreateContext(window);
+			OpenGLHelper.InitGL(context, SDL.SDL_GL_GetProcAddress, SDL.SDL_GL_GetCurrentContext);
+			OpenGLThreadHelper.Init();
+			var renderer = new OpenGLRenderer();
+			Assert.True(renderer.Initialize());
+			Engine.Start(renderer);
+			try
+			{
+				Engine.LoadMap("Campaign");
+				World.BeginWorld();
+				World.start();
+				// The second frame draws the world again after the first one's copy to the window.
+				for (int frame = 0; frame < 2; frame++)
+				{
+					App.Instance.UpdateAndDraw(1 / 60f);
+					Assert.True(RenderCommands.BeginRead(0));
+					App.Instance.RenderFrame();
+					RenderCommands.EndRead();
+				}
+				var pixels = new byte[1024 * 576 * 4];
+				GL.BindTexture(TextureTarget.Texture2D, App.GetScreenManager().BackgroundTexture.Texture.Id);
+				GL.GetTexImage(TextureTarget.Texture2D, 0, OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType.UnsignedByte, pixels);
+				// The strip left of every rock and unit: each pixel is a grey of the ground texture
+				// times the ground's tint, give or take 2.
+				Color tint = GameDataManager.GetColor("GroundGreen");
+				int low = 255, high = 0;
+				using (var ground = new System.Drawing.Bitmap(Path.Combine("Content", "Textures", "Terrain", "Ground.png")))
+				{
+					for (int i = 0; i < ground.Width * ground.Height; i++)
+					{
+						int grey = ground.GetPixel(i % ground.Width, i / ground.Width).G;
+						low = Math.Min(low, grey);
+						high = Math.Max(high, grey);
+					}
+				}
+				int[] channels = { tint.R, tint.G, tint.B };
+				var wrong = Enumerable.Range(0, 200 * 576).Select(i => (i / 200 * 1024 + i % 200) * 4)
+					.Where(at => Enumerable.Range(0, 3).Any(c => pixels[at + c] < low * channels[c] / 255 - 2 || pixels[at + c] > high * channels[c] / 255 + 2))
+					.Select(at => $"{at / 4 % 1024},{at / 4 / 1024}: {pixels[at]} {pixels[at + 1]} {pixels[at + 2]}");
+				Assert.Empty(wrong.Take(1));
+			}
+			finally
+			{
+				Engine.Stop();
+				// As the render thread ends: GL work of resources finalized later runs where it is.
+				renderer.Shutdown();
+				OpenGLThreadHelper.Shutdown();
+				SDL.SDL_GL_DeleteContext(context);
+			}
 		}
 
 	}

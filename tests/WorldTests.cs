@@ -17,7 +17,8 @@ using Assert = Xunit.Assert;
 namespace Tests
 {
 	/// <summary>
-	/// The engine as Program.Main starts it, without a window or GL (textures are plain objects):
+	/// The engine as Program.Main starts it, without a window or GL (textures are plain objects)
+	/// unless a renderer is given:
 	/// the game's file service, an App on the game's platform service with its device, then
 	/// App.Initialize and the launch screen's boot load of a new game (--reset) to its end.
 	/// </summary>
@@ -26,12 +27,13 @@ namespace Tests
 		static IPlatformRenderer s_renderer;
 		static Player[] s_players;
 
-		public static void Start()
+		public static void Start(IPlatformRenderer renderer = null)
 		{
 			Directory.SetCurrentDirectory(NetworkTests.Root());
 			PlatformFile.Initialize(new WindowsFile());
 			s_renderer = Renderer.Instance;
-			Renderer.Instance = RenderTests.NoDevice();
+			Renderer.Instance = renderer ?? RenderTests.NoDevice();
+			DropEffects();
 			s_players = PlayerManager.Players;
 			App.CommandLineReset = true;
 			var app = new App(new SDL2_Service(IntPtr.Zero), Path.Combine("Win", "Packages"));
@@ -41,6 +43,8 @@ namespace Tests
 			for (int frame = 0; frame < 6000 && !Launched(app); frame++)
 			{
 				app.ScreenManager.Update(1 / 60f);
+				// GL work the boot load queued, run as the render thread runs it.
+				Microsoft.Xna.Framework.Graphics.OpenGLThreadHelper.Run();
 				System.Threading.Thread.Sleep(1);
 			}
 			Assert.True(Launched(app), "the launch screen did not finish");
@@ -53,8 +57,11 @@ namespace Tests
 			Keyboard.Keys.Clear();
 			Mouse.State = new MouseState();
 			Assert.False(app.ScreenManager.HasScreen(typeof(ControllerStartScreen)), "the start screen did not pass");
-			// Each test then begins from a new game's world, progress, scripts and players.
+			// Each test then begins from a new game's world, progress, scripts, players and camera
+			// (the editor sizes it to its view, the live editor zooms it out to the map).
 			World.Reset();
+			Camera.setSize(1920, 1080);
+			Camera.resetZoom();
 			ProgressManager.Reset();
 			ScriptManager.Reset();
 			PlayerManager.init();
@@ -112,6 +119,15 @@ namespace Tests
 			App.InitialLoadComplete = false;
 			AssetManager.Initialize(null);
 			Renderer.Instance = s_renderer;
+			DropEffects();
+		}
+
+		/// <summary>
+		/// Effects are made by the renderer and kept for the process: a start or stop drops them.
+		/// </summary>
+		static void DropEffects()
+		{
+			((System.Collections.IDictionary)typeof(AssetManager).GetField("s_effects", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}
 	}
 
