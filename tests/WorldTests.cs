@@ -58,11 +58,8 @@ namespace Tests
 			Keyboard.Keys.Clear();
 			Mouse.State = new MouseState();
 			Assert.False(app.ScreenManager.HasScreen(typeof(ControllerStartScreen)), "the start screen did not pass");
-			// Each test then begins from a new game's world, progress, scripts, players and camera
-			// (the editor sizes it to its view, the live editor zooms it out to the map).
+			// Each test then begins from a new game's world, progress, scripts and players.
 			World.Reset();
-			Camera.setSize(1920, 1080);
-			Camera.resetZoom();
 			ProgressManager.Reset();
 			ScriptManager.Reset();
 			PlayerManager.init();
