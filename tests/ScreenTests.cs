@@ -141,15 +141,15 @@ namespace Tests
 			var hand = Assert.IsType<HandScreen>(_manager.GetTopMenuScreen(false));
 			Engine.Run(3f);
 			Assert.True(hand.YButton.isUseable());
-			// With no further input the opening ends and shows the hand's info panel; Enter closes it,
-			// the six cards are laid out, the mouse over one selects it and I (the Inspect button's
+			// With no further input the opening ends, the six cards are laid out under the hand's info
+			// panel; Enter closes it, the mouse over a card selects it and I (the Inspect button's
 			// key) inspects it.
 			Assert.Equal("Put cards from your hand into the slots to arm your unit.", hand.InfoText.RawText);
-			Engine.Press(Keys.Enter);
-			Engine.Run(0.5f);
 			var cards = ((System.Collections.Generic.List<GUIComponent>)typeof(MenuScreen).GetField("m_components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hand))
 				.OfType<HandScreen.CardSlot>().Where(c => c.Card != null && c.IsVisible).ToList();
 			Assert.Equal(6, cards.Count);
+			Engine.Press(Keys.Enter);
+			Engine.Run(0.5f);
 			var card = cards[0];
 			Vector2 at = card.getLocation() * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
 			Mouse.State = new MouseState((int)at.X, (int)at.Y, 0, false, false, false, false, false);

@@ -1220,8 +1220,8 @@ namespace FENRELIX.Code.GUI {
 			return ;
 		}
 
-		// Don't let actions complete until the info panel does.
-		if (InfoPanel != null && InfoText.FadeOpacity > 0f) {
+		// Don't let actions complete until the info panel does; a pending layout of the hand runs.
+		if (InfoPanel != null && InfoText.FadeOpacity > 0f && _nextHandSetup > 0f) {
 			return ;
 		}
 
