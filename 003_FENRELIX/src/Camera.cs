@@ -233,7 +233,7 @@ namespace FENRELIX
             s_flashRemaining = 0f;
             s_fading = false;
             s_moveDuration = 0f;
-            Zoom = 1f;
+            resetZoom();
         }
 
         #endregion
