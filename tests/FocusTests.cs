@@ -48,6 +48,26 @@ namespace Tests
 			_manager.Update(1 / 60f);
 		}
 
+		/// <summary>
+		/// Campaign as a new game starts it (its scripts unlock Overclock and Short Supply), then
+		/// the shrine opened from the hand (H, its hint closed, F).
+		/// </summary>
+		private EnemyUpgradeScreen OpenShrineOnCampaign()
+		{
+			ScriptManager.Load(ScriptManager.ScriptsFile("Campaign"));
+			Engine.LoadMap("Campaign");
+			World.BeginWorld();
+			World.start();
+			Engine.Run(0.5f);
+			Engine.Press(Keys.H);
+			Engine.Run(3f);
+			Engine.Press(Keys.Enter);
+			Engine.Press(Keys.F);
+			var shrine = Assert.IsType<EnemyUpgradeScreen>(_manager.GetTopMenuScreen(false));
+			Engine.Run(0.5f);
+			return shrine;
+		}
+
 		private void ClickWorld(Vector2 world)
 		{
 			Click(Functions.worldToScreenLocation(world));
@@ -180,6 +200,43 @@ namespace Tests
 			Click(new Vector2(320, 286));
 			Click(new Vector2(320, 286));
 			Assert.Equal(1, ProgressManager.getCounterValue(CounterSet.UPGRADE_RANKS, "Limiter_Overclock"));
+		}
+
+		/// <summary>
+		/// The shrine's Inspect key opens the selected limiter's inspect screen, with the bio,
+		/// picture and kill count label that the shipped data and layout give it.
+		/// </summary>
+		[Fact]
+		public void InspectedLimiterShowsItsBioPictureAndLabelledKills()
+		{
+			OpenShrineOnCampaign();
+			Engine.Press(Keys.Enter);
+			Engine.Press(Keys.I);
+			var inspect = Assert.IsType<InspectScreen>(_manager.GetTopMenuScreen(false));
+			Engine.Run(1f);
+			Assert.Equal("Limiter_Overclock", inspect.ItemName);
+			Assert.Equal("Speeders set the pace of the proving grounds.", inspect.BioSummary.RawText);
+			Assert.Equal("Under Overclock every enemy strikes as quickly as a Speeder.", inspect.BioDetails.RawText);
+			Assert.Equal(96, inspect.BioImage.getTexture().Width);
+			Assert.Equal("Defeated: 0", inspect.BioKills.RawText);
+		}
+
+		/// <summary>
+		/// A click on the shrine's Inspect button inspects the limiter the mouse selected before
+		/// it, as the I key does.
+		/// </summary>
+		[Fact]
+		public void ClickOnInspectInspectsTheLimiterSelectedBefore()
+		{
+			EnemyUpgradeScreen shrine = OpenShrineOnCampaign();
+			// The first click closes the opening info panel; the mouse then rests on Short Supply.
+			Click(new Vector2(320, 286));
+			Vector2 limiter = new Vector2(818, 286) * Resolution.ScreenWidth / GUIConstants.SCREEN_WIDTH;
+			Mouse.State = new MouseState((int)limiter.X, (int)limiter.Y, 0, false, false, false, false, false);
+			_manager.Update(1 / 60f);
+			Click(shrine.YButton.getLocation());
+			var inspect = Assert.IsType<InspectScreen>(_manager.GetTopMenuScreen(false));
+			Assert.Equal("Limiter_SupplyPenalty", inspect.ItemName);
 		}
 	}
 }

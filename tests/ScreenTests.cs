@@ -27,9 +27,7 @@ namespace Tests
 
 		public void Dispose()
 		{
-			// The hints shown once (the hand's, its slot dialog's) show again in the next test.
 			ProgressManager.Reset();
-			((System.Collections.Generic.HashSet<string>)typeof(MenuScreen).GetField("s_shownInfoPanels", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 			Engine.Stop();
 		}
 
@@ -67,6 +65,7 @@ namespace Tests
 			var bio = Assert.IsType<CharacterBioScreen>(_manager.AddScreen("CharacterBioScreen", null, null));
 			Engine.Run(0.5f);
 			Assert.Equal("Vanguard", bio.TitleText.RawText);
+			Assert.Equal("Service record", bio.BioHeader.RawText);
 			Assert.Equal("First into every fight.", bio.ActiveDescription.RawText);
 			Assert.Equal("Sent ahead to hold the line.", bio.Backstory.RawText);
 			Assert.True(bio.CancelButton.isUseable());

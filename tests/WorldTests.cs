@@ -123,6 +123,8 @@ namespace Tests
 		{
 			Keyboard.Keys.Clear();
 			Mouse.State = new MouseState();
+			// The hints shown once per run (the hand's, the shrine's) show again in the next test.
+			((System.Collections.Generic.HashSet<string>)typeof(MenuScreen).GetField("s_shownInfoPanels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			World.Reset();
 			typeof(PlayerManager).GetProperty(nameof(PlayerManager.Players)).SetValue(null, s_players);
 			App.Instance = null;

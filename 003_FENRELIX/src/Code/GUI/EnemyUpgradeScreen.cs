@@ -504,6 +504,10 @@ namespace FENRELIX.Code.GUI
         //---------------------------------------------
         protected override void selectComponent(GUIComponent componentToSelect)
         {
+            // A button under the mouse (Switch On, Inspect) acts on the selected limiter, so it
+            // does not take the selection from it.
+            if (componentToSelect is GUIComponentButton && m_selectedComponent is UpgradeComponent)
+                return;
             base.selectComponent(componentToSelect);
            
             UpgradeComponent c = componentToSelect as UpgradeComponent;
