@@ -27,7 +27,6 @@ namespace Tests
 
 		public void Dispose()
 		{
-			ProgressManager.Reset();
 			Engine.Stop();
 		}
 
