@@ -107,11 +107,13 @@ namespace Valvanix.BasecampBugReporter
 			// Image.FromFile keeps a file handle, so we have to copy.
 			using (var originalBitmap = (Bitmap)Image.FromFile(path))
 			{
-				var copyBitmap = new Bitmap(originalBitmap.Width, originalBitmap.Height, originalBitmap.PixelFormat);
-				var origBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmap.Width, originalBitmap.Height), ImageLockMode.ReadOnly, originalBitmap.PixelFormat);
+				// Indexed images are converted to 32bpp ARGB while locking, so colours survive and the copy can be drawn on.
+				var copyFormat = (originalBitmap.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : originalBitmap.PixelFormat;
+				var copyBitmap = new Bitmap(originalBitmap.Width, originalBitmap.Height, copyFormat);
+				var origBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmap.Width, originalBitmap.Height), ImageLockMode.ReadOnly, copyFormat);
 				var copyBitmapData = copyBitmap.LockBits(new Rectangle(0, 0, originalBitmap.Width, originalBitmap.Height), ImageLockMode.WriteOnly, copyBitmap.PixelFormat);
-				// Copies stride times height bytes. The two bitmaps share size and pixel format,
-				// so their memory layouts match.
+				// Copies stride times height bytes. The two locked regions share size and pixel
+				// format, so their memory layouts match.
 				CopyMemory(copyBitmapData.Scan0, origBitmapData.Scan0, (uint)(origBitmapData.Stride * origBitmapData.Height));
 				originalBitmap.UnlockBits(origBitmapData);
 				copyBitmap.UnlockBits(copyBitmapData);
