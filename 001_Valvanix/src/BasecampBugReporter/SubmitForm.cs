@@ -176,6 +176,7 @@ namespace Valvanix.BasecampBugReporter
                 try
                 {
                     _source = new CancellationTokenSource();
+                    FileSize = (int)new System.IO.FileInfo(FilePath).Length;
                     var length = FileSize;
                     Stream = File.Open(FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     if (MaxSize != 0 && Tail == true)
@@ -888,7 +889,15 @@ namespace Valvanix.BasecampBugReporter
                     // Wait rethrows a failed or cancelled upload as an AggregateException. That
                     // ends DoWork and reaches RunWorkerCompleted as evt.Error, not through
                     // uploadErrors.
-                    task.Wait();
+                    try
+                    {
+                        task.Wait();
+                    }
+                    catch (AggregateException)
+                    {
+                        status.CancelUpload();
+                        throw;
+                    }
 
                     if (task.Result != null)
                     {
@@ -1006,6 +1015,7 @@ namespace Valvanix.BasecampBugReporter
             emailTextContent += "Email: " + emailBox.Text + Environment.NewLine;
 
             BackgroundWorker emailworker = new BackgroundWorker();
+            bool issueCreated = false;
 
             emailworker.WorkerReportsProgress = true;
             emailworker.ProgressChanged += (object s, ProgressChangedEventArgs progress) =>
@@ -1063,7 +1073,7 @@ namespace Valvanix.BasecampBugReporter
                         {
                             last_lua++;
                         }
-                        reportTitle = lines[0].Substring(last_lua);
+                        reportTitle = lines[index].Substring(last_lua);
                     }
                     else
                     {
@@ -1143,7 +1153,7 @@ namespace Valvanix.BasecampBugReporter
                 {
                     emailSubject = emailSubject.Substring(0, 254);
                 }
-                _log.Log("Bug Summary: " + emailSubject);
+                _log.Log("Bug Summary: {0}", emailSubject);
                 
 
                 // Save files are looked up in UserDataPath by profile name with four extensions.
@@ -1186,6 +1196,7 @@ namespace Valvanix.BasecampBugReporter
                 if (createResponse.Success)
                 {
                     _log.Log("No errors creating Jira issue");
+                    issueCreated = true;
                     string attachmentZip = CreateZipOfAttachments(emailworker, false); // don't include screenshot
                     emailworker.ReportProgress(25, 100);
                     if (File.Exists(attachmentZip))
@@ -1226,7 +1237,7 @@ namespace Valvanix.BasecampBugReporter
                     }
                     if (createResponse.Errors.Length == 0)
                     {
-                        _log.Log("Jira create issue error (raw): " + createResponse.RawResponseText);
+                        _log.Log("Jira create issue error (raw): {0}", createResponse.RawResponseText);
                     }
                 }
                 emailworker.ReportProgress(100, 100);
@@ -1243,11 +1254,18 @@ namespace Valvanix.BasecampBugReporter
                 _log.Log("RunWorkerCompleted");
                 if (_basecamp == null && evt.Cancelled == false && AutoSubmit == false)
                 {
-                    MessageBox.Show(this, "Report sent successfully. Thank you for taking the time.", "Thank You", MessageBoxButtons.OK);
+                    if (issueCreated)
+                    {
+                        MessageBox.Show(this, "Report sent successfully. Thank you for taking the time.", "Thank You", MessageBoxButtons.OK);
+                    }
+                    else
+                    {
+                        MessageBox.Show(this, "The report could not be sent.", "Report Failed", MessageBoxButtons.OK);
+                    }
                 }
                 if (evt.Error != null)
                 {
-                    _log.Log("RunWorkerCompleted with error: " + evt.Error.Source + " " + evt.Error.Message + " " + evt.Error.StackTrace);
+                    _log.Log("RunWorkerCompleted with error: {0} {1} {2}", evt.Error.Source, evt.Error.Message, evt.Error.StackTrace);
                 }
                 _log.Flush();
                 Close();
