@@ -109,6 +109,10 @@ namespace Valvanix
 					builder.Append(this.Text);
 					break;
 				default:
+					if (Content == null)
+					{
+						break;
+					}
 					foreach (var child in Content)
 					{
 						child.ConvertToPlainText(builder);
@@ -290,11 +294,11 @@ Email: reporter@mail.example
 		{
 			var search = new
 			{
-				fields = new string[] { "schema" },
+				fields = new string[] { "summary", "status" },
 				jql = jqlQuery,
 				startAt = pageIndex * perPage,
 				maxResults = perPage,
-				fieldsByKeys = new[]{ "summary", "status", "key" }
+				fieldsByKeys = true
 			};
 			var request = new HttpRequestMessage(HttpMethod.Post, "/rest/api/3/search");
 			var jsonBody = JsonConvert.SerializeObject(search);
@@ -409,6 +413,10 @@ Email: reporter@mail.example
 				{
 					foreach (var fileEntry in archive.Entries)
 					{
+						if (string.IsNullOrEmpty(fileEntry.Name))
+						{
+							continue;
+						}
 						using (var zipStream = fileEntry.Open())
 						{
 							AttachFileToIssue(issueIdOrKey, fileEntry.Name, zipStream);
