@@ -62,6 +62,7 @@ namespace Editor
             //Display the assets
             foreach (var name in names)
             {
+                string imageKey = name;
                 GameData data = GameDataManager.getData(type, name);
                 if (data != null)
                 {
@@ -74,6 +75,7 @@ namespace Editor
                     if (graphicName != null)
                     {
                         graphicName = FENRELIX.AssetManager.CleanPath(graphicName);
+                        imageKey = graphicName;
                         if (!m_createdImages.Contains(graphicName))
                         {
                             Image img = GetImage(graphicName);
@@ -89,6 +91,7 @@ namespace Editor
                                         var childImg = GetImage(childAnim.getFrameName(1));
                                         if (childImg == null)
                                             continue;
+                                        using (childImg)
                                         using (Graphics g = Graphics.FromImage(img))
                                         {
                                             // Centres the child with integer division: a 128-wide
@@ -99,8 +102,10 @@ namespace Editor
                                 }
                                 // Padding happens after the child layers are merged, so they sit
                                 // inside the square as well.
-                                img = padImage(img);                                
-                                imageList1.Images.Add(name, img);
+                                var original = img;
+                                img = padImage(img);
+                                original.Dispose();
+                                imageList1.Images.Add(graphicName, img);
                             }
                         }
                         // The graphic name is recorded even when no file was found, so a missing
@@ -112,7 +117,7 @@ namespace Editor
 
                 // An item is added even when the data or graphic is missing, so the asset stays
                 // pickable without a thumbnail.
-                var item = new ListViewItem(name, name);
+                var item = new ListViewItem(name, imageKey);
                 assetListView.Items.Add(item);                
             }
         }
