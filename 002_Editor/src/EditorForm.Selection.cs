@@ -181,13 +181,11 @@ namespace Editor
 							var mouseOverThing = SelectionManager.SelectionPreview;
 							if (s_possibleSelections.Count > 0 && isKeyDown(System.Windows.Input.Key.Escape))
 							{
-								var selectedThings = SelectionManager.getSelectedThings();
 								for (var i = 0; i < s_possibleSelections.Count; i++)
 								{
 									var possibleSelection = s_possibleSelections[i];
-									foreach (var selectedThing in selectedThings)
 									{
-										if (selectedThing.getThing() != possibleSelection)
+										if (m_lastSelectedThing != possibleSelection)
 										{
 											continue;
 										}
@@ -199,6 +197,7 @@ namespace Editor
 										SelectionManager.clear();
 										SelectionManager.addThing(newSelection);
 										mouseOverThing = newSelection;
+										m_lastSelectedThing = newSelection;
 										cycledSelection = true;
                                         // This returns out of MouseDown entirely, so no dragging
                                         // or box-select starts on a cycling click.
@@ -908,7 +907,12 @@ namespace Editor
 		
 		private void activateOnEnterIdNumBox_ValueChanged(object sender, System.EventArgs e)
 		{
-			var reactTo = SelectionManager.getFirstSelectedThing().getThing();
+			var firstSelected = SelectionManager.getFirstSelectedThing();
+			if (firstSelected == null)
+			{
+				return;
+			}
+			var reactTo = firstSelected.getThing();
 		}
 		
 		private void showGridToolStripMenuItem_Click(object sender, System.EventArgs e)
