@@ -346,7 +346,7 @@ namespace EditorMVC
                         for (DrawLayer layer = 0; layer < DrawLayer.COUNT; ++layer) DrawExtents(spriteBatch, layer, m_drawCollision);
 
                         DrawManager.End();
-                        DrawManager.SetRenderTarget(renderTarget);
+                        DrawManager.SetRenderTarget(null);
 
                         DrawManager.Begin(spriteBatch, null, null, null, null, DrawManager.s_unlitEffect);
                         // The copy is flipped vertically to match the orientation of the
