@@ -611,7 +611,7 @@ namespace Editor
 
         private void drawLightsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            MapEditor.DrawLights = selectionPreviewToggle.Checked;
+            MapEditor.DrawLights = ((ToolStripMenuItem)sender).Checked;
             InvalidateRenderView();
 
         }
