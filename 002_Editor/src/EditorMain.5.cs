@@ -188,6 +188,7 @@ namespace Editor
                 return;
 
             bool suppressAddingLayers = s_sourceMap == MapEditor.CurrentMap.getName();
+            var renamedLayers = new Dictionary<string, string>();
 
             if (!suppressAddingLayers)
             {
@@ -227,7 +228,9 @@ namespace Editor
                                 suffix++;
 #pragma warning restore 642
                             } while (map.TerrainLayerData.Find(l => l.Name == newName) != null);
-                            terrainLayer.Name = newName;
+                            renamedLayers[terrainLayer.Name] = newName;
+                            layersToAdd.Add(new TerrainLayerData(newName) { Color = terrainLayer.Color, Contrast = terrainLayer.Contrast, Saturation = terrainLayer.Saturation });
+                            continue;
                         }
                     }
                     layersToAdd.Add(terrainLayer);
@@ -258,6 +261,9 @@ namespace Editor
             foreach (MapThing thing in s_copied)
             {
                 var m = new MapThing(thing, MapEditor.IdManager.Next());
+                string renamedLayer;
+                if (thing.CustomDrawLayer != null && renamedLayers.TryGetValue(thing.CustomDrawLayer, out renamedLayer))
+                    m.CustomDrawLayer = renamedLayer;
                 MapEditor.addThing(m, false, true);
                 pastedObjects.Add(m);
                 var thingLocation = new Vector2(thing.getLocationX(), thing.getLocationY());
