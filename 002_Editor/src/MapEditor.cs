@@ -1531,12 +1531,11 @@ namespace Editor
                 totalHeight = Math.Max(origin.Y + mapData.Size.Y, totalHeight);
 
                 // After numCols maps the next map starts a new row at X = 0, one buffer below.
-                // maxRowHeight is raised only in the else branch, so it holds the tallest map
-                // placed before the row's last one.
+                // The row's last map is included in the height used to start the next row.
                 if (count >= numCols)
                 {
                     count = 0;
-                    origin.Y += maxRowHeight + buffer;
+                    origin.Y += Math.Max(maxRowHeight, mapData.Size.Y) + buffer;
                     origin.X = 0;
                     maxRowHeight = 0;
                 }
@@ -2542,6 +2541,7 @@ namespace Editor
                     if (oldParent != null)
                     {
                         oldParent.AttachedIDs.Remove(thing.getID());
+                        thing.AttachToID = 0;
                         _thingsNeedingMarkDirty.Add(oldParent);
                     }
 
