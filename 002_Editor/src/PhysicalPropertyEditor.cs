@@ -190,7 +190,7 @@ namespace Editor
         {
             if (!valueRelativeCheckBox.Checked)
             {
-                numBox.Value = (decimal)value;
+                numBox.Value = Math.Max(numBox.Minimum, Math.Min(numBox.Maximum, (decimal)value));
 
                 // So this is weird but trackbars only support ints. So we want to up the value significantly to make it more precise
                 int trackValue = (int)(value * trackBarScalar);
@@ -209,7 +209,7 @@ namespace Editor
             }
             else
             {
-                numBox.Value = (decimal)relativeValue;
+                numBox.Value = Math.Max(numBox.Minimum, Math.Min(numBox.Maximum, (decimal)relativeValue));
 
                 // So this is weird but trackbars only support ints. So we want to up the value significantly to make it more precise
                 int trackValue = (int)(relativeValue * trackBarScalar);
