@@ -41,6 +41,7 @@ namespace Editor {
         string m_lastAutoCompleteMethod;
         BindingList<ScriptBlock> m_scripts;
         bool m_isClosing;
+        ScriptBlock m_saveDialogBlock;
 
         delegate void ValidateScript( LuaTable table );
         delegate bool ValidateBoolScript( LuaTable table );
@@ -1011,6 +1012,7 @@ namespace Editor {
                 saveScriptDialog.Filter = _fileFilter;
                 saveScriptDialog.InitialDirectory = Path.GetDirectoryName( block.FilePath );
                 saveScriptDialog.FileName = block.Id;
+                m_saveDialogBlock = block;
                 saveScriptDialog.ShowDialog();
                 return;
             } else {
@@ -1163,13 +1165,14 @@ namespace Editor {
         }
 
         /// <summary>
-        /// The chosen file becomes the active block's new id and path before it is written.
+        /// The chosen file becomes the new id and path of the block that opened the dialog before
+        /// it is written.
         /// </summary>
         private void saveScriptDialog_FileOk( object sender, CancelEventArgs e ) {
             var dlg = sender as SaveFileDialog;
-            m_activeBlock.Id = GetScriptIdFromPath( dlg.FileName );
-            m_activeBlock.FilePath = dlg.FileName;
-            SaveBlock( m_activeBlock );
+            m_saveDialogBlock.Id = GetScriptIdFromPath( dlg.FileName );
+            m_saveDialogBlock.FilePath = dlg.FileName;
+            SaveBlock( m_saveDialogBlock );
         }
 
         private void saveAllToolStripMenuItem_Click( object sender, EventArgs e ) {
