@@ -78,7 +78,7 @@ namespace Editor
                             Area area = Area.create(nearbyThing.getLocation(), data.ThingData, this, 0);
                             area.scale(nearbyThing.Scale);
 
-                            Vector2 newPoint = area.findNearestEdgeMidPoint(m_thing.getLocation());
+                            Vector2 newPoint = area.findNearestEdgeMidPoint(finalLocation);
                             Vector2 dif = Vector2.Subtract(newPoint, nearbyThing.getLocation());
                             Vector2 thingOrigin = newPoint + dif;
                             m_thing.setLocation(thingOrigin);
