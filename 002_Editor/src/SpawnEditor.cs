@@ -518,7 +518,7 @@ namespace Editor
 
         private void numSpawnsNumBox_ValueChanged(object sender, EventArgs e)
         {
-            if (m_currentSpawn != null)
+            if (m_currentSpawn != null && !m_updatingView)
             {
                 m_currentSpawn.Num = (int)numSpawnsNumBox.Value;
             }
@@ -736,6 +736,8 @@ namespace Editor
             // factors are entered.
             adjustSpawnCountsNumBox.Value = 1;
             adjustSpawnIntervalsNumBox.Value = 1;
+
+            MapEditor.markUnsaved();
         }        
 
         private void adjustSpawnCountsNumBox_ValueChanged(object sender, EventArgs e)
