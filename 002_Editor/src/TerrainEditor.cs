@@ -83,11 +83,11 @@ namespace Editor {
             m_mapData = worldData;
 
             markDirty();
-            // Order matters. populateLayers clamps the stored index to the new list,
-            // addDefaultLayer appends Default if this map lacks it, and resetActiveLayer then
-            // selects the first layer.
-            populateLayers();
+            // Order matters. addDefaultLayer appends Default if this map lacks it, populateLayers
+            // then clamps the stored index to the new list, and resetActiveLayer selects the first
+            // layer.
             addDefaultLayer();
+            populateLayers();
             resetActiveLayer();
 
             s_openingMap = false;
@@ -456,8 +456,8 @@ namespace Editor {
             }
 
             m_mapData.TerrainLayerData.Remove(layer);
-            populateLayers();
             addDefaultLayer();
+            populateLayers();
             // resetActiveLayer selects index 0 only for the rebuild; the lines below override it.
             resetActiveLayer();
             markDirty();
@@ -941,9 +941,9 @@ namespace Editor {
                         // 20 units: things 30 apart end up 50 apart. Positions change inside the
                         // loop, so later pairs see earlier moves, and the result depends on
                         // selection order.
-                        Microsoft.Xna.Framework.Vector2 extreme = half * (1 + 10.0f / half.Length());
-                        outer.setLocation(mid + extreme);
-                        inner.setLocation(mid - extreme);
+                        Microsoft.Xna.Framework.Vector2 extreme = half.Length() > 0 ? half * (1 + 10.0f / half.Length()) : Microsoft.Xna.Framework.Vector2.UnitX * 10.0f;
+                        outer.setLocation(mid - extreme);
+                        inner.setLocation(mid + extreme);
                     }
                 }
             }
