@@ -102,9 +102,9 @@ namespace FENRELIX.Code.Combat
                     {
                         continue;
                     }
-                    // This test measures from the spawn point while the unit test measures from
-                    // the owner, so the two can differ once the owner moves.
-                    if (Functions.distanceSqrd(SpawnLocation, obstacle.getLocation()) > distanceSqrd)
+                    // Like the unit test, this measures from the owner's current location, so
+                    // the two agree once the owner moves.
+                    if (Functions.distanceSqrd(impactFrom, obstacle.getLocation()) > distanceSqrd)
                     {
                         continue;
                     }
