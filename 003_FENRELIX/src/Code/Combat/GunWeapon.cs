@@ -313,10 +313,11 @@ namespace FENRELIX.Code.Combat
             float result = 1f;
 
             // A perfect charge replaces the linear charge scaling and uses the full
-            // ChargeRangeMultiplier; if that is 0 the result is 0.
+            // ChargeRangeMultiplier; if that is 0 it counts as 1.
             if (usePerfectChargeBonus && Data.PerfectChargeRangeMultiplier > 0f && IsInPerfectChargeWindow())
             {
-                result *= Data.PerfectChargeRangeMultiplier * Data.ChargeRangeMultiplier * Owner.Data.PerfectChargeBonus;
+                float chargeRange = Data.ChargeRangeMultiplier > 0f ? Data.ChargeRangeMultiplier : 1f;
+                result *= Data.PerfectChargeRangeMultiplier * chargeRange * Owner.Data.PerfectChargeBonus;
             }
             else if (Data.ChargeRangeMultiplier > 0f)
             {
