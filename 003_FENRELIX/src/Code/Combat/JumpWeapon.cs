@@ -56,6 +56,12 @@ namespace FENRELIX.Code.Combat
             // base.update runs before the shift.
             base.update(elapsedSeconds);
 
+            // The leap lasts as long as the cooldown that fire started.
+            if (InAir && !isCoolingDown())
+            {
+                InAir = false;
+            }
+
             if (InAir)
             {
                 // Scaled by frame time. For example, JumpSpeed 300 over 0.016 s moves 4.8 times
@@ -69,6 +75,7 @@ namespace FENRELIX.Code.Combat
         {
             // Captured at fire, so turning later does not steer the jump.
             this.StartDirection = this.Owner.Direction;
+            this.InAir = true;
             return base.fire(spawnLocation);
         }
 
