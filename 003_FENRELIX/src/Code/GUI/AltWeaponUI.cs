@@ -68,6 +68,7 @@ namespace FENRELIX.Code.GUI
                     Color col = new Color(.5f, .5f, .5f, 1f);
                     AButtonWeaponImage.setColor(col);
                     AButtonWeaponImage.ScaleTarget = 1f;
+                    ActiveSlotHighlight.ScaleTarget = 0f;
                 }
                 //Hightlight
                 else if (WeaponUI.shouldHightlight(weapon, pUnit))
@@ -92,6 +93,7 @@ namespace FENRELIX.Code.GUI
                 {
                     AButtonWeaponImage.setColor(Color.White);
                     AButtonWeaponImage.ScaleTarget = 1f;
+                    ActiveSlotHighlight.ScaleTarget = 0f;
                 }
                 
             }
