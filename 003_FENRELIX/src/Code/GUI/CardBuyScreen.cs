@@ -340,6 +340,8 @@ namespace FENRELIX.Code.GUI
         private void BuyCard()
         {
             InventoryComponent selectedItem = CardPane.getSelected() as InventoryComponent;
+            if (selectedItem == null)
+                return;
 
             if (selectedItem.Name == "Card")
                 PlayerManager.getPlayer().Deck.Buy(selectedItem.ItemName);
