@@ -213,13 +213,19 @@ namespace FENRELIX.Code.GUI
         }
 
         /// <summary>
-        /// Checks run in this order and the first match wins: input settings, running world without
-        /// UI animations, a menu forcing show or hide, a player with input blocked, then the
-        /// progress flag. A forced show stops counting once its menu begins to transition off.
+        /// Checks run in this order and the first match wins: input settings, the AreHidden flag
+        /// when respected, running world without UI animations, a menu forcing show or hide, a
+        /// player with input blocked, then the progress flag. A forced show stops counting once its
+        /// menu begins to transition off.
         /// </summary>
         public static bool ShouldShowCursor(bool respectHidden = true)
         {
             if (!ConfigOptions.UseMouse && !ConfigOptions.GamepadCursorControl)
+            {
+                return false;
+            }
+
+            if (respectHidden && AreHidden)
             {
                 return false;
             }
@@ -311,11 +317,12 @@ namespace FENRELIX.Code.GUI
         /// <summary>
         /// Returns the cursor at the list index given by MouseControllerIndex. This relies on
         /// AddCursor keeping list order matched to controller order; an index at or past Count
-        /// throws.
+        /// returns null.
         /// </summary>
         public static Cursor GetActiveCursor()
         {
-            if (CursorManager.Cursors.Count <=  0)
+            if (CursorManager.Cursors.Count <=  0 ||
+                CursorManager.Cursors.Count <= (int)InputHandler.MouseControllerIndex)
             {
                 return null;
             }
