@@ -285,7 +285,7 @@ namespace FENRELIX.Code.GUI
                         for (int choiceI = 0; choiceI < ChoiceButtons.Count; choiceI++)
                         {
                             GUIComponentButton choice = ChoiceButtons[choiceI];
-                            if (choice.TextBox.HasText())
+                            if (choice.IsPhysicallyVisible() && choice.TextBox.HasText())
                             {
                                 choice.OnClicked(input.ControllerIndex, input.GetMenuCursorLocation());
                                 return;
@@ -299,7 +299,7 @@ namespace FENRELIX.Code.GUI
                         for (int choiceI = ChoiceButtons.Count - 1; choiceI >= 0; choiceI--)
                         {
                             GUIComponentButton choice = ChoiceButtons[choiceI];
-                            if (choice.TextBox.HasText())
+                            if (choice.IsPhysicallyVisible() && choice.TextBox.HasText())
                             {
                                 choice.OnClicked(input.ControllerIndex, input.GetMenuCursorLocation());
                                 return;
