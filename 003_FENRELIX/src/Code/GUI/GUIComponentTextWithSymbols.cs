@@ -150,7 +150,7 @@ namespace FENRELIX.Code.GUI
 
 								DrawManager.StringDrawable strDrawable = DrawManager.getStringDrawable();
 								strDrawable.Text = new StringBuilder(text);
-								strDrawable.Location = drawLocation;
+								strDrawable.Location = drawLocation + drawOffset;
 								strDrawable.Font = font;
 								strDrawable.Color = Functions.setOpacity(Color.White, FadeOpacity);
 								strDrawable.Origin = strSize / 2;
