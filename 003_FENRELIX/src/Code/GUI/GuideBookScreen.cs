@@ -194,7 +194,7 @@ namespace FENRELIX.Code.GUI
             foreach (GUIComponentButton chapter in Chapters)
             {
                 // A tab with no script table passes null here.
-                if (HasUnviewedEntry(chapter.LuaData) == false) continue;
+                if (chapter.LuaData == null || HasUnviewedEntry(chapter.LuaData) == false) continue;
                 OpenChapter(chapter);
                 break;
             }
@@ -537,6 +537,8 @@ namespace FENRELIX.Code.GUI
                 ConfigOptions.SelectedEntryIndex = GetFirstUnlockedEntryIndex(SelectedChapter.LuaData);
                 if (ConfigOptions.SelectedEntryIndex <= 0)
                     ConfigOptions.SelectedEntryIndex = 1;
+
+                UpdateChapterButtons();
             }
 
             //hide the old selected chapter, if we switched chapters
