@@ -647,9 +647,9 @@ namespace FENRELIX.Code.GUI.Input
                         PlatformService.ThreadSetAffinityAndPriority(ThreadAffinity.Worker,
                                                                      ThreadPriority.Worker);
 
-                        // ChangeExtension replaces any extension already on the profile name. For
-                        // "Player1" the file is "Player1.ctrls".
-                        var controlFilename = Path.ChangeExtension(profileName, ControlsExtension);
+                        // The extension is appended to the name as given. For "Player1" the file
+                        // is "Player1.ctrls".
+                        var controlFilename = profileName + ControlsExtension;
                         
                         ILoadData loadData = new BinaryLoadData(false);
                         LoadResult result = saveDevice.Load(ProfileManager.ProfileContainer, null, controlFilename, loadData.fromStream);
