@@ -383,6 +383,12 @@ namespace FENRELIX.Code.GUI.Input
 
             // Reached in gamepad mode and also when mouse mode has neither a mouse button nor a
             // key, so a gamepad icon can show while using the mouse.
+            if (!UseGamepadButton)
+            {
+                scale = 1f;
+                return string.Empty;
+            }
+
             switch (GamepadButton)
             {
                 case Buttons.A:
