@@ -213,7 +213,10 @@ namespace FENRELIX.Code.GUI {
 			if(weapon.Data.AimLineAnimation != null)
 			{
 				if (weapon.Data.SelfVelocity > 0) {
-					float velocity = MathHelper.Min(gun.Data.SelfVelocityCap, weapon.Data.SelfVelocity * gun.CalcVelocityMultiplier());
+					float velocity = weapon.Data.SelfVelocity;
+					if(gun != null) {
+						velocity = MathHelper.Min(gun.Data.SelfVelocityCap, weapon.Data.SelfVelocity * gun.CalcVelocityMultiplier());
+					}
 					float stopTime = float.MaxValue;
 					EffectData stopEffectData = weapon.GetSelfEffectData(EffectData.EffectType.GRIP);
 					if (stopEffectData != null && stopEffectData.HaltOnEnd)
