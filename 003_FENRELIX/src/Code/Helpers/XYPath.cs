@@ -92,8 +92,9 @@ namespace FENRELIX.Code.Helpers
             float length = 0.0f;
             Vector2 ptFrom = GetControlPoint(index);
 
-            for(float t = t1; t < t2; t += dt)
+            for(int s = 1; s <= SAMPLES; s++)
             {
+                float t = t1 + s * dt;
                 float x = X.FindPathPosition(index, t, PathPoint.Interpolation.Catmull);
                 float y = Y.FindPathPosition(index, t, PathPoint.Interpolation.Catmull);
                 Vector2 ptTo = new Vector2(x, y);
