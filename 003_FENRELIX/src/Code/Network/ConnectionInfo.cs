@@ -70,9 +70,9 @@ namespace FENRELIX.Code.Network
             }
 
             // A duplicate of IncomingSequence gives -1 and is skipped. A packet older than 33
-            // gives an index of 32 or more, and the shift count is masked to 5 bits.
+            // gives an index of 32 or more, which lies outside the mask and is skipped too.
             int bitIdx = IncomingSequence - sequence - 1;
-            if ( bitIdx >= 0 )
+            if ( bitIdx >= 0 && bitIdx < PacketBackup )
                 IncomingSequenceBits |= (uint)(1 << bitIdx);
         }
 
