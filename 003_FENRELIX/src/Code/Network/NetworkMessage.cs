@@ -27,8 +27,8 @@ namespace FENRELIX.Code.Network
         {
             // Capacity is checked against the offset from Start, so size here is the total byte
             // count after the write.
-            if ( size < 0 || ( Start + size ) > Capacity )
-                throw new ArgumentOutOfRangeException( "size", String.Format( "index out of range: {0} < {1} < {2}", 0, size, Start + Capacity ) );
+            if ( size < 0 || size > Capacity )
+                throw new ArgumentOutOfRangeException( "size", String.Format( "index out of range: {0} < {1} < {2}", 0, size, Capacity ) );
         }
 
         public void WriteByte( byte val )
