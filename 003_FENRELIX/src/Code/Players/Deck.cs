@@ -110,13 +110,18 @@ namespace FENRELIX.Code.Players
 
             if (Passive != null)
             {
-                // Shrinking keeps only the leading passives; cards past the new length are dropped
-                // without being discarded.
+                // Shrinking keeps only the leading passives; cards past the new length are
+                // discarded.
                 int oldSize = System.Math.Min(newPassive.Length, Passive.Length);
                 
                 for (int i = 0; i < oldSize; i++)
                 {
                     newPassive[i] = Passive[i];
+                }
+
+                for (int i = oldSize; i < Passive.Length; i++)
+                {
+                    discard(Passive[i], null, Active.Length + i, false, true);
                 }
             }
 
@@ -621,7 +626,7 @@ namespace FENRELIX.Code.Players
                     {
                         // Cards already in the slot go back to the hand rather than the library
                         // when replaced by a card that does not stack on them.
-                        discard(existing, cardStack[0], slot, true);
+                        discard(existing, cardStack[0], slot, true, true);
                     }
                     cardStack.Clear();
                 }
@@ -632,7 +637,7 @@ namespace FENRELIX.Code.Players
             if (jointIndex >= 0) { // Passives
                 // Any passive already in the target slot is returned to the hand first; discard
                 // ignores a null card, so an empty passive slot is a no-op.
-                discard(Passive[jointIndex], null, slot, true);
+                discard(Passive[jointIndex], null, slot, true, true);
                 Passive[jointIndex] = null;
             }
                 
@@ -782,7 +787,10 @@ namespace FENRELIX.Code.Players
                 {
                     weapon = partner.getEquippedWeapon(slot);
                 }
-                weapon.applyUpgrade(card.Name);
+                if (weapon != null)
+                {
+                    weapon.applyUpgrade(card.Name);
+                }
                 return true;
             }
 
@@ -814,6 +822,10 @@ namespace FENRELIX.Code.Players
             {
                 // The capacity bonus is added to the base card; discard subtracts the same
                 // EffectValue, so playing and discarding leave MaxUpgrades unchanged.
+                if (baseCard == null)
+                {
+                    return false;
+                }
                 baseCard.MaxUpgrades += card.EffectValue;
                 return true;
             }
@@ -937,7 +949,10 @@ namespace FENRELIX.Code.Players
             }
 
             if (card.Type == Card.CardType.UPGRADE_CAPACITY) {
-                baseCard.MaxUpgrades -= card.EffectValue;
+                if (baseCard != null)
+                {
+                    baseCard.MaxUpgrades -= card.EffectValue;
+                }
                 return true;
             }
             
@@ -1094,6 +1109,9 @@ namespace FENRELIX.Code.Players
 
                         foreach (var card in nonDiscardStack)
                         {
+                            Library.Remove(card);
+                            Hand.Remove(card);
+                            Hand.Add(card);
                             playCard(card, i, false);
                         }
                     }
@@ -1467,9 +1485,9 @@ namespace FENRELIX.Code.Players
                 var cardStack = this.Active[i];
                 foreach (var card in cardStack) {
                     var baseCard = cardStack[0];
-                    // Base cards are skipped so weapons are not picked up again; only upgrade
-                    // effects are reapplied.
-                    if (card != baseCard) {
+                    // Base cards are skipped so weapons are not picked up again; only weapon
+                    // upgrade effects are reapplied.
+                    if (card != baseCard && (card.Type == Card.CardType.WEAPON || card.Type == Card.CardType.WEAPON_UPGRADE)) {
                         doCardEffects(card, i, cardStack[0]);
                     }
                 }
@@ -1670,7 +1688,9 @@ namespace FENRELIX.Code.Players
 
         public void SendToStore(Card card)
         {
+            DiscardCard(card);
             Library.Remove(card);
+            Hand.Remove(card);
             
             Store.Insert(0, card);
         }
