@@ -1183,7 +1183,6 @@ namespace FENRELIX.Code.Players {
 					// client never applies auto-activation itself and waits for the server's
 					// event.
 					if( Server.IsServer == true ) {
-						Server.AddEvent( new Event { EventType = EventType.UseThing, UserId = this.ActiveUnit.Id, UsedId = this.UseTarget.Id } );
 						this.UseThing( doFx );
 					}
 					else if( Client.State == ClientState.Disconnected ) {
