@@ -633,7 +633,7 @@ namespace FENRELIX.Code.Systems
             physics.Owner.shiftAngle(spinShift);
             // Spin decays by 96% of its value plus 4 per second. For example, at 100 with elapsed
             // 0.1, the step toward 0 is (96 + 4) * 0.1 = 10.
-            float decel = (physics.SpinVelocity * 0.96f + 4) * elapsedSeconds;
+            float decel = (Math.Abs(physics.SpinVelocity) * 0.96f + 4) * elapsedSeconds;
             physics.SpinVelocity = Functions.stepToward(physics.SpinVelocity, 0, decel);
         }
 
