@@ -129,6 +129,8 @@ namespace FENRELIX.Code.Things
         /// </summary>
         public bool isUseableBy(Unit user)
         {
+            if (Owner == null) return false;
+
             if (!string.IsNullOrEmpty(Data.RequiresAttached))
             {
                 if (!user.HasAttached(Data.RequiresAttached))
