@@ -169,12 +169,14 @@ namespace FENRELIX.Code.Things
                     thingData.Points.Add(new Point(shapeLengthHighOffset, sizeHighOffset));
                     thingData.Points.Add(new Point(shapeLengthHighOffset, -sizeLowOffset));
                 }
-                // Writes the resized shape back onto the shared obstacle data, so the next edge
-                // using the same template starts from this shape.
+                // Puts the resized shape on the shared obstacle data only while this wall is
+                // created, then restores the template's own shape.
+                ThingData templateThingData = obstacleData.ThingData;
                 obstacleData.ThingData = thingData;
 
                 // The wall is centred on the edge midpoint and rotated below to lie along it.
                 Handle handle = ObstacleManager.Create(obstacleData, pointCur + diff * 0.5f, groupNames, null);
+                obstacleData.ThingData = templateThingData;
                 _walls.Add(handle);
 
                 Obstacle obstacle = ObstacleManager.Get(handle);
