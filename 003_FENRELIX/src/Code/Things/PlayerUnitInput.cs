@@ -974,7 +974,10 @@ namespace FENRELIX.Code.Things
                 }
             }
 
-            CheckMainWeaponSlots(input);
+            if (allowAttack)
+            {
+                CheckMainWeaponSlots(input);
+            }
         }
 
 
