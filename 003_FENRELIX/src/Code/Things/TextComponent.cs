@@ -180,7 +180,7 @@ namespace FENRELIX.Code.Things
                 }
 
                 string luaKey = args.String("LuaKey", null);
-                object luaValue = args.Table["LuaValue"];
+                object luaValue = args.Table != null ? args.Table["LuaValue"] : null;
                 textBox.SetLuaParam(luaKey, luaValue);
 
                 bool markDirty = args.Bool("MarkDirty", false);
