@@ -86,6 +86,8 @@ namespace FENRELIX.Code.Things
             m_dir.Normalize();
 
             m_totalDistanceSqrd = Functions.distanceSqrd(m_startLocation, m_endLocation);
+
+            CameraWrap = false;
         }
 
         public void init(ITranslatable target, Vector2 end, float startSpeed, float endSpeed)
@@ -102,8 +104,7 @@ namespace FENRELIX.Code.Things
 
             m_totalDistanceSqrd = Functions.distanceSqrd(m_startLocation, m_endLocation);
 
-            // Only the speed overload resets wrapping; the duration overload keeps whatever
-            // CameraWrap was set before.
+            // Both overloads reset wrapping; CameraWrap is set after init when wanted.
             CameraWrap = false;
         }
 
