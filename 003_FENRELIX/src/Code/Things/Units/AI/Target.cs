@@ -122,6 +122,7 @@ public void setTargetThing(LivingThing targetThing, TargetMode mode)
 {
     m_targetThing = targetThing;
     m_targetMode = mode;
+    m_targetLocation = Vector2.Zero;
 }
 
 public LivingThing getTargetThing()
