@@ -591,8 +591,9 @@ namespace FENRELIX.Code.Things.Units {
             if (m_owner.Status.CanAttack == false) return;
 
             Weapon weapon = getEquippedWeapon(slot);
-            if (weapon.Data.CollisionWeapon != null) {
+            if (weapon != null && weapon.Data.CollisionWeapon != null) {
                 Weapon boopWeapon = getWeapon(weapon.Data.CollisionWeapon);
+                if (boopWeapon == null) return;
                 DebugOverlay.AddText("Fired " + boopWeapon.getName() + " on frame " + World.getFrame());
                 boopWeapon.pullTrigger(m_owner.getLocation(), elapsedSeconds);
             }
@@ -648,11 +649,15 @@ namespace FENRELIX.Code.Things.Units {
         }
 
         public float getMinRange() {
-            return getEquippedWeapon(Weapon.SlotType.PRIMARY).getMinRange();
+            Weapon weapon = getEquippedWeapon(Weapon.SlotType.PRIMARY);
+            if (weapon != null) { return weapon.getMinRange(); }
+            return 0f;
         }
 
         public float getFiringArc() {
-            return getEquippedWeapon(Weapon.SlotType.PRIMARY).Data.FiringArc;
+            Weapon weapon = getEquippedWeapon(Weapon.SlotType.PRIMARY);
+            if (weapon != null) { return weapon.Data.FiringArc; }
+            return 0f;
         }
 
         /// <summary>
@@ -701,11 +706,13 @@ namespace FENRELIX.Code.Things.Units {
             int index = getSlotIndex(weaponToRemove.Data.SlotType);
             // Slot entries are cleared only if they still point at this weapon, so a swapped-in
             // weapon in the same slot stays put.
-            if (m_weaponSlots[index] == weaponToRemove) {
-                m_weaponSlots[index] = null;
-            }
-            if (m_defaultWeaponSlots[index] == weaponToRemove) {
-                m_defaultWeaponSlots[index] = null;
+            if (index >= 0 && index < m_weaponSlots.Length) {
+                if (m_weaponSlots[index] == weaponToRemove) {
+                    m_weaponSlots[index] = null;
+                }
+                if (m_defaultWeaponSlots[index] == weaponToRemove) {
+                    m_defaultWeaponSlots[index] = null;
+                }
             }
 
             return true;
