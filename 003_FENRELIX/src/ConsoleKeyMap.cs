@@ -30,7 +30,7 @@ namespace FENRELIX
                 mMap[(Keys)number] = new Dictionary<KeyModifier, char>();
                 mMap[(Keys)number][KeyModifier.None] = number;
                 // Shifted digits follow the US layout: 1 gives '!', and 0 gives ')' at index 9.
-                mMap[(Keys)number][KeyModifier.Shift] = symbols[number - '0'];
+                mMap[(Keys)number][KeyModifier.Shift] = symbols[(number - '0' + 9) % 10];
             }
             for (char letter = 'A'; letter <= 'Z'; letter++)
             {
