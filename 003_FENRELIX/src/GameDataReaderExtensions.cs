@@ -307,7 +307,7 @@ namespace FENRELIX
                         property.PropertyType == typeof(long) ||
                         property.PropertyType == typeof(ulong))//These last 2 would be invalid
                     {
-                        value = reader.ReadContentAsInt();
+                        value = Convert.ChangeType(reader.ReadContentAsInt(), property.PropertyType, CultureInfo.InvariantCulture);
                     }
                     else if(property.PropertyType == typeof(bool))
                     {
@@ -429,7 +429,7 @@ namespace FENRELIX
                         field.FieldType == typeof(long) ||
                         field.FieldType == typeof(ulong))//These last 2 would be invalid
                     {
-                        value = reader.ReadContentAsInt();
+                        value = Convert.ChangeType(reader.ReadContentAsInt(), field.FieldType, CultureInfo.InvariantCulture);
                     }
                     else if(field.FieldType == typeof(bool))
                     {
