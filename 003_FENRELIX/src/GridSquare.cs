@@ -165,6 +165,9 @@ namespace FENRELIX
             m_visualFx.Clear();
             m_damageFields.Clear();
             m_mapAreas.Clear();
+            m_stopsProjectileObstacles.Clear();
+            m_collideWithUnitObstacles.Clear();
+            m_mapAreaWalls.Clear();
 
         }
 
@@ -521,6 +524,14 @@ namespace FENRELIX
                         continue;
                     }
                     if (unit.getZLocation() < parameters.MinimumZ)
+                    {
+                        continue;
+                    }
+                    if (unit.isDead())
+                    {
+                        continue;
+                    }
+                    if (unit.DoesAnimationRemoveCollision())
                     {
                         continue;
                     }
