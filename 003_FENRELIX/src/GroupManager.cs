@@ -220,7 +220,8 @@ namespace FENRELIX
 
             Groups.RemoveRange(id - numToRemove + 1, numToRemove);
             // Starting at 1 when inserting after makes the final value the slot just past the
-            // destination. Starting at 0 makes it the destination's own slot.
+            // destination. Starting at 0 makes it the destination's own slot, which is then moved
+            // back to the start of the destination's subtree block.
             int destIndex = insertBefore ? 0 : 1;
             MapThingGroup destinationGroup = null;
             foreach (var g in Groups)
@@ -233,6 +234,11 @@ namespace FENRELIX
                 destIndex++;
             }
             Assert.That(destinationGroup != null, "Trying to insert " + groupName + " next to " + destinationGroupName + " which does not exists");
+            if (insertBefore && destinationGroup != null)
+            {
+                ComputeLookup();
+                destIndex -= GetSubGroupCount(destinationGroup) - 1;
+            }
             Groups.InsertRange(destIndex, _working);
             // Every index after the removed and inserted ranges has shifted, so the lookup must be
             // rebuilt before Get is used again below.
