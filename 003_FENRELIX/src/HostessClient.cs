@@ -184,10 +184,19 @@ namespace FENRELIX
 			}
 			tcpClient = new TcpClient();
 
-			lock (serverEndPointLock)
+			try
 			{
-				if (serverEndPoint != null)
-					tcpClient.Connect(serverEndPoint);
+				lock (serverEndPointLock)
+				{
+					if (serverEndPoint != null)
+						tcpClient.Connect(serverEndPoint);
+				}
+			}
+			catch (SocketException se)
+			{
+				Console.WriteLine("Socket error in HostessClient startup: {0}", se.Message);
+				tcpClient.Close();
+				tcpClient = new TcpClient();
 			}
 			Thread.Sleep(1000);
 
