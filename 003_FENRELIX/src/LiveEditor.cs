@@ -878,6 +878,10 @@ namespace FENRELIX
 
                         Camera.moveTo(_preTimeLapseScreenshotCameraLocation);
                         Camera.setZoom(_preTimeLapseScreenshotCameraZoom);
+                        ConfigOptions.ShowUIAnimations = true;
+                        ConfigOptions.PerfDashWarnings = _preThumbnailPerfDashWarnings;
+                        ConfigOptions.DebugMessages = _preThumbnailDebugMessages;
+                        ConfigOptions.DebugDraw = _preThumbnailDebugDraw;
                     }
                     return true;
                 }
@@ -3856,6 +3860,11 @@ namespace FENRELIX
         /// </summary>
         static private void SetText(string newText)
         {
+            if (s_editingTextBox == null)
+            {
+                return;
+            }
+
             string prevText = s_editingTextBox.RawText;
             s_editingTextBox.SetText(newText);
             ActionHistory.Push<string>(SetText, prevText, "TextChanged");
