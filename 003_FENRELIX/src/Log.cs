@@ -51,17 +51,20 @@ namespace FENRELIX
                 // get file
                 File = Code.Platform.PlatformFile.GetFullPath(logFile);
 
-                // open log file with the given mode
-                FileStream fs = new FileStream(File, fileMode);
-
                 // remove log listener in case file is already being used, in which case an exception would be thrown
                 try
                 {
                     // Removing by name first keeps repeated Init calls from stacking two
                     // "DebugLog" listeners on the same output.
+                    TraceListener oldListener = Trace.Listeners["DebugLog"];
                     Trace.Listeners.Remove("DebugLog");
+                    if (oldListener != null)
+                        oldListener.Close();
                 }
                 catch { }
+
+                // open log file with the given mode
+                FileStream fs = new FileStream(File, fileMode);
 
 
                 // listen to file
