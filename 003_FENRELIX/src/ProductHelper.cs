@@ -37,9 +37,12 @@ namespace FENRELIX
 
     public void addVariable(float variable)
     {
-      // The key is the current count, so after a removal it can equal an existing key and
-      // overwrite that entry instead of adding one.
-      var key = Variables.Count.ToString();
+      // The key starts at the current count and moves past any key already in use, so a new
+      // entry is always added.
+      var n = Variables.Count;
+      while (Variables.ContainsKey(n.ToString()))
+        n++;
+      var key = n.ToString();
       addVariable(key, variable, 9999.0f);
     }
 
