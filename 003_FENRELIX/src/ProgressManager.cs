@@ -616,8 +616,8 @@ namespace FENRELIX
             SaveResult result2 = SaveToDevice(saveDevice2, ref SaveParams, m_saveData.toStream);
 
             // Always store the path, even though the next launch may restore another save.
-            String savePath = saveDevice1.FilePath(null, null, fileName);
-            // The path is taken from the first device.
+            String savePath = (saveDevice1 ?? saveDevice2).FilePath(null, null, fileName);
+            // The path is taken from the first device that exists.
             ProfileManager.ActiveSaveFilePath = savePath;
 
             // Keep this code after the writing to the regular save file,
@@ -784,8 +784,9 @@ namespace FENRELIX
             // With no cloud device the local one is returned, and that may itself be null.
             if (cloud == null)
             {
-                Log.Info("Most recent save device is " + ProfileManager.LocalSaveDevice.GetType().Name);
-                return ProfileManager.LocalSaveDevice;
+                IPlatformSaveDevice localOnly = ProfileManager.LocalSaveDevice;
+                Log.Info("Most recent save device is " + (localOnly != null ? localOnly.GetType().Name : "unavailable"));
+                return localOnly;
             }
             DateTime cloudTimestamp = cloud.FileTimestamp(container, null, filePath);
 
@@ -1007,6 +1008,8 @@ namespace FENRELIX
                                 return false;
 
                             IPlatformSaveDevice saveDevice = GetMostRecentSaveDevice(container, filePath);
+                            if (saveDevice == null)
+                                return false;
                             return saveDevice.Delete(container, null, filePath);
                         });
 
@@ -1114,7 +1117,7 @@ namespace FENRELIX
             {
                 saveData.saveEnum("Key", set.Key);
                 Dictionary<string, Counter> counters = set.Value;
-                // A null counter set can come from restoreSnapshot. It is written with a count of
+                // A null counter set is written with a count of
                 // 0 so the reader's layout stays the same.
                 if (counters == null)
                 {
@@ -1424,12 +1427,12 @@ namespace FENRELIX
             ScreenManager.LoadClock(screenTime);
 
             PlayerUnit player = PlayerManager.GetFirstPlayerUnit();
+            Vector2 playerLocation = loadData.loadVector2();
+            float playerAngle = loadData.loadFloat();
             if (player != null)
             {
-                Vector2 playerLocation = loadData.loadVector2();
                 player.TeleportTo(playerLocation, false);
 
-                float playerAngle = loadData.loadFloat();
                 player.SetCompleteAngle(playerAngle);
             }
 
@@ -1514,7 +1517,7 @@ namespace FENRELIX
         {
             // Exempt sets are captured from the live state before the swap and put back
             // afterwards, so they keep their current contents. A counter exemption with no live
-            // set is put back as null. Null flag exemptions are skipped.
+            // set is left without an entry. Null flag exemptions are skipped.
             List<Dictionary<string, Counter>> savedSets = new List<Dictionary<string, Counter>>();
             foreach (CounterSet counter in exemptions)
             {
@@ -1540,7 +1543,10 @@ namespace FENRELIX
             foreach (CounterSet counter in exemptions)
             {
                 CounterSet set = counter;
-                m_counterSets[set] = savedSets[index];
+                if (savedSets[index] != null)
+                    m_counterSets[set] = savedSets[index];
+                else
+                    m_counterSets.Remove(set);
                 index++;
             }
 
