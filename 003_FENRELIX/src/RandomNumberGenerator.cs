@@ -84,9 +84,9 @@ namespace FENRELIX
 
         public static int RandomInt(int low, int high, int id = 0)
         {
-            // Validity is judged against Count, not against which slots were seeded, so ids must
-            // be claimed in order from 0 for this check to match.
-            if(id < 0 || id >= Count)
+            // Validity is judged by whether the slot has been seeded, so ids may be claimed in any
+            // order.
+            if(id < 0 || id >= MaxRandomNumberGenerators || Rngs[id] == null)
             {
                 throw new ArgumentOutOfRangeException(nameof(id), id, $@"{id} out of range 0 - {Count}");
             }
@@ -100,7 +100,7 @@ namespace FENRELIX
 
         public static double RandomDouble(int id = 0)
         {
-            if(id < 0 || id >= Count)
+            if(id < 0 || id >= MaxRandomNumberGenerators || Rngs[id] == null)
             {
                 throw new ArgumentOutOfRangeException(nameof(id), id, $@"{id} out of range 0 - {Count}");
             }
@@ -116,7 +116,7 @@ namespace FENRELIX
         /// <returns>The gaussian.</returns>
         public static double RandomGaussian(int id)
         {
-            if(id < 0 || id >= Count)
+            if(id < 0 || id >= MaxRandomNumberGenerators || Rngs[id] == null)
             {
                 throw new ArgumentOutOfRangeException(nameof(id), id, $@"{id} out of range 0 - {Count}");
             }
