@@ -184,6 +184,7 @@ namespace FENRELIX.Rendering
         {
             // Stores a copy, so later changes to the caller's object have no effect here.
             m_settings = new BloomSettings(newSettings);
+            m_targetSettings = null;
         }
         public BloomSettings getTargetSettings()
         {
