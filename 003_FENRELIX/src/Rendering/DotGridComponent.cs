@@ -159,6 +159,7 @@ namespace FENRELIX.Rendering
 				BonusAmbient = 0;
 				Material.Set(baseAmbient, 1, 0.5f);
 				NumAttacks = 0;
+				LastAttack = null;
 
 				// The pick between grown textures uses baseAmbient (0.75) as a threshold: half the
 				// dots get texture 2 with a random 0.5 to 1 opacity, a quarter get texture 1 and a
@@ -416,7 +417,7 @@ namespace FENRELIX.Rendering
 			foreach (Dot dot in Dots)
 			{
 				// Determine new destination upon upcoming death or reset
-				if (phaseDead || (phaseExecuting && playbackIndex >= dot.LastAttack.LocationIndex))
+				if (phaseDead || (phaseExecuting && dot.LastAttack != null && playbackIndex >= dot.LastAttack.LocationIndex))
 				{
 					dot.DieAtDestination = true;
 					dot.Destination = playerLocation;
@@ -921,7 +922,7 @@ namespace FENRELIX.Rendering
 			{
 				// Matches on LocationIndex rather than object identity, so every dot whose last
 				// hit came from an attack at that index is restored.
-				if (dot.LastAttack.LocationIndex == attack.LocationIndex)
+				if (dot.LastAttack != null && dot.LastAttack.LocationIndex == attack.LocationIndex)
 				{
 					dot.Reset();
 				}
