@@ -71,9 +71,10 @@ namespace FENRELIX.Rendering
             TextureAtlasEntry entry = TextureHandleManager.Get(handle, scale);
             TextureAtlasEntry entry2 = TextureHandleManager.Get(handle2, scale);
             Rectangle rect = entry.GetSourceRect(sourceRectangle);
+            Rectangle rect2 = entry2.GetSourceRect(source2Rectangle);
             origin = entry.GetOrigin(origin, effects, rect);
             // Final scale multiplies requested and atlas scale, e.g. 2 times 0.5 draws at 1.
-            renderer.Draw(entry.Texture, position, rect, color, hsv, rotation, origin, scale * entry.Scale, effects, meshType, screenSpace, parallax, ambient, isString, yOffset, entry2.Texture);
+            renderer.Draw(entry.Texture, position, rect, color, hsv, rotation, origin, new Vector2(scale) * entry.Scale, effects, meshType, screenSpace, parallax, ambient, isString, yOffset, entry2.Texture, rect2);
         }
         
         public static void Draw(this IPlatformRenderer renderer, TextureHandle handle, Vector2 position, Rectangle? sourceRectangle, Color color, Vector3 hsv, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, RenderMeshType meshType, bool screenSpace, float parallax, float ambient = 1f, bool isString = false, float yOffset = 0f, TextureHandle handle2 = default, Rectangle? source2Rectangle = null)
@@ -93,10 +94,11 @@ namespace FENRELIX.Rendering
             TextureAtlasEntry entry = TextureHandleManager.Get(handle, scale);
             TextureAtlasEntry entry2 = TextureHandleManager.Get(handle2, scale);
             Rectangle rect = entry.GetSourceRect(sourceRectangle);
+            Rectangle rect2 = entry2.GetSourceRect(source2Rectangle);
             origin = entry.GetOrigin(origin, effects, rect);
             // Position is widened with W set to zero; the isString flag is not forwarded in this
             // overload.
-            renderer.Draw(entry.Texture, new Vector4(position, 0f), rect, color, hsv, rotation, origin, scale * entry.Scale, effects, meshType, screenSpace, parallax, ambient, yOffset, entry2.Texture);
+            renderer.Draw(entry.Texture, new Vector4(position, 0f), rect, color, hsv, rotation, origin, new Vector2(scale) * entry.Scale, effects, meshType, screenSpace, parallax, ambient, yOffset, entry2.Texture, rect2);
         }
         
         public static void Draw(this IPlatformRenderer renderer, TextureHandle handle, Vector3 position, Rectangle? sourceRectangle, Color color, Vector3 hsv, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, RenderMeshType meshType, bool screenSpace, float parallax, float ambient = 1f, bool isString = false, float yOffset = 0f, TextureHandle handle2 = default, Rectangle? source2Rectangle = null)
