@@ -617,6 +617,17 @@ namespace FENRELIX
                     calcArea();
                     sortTiles();
                 }
+                else if (_dirty)
+                {
+                    _screenLocationed.Clear();
+                    for (int i = 0; i < _tiles.Count; ++i)
+                    {
+                        if (_tiles[i].UseScreenLocation)
+                        {
+                            _screenLocationed.Add(i);
+                        }
+                    }
+                }
                 _dirty = false;
             }
 
@@ -854,7 +865,7 @@ namespace FENRELIX
             public void RemoveThing(Thing thing)
             {
                 // Removing shifts every later index down by one. The set is stale until
-                // markChanged leads to the next sort.
+                // markChanged leads to the next UpdateTree.
                 int rmIndex = _tiles.IndexOf(thing);
                 if (rmIndex >= 0)
                 {
