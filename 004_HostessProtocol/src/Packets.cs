@@ -71,6 +71,10 @@ namespace HostessProtocol
 		
 		public static int EncodeHeader(MessageType type, int size, byte[] buffer)
 		{
+			if (size > 0xFFFF)
+			{
+				throw new ArgumentOutOfRangeException("size", "Message size does not fit in the header");
+			}
 			buffer[0] = (byte)type;
 			buffer[1] = (byte)(size & 0xFF);
 			buffer[2] = (byte)((size >> 8) & 0xFF);
