@@ -51,6 +51,8 @@ namespace Microsoft.Xna.Framework
 
         public void Clear()
         {
+            lock (locker)
+            {
             int i = 0;
 
             MemUsage = 0;
@@ -77,6 +79,7 @@ namespace Microsoft.Xna.Framework
             m_entries.RemoveRange(i, m_entries.Count - i);
 
             TotalBuffers = m_entries.Count;
+            }
         }
 
         public IntPtr RequestBuffer(int size)
@@ -107,10 +110,11 @@ namespace Microsoft.Xna.Framework
                     }
                 }
 
+                if (best != null)
+                    best.inUse = true;
                 BuffersInUse++;
             }
 			if (best != null) {
-				best.inUse = true;
 				return best.buffer;
 			}
             // New blocks are allocated at the rounded size, so a later request for a similar size
