@@ -114,7 +114,7 @@ namespace Valvanix.ToolsUI
 					// bool.ToString gives "True".
 					var value = p.PropertyType == typeof(bool)
 						? (bool)val ? "true" : "false"
-						: TypeDescriptor.GetConverter(val).ConvertToInvariantString(val);
+						: val == null ? string.Empty : TypeDescriptor.GetConverter(val).ConvertToInvariantString(val);
 					writer.WriteElementString(p.Name, value);
 				}
 
@@ -132,7 +132,10 @@ namespace Valvanix.ToolsUI
 				while (reader.Read())
 					if (reader.NodeType == XmlNodeType.Element)
 						if (StringComparer.OrdinalIgnoreCase.Compare(reader.Name, Name) == 0)
-							while (reader.Read())
+						{
+							reader.Read();
+							while (!reader.EOF)
+							{
 								switch (reader.NodeType)
 								{
 								case XmlNodeType.Element:
@@ -141,7 +144,9 @@ namespace Valvanix.ToolsUI
 									var p = t.GetProperty(reader.Name);
 									if (p != null)
 									{
+										// Reading the element already moves to the next node.
 										SetPropertyFromElement(this, p, reader);
+										continue;
 									}
 									break;
 								case XmlNodeType.EndElement:
@@ -149,6 +154,9 @@ namespace Valvanix.ToolsUI
 										return;
 									break;
 								}
+								reader.Read();
+							}
+						}
 			}
 		}
 	}
