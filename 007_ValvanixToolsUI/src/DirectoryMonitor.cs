@@ -101,7 +101,7 @@ namespace Valvanix.ToolsUI
 		{
 			try
 			{
-				_rwLock.EnterReadLock();
+				_rwLock.EnterWriteLock();
 				// Copied so the handler's list is unaffected by the Clear below or by later
 				// events.
 				var iAsync = new List<string>(_paths);
@@ -117,7 +117,7 @@ namespace Valvanix.ToolsUI
 					_timer.Dispose();
 					_timer = null;
 				}
-				_rwLock.ExitReadLock();
+				_rwLock.ExitWriteLock();
 			}
 		}
 
