@@ -57,12 +57,12 @@ namespace Game.Windows
       // Create title.
       string prefix = string.Format("[{0}][{1}]", AppTitle, PlatformName);
       // An empty box gives an empty title, so the subject is just "[AppTitle][PlatformName] ".
-      string firstLine = bugTextBox.Lines.Length > 0 ? bugTextBox.Lines[0] : "";
+      string firstLine = (string)Invoke(new Func<string>(() => bugTextBox.Lines.Length > 0 ? bugTextBox.Lines[0] : ""));
 
       string title = firstLine;
-      string message = bugTextBox.Text;
-      string email = emailBox.Text;
-      string name = nameBox.Text;
+      string message = (string)Invoke(new Func<string>(() => bugTextBox.Text));
+      string email = (string)Invoke(new Func<string>(() => emailBox.Text));
+      string name = (string)Invoke(new Func<string>(() => nameBox.Text));
 
       if(string.IsNullOrWhiteSpace(name))
         name = "Anonymous";
