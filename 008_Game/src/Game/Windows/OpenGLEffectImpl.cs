@@ -213,6 +213,12 @@ namespace Game.Windows
             GL.AttachShader(_program,_fragment);
 
             GL.LinkProgram(_program);
+
+            int linkStatus;
+            GL.GetProgram(_program, GetProgramParameterName.LinkStatus, out linkStatus);
+            if (linkStatus == 0)
+                throw new Exception("Shader link error in " + Name + "\n\n" + GL.GetProgramInfoLog(_program));
+
             InitShaderParameters();
         }
 
