@@ -65,8 +65,8 @@ namespace Game.Windows
                 Id,
                 0
             );
-            // Only the depth attachment is set here even though the comment describes attaching to
-            // both.
+            // The depth attachment is always set here; the stencil attachment is set as well when
+            // the format is a combined depth-stencil.
             if (DepthStencilFormat != DepthFormat.None)
             {
                 /* A non-combined depth-stencil does not consitute a complete FBO
@@ -81,6 +81,16 @@ namespace Game.Windows
                     DepthId,
                     0
                 );
+                if (DepthStencilFormat == DepthFormat.Depth24Stencil8)
+                {
+                    GL.FramebufferTexture2D(
+                        FramebufferTarget.Framebuffer,
+                        FramebufferAttachment.StencilAttachment,
+                        TextureTarget.Texture2D,
+                        DepthId,
+                        0
+                    );
+                }
             }
             FramebufferErrorCode status = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
             // An incomplete framebuffer throws with the GL status so the failure reason shows in
