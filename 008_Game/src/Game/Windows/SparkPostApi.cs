@@ -43,7 +43,19 @@ namespace Game.Windows
                 {
                     var _contents = await _message.Content.ReadAsStringAsync();
 
-                    var _errorResponse = await JsonConvert.DeserializeObjectAsync<ErrorResponse>(_contents);
+                    ErrorResponse _errorResponse = null;
+                    try
+                    {
+                        _errorResponse = await JsonConvert.DeserializeObjectAsync<ErrorResponse>(_contents);
+                    }
+                    catch (JsonException)
+                    {
+                    }
+
+                    if (_errorResponse == null)
+                    {
+                        return new[] { new Error { Code = (int)_message.StatusCode, Message = _message.ReasonPhrase, Description = _contents } };
+                    }
 
                     return _errorResponse.Errors;
                 }
