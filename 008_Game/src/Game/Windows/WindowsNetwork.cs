@@ -187,7 +187,10 @@ namespace Game.Windows
             catch(Exception exception)
             {
                 DebugOverlay.AddText(exception.ToString(), DebugOverlay.Category.WINDOW_2);
-                // Any receive error closes the socket; later updates and sends do nothing until
+                SocketException socketException = exception as SocketException;
+                if (socketException != null && socketException.SocketErrorCode == SocketError.ConnectionReset)
+                    return;
+                // Any other receive error closes the socket; later updates and sends do nothing until
                 // Start is called again.
                 Stop();
             }
