@@ -67,7 +67,7 @@ namespace Game.Windows
             {
                 // The flush is chained after the write so the debugger receives the whole update
                 // in one go.
-                Task writerAction = _writer.WriteAsync(data).ContinueWith(t => _writer.FlushAsync());
+                Task writerAction = _writer.WriteAsync(data).ContinueWith(t => _writer.FlushAsync()).Unwrap();
                 return writerAction;
             }
             catch( Exception ex )
@@ -226,6 +226,7 @@ namespace Game.Windows
                     string variable = varName;
                     _possibleVariables.Remove(variable);
                 }
+                _variablesNulled.Clear();
 
                 // We found the variables, so lets not check until they are changed.
                 _checkVariables = false;
