@@ -253,7 +253,7 @@ namespace FENRELIX.Code.GUI {
                 Log.Info("loading default profile: ", ProfileManager.ActiveProfile);
                 ILoadData data;
                 IPlatformSaveDevice saveDevice;
-                string saveFileName = Path.ChangeExtension(ProfileManager.ActiveProfile, ".sav");
+                string saveFileName = ProfileManager.ActiveProfile + ProgressManager.SaveExtension;
 
                 var result = ProgressManager.Load(ProfileManager.ActiveProfile, saveFileName, out data, out saveDevice);
                 PerfTimerLite.End("ProgresManager::loadDefault");
