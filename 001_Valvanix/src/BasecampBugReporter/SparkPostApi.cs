@@ -51,7 +51,19 @@ namespace Valvanix.BasecampBugReporter
                 {
                     var errorString = await response.Content.ReadAsStringAsync();
                     // Non-success bodies are read as an object with an "errors" array.
-                    var error = JsonConvert.DeserializeObject<ErrorResponse>(errorString);
+                    ErrorResponse error = null;
+                    try
+                    {
+                        error = JsonConvert.DeserializeObject<ErrorResponse>(errorString);
+                    }
+                    catch (JsonException)
+                    {
+                    }
+
+                    if (error == null)
+                    {
+                        return new[] { new Error { Code = (int)response.StatusCode, Message = response.ReasonPhrase, Description = errorString } };
+                    }
                     return error.Errors;
                 }
             }
