@@ -93,6 +93,31 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AttachingAGrandchildToItsGrandparentKeepsTheParentAttached()
+		{
+			Open();
+			MapThing[] free = MapEditor.getAllThings().Where(t => t.AttachToID == 0 && t.AttachedIDs.Count == 0).Take(3).ToArray();
+			MapThing grandparent = free[0], parent = free[1], child = free[2];
+			// As the editor's attach box does: the selected thing is attached to the chosen one.
+			Action<MapThing, MapThing> attach = (thing, to) =>
+			{
+				SelectionManager.clear();
+				SelectionManager.addThing(thing);
+				MapEditor.AttachSelectedThingsTo(to);
+				SelectionManager.clear();
+			};
+			attach(parent, grandparent);
+			attach(child, parent);
+			attach(child, grandparent);
+
+			Assert.Equal(grandparent.getID(), parent.AttachToID);
+			Assert.Equal(grandparent.getID(), child.AttachToID);
+			Assert.Contains(parent.getID(), grandparent.AttachedIDs);
+			Assert.Contains(child.getID(), grandparent.AttachedIDs);
+			Assert.Empty(parent.AttachedIDs);
+		}
+
+		[Fact]
 		public void ASpawnPointAddedInTheSpawnEditorSurvivesSaveAndReopen()
 		{
 			MapEditor editor = Open();

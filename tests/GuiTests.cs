@@ -137,6 +137,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ShiftedDigitsTypeTheirOwnUsLayoutSymbols()
+		{
+			Assert.Equal('1', KeyboardHandler.GetChar(Keys.D1, false, false, false));
+			Assert.Equal('!', KeyboardHandler.GetChar(Keys.D1, true, false, false));
+			Assert.Equal('@', KeyboardHandler.GetChar(Keys.D2, true, false, false));
+			Assert.Equal(')', KeyboardHandler.GetChar(Keys.D0, true, false, false));
+		}
+
+		[Fact]
 		public void ScreensOpenByNameAndCloseWithTheirCancelButton()
 		{
 			Assert.Null(_manager.AddScreen("NoSuchScreen", null, null));

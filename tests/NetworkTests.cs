@@ -261,5 +261,36 @@ namespace Tests
 				Directory.Delete(served, true);
 			}
 		}
+
+		[Fact]
+		public void StartupWithTheHostessServerNotRunningFallsBackToTheLocalContent()
+		{
+			string game = Path.Combine(Path.GetTempPath(), "hostess-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(game, "Content", "Game"));
+			File.WriteAllText(Path.Combine(game, "Content", "Game", "Note.txt"), "from the disk");
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int closedPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			bool keysEnabled = ConfigOptions.DebugKeysEnabled;
+			try
+			{
+				File.WriteAllText(Path.Combine(game, "Content", "Game", "DataSource.xml"),
+					"<DataSource Type=\"Hostess\" HostessIP=\"127.0.0.1\" HostessPort=\"" + closedPort + "\"/>");
+				Directory.SetCurrentDirectory(game);
+				FileFactory.init();
+				Assert.False(FileFactory.CanUseHostess);
+				using (var reader = FileFactory.CreateStreamReader("Content/Game/Note.txt"))
+					Assert.Equal("from the disk", reader.ReadToEnd());
+			}
+			finally
+			{
+				FileFactory.shutdown();
+				Directory.SetCurrentDirectory(Root());
+				FileFactory.init();
+				ConfigOptions.DebugKeysEnabled = keysEnabled;
+				Directory.Delete(game, true);
+			}
+		}
 	}
 }

@@ -92,6 +92,19 @@ namespace Tests
 			Assert.Equal(5, Deck.Library.Count);
 		}
 
+		[Fact]
+		public void CardSentToTheStoreByNameLeavesItsSlot()
+		{
+			Deck.createCard("Snipe", Card.CardType.WEAPON, 2, 0, 0);
+			Deck.drawFullHand();
+			Card snipe = Deck.playCard("Snipe", -1);
+			Assert.Same(snipe, Deck.Active[0].Single());
+			Deck.SendToStore("Snipe");
+			Assert.Same(snipe, Deck.Store.Single());
+			Assert.Empty(Deck.Active[0]);
+			Assert.DoesNotContain(snipe, Deck.Library.Concat(Deck.Hand));
+		}
+
 		/// <summary>
 		/// The hand and store screens' rules: Card.canUseSlot, then supply, then Deck.playCard; the
 		/// store's Deck.Buy.
@@ -152,6 +165,24 @@ namespace Tests
 			store.ConfirmButton.activate();
 			Assert.DoesNotContain(chosen, Names(Deck.Store));
 			Assert.Contains(chosen, Names(Deck.Library));
+		}
+
+		[Fact]
+		public void JumpCarriesTheUnitAheadAndStopsWhenTheCooldownEnds()
+		{
+			StartMap("Campaign");
+			var unit = PlayerManager.GetFirstPlayerUnit();
+			Weapon jumper = unit.Arsenal.getEquippedWeapon(Weapon.SlotType.THIRD);
+			Assert.Equal("Jumper", jumper.getName());
+			Vector2 start = unit.getLocation();
+			jumper.pullTrigger();
+			Engine.Run(0.5f);
+			Vector2 leapt = unit.getLocation();
+			Assert.True(Vector2.Dot(leapt - start, unit.Direction) > 100, "moved " + (leapt - start));
+			Engine.Run(1);
+			Vector2 landed = unit.getLocation();
+			Engine.Run(0.5f);
+			Assert.True(Vector2.Distance(landed, unit.getLocation()) < 1, "still moving from " + landed + " to " + unit.getLocation());
 		}
 
 		static string Logged(Action action)
@@ -260,6 +291,37 @@ namespace Tests
 			{
 				ProgressManager.MinTimeBetweenSaves = minTime;
 			}
+		}
+
+		[Fact]
+		public void SavedCameraClampAndRailLoadBackWhenNoPlayerUnitExists()
+		{
+			PlatformService.LocalSaveDevice = new PCSaveDevice("Pyre") { RootDirectory = _saves };
+			ProfileManager.Initialize();
+			ProfileManager.LoadDefault();
+			StartMap("Campaign");
+			Camera.setClamp(100, 3000, 200, 2500);
+			Camera.setRail(new Vector2(500, 700), new Vector2(2500, 700));
+			TimeSpan minTime = ProgressManager.MinTimeBetweenSaves;
+			ProgressManager.MinTimeBetweenSaves = TimeSpan.Zero;
+			try { Assert.Equal(FENRELIX.SaveResult.SUCCESS, ProgressManager.save(ProfileManager.ActiveProfile)); }
+			finally { ProgressManager.MinTimeBetweenSaves = minTime; }
+
+			// A full save loaded back before any player unit exists.
+			ProgressManager.Reset();
+			ScriptManager.Reset();
+			PlayerManager.init();
+			World.Reset();
+			string file = ProfileManager.ActiveProfile + ProgressManager.SaveExtension;
+			Assert.Equal(LoadResult.Loaded, ProgressManager.Load(ProfileManager.ActiveProfile, file, out ILoadData data, out IPlatformSaveDevice device));
+			ProgressManager.Restore(data);
+			Assert.Equal("Campaign", Path.GetFileNameWithoutExtension(World.StealBeginRequest()));
+			ProgressManager.PreScriptLoad();
+			Assert.Null(PlayerManager.GetFirstPlayerUnit());
+			ProgressManager.PostScriptLoad();
+			Assert.Equal(new Vector2(100, 200), Camera.UpperLeftClamp);
+			Assert.Equal(new Vector2(3000, 2500), Camera.LowerRightClamp);
+			Assert.Equal(new Vector2(2500, 700), Camera.RailEnd);
 		}
 	}
 }

@@ -59,6 +59,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GuideBookWithoutAFirstChapterOpensOnTheNextChapter()
+		{
+			ScriptManager.LuaInterface.DoString("GuideBook[1] = nil");
+			try
+			{
+				var book = Assert.IsType<GuideBookScreen>(_manager.AddScreen("GuideBookScreen", null, null));
+				Assert.Same(book, _manager.GetTopMenuScreen(false));
+				Assert.Equal(1, ConfigOptions.SelectedChapterIndex);
+			}
+			finally
+			{
+				ConfigOptions.SelectedChapterIndex = 0;
+				ConfigOptions.SelectedEntryIndex = 1;
+			}
+		}
+
+		[Fact]
 		public void CharacterBioShowsTheFirstCharacterAndClosesWithItsBackButton()
 		{
 			var bio = Assert.IsType<CharacterBioScreen>(_manager.AddScreen("CharacterBioScreen", null, null));
@@ -159,6 +176,20 @@ namespace Tests
 			Engine.Press(Keys.Escape);
 			Engine.Run(0.5f);
 			Assert.Same(hand, _manager.GetTopMenuScreen(false));
+		}
+
+		[Fact]
+		public void StoreWithNothingOfferedIgnoresConfirmAndStaysOpen()
+		{
+			Engine.LoadMap("Campaign");
+			var store = new CardBuyScreen(_manager);
+			_manager.AddScreen(store);
+			Assert.Empty(store.CardPane.getItems());
+			Engine.Run(1);
+			store.ConfirmButton.activate();
+			Engine.Run(1);
+			Assert.Same(store, _manager.GetTopMenuScreen(false));
+			Assert.False(store.IsExiting);
 		}
 
 		[Fact]

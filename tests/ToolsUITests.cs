@@ -52,6 +52,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AppSettingsLoadReadsEverySettingFromCompactXml()
+		{
+			var xml = "<?xml version=\"1.0\"?><TestSettings><Count>7</Count><Enabled>true</Enabled>"
+				+ "<Mode>Fast</Mode><Path>maps/level1.map</Path><Scale>1.5</Scale></TestSettings>";
+			var loaded = new TestSettings();
+			loaded.Reset();
+			loaded.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+			Assert.Equal(7, loaded.Count);
+			Assert.True(loaded.Enabled);
+			Assert.Equal(Mode.Fast, loaded.Mode);
+			Assert.Equal("maps/level1.map", loaded.Path);
+			Assert.Equal(1.5, loaded.Scale);
+		}
+
+		[Fact]
 		public void StackFixedSizeDropsOldestWhenFull()
 		{
 			var stack = new StackFixedSize<string>(3);
