@@ -1,5 +1,5 @@
 // Stand-in for the FMOD low-level C# wrapper (namespace FMOD): the result codes, structs, enums and
-// callback types that the engine's FMOD files (003_FENRELIX/src/FMOD) and AudioManager use. There is
+// callback types that the engine's FMOD files (FENRELIX/src/FMOD) and AudioManager use. There is
 // no sound device: every call succeeds with RESULT.OK and plays nothing. The enums that only type
 // callback parameters, which nothing here calls, have no values.
 using System;

@@ -1,4 +1,4 @@
-// Starts the loopback stand-ins for the web services the bug reporter (001_Valvanix) calls: Basecamp
+// Starts the loopback stand-ins for the web services the bug reporter (Valvanix) calls: Basecamp
 // on PORT, SparkPost on PORT+1 and Jira on PORT+2, all on 127.0.0.1, until Ctrl+C.
 // Usage: mono ServiceStubs.exe [PORT (8480)] [DATA_FOLDER (the folder of this program)]
 // DATA_FOLDER holds basecamp.json; Basecamp uploads are written to DATA_FOLDER/basecamp-uploads.
