@@ -144,10 +144,10 @@ namespace Editor
                 if (form == null || form.IsDisposed)
                 {
                     form = createForm();
-                    var foo = form as Form;
-                    if (foo != null)
+                    var winForm = form as Form;
+                    if (winForm != null)
                     {
-                        foo.FormClosed += (sender, args) =>
+                        winForm.FormClosed += (sender, args) =>
                         {
                             // This runs the checkbox's CheckedChanged handler again; the else
                             // branch sees the form already disposed and only nulls the field.
@@ -911,9 +911,9 @@ namespace Editor
                     }
                     else
                     {
-                        foreach (TreeNode foo in node.Nodes)
+                        foreach (TreeNode child in node.Nodes)
                         {
-                            stack.Push(foo);
+                            stack.Push(child);
                         }
                     }
                 }

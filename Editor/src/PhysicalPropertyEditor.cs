@@ -644,9 +644,9 @@ namespace Editor
             List<SelectedThing> selection = SelectionManager.getSelectedThings();
             // One undo step covers the whole selection.
             UndoManager.registerThingChangeStart(selection);
-            foreach (SelectedThing ThingyThing in selection)
+            foreach (SelectedThing selectedThing in selection)
             {
-                MapThing thing = ThingyThing.getThing();
+                MapThing thing = selectedThing.getThing();
                 if (relative)
                 {
                     float currentValue = valueGetter(thing);

@@ -34,11 +34,11 @@ namespace FENRELIX.Rendering
             BlurredBothWays,
             FinalResult,
         }
-        IntermediateBuffer dup;
+        IntermediateBuffer m_showBuffer;
         public IntermediateBuffer ShowBuffer
         {
-            get { return dup; }
-            set { dup = value; }
+            get { return m_showBuffer; }
+            set { m_showBuffer = value; }
         }
 
         /// <summary>

@@ -62,14 +62,14 @@ namespace FENRELIX.Rendering
                 else if (Drawable.Shader != DrawManager.Shader.AlphaMask &&
                          handle.Type == SiblingTextureType.Bink)
                 {
-                    var typeOne = handle.Sibling;
-                    var four = typeOne.Sibling;
-                    var light = four.Sibling;
-                    var luminance = light.Sibling;
+                    var sibling1 = handle.Sibling;
+                    var sibling2 = sibling1.Sibling;
+                    var sibling3 = sibling2.Sibling;
+                    var luminance = sibling3.Sibling;
                     Mesh.TextureID = handle.Texture.Id;
                     if (luminance.IsNull || Drawable.Shader != DrawManager.Shader.ColorMask)
                     {
-                        Mesh.Texture2ID = typeOne.Texture.Id;
+                        Mesh.Texture2ID = sibling1.Texture.Id;
                     }
                     else
                     {

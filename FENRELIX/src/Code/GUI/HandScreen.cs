@@ -717,12 +717,10 @@ namespace FENRELIX.Code.GUI {
 		addComponent(ShrineButtonIndicator = new GUIComponentAnimation());
 		
 		addComponent(UpArrow = new GUIComponentAnimation());
-		// The naming is inverted: the up arrow calls ScrollDown, which decrements the top row to
-		// reveal earlier rows, and the down arrow calls ScrollUp, which increments it.
-		UpArrow.OnActivated = ScrollDown;
+		UpArrow.OnActivated = ScrollUp;
 		
 		addComponent(DownArrow = new GUIComponentAnimation());
-		DownArrow.OnActivated = ScrollUp;
+		DownArrow.OnActivated = ScrollDown;
 
 		setupInfoPanel();
 
@@ -1646,14 +1644,14 @@ namespace FENRELIX.Code.GUI {
 
 				int scrollSpeed = input.getScrollWheelChange();
 	        	if (scrollSpeed < 0 || (DownArrow.isUnderCursor() && input.wasLeftOrRightMouseButtonPressed())) {
-	        		ScrollUp();
+	        		ScrollDown();
 				} else if (scrollSpeed > 0 || (UpArrow.isUnderCursor() && input.wasLeftOrRightMouseButtonPressed())) {
-					ScrollDown();
+					ScrollUp();
 				}
 			} else if (selected.Row > CurrentTopRow + 1) {
-				ScrollUp();
-			} else if (selected.Row < CurrentTopRow) {
 				ScrollDown();
+			} else if (selected.Row < CurrentTopRow) {
+				ScrollUp();
 			}
 		}
 
@@ -2000,7 +1998,7 @@ namespace FENRELIX.Code.GUI {
 		}
 	}
 
-	private void ScrollUp() {
+	private void ScrollDown() {
     	HandScreen.CurrentTopRow++;
 		// NumRows is the last row index, so clamping to NumRows - 1 keeps the final two rows
 		// visible. When NumRows is 0 the clamp range inverts, and MathHelper.Clamp then returns
@@ -2008,7 +2006,7 @@ namespace FENRELIX.Code.GUI {
 		HandScreen.CurrentTopRow = (int)MathHelper.Clamp(HandScreen.CurrentTopRow, 0, NumRows - 1);
 	}
 
-	private void ScrollDown() {
+	private void ScrollUp() {
     	HandScreen.CurrentTopRow--;
 		HandScreen.CurrentTopRow = (int)MathHelper.Clamp(HandScreen.CurrentTopRow, 0, NumRows - 1);
 	}

@@ -339,7 +339,7 @@ namespace FENRELIX.Code.GUI
                 this.TabIndex = 0;
             }
             Vector2 location;
-            int num;
+            int placedCount;
             // UpgradeListData is null for enemy upgrades, so this guard also keeps UpgradeList
             // (null in that case) from being iterated.
             if (this.UpgradeListData != null)
@@ -348,12 +348,12 @@ namespace FENRELIX.Code.GUI
                 // UpgradeListData. Example: entries 0 to 3 fill row one, and the fifth entry
                 // starts at the original X one row lower.
                 location = this.UpgradeListData.Data.GetLocation();
-                num = 0;
-                foreach (InventoryComponent current2 in this.UpgradeList)
+                placedCount = 0;
+                foreach (InventoryComponent upgradeItem in this.UpgradeList)
                 {
-                    current2.setLocation(location);
-                    num++;
-                    if (num % 4 == 0)
+                    upgradeItem.setLocation(location);
+                    placedCount++;
+                    if (placedCount % 4 == 0)
                     {
                         location.Y += this.UpgradeListData.Data.Height;
                         location.X = (float)this.UpgradeListData.Data.X;
@@ -427,31 +427,31 @@ namespace FENRELIX.Code.GUI
             // by |delta|/10; for example, a delta of 120 scrolls 12 times the base speed.
             if (input.isUpPressed() || scrollWheelChange > 0 || (this.UpArrow.isUnderCursor() && input.isLeftOrRightMouseButtonDown()))
             {
-                float num = 1f;
+                float speedScale = 1f;
                 if (scrollWheelChange != 0)
                 {
-                    num *= (float)Math.Abs(scrollWheelChange) / 10f;
+                    speedScale *= (float)Math.Abs(scrollWheelChange) / 10f;
                 }
-                this.BioDetails.scrollUp(this.BioDetails.Data.ScrollSpeed * num);
+                this.BioDetails.scrollUp(this.BioDetails.Data.ScrollSpeed * speedScale);
             }
             else if (input.isDownPressed() || scrollWheelChange < 0 || (this.DownArrow.isUnderCursor() && input.isLeftOrRightMouseButtonDown()))
             {
-                float num2 = 1f;
+                float speedScale = 1f;
                 if (scrollWheelChange != 0)
                 {
-                    num2 *= (float)Math.Abs(scrollWheelChange) / 10f;
+                    speedScale *= (float)Math.Abs(scrollWheelChange) / 10f;
                 }
-                this.BioDetails.scrollDown(this.BioDetails.Data.ScrollSpeed * num2);
+                this.BioDetails.scrollDown(this.BioDetails.Data.ScrollSpeed * speedScale);
             }
             // A card has three tabs and an upgrade has one. Wrapping with a maximum of 0 pins an
             // upgrade screen to tab 0.
-            int num3 = 3;
+            int tabCount = 3;
             if (this.InspectUpgrade != null)
             {
-                num3 = 1;
+                tabCount = 1;
             }
             // Wrapping makes the tabs cycle: going left from tab 0 on a card lands on tab 2.
-            this.TabIndex = Functions.wrap(this.TabIndex, 0, num3 - 1);
+            this.TabIndex = Functions.wrap(this.TabIndex, 0, tabCount - 1);
             // The hover state is cleared every frame and set again only for the tab under the
             // cursor, so no tab keeps a stale highlight.
             this.BioTabTitleLine.HasMouseOver = false;
@@ -539,8 +539,8 @@ namespace FENRELIX.Code.GUI
             }
             this.UpArrow.FadeTarget = 0f;
             this.DownArrow.FadeTarget = 0f;
-            int num;
-            int num2;
+            int usedCount;
+            int upgradesUsedCount;
             if (this.TabIndex == 0)
             {
                 // Under mouse control the highlighted tab graphic comes from hover in HandleInput.
@@ -573,19 +573,19 @@ namespace FENRELIX.Code.GUI
                     // ignored), so each upgrade's StatName must match the enum.
                     FENRELIX.Code.Players.IStatsManager.Enemy name = (FENRELIX.Code.Players.IStatsManager.Enemy)Enum.Parse(typeof(FENRELIX.Code.Players.IStatsManager.Enemy), this.InspectUpgrade.StatName, true);
                     int counterValue = ProgressManager.getCounterValue(ProgressManager.CounterSet.UNIT_DEATHS, this.InspectUpgrade.StatName);
-                    long num3 = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Enemy, 0, (int)name, 0);
+                    long globalKills = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Enemy, 0, (int)name, 0);
                     this.BioKills.setText(GameDataManager.getDisplayName(this.BioKills.Data.HelpTextId));
                     this.BioKills.addText(" ");
                     this.BioKills.addNumber(counterValue);
                     // The global kill line is hidden when the global stat is zero or below, which
                     // is also the case when no global data was received.
-                    if (num3 > 0L)
+                    if (globalKills > 0L)
                     {
                         this.BioGlobalKills.setText(GameDataManager.getDisplayName(this.BioGlobalKills.Data.HelpTextId));
                         this.BioGlobalKills.addText(" ");
                         // The global count is cast to int for display, so values above
                         // int.MaxValue would wrap.
-                        this.BioGlobalKills.addNumber((int)num3);
+                        this.BioGlobalKills.addNumber((int)globalKills);
                         this.BioGlobalKills.FadeTarget = 1f;
                     }
                     else
@@ -644,89 +644,89 @@ namespace FENRELIX.Code.GUI
                 this.BackgroundRight.ShowTexture(this.BackgroundRight.Data.AlternateGraphic);
                 // Throws if the card name is not an IStatsManager.Weapon member, so card names
                 // must match the enum names, ignoring case.
-                FENRELIX.Code.Players.IStatsManager.Weapon name2 = (FENRELIX.Code.Players.IStatsManager.Weapon)Enum.Parse(typeof(FENRELIX.Code.Players.IStatsManager.Weapon), this.InspectCard.Name, true);
-                int counterValue2 = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.ENCOUNTERS_COMPLETED);
-                long num4 = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Global, 0, 0, 0);
+                FENRELIX.Code.Players.IStatsManager.Weapon weaponStat = (FENRELIX.Code.Players.IStatsManager.Weapon)Enum.Parse(typeof(FENRELIX.Code.Players.IStatsManager.Weapon), this.InspectCard.Name, true);
+                int encountersCompleted = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.ENCOUNTERS_COMPLETED);
+                long globalTotal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Global, 0, 0, 0);
                 if (ProgressManager.hasFlag(ProgressManager.FlagSet.ACTIVES_USED, this.InspectCard.Name))
                 {
                     this.ActiveUsedImage.FadeTarget = 1f;
                 }
-                num = ProgressManager.getCounterValue(ProgressManager.CounterSet.ACTIVES_USED, this.InspectCard.Name);
-                float num5 = 0f;
+                usedCount = ProgressManager.getCounterValue(ProgressManager.CounterSet.ACTIVES_USED, this.InspectCard.Name);
+                float localRate = 0f;
                 // Local usage is uses divided by encounters completed, and stays 0 when no
                 // encounters are done. Example: 3 uses over 12 encounters shows 25%.
-                if (counterValue2 > 0)
+                if (encountersCompleted > 0)
                 {
-                    num5 = (float)num / (float)counterValue2;
+                    localRate = (float)usedCount / (float)encountersCompleted;
                 }
                 this.ActiveUsedText.setText(GameDataManager.getDisplayName(this.ActiveUsedText.Data.HelpTextId));
                 this.ActiveUsedText.addText(" ");
-                this.ActiveUsedText.AddPercent(num5);
+                this.ActiveUsedText.AddPercent(localRate);
                 this.ActiveUsedText.FadeTarget = 1f;
                 // The second GetStatGlobal argument picks the usage kind: 1 for active, 2 for
                 // upgrade, 3 for passive. The global rate divides it by the Global stat.
-                long statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 1, (int)name2, 0);
-                float num6 = 0f;
+                long statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 1, (int)weaponStat, 0);
+                float globalRate = 0f;
                 // With no global total, the global line keeps its faded-out target from the top of
                 // Update, but the text is still set, at 0%.
-                if (num4 > 0L)
+                if (globalTotal > 0L)
                 {
-                    num6 = (float)statGlobal / (float)num4;
+                    globalRate = (float)statGlobal / (float)globalTotal;
                     this.GlobalActiveUsedText.FadeTarget = 1f;
                 }
                 this.GlobalActiveUsedText.setText(GameDataManager.getDisplayName(this.GlobalActiveUsedText.Data.HelpTextId));
                 this.GlobalActiveUsedText.addText(" ");
-                this.GlobalActiveUsedText.AddPercent(num6);
+                this.GlobalActiveUsedText.AddPercent(globalRate);
                 if (ProgressManager.hasFlag(ProgressManager.FlagSet.UPGRADES_USED, this.InspectCard.Name))
                 {
                     this.UpgradeUsedImage.FadeTarget = 1f;
                 }
-                num2 = ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADES_USED, this.InspectCard.Name);
-                num5 = 0f;
-                if (counterValue2 > 0)
+                upgradesUsedCount = ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADES_USED, this.InspectCard.Name);
+                localRate = 0f;
+                if (encountersCompleted > 0)
                 {
-                    num5 = (float)num2 / (float)counterValue2;
+                    localRate = (float)upgradesUsedCount / (float)encountersCompleted;
                 }
                 this.UpgradeUsedText.setText(GameDataManager.getDisplayName(this.UpgradeUsedText.Data.HelpTextId));
                 this.UpgradeUsedText.addText(" ");
-                this.UpgradeUsedText.AddPercent(num5);
+                this.UpgradeUsedText.AddPercent(localRate);
                 this.UpgradeUsedText.FadeTarget = 1f;
-                statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 2, (int)name2, 0);
-                num6 = 0f;
-                if (num4 > 0L)
+                statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 2, (int)weaponStat, 0);
+                globalRate = 0f;
+                if (globalTotal > 0L)
                 {
-                    num6 = (float)statGlobal / (float)num4;
+                    globalRate = (float)statGlobal / (float)globalTotal;
                     this.GlobalUpgradeUsedText.FadeTarget = 1f;
                 }
                 this.GlobalUpgradeUsedText.setText(GameDataManager.getDisplayName(this.GlobalUpgradeUsedText.Data.HelpTextId));
                 this.GlobalUpgradeUsedText.addText(" ");
-                this.GlobalUpgradeUsedText.AddPercent(num6);
+                this.GlobalUpgradeUsedText.AddPercent(globalRate);
                 if (ProgressManager.hasFlag(ProgressManager.FlagSet.PASSIVES_USED, this.InspectCard.Name))
                 {
                     this.PassiveUsedImage.FadeTarget = 1f;
                 }
-                num = ProgressManager.getCounterValue(ProgressManager.CounterSet.PASSIVES_USED, this.InspectCard.Name);
-                num5 = 0f;
-                if (counterValue2 > 0)
+                usedCount = ProgressManager.getCounterValue(ProgressManager.CounterSet.PASSIVES_USED, this.InspectCard.Name);
+                localRate = 0f;
+                if (encountersCompleted > 0)
                 {
-                    num5 = (float)num / (float)counterValue2;
+                    localRate = (float)usedCount / (float)encountersCompleted;
                 }
                 this.PassiveUsedText.setText(GameDataManager.getDisplayName(this.PassiveUsedText.Data.HelpTextId));
                 this.PassiveUsedText.addText(" ");
-                this.PassiveUsedText.AddPercent(num5);
+                this.PassiveUsedText.AddPercent(localRate);
                 // The passive usage lines follow the passive title's visibility, so they stay
                 // hidden until passives are unlocked.
                 this.PassiveUsedText.FadeTarget = this.DetailsPassiveTitle.FadeTarget;
-                statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 3, (int)name2, 0);
-                num6 = 0f;
-                if (num4 > 0L)
+                statGlobal = App.Stats.GetStatGlobal(FENRELIX.Code.Players.IStatsManager.StatType.Weapon, 3, (int)weaponStat, 0);
+                globalRate = 0f;
+                if (globalTotal > 0L)
                 {
-                    num6 = (float)statGlobal / (float)num4;
+                    globalRate = (float)statGlobal / (float)globalTotal;
                     this.GlobalPassiveUsedText.FadeTarget = this.DetailsPassiveTitle.FadeTarget;
                 }
                 this.GlobalPassiveUsedText.setText(GameDataManager.getDisplayName(this.GlobalPassiveUsedText.Data.HelpTextId));
                 this.GlobalPassiveUsedText.addText(" ");
-                this.GlobalPassiveUsedText.AddPercent(num6);
+                this.GlobalPassiveUsedText.AddPercent(globalRate);
                 this.BioTabTitleLine.DefaultFlash();
                 this.DetailsTabTitleLine.stopFlashing();
                 this.UpgradesTabTitleLine.DefaultFlash();
@@ -740,9 +740,9 @@ namespace FENRELIX.Code.GUI
                     this.UpgradesTabTitleLine.setTexture(this.UpgradesTabTitleLine.Data.AlternateGraphic);
                 }
                 this.Background.ShowTexture(this.Background.Data.TertiaryGraphic);
-                foreach (InventoryComponent current2 in this.UpgradeList)
+                foreach (InventoryComponent upgradeItem in this.UpgradeList)
                 {
-                    current2.SetFadeTarget(1f);
+                    upgradeItem.SetFadeTarget(1f);
                 }
                 this.BioTabTitleLine.DefaultFlash();
                 this.DetailsTabTitleLine.DefaultFlash();
@@ -792,8 +792,8 @@ namespace FENRELIX.Code.GUI
             ProgressManager.setCounter(ProgressManager.CounterSet.LIMITER_USAGE_VIEWED, upgradeData.m_name, 1);
             // The achievement unlocks once 10 or more inspections count as complete, as reported
             // by EnemyUpgradeScreen.
-            int num = EnemyUpgradeScreen.CalcNumCompleteInspects();
-            if (num >= 10)
+            int completeInspects = EnemyUpgradeScreen.CalcNumCompleteInspects();
+            if (completeInspects >= 10)
             {
                 ProgressHelper.UnlockAchievement("AchInspectLimiters");
             }
@@ -801,16 +801,15 @@ namespace FENRELIX.Code.GUI
 
         /// <summary>
         /// Reveals one extra lore paragraph for each ability kind used (active, upgrade, passive),
-        /// up to three. The hint text then points to the next step. flag means passives are
-        /// unlocked, and that changes which hint text applies.
+        /// up to three. The hint text then points to the next step.
         /// </summary>
         private void SetupBioText(WeaponData weaponData)
         {
-            int num = 0;
-            bool flag = false;
+            int kindsUsed = 0;
+            bool passivesUnlocked = false;
             if (ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_PASSIVE_SIZE) > 0)
             {
-                flag = true;
+                passivesUnlocked = true;
             }
             this.BioDetails.setText(string.Empty);
             this.BioDetails.setText(GameDataManager.GetAdditionalDescription(weaponData.BioHelpTextId));
@@ -818,8 +817,8 @@ namespace FENRELIX.Code.GUI
             // three are used, the hint is overwritten below.
             if (ProgressManager.hasFlag(ProgressManager.FlagSet.ACTIVES_USED, this.InspectCard.Name))
             {
-                num++;
-                if (flag)
+                kindsUsed++;
+                if (passivesUnlocked)
                 {
                     this.BioCompletionInstructions.setText(GameDataManager.getDisplayName("InspectScreen_Bio_Stage2b"));
                 }
@@ -830,8 +829,8 @@ namespace FENRELIX.Code.GUI
             }
             if (ProgressManager.hasFlag(ProgressManager.FlagSet.UPGRADES_USED, this.InspectCard.Name))
             {
-                num++;
-                if (flag)
+                kindsUsed++;
+                if (passivesUnlocked)
                 {
                     this.BioCompletionInstructions.setText(GameDataManager.getDisplayName("InspectScreen_Bio_Stage2a"));
                 }
@@ -842,18 +841,18 @@ namespace FENRELIX.Code.GUI
             }
             if (ProgressManager.hasFlag(ProgressManager.FlagSet.PASSIVES_USED, this.InspectCard.Name))
             {
-                num++;
+                kindsUsed++;
                 this.BioCompletionInstructions.setText(GameDataManager.getDisplayName("InspectScreen_Bio_Stage2c"));
             }
-            if (num == 0)
+            if (kindsUsed == 0)
             {
                 this.BioCompletionInstructions.setText(GameDataManager.getDisplayName(this.BioCompletionInstructions.Data.HelpTextId));
             }
-            else if (num != 1)
+            else if (kindsUsed != 1)
             {
                 // With two kinds used, the hint names the missing one. Stage3c and Stage3d differ
                 // by whether passives are unlocked.
-                if (num == 2)
+                if (kindsUsed == 2)
                 {
                     if (!ProgressManager.hasFlag(ProgressManager.FlagSet.ACTIVES_USED, this.InspectCard.Name))
                     {
@@ -865,7 +864,7 @@ namespace FENRELIX.Code.GUI
                     }
                     else if (!ProgressManager.hasFlag(ProgressManager.FlagSet.PASSIVES_USED, this.InspectCard.Name))
                     {
-                        if (flag)
+                        if (passivesUnlocked)
                         {
                             this.BioCompletionInstructions.setText(GameDataManager.getDisplayName("InspectScreen_Bio_Stage3c"));
                         }
@@ -875,7 +874,7 @@ namespace FENRELIX.Code.GUI
                         }
                     }
                 }
-                else if (num == 3)
+                else if (kindsUsed == 3)
                 {
                     this.BioCompletionInstructions.setText(GameDataManager.getDisplayName("InspectScreen_Bio_Stage4"));
                     this.BioCompletionInstructions.stopFlashing();
@@ -883,42 +882,42 @@ namespace FENRELIX.Code.GUI
             }
             // Paragraphs accumulate: count 2 shows BioTwo and BioThree, and count 3 also adds
             // BioFour.
-            if (num >= 1)
+            if (kindsUsed >= 1)
             {
                 this.BioDetails.addText(" \\n \\n ");
                 this.BioDetails.addText(GameDataManager.getDescription(weaponData.BioTwoHelpTextId));
             }
-            if (num >= 2)
+            if (kindsUsed >= 2)
             {
                 this.BioDetails.addText(" \\n \\n ");
                 this.BioDetails.addText(GameDataManager.getDescription(weaponData.BioThreeHelpTextId));
             }
-            if (num >= 3)
+            if (kindsUsed >= 3)
             {
                 this.BioDetails.addText(" \\n \\n ");
                 this.BioDetails.addText(GameDataManager.getDescription(weaponData.BioFourHelpTextId));
             }
             // The current count is stored for this card, then all cards are scanned. The
             // achievements count only cards with all three kinds seen, at thresholds 5, 10 and 16.
-            ProgressManager.setCounter(ProgressManager.CounterSet.CARD_USAGE_VIEWED, this.InspectCard.Name, num);
-            int num2 = 0;
+            ProgressManager.setCounter(ProgressManager.CounterSet.CARD_USAGE_VIEWED, this.InspectCard.Name, kindsUsed);
+            int fullyViewedCards = 0;
             Dictionary<string, ProgressManager.Counter> counterSet = ProgressManager.getCounterSet(ProgressManager.CounterSet.CARD_USAGE_VIEWED);
             foreach (KeyValuePair<string, ProgressManager.Counter> keyValuePair in counterSet)
             {
                 if (keyValuePair.Value.Value >= 3)
                 {
-                    num2++;
+                    fullyViewedCards++;
                 }
             }
-            if (num2 >= 5)
+            if (fullyViewedCards >= 5)
             {
                 ProgressHelper.UnlockAchievement("AchInspectFunctionsA");
             }
-            if (num2 >= 10)
+            if (fullyViewedCards >= 10)
             {
                 ProgressHelper.UnlockAchievement("AchInspectFunctionsB");
             }
-            if (num2 >= 16)
+            if (fullyViewedCards >= 16)
             {
                 ProgressHelper.UnlockAchievement("AchInspectFunctionsC");
             }
@@ -988,7 +987,7 @@ namespace FENRELIX.Code.GUI
         /// </summary>
         public override void CustomDraw(SpriteBatch spriteBatch, Viewport viewport, TextureHandle texture)
         {
-            float num = GUIConstants.SCALED_TO_NATIVE_RATIO.X;
+            float scale = GUIConstants.SCALED_TO_NATIVE_RATIO.X;
             Vector2 origin = Vector2.Zero;
 
             float rotation = 0f;
@@ -1000,7 +999,7 @@ namespace FENRELIX.Code.GUI
             drawable.Location = drawLocation;
             drawable.Rotation = rotation;
             drawable.Origin = origin;
-            drawable.ScaleVector = new Vector2(num);
+            drawable.ScaleVector = new Vector2(scale);
             drawable.SpriteEffect = this.FullscreenSpriteEffect;
             drawable.MeshType = RenderMeshType.ROUNDRECT;
             drawable.Color = Functions.setOpacity(Color.White, (1f - this.TransitionPosition));

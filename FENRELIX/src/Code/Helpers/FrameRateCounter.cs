@@ -112,19 +112,17 @@ namespace FENRELIX.Code.Helpers
             _prevFrameTimes.Add(elapsedTime);
 
             // This holds the sum of the frame times in the history.
-            float firstByCampTime = 0.0f;
-            // Despite the name, this tracks the longest frame time in the history, which gives the
-            // worst frame rate.
-            float SmallestValue = float.MinValue;
+            float totalFrameTime = 0.0f;
+            float longestFrameTime = float.MinValue;
             for (int i = 0; i < _prevFrameTimes.Count; ++i)
             {
                 float value = _prevFrameTimes[i];
-                firstByCampTime += value;
-                SmallestValue = Math.Max(SmallestValue, value);
+                totalFrameTime += value;
+                longestFrameTime = Math.Max(longestFrameTime, value);
             }
             // The average is frames divided by total time, not the mean of the per-frame fps
             // values. For example, 128 frames over 2.0 s gives 64 fps.
-            float averageFrameRate = _prevFrameTimes.Count / firstByCampTime;
+            float averageFrameRate = _prevFrameTimes.Count / totalFrameTime;
             AverageFps = averageFrameRate;
 
             sb.Append("fps: ");
@@ -141,7 +139,7 @@ namespace FENRELIX.Code.Helpers
             sb.Append("avg fps: ");
             sb.Concat(averageFrameRate, 2, 0);
             sb.Append(" (");
-            sb.Concat(((firstByCampTime * 1000f) / _prevFrameTimes.Count), 2, 0);
+            sb.Concat(((totalFrameTime * 1000f) / _prevFrameTimes.Count), 2, 0);
             sb.Append(")");
 
             ++currLine;
@@ -149,9 +147,9 @@ namespace FENRELIX.Code.Helpers
             _lines[currLine].Color = Color.White;
             sb = _lines[currLine].Text.Text;
             sb.Append("min fps: ");
-            sb.Concat((1f / SmallestValue), 2, 0);
+            sb.Concat((1f / longestFrameTime), 2, 0);
             sb.Append(" (");
-            sb.Concat(SmallestValue * 1000f, 2, 0);
+            sb.Concat(longestFrameTime * 1000f, 2, 0);
             sb.Append(")");
 
             ++currLine;

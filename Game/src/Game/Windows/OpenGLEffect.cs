@@ -15,9 +15,9 @@ namespace Game.Windows
     {
         private const int UberMaxIndex = 4;
 
-        private int bq;
+        private int _uberCount;
         public int UberCount 
-		{ get{ return bq; } private set{ bq = value; } }
+		{ get{ return _uberCount; } private set{ _uberCount = value; } }
 
         int _uberIndex = 0;
         

@@ -177,11 +177,11 @@ namespace Game.Windows
         /// </summary>
         public static Keys ToXNA(SDL.SDL_Scancode key)
         {
-            Keys xnaputki;
+            Keys xnaKey;
 
-            if (INTERNAL_map.TryGetValue((int)key, out xnaputki))
+            if (INTERNAL_map.TryGetValue((int)key, out xnaKey))
             {
-                return xnaputki;
+                return xnaKey;
             }
             else
             {

@@ -20,8 +20,8 @@ namespace Microsoft.Xna.Framework.Graphics
         private static int WindowWidth;
         private static int WindowHeight;
 
-        private static Action aw;
-        public static Action SwapBuffer { get => aw; set => aw = value; }
+        private static Action s_swapBuffer;
+        public static Action SwapBuffer { get => s_swapBuffer; set => s_swapBuffer = value; }
 
         #region Delegate type definitions
 
