@@ -338,8 +338,7 @@ namespace Editor
         {
             System.Drawing.Point p = this.renderView.PointToClient(System.Windows.Forms.Control.MousePosition);
             Vector2 screenLocation = new Vector2(p.X, p.Y);
-            Vector2 worldLocation = Functions.screenToWorldLocation(screenLocation);
-            return worldLocation;
+            return Functions.screenToWorldLocation(screenLocation);
         }
 
         public Point getMouseScreenLocation()

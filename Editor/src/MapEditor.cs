@@ -1680,8 +1680,7 @@ namespace Editor
             using (StreamReader sr = new StreamReader(filename))
             using (JsonTextReader jsonReader = new JsonTextReader(sr))
             {
-                List<Conflict> failures = serializer.Deserialize<List<Conflict>>(jsonReader);
-                return failures;
+                return serializer.Deserialize<List<Conflict>>(jsonReader);
             }
         }
 

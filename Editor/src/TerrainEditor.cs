@@ -334,8 +334,7 @@ namespace Editor {
                 return null;
             }
 
-            var mapData = m_mapData.TerrainLayerData[m_activeLayerIndex];
-            return mapData;
+            return m_mapData.TerrainLayerData[m_activeLayerIndex];
         }
 
         private void populateLayers()

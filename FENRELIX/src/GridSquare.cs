@@ -265,7 +265,7 @@ namespace FENRELIX
 
                                 Vector2 axis = Vector2.Subtract(parameters.Polygon.Center, unit.getLocation());
                                 axis.Normalize();
-                                axis *= (float)overlap;
+                                axis *= overlap;
 
                                 result.MinimumTranslationVector += axis;
                             }

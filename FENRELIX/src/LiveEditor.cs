@@ -1864,8 +1864,7 @@ namespace FENRELIX
                 averagePos += polygonPoint;
             }
 
-            Vector2 centerPos = averagePos / polygonPoints.Count;
-            return centerPos;
+            return averagePos / polygonPoints.Count;
         }
 
         /// <summary>
@@ -3290,7 +3289,7 @@ namespace FENRELIX
             }
 
             // First, I need to remember the current attachment hierarchy around the selection
-            Dictionary<int, int> oldToNewId = new Dictionary<int, int>();
+            Dictionary<int, int> newToOldId = new Dictionary<int, int>();
             Dictionary<int, int> oldToNewParent = new Dictionary<int, int>();
             Dictionary<int, List<int>> oldToNewChildren = new Dictionary<int, List<int>>();
             List<Thing> replacedThings = new List<Thing>();
@@ -3331,9 +3330,7 @@ namespace FENRELIX
                     // The deleted things are passed in so that their ids are not handed out again
                     // while the undo still holds them.
                     int newId = GetNextId(spawnedThings);
-                    // The key is the new id and the value is the old id, which is the reverse of
-                    // what the name suggests.
-                    oldToNewId[newId] = replacedThing.Id;
+                    newToOldId[newId] = replacedThing.Id;
 
                     MapThing newMapThing = new MapThing(replacedThing.MapThing, newId);
                     newMapThing.DataType = GameData.ToThingType(thingType);
@@ -3358,7 +3355,7 @@ namespace FENRELIX
                     Obstacle obstacle = newSpawnedThing as Obstacle;
                     MapThing mapThing = newSpawnedThing.MapThing;
 
-                    int oldId = oldToNewId[mapThing.Id];
+                    int oldId = newToOldId[mapThing.Id];
 
                     // Reattach to our parent (if we have one)
                     int oldParentId = 0;

@@ -46,8 +46,7 @@ namespace FENRELIX
 
         public static string getFullName(string mapName)
         {
-            string path = MapData.getDefaultMapPath() + mapName + ".map_text";
-            return path;
+            return MapData.getDefaultMapPath() + mapName + ".map_text";
         }
 
         public Map(MapData mapData, MapBackground background, Vector2 origin)

@@ -851,7 +851,7 @@ namespace HostessProtocol
 
 		public int Encode(byte[] buffer)
 		{
-			return HP.EncodeHeader(messageType, 3, buffer);
+			return HP.EncodeHeader(messageType, HP.HeaderSize, buffer);
 		}
 
 		public void Decode(byte[] buffer)
@@ -867,7 +867,7 @@ namespace HostessProtocol
 
 		public int Encode(byte[] buffer)
 		{
-			return HP.EncodeHeader(messageType, 3, buffer);
+			return HP.EncodeHeader(messageType, HP.HeaderSize, buffer);
 		}
 
 		public void Decode(byte[] buffer)
@@ -883,7 +883,7 @@ namespace HostessProtocol
 
 		public int Encode(byte[] buffer)
 		{
-			return HP.EncodeHeader(messageType, 3, buffer);
+			return HP.EncodeHeader(messageType, HP.HeaderSize, buffer);
 		}
 
 		public void Decode(byte[] buffer)
@@ -901,7 +901,7 @@ namespace HostessProtocol
 
 		public int Encode(byte[] buffer)
 		{
-			return HP.EncodeHeader(messageType, 3, buffer);
+			return HP.EncodeHeader(messageType, HP.HeaderSize, buffer);
 		}
 
 		public void Decode(byte[] buffer)
@@ -1014,7 +1014,7 @@ namespace HostessProtocol
 
 		public int Encode(byte[] buffer)
 		{
-			return HP.EncodeHeader(messageType, 3, buffer);
+			return HP.EncodeHeader(messageType, HP.HeaderSize, buffer);
 		}
 
 		public void Decode(byte[] buffer)

@@ -266,7 +266,7 @@ namespace Valvanix.BasecampBugReporter
 					{
 						if (i == logIndex)
 						{
-							_form.AddAttachment(attachments[i], (int)bugInfo.MaxLogSize, true);
+							_form.AddAttachment(attachments[i], bugInfo.MaxLogSize, true);
 						}
 						else
 						{
@@ -329,7 +329,7 @@ namespace Valvanix.BasecampBugReporter
 					{
 						if (i == logIndex)
 						{
-							_form.AddAttachment(attachments[i], (int)bugInfo.MaxLogSize, true);
+							_form.AddAttachment(attachments[i], bugInfo.MaxLogSize, true);
 						}
 						else
 						{

@@ -370,8 +370,7 @@ namespace FENRELIX.Code.Combat
         {
             // Kept identical to the angle computed in Move.
             float incAngle = Data.ArcStart + m_arcFraction * m_arcDistance;
-            float angle = Functions.ClampAngle(m_angle + incAngle);
-            return angle;
+            return Functions.ClampAngle(m_angle + incAngle);
         }
 
         public override float GetImpactAngle(LivingThing victim)

@@ -286,8 +286,7 @@ namespace FENRELIX.Code.Combat
         /// </summary>
         public int calcDamageAddition()
         {
-            int damage = m_numAttacksOnTarget * m_damageAcceleration;
-            return damage;
+            return m_numAttacksOnTarget * m_damageAcceleration;
         }
 
         public float calcDamageMultiplier()

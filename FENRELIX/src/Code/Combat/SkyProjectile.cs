@@ -18,7 +18,7 @@ namespace FENRELIX.Code.Combat
             m_startDescentTime = 0;
 
             //randomize spread
-            float degrees = MathHelper.ToDegrees((float)m_spread);
+            float degrees = MathHelper.ToDegrees(m_spread);
             float spreadMagnitude = Deterministic.RandomFloat(0f, degrees, 251);
             float spreadAngle = Deterministic.RandomAngle(255);
             Vector2 spreadVector = Functions.shift(Vector2.Zero, spreadAngle, spreadMagnitude);
@@ -123,13 +123,13 @@ namespace FENRELIX.Code.Combat
             float zVelocity = ticksPerSecond * m_speed;
             // Speed keeps growing while rising and stays fixed while falling.
             m_speed += Data.Acceleration * ticksPerSecond;
-            m_zLocation += (float)zVelocity;
+            m_zLocation += zVelocity;
         }
 
         private void descend(float ticksPerSecond)
         {
             float zVelocity = ticksPerSecond * m_speed;
-            m_zLocation -= (float)zVelocity;
+            m_zLocation -= zVelocity;
         }
 
         protected override bool ShouldDrawShadow()

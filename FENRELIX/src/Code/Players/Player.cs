@@ -1926,22 +1926,19 @@ namespace FENRELIX.Code.Players {
 		//	----------------------------------------------------------------------------
 
 		public Weapon GetWeapon( string name ) {
-			Weapon weapon = this.ActiveUnit.GetWeapon( name );
-			return weapon;
+			return this.ActiveUnit.GetWeapon( name );
 		}	//	GetWeapon
 
 		//	----------------------------------------------------------------------------
 
 		public Weapon GetWeapon( string weaponName, int slot ) {
-			Weapon weapon = this.ActiveUnit.GetWeapon( weaponName, slot );
-			return weapon;
+			return this.ActiveUnit.GetWeapon( weaponName, slot );
 		}	//	GetWeapon
 
 		//	----------------------------------------------------------------------------
 
 		public Weapon GetPrimaryWeapon() {
-			Weapon primaryWeapon = this.ActiveUnit.GetPrimaryWeapon();
-			return primaryWeapon;
+			return this.ActiveUnit.GetPrimaryWeapon();
 		}	//	GetPrimaryWeapon
 
 		//	----------------------------------------------------------------------------

@@ -172,7 +172,7 @@ namespace FENRELIX.Code.Things
 
 
             // Tilt stays between 0 and the same upper limit that starts the wobble.
-            Owner.VerticalRotation = MathHelper.Clamp((float)Owner.VerticalRotation, 0.0f, 0.45553094f);
+            Owner.VerticalRotation = MathHelper.Clamp(Owner.VerticalRotation, 0.0f, 0.45553094f);
 
             // Geometry is turned by the change in tilt this frame, so it stays matched with
             // VerticalRotation.

@@ -562,7 +562,7 @@ namespace FENRELIX.Code.Things
                 {
                     return Vector2.Zero;
                 }
-                Owner.ControlAnimations(1f, (float)targetAngle, trueStrafe);
+                Owner.ControlAnimations(1f, targetAngle, trueStrafe);
                 Owner.MoveInput(targetAngle, 1f, trueStrafe, elapsedSeconds);
                 // isFirstFrame is always false here, so only a Pass press queues the auto-use.
                 if (AutoUseOption != null && (input.WasPressed(Controls.Pass) || isFirstFrame) )
@@ -717,7 +717,7 @@ namespace FENRELIX.Code.Things
             {
                 return Vector2.Zero;
             }
-            Owner.ControlAnimations(1f, (float)targetAngle, strafing);
+            Owner.ControlAnimations(1f, targetAngle, strafing);
             // A pathfinding step of zero, or one on the unit's own spot, means it has arrived. The
             // unit is sent a zero-speed input and the move target is cleared.
             if ( _playerUnitMoveTarget != Vector2.Zero && _playerUnitMoveTarget != Owner.getLocation())
@@ -1183,7 +1183,7 @@ namespace FENRELIX.Code.Things
 
             bool hadTarget = LockTarget != null;
             float maxRange = float.MaxValue;
-            float maxArcDistance = 2 * (float)System.Math.PI;
+            float maxArcDistance = Constants.TWO_PI_F;
             if (ShouldLock(input, weaponFired, out maxRange, out maxArcDistance))
             {
                 Vector2 l_input = input.GetLeftStickLocation();
@@ -1268,7 +1268,7 @@ namespace FENRELIX.Code.Things
         private bool ShouldLock(InputHandler input, Weapon weaponFired, out float maxRange, out float arcDistance)
         {
             maxRange = float.MaxValue;
-            arcDistance = 2 * (float)System.Math.PI;
+            arcDistance = Constants.TWO_PI_F;
             if ( weaponFired != null )
             {
                 // Weapons with no auto-lock duration do not extend an earlier lock, but they may
@@ -1329,7 +1329,7 @@ namespace FENRELIX.Code.Things
             filter.IgnoreDisarmed = false;
             filter.RequireOnCamera = true;
             filter.MaxDistance = maxRange;
-            filter.MaxArcDistance = (float)maxArcDistance;
+            filter.MaxArcDistance = maxArcDistance;
             filter.RequiresInvulnerableLoS = false;
             // Things higher than this Z cannot be locked. The loop below repeats this check
             // against filter.MaxZ.
@@ -1391,8 +1391,8 @@ namespace FENRELIX.Code.Things
                     }
                     else
                     {
-                        Unit rock = testTarget as Unit;
-                        if (Owner.HasSameTeam(rock))
+                        Unit targetUnit = testTarget as Unit;
+                        if (Owner.HasSameTeam(targetUnit))
                         {
                             continue;
                         }

@@ -337,8 +337,7 @@ namespace FENRELIX.Code.Things.Units.AI
             float sinceLastSeen = World.ElapsedTime - m_owner.AI.DisengageTime
                 + timeSinceDisengage;
 
-            Vector2 oldTargetLocation = playerThing.GetOldMoveLocation(sinceLastSeen);
-            return oldTargetLocation;
+            return playerThing.GetOldMoveLocation(sinceLastSeen);
         }
 
         private Vector2 findCoverLocation(LivingThing targetThing, float searchDistance)
