@@ -184,25 +184,23 @@ namespace Editor
 								for (var i = 0; i < s_possibleSelections.Count; i++)
 								{
 									var possibleSelection = s_possibleSelections[i];
+									if (m_lastSelectedThing != possibleSelection)
 									{
-										if (m_lastSelectedThing != possibleSelection)
-										{
-											continue;
-										}
-										// The modulo wraps the last overlapping candidate back to
-										// the first, so repeated clicks with Escape held cycle
-										// through every object under the cursor.
-										var index = (i + 1) % s_possibleSelections.Count;
-										var newSelection = s_possibleSelections[index];
-										SelectionManager.clear();
-										SelectionManager.addThing(newSelection);
-										mouseOverThing = newSelection;
-										m_lastSelectedThing = newSelection;
-										cycledSelection = true;
-                                        // This returns out of MouseDown entirely, so no dragging
-                                        // or box-select starts on a cycling click.
-                                        return;
+										continue;
 									}
+									// The modulo wraps the last overlapping candidate back to
+									// the first, so repeated clicks with Escape held cycle
+									// through every object under the cursor.
+									var index = (i + 1) % s_possibleSelections.Count;
+									var newSelection = s_possibleSelections[index];
+									SelectionManager.clear();
+									SelectionManager.addThing(newSelection);
+									mouseOverThing = newSelection;
+									m_lastSelectedThing = newSelection;
+									cycledSelection = true;
+                                    // This returns out of MouseDown entirely, so no dragging
+                                    // or box-select starts on a cycling click.
+                                    return;
 								}
 							}
 							

@@ -305,7 +305,7 @@ namespace FENRELIX
                     else if(property.PropertyType == typeof(int) ||
                         property.PropertyType == typeof(uint) ||
                         property.PropertyType == typeof(long) ||
-                        property.PropertyType == typeof(ulong))//These last 2 would be invalid
+                        property.PropertyType == typeof(ulong))
                     {
                         value = Convert.ChangeType(reader.ReadContentAsInt(), property.PropertyType, CultureInfo.InvariantCulture);
                     }
@@ -427,7 +427,7 @@ namespace FENRELIX
                     else if(field.FieldType == typeof(int) ||
                         field.FieldType == typeof(uint) ||
                         field.FieldType == typeof(long) ||
-                        field.FieldType == typeof(ulong))//These last 2 would be invalid
+                        field.FieldType == typeof(ulong))
                     {
                         value = Convert.ChangeType(reader.ReadContentAsInt(), field.FieldType, CultureInfo.InvariantCulture);
                     }

@@ -66,7 +66,6 @@ namespace FENRELIX
                 // open log file with the given mode
                 FileStream fs = new FileStream(File, fileMode);
 
-
                 // listen to file
                 TextWriterTraceListener twtl = new TextWriterTraceListener(fs, "DebugLog");
 

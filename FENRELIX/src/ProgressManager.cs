@@ -1117,8 +1117,8 @@ namespace FENRELIX
             {
                 saveData.saveEnum("Key", set.Key);
                 Dictionary<string, Counter> counters = set.Value;
-                // A null counter set is written with a count of
-                // 0 so the reader's layout stays the same.
+                // A null counter set is written with a count of 0 so the reader's layout stays the
+                // same.
                 if (counters == null)
                 {
                     saveData.saveInt("CounterCount", 0);

@@ -608,7 +608,8 @@ namespace FENRELIX
 
             /// <summary>
             /// Sorting rebuilds the screen-location set and the tree leaves. It only runs while
-            /// UseTree is set, so after MarkAsMoving a changed layer is never re-sorted.
+            /// UseTree is set, so after MarkAsMoving a changed layer is never re-sorted; only its
+            /// screen-location set is rebuilt.
             /// </summary>
             public void UpdateTree()
             {

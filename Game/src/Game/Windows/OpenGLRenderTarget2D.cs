@@ -65,8 +65,8 @@ namespace Game.Windows
                 Id,
                 0
             );
-            // The depth attachment is always set here; the stencil attachment is set as well when
-            // the format is a combined depth-stencil.
+            // Any depth format gets the depth attachment; a combined depth-stencil format gets the
+            // stencil attachment as well.
             if (DepthStencilFormat != DepthFormat.None)
             {
                 /* A non-combined depth-stencil does not consitute a complete FBO

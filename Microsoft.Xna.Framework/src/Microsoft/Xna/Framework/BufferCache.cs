@@ -53,32 +53,32 @@ namespace Microsoft.Xna.Framework
         {
             lock (locker)
             {
-            int i = 0;
+                int i = 0;
 
-            MemUsage = 0;
+                MemUsage = 0;
 
-            // collapses free entries
-            // and add up total allocated memory in use
-            for (int r = 0; r < m_entries.Count; r++)
-            {
-                Entry e = m_entries[r];
-
-                if (e.inUse)
+                // collapses free entries
+                // and add up total allocated memory in use
+                for (int r = 0; r < m_entries.Count; r++)
                 {
-                    m_entries[i] = e;
-                    MemUsage += e.size;
-                    i++;
-                }
-                else
-                {
-                    // free
-                    Marshal.FreeHGlobal(e.buffer);
-                }
-            }
+                    Entry e = m_entries[r];
 
-            m_entries.RemoveRange(i, m_entries.Count - i);
+                    if (e.inUse)
+                    {
+                        m_entries[i] = e;
+                        MemUsage += e.size;
+                        i++;
+                    }
+                    else
+                    {
+                        // free
+                        Marshal.FreeHGlobal(e.buffer);
+                    }
+                }
 
-            TotalBuffers = m_entries.Count;
+                m_entries.RemoveRange(i, m_entries.Count - i);
+
+                TotalBuffers = m_entries.Count;
             }
         }
 
