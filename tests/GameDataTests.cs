@@ -62,7 +62,11 @@ namespace Tests
   <Obstacle Name=""Pillar"" Tallness=""80"" CollisionDamage=""5"" DisplayInEditor=""false""><Thing Graphic=""PillarArt""/></Obstacle>
   <Obstacle Name=""CrackedPillar"" InheritFrom=""Pillar"" Tallness=""30""/>
 </Obstacles>",
-				"Obstacles/B.xml", @"<Obstacles><Obstacle Name=""Stump"" InheritFrom=""CrackedPillar"" CollisionDamage=""9""/></Obstacles>");
+				"Obstacles/B.xml", @"<Obstacles><Obstacle Name=""Stump"" InheritFrom=""CrackedPillar"" CollisionDamage=""9""/></Obstacles>",
+				"DamageFields/C.xml", @"<DamageFields>
+  <DamageField Name=""Tar""><Effect Name=""Stick"" Type=""SLOW"" Active=""false""/></DamageField>
+  <DamageField Name=""HotTar"" InheritFrom=""Tar""/>
+</DamageFields>");
 
 			ObstacleData pillar = GameDataManager.getObstacleData("Pillar");
 			ObstacleData cracked = GameDataManager.getObstacleData("CrackedPillar");
@@ -80,6 +84,13 @@ namespace Tests
 			Assert.Equal(9f, stump.CollisionDamage);
 			Assert.Equal("B", stump.Organization);
 			Assert.Equal("A", cracked.Organization);
+
+			// An inherited effect is the child's own: switching it on leaves the parent's off.
+			var tar = (DamageFieldData)GameDataManager.Get(GameDataType.DamageField, "Tar");
+			var hotTar = (DamageFieldData)GameDataManager.Get(GameDataType.DamageField, "HotTar");
+			hotTar.activateEffect("Stick");
+			Assert.True(hotTar.m_effects[0].Active);
+			Assert.False(tar.m_effects[0].Active);
 
 			string orphan = Write("Orphan.xml", @"<Obstacles><Obstacle Name=""Orphan"" InheritFrom=""Nobody""/></Obstacles>");
 			Assert.Throws<ArgumentException>(() => ObstacleData.ReadXml(orphan));

@@ -195,17 +195,18 @@ namespace FENRELIX.Code.DataStructures
             m_effects.Clear();
             foreach (EffectData effectData in original.m_effects)
             {
-                // Adds the same EffectData objects, not new ones, so activateEffect on a copy also
-                // flips Active on the original's effects.
-                m_effects.Add(effectData);
+                // Adds copies of the EffectData objects, so activateEffect on a copy leaves the
+                // original's effects as they were.
+                EffectData effectCopy = new EffectData();
+                effectCopy.Copy(effectData);
+                m_effects.Add(effectCopy);
             }
 
             //Copy global effects
             m_globalEffects.Clear();
             foreach (GlobalEffectData globalEffectData in original.m_globalEffects)
             {
-                // Shares the same GlobalEffectData objects with the original, just as the effect
-                // list does.
+                // Shares the same GlobalEffectData objects with the original.
                 m_globalEffects.Add(globalEffectData);
             }
         }
@@ -239,8 +240,8 @@ namespace FENRELIX.Code.DataStructures
          */
         public static List<DamageFieldData> readDamageFieldXml(String fileName)
         {
-            // Holds only the fields closed by a DamageField end tag, so a field left unclosed at
-            // the end of the file is never returned.
+            // Holds only the fields closed by a DamageField end tag or self-closed, so a field left
+            // unclosed at the end of the file is never returned.
             List<DamageFieldData> output = new List<DamageFieldData>();
             using (XmlTextReader reader = PlatformFile.CreateXmlTextReader(fileName))
             {
@@ -280,6 +281,13 @@ namespace FENRELIX.Code.DataStructures
                                     {
                                         reader.SetPropertyByName(current);
                                     }
+                                }
+                                // A self-closed DamageField has no end tag, so it is complete here.
+                                reader.MoveToElement();
+                                if (reader.IsEmptyElement)
+                                {
+                                    output.Add(current);
+                                    current = null;
                                 }
                             }
                             else if (reader.Name.Equals("Effect"))
