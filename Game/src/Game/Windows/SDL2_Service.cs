@@ -158,11 +158,11 @@ namespace Game.Windows
             }
 			else
 			{
-				string browserPath = GetDefaultBrowserPath();
-
                 try
                 {
-					// Launch failures are swallowed, so the link is simply not opened.
+					// Browser lookup and launch failures are swallowed, so the link is simply not
+					// opened.
+					string browserPath = GetDefaultBrowserPath();
 					Process.Start(browserPath, url);
 				}
 				catch (Exception)
